@@ -1,0 +1,8 @@
+using CaldaTra.Engine.Entities.Components.Input;
+
+namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder {
+    /// <summary>
+    /// Tracks a press from idle through start and drag to finish.
+    /// </summary>
+    enum ClickState { open, start, drag, finish }
+}

@@ -1,0 +1,16 @@
+namespace CaldaTra.Extended.Cloud.Common
+{
+    /// <summary>
+    /// Specific to native V-Login features, this tells the service when to prompt login
+    /// </summary>
+    public enum LoginBehavior
+    {
+        /// <summary>
+        /// Ordered from most to least eager to prompt the user for login.
+        /// </summary>
+        RefreshLoginAlways,
+        RefreshLoginIfFailed,
+        RefreshLoginIfNoLogin,
+        RefreshLoginNever,
+    }
+}

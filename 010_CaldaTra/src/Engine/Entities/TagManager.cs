@@ -1,0 +1,6 @@
+using CaldaTra.Engine.Data;
+using CaldaTra.Structures;
+
+namespace CaldaTra.Engine.Entities
+{
+}

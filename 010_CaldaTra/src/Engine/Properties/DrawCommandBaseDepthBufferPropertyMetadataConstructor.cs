@@ -1,0 +1,54 @@
+using Microsoft.Xna.Framework;
+using CaldaTra.Engine.Structures;
+using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Serialization;
+using CaldaTra.Engine.Reflection;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Graphics;
+using CaldaTra.Graphics;
+using CaldaTra.Graphics.Rendering;
+using CaldaTra.Graphics.Modelling;
+using CaldaTra.Platforms.Iphone;
+using CaldaTra.Platforms.Windows;
+using CaldaTra.UI;
+using Platforms.Windows;
+using CaldaTra.Engine.Physics;
+using CaldaTra.AI;
+using static CaldaTra.Graphics.DrawCommandBase;
+
+namespace CaldaTra.Engine.Properties
+{
+    /// <summary>
+    /// DepthBuffer is found through the using static import of DrawCommandBase. Removing that
+    /// directive changes how the name resolves for this metadata.
+    /// </summary>
+    public class DrawCommandBaseDepthBufferPropertyMetadataConstructor : IPropertyMetadataConstructor
+    {
+        public PropertyMetadata Construct(
+            string name,
+            string category,
+            string description,
+            long propertyId,
+            bool isSerialized,
+            string inheritancePropertyName,
+            bool isTransient,
+            object defaultValue,
+			IAnalyticsSystem analytics)
+        {
+            // The arguments keep their order. defaultValue stays an object, and this method does
+            // not check that it fits DepthBuffer.
+            return new PropertyMetadata<DepthBuffer>(
+                    name,
+                    category,
+                    description,
+                    propertyId,
+                    isSerialized,
+                    inheritancePropertyName,
+                    isTransient,
+                    defaultValue);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using Microsoft.Xna.Framework;
+using CaldaTra.Engine.Structures;
+using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Serialization;
+using CaldaTra.Engine.Reflection;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Graphics;
+using CaldaTra.Graphics;
+using CaldaTra.Graphics.Rendering;
+using CaldaTra.Graphics.Modelling;
+using CaldaTra.Platforms.Iphone;
+using CaldaTra.Platforms.Windows;
+using CaldaTra.UI.UIRendering;
+using Platforms.Windows;
+using CaldaTra.Engine.Physics;
+using CaldaTra.AI;
+
+namespace CaldaTra.Engine.Properties
+{
+    /// <summary>
+    /// Builds metadata for properties that hold an ObjectHandle&lt;STexture&gt;. The value type is
+    /// fixed here, so callers can stay generic over IPropertyMetadataConstructor.
+    /// </summary>
+    public class ObjectHandleSTexturePropertyMetadataConstructor : IPropertyMetadataConstructor
+    {
+        public PropertyMetadata Construct(
+            string name,
+            string category,
+            string description,
+            long propertyId,
+            bool isSerialized,
+            string inheritancePropertyName,
+            bool isTransient,
+            object defaultValue,
+			IAnalyticsSystem analytics)
+        {
+            // The arguments are passed in the same order they arrive. defaultValue keeps its
+            // object type, and nothing in this method converts it or checks that it is an
+            // ObjectHandle<STexture>.
+            return new PropertyMetadata<ObjectHandle<STexture>>(
+                    name,
+                    category,
+                    description,
+                    propertyId,
+                    isSerialized,
+                    inheritancePropertyName,
+                    isTransient,
+                    defaultValue);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using Microsoft.Xna.Framework;
+using CaldaTra.Engine.Structures;
+using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Serialization;
+using CaldaTra.Engine.Reflection;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Graphics;
+using CaldaTra.Graphics;
+using CaldaTra.Graphics.Rendering;
+using CaldaTra.Graphics.Modelling;
+using CaldaTra.Platforms.Iphone;
+using CaldaTra.Platforms.Windows;
+using CaldaTra.UI.UIRendering;
+using Platforms.Windows;
+using CaldaTra.Engine.Physics;
+using CaldaTra.AI;
+
+namespace CaldaTra.Engine.Properties
+{
+    /// <summary>
+    /// Builds metadata for properties that hold an ObjectHandle&lt;SkinLayoutElement&gt;. Callers
+    /// that know only IPropertyMetadataConstructor still get metadata typed to the handle, not to
+    /// the element.
+    /// </summary>
+    public class ObjectHandleSkinLayoutElementPropertyMetadataConstructor : IPropertyMetadataConstructor
+    {
+        public PropertyMetadata Construct(
+            string name,
+            string category,
+            string description,
+            long propertyId,
+            bool isSerialized,
+            string inheritancePropertyName,
+            bool isTransient,
+            object defaultValue,
+			IAnalyticsSystem analytics)
+        {
+            // Name through defaultValue go through in the order received. defaultValue stays an
+            // object and is not checked against the handle type here.
+            return new PropertyMetadata<ObjectHandle<SkinLayoutElement>>(
+                    name,
+                    category,
+                    description,
+                    propertyId,
+                    isSerialized,
+                    inheritancePropertyName,
+                    isTransient,
+                    defaultValue);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using Microsoft.Xna.Framework;
+using CaldaTra.Engine.Structures;
+using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Serialization;
+using CaldaTra.Engine.Reflection;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Graphics;
+using CaldaTra.Graphics;
+using CaldaTra.Graphics.Rendering;
+using CaldaTra.Graphics.Modelling;
+using CaldaTra.Platforms.Iphone;
+using CaldaTra.Platforms.Windows;
+using CaldaTra.UI;
+using Platforms.Windows;
+using CaldaTra.Engine.Physics;
+using CaldaTra.AI;
+
+namespace CaldaTra.Engine.Properties
+{
+    /// <summary>
+    /// Builds metadata for properties of type VerticalAlignment. This lets code that holds only
+    /// IPropertyMetadataConstructor get metadata typed to that value.
+    /// </summary>
+    public class VerticalAlignmentPropertyMetadataConstructor : IPropertyMetadataConstructor
+    {
+        public PropertyMetadata Construct(
+            string name,
+            string category,
+            string description,
+            long propertyId,
+            bool isSerialized,
+            string inheritancePropertyName,
+            bool isTransient,
+            object defaultValue,
+			IAnalyticsSystem analytics)
+        {
+            // The arguments go through in the same order. defaultValue stays an object, and this
+            // method neither converts it nor checks it against VerticalAlignment.
+            return new PropertyMetadata<VerticalAlignment>(
+                    name,
+                    category,
+                    description,
+                    propertyId,
+                    isSerialized,
+                    inheritancePropertyName,
+                    isTransient,
+                    defaultValue);
+        }
+    }
+}

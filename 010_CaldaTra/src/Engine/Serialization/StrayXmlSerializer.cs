@@ -1,0 +1,137 @@
+using CaldaTra.Engine.Systems;
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using System.IO;
+
+namespace CaldaTra.Engine.Serialization
+{
+	/// <summary>
+	/// Structure that may be used to serialize individual xml formatted objects
+	/// </summary>
+	public partial class StrayXmlSerializer : IStraySerializer
+	{
+		public StrayXmlSerializer(ITypeManifestSystem typeManifestSystem)
+		{
+			// The serializer starts idle, and BeginSerializingPackage must come before any append
+			// or finish.
+			packageInProgress = false;
+			this.typeManifestSystem = typeManifestSystem;
+		}
+
+		public void SetLogger(ILogSystem log)
+		{
+			this.Log = log;
+		}
+
+		/// <summary>
+		/// Begins serializing multiple objects into a single "package". Should be matched with a call to FinishSerializingPackage
+		/// </summary>
+		/// <param name="tempStream">Stream that we'll use as temporary storage</param>
+		public void BeginSerializingPackage(Stream tempStream)
+		{
+			if(packageInProgress)
+			{
+				Log.LogCriticalSource("Can't begin serializing package when package already in progress", "Serialization");
+				throw new NotSupportedException("Can't begin serializing package when package already in progress");
+			}
+			packageInProgress = true;
+			// The temporary stream is not used; entries are buffered in memory in this wrapper.
+			inProgressPackage = new StrayXmlWrapper();
+		}
+
+		/// <summary>
+		///  Serializes an object, and adds it to the end of the package to serialize
+		/// </summary>
+		public void AppendFileToPackage(object toSerialize, ITypeManifestSystem typeManifest)
+		{
+			if(!packageInProgress)
+			{
+				Log.LogCriticalSource("Can't append file to package when package not in progress", "Serialization");
+				throw new NotSupportedException("Can't append file to package when package not in progress");
+			}
+			// Objects are held by reference until the package is finished, so changes made after
+			// appending still show up in the written output.
+			inProgressPackage.PackageContents.Add(toSerialize);
+		}
+
+		/// <summary>
+		/// Finishes serializing a package, writes the package itself to the output stream
+		/// </summary>
+		/// <param name="outputStream">Stream that we should output serialized data onto</param>
+		public void FinishSerializingPackage(Stream outputStream)
+		{
+			if(!packageInProgress)
+			{
+				Log.LogCriticalSource("Can't finish serializing package when package not in progress", "Serialization");
+				throw new NotSupportedException("Can't finish serializing package when package not in progress");
+			}
+			// The serializer is built with every registered type as an extra type, so objects of
+			// those types can be written into the object-typed package list; any other runtime
+			// type in the package makes Serialize throw.
+			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeManifestSystem.AllRegisteredTypes());
+			serializer.Serialize(outputStream, inProgressPackage);
+			// The flag is cleared only after a successful write, so if Serialize throws the
+			// package stays open and a new Begin call will throw.
+			packageInProgress = false;
+
+		}
+
+		/// <summary>
+		/// Reads a single file at the specified offset within the package
+		/// </summary>
+		/// <param name="inputStream">Stream to read the file from</param>
+		/// <param name="index">File offset within package</param>
+		public object ReadFileFromPackage(Stream inputStream, int index, ITypeManifestSystem typeManifest)
+		{
+			// The whole package is deserialized on every call, so reading N entries parses the
+			// stream N times; the stream must be positioned at the start of the package.
+			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeManifestSystem.AllRegisteredTypes());
+			StrayXmlWrapper packageToRead = (StrayXmlWrapper)serializer.Deserialize(inputStream);
+
+			// The index must be in the range 0 to PackageContents.Count - 1, or the list indexer
+			// throws ArgumentOutOfRangeException.
+			return packageToRead.PackageContents[index];
+		}
+
+		public void AppendAtomsAsFileToPackage(List<object> toSerialize, ITypeManifestSystem typeMappings)
+		{
+			if(!packageInProgress)
+			{
+				Log.LogCriticalSource("Can't append file to package when package not in progress", "Serialization");
+				throw new NotSupportedException("Can't append file to package when package not in progress");
+			}
+		}
+
+		public List<object> ReadAtomsAsFileFromPackage(Stream inputStream, int index, int numberOfObjects, ITypeManifestSystem typeMappings)
+		{
+			return new List<object>();
+		}
+
+		/// <summary>
+		/// Constructs a new Serializer object so that we can properly interact with multiple streams at once.
+		/// </summary>
+		/// <returns>New IStraySerializer instance</returns>
+		public IStraySerializer CreateNewInstance()
+		{
+			// A fresh instance keeps its own package state, so two streams can be packaged at once
+			// without sharing inProgressPackage; the logger is not carried over.
+			return new StrayXmlSerializer(typeManifestSystem);
+		}
+
+		private bool packageInProgress;
+		private StrayXmlWrapper inProgressPackage;
+		private ITypeManifestSystem typeManifestSystem;
+		private ILogSystem Log;
+
+		public class StrayXmlWrapper
+		{
+			public List<object> PackageContents { get; set; }
+
+			public StrayXmlWrapper()
+			{
+				PackageContents = new List<object>();
+			}
+		}
+	}
+}

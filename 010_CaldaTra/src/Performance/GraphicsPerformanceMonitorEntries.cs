@@ -1,0 +1,6 @@
+using Microsoft.Xna.Framework.Graphics;
+using CaldaTra.Platform;
+
+namespace CaldaTra.Performance
+{
+}

@@ -1,0 +1,14 @@
+using CaldaTra.Scripting.ExecutionGraphs;
+using CaldaTra.Scripting.ScriptingContexts;
+using CaldaTra.Engine.Implementations;
+
+namespace CaldaTra.Scripting.Evaluators.CompositeComplexEvaluators
+{
+    /// <summary>
+    /// A float operation that takes a single operand.
+    /// </summary>
+    public enum FloatOperationsSingle
+    {
+        Absolute
+    }
+}

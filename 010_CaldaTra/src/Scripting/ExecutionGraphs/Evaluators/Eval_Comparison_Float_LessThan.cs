@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using ProtoBuf;
+using CaldaTra.Scripting.ScriptingContexts;
+
+namespace CaldaTra.Scripting.ExecutionGraphs.Evaluators
+{
+    /// <summary>
+    /// Node that returns whether the left float is strictly less than the right one. Only NodeId is
+    /// saved, and the inputs are not, so they have to be rewired after loading.
+    /// </summary>
+    [ProtoContract]
+    public class Eval_Comparison_Float_LessThan : IExecGraphNode
+    {
+        [ProtoMember(1)]
+        public uint NodeId { get; set; }
+        public List<IExecGraphNodeInput> AllWiredInputs { get; private set; }
+
+        public MetaExecGraphNodeInput[] META_Inputs => META_INPUTS_STATIC;
+        public MetaExecGraphNodeOutput[] META_Outputs => META_OUTPUTS_STATIC;
+        public static MetaExecGraphNodeInput[] META_INPUTS_STATIC { get; } = [
+           new("Left", typeof(float), 0),
+           new("Right", typeof(float), 1),
+        ];
+        public static MetaExecGraphNodeOutput[] META_OUTPUTS_STATIC { get; } = [
+           new("Result", typeof(bool), 0)
+        ];
+
+        public IExecGraphNodeInput<float> Left { get { return (IExecGraphNodeInput<float>)AllWiredInputs[0]; } }
+        public IExecGraphNodeInput<float> Right { get { return (IExecGraphNodeInput<float>)AllWiredInputs[1]; } }
+
+        /// <summary>
+        /// Slots 0 and 1 start out null, so evaluation before both are wired fails when Left or
+        /// Right is read.
+        /// </summary>
+        public Eval_Comparison_Float_LessThan()
+        {
+            AllWiredInputs =
+            [
+                null,
+                null
+            ];
+        }
+        /// <summary>
+        /// Chains to the parameterless constructor so the slot list exists before the two SetInput
+        /// calls.
+        /// </summary>
+        public Eval_Comparison_Float_LessThan(IExecGraphNode leftNode, uint leftIndex, IExecGraphNode rightNode, uint rightIndex) : this()
+        {
+            SetInput(leftNode, leftIndex, 0);
+            SetInput(rightNode, rightIndex, 1);
+        }
+
+        /// <summary>
+        /// The index argument has no effect, and the single result is returned for any value.
+        /// </summary>
+        public object GetOutputValueBase(uint index, RootScriptingContext context)
+        {
+            float valLeft = Left.GetValue(context);
+            float valRight = Right.GetValue(context);
+
+            // The result is false whenever either operand is NaN, so NaN < 0 and 0 < NaN are both
+            // false.
+            return valLeft < valRight;
+        }
+
+        public T GetOutputValue<T>(uint index, RootScriptingContext context)
+        {
+            return EvaluatorHelper.GetOutputValueHelper<T>(this, index, context);
+        }
+
+        public void ClearInput(uint inputIndex)
+        {
+            EvaluatorHelper.ClearInputHelper(this, inputIndex);
+        }
+
+        public void SetInput(IExecGraphNode node, uint outputIndex, uint inputIndex)
+        {
+            EvaluatorHelper.SetInputHelper(this, node, outputIndex, inputIndex);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using CaldaTra.Scripting.ScriptingContexts;
+using ProtoBuf;
+using System.Collections.Generic;
+
+namespace CaldaTra.Scripting.ExecutionGraphs.Evaluators
+{
+  /// <summary>
+  /// Node that divides Left by Right as floats and yields the quotient on its only output,
+  /// "Result".
+  /// </summary>
+  [ProtoContract]
+  public class Eval_Op_Float_Divide : IExecGraphNode
+  {
+    [ProtoMember(1)]
+    public uint NodeId { get; set; }
+    public List<IExecGraphNodeInput> AllWiredInputs { get; private set; }
+
+    public MetaExecGraphNodeInput[] META_Inputs => META_INPUTS_STATIC;
+    public MetaExecGraphNodeOutput[] META_Outputs => META_OUTPUTS_STATIC;
+
+    public IExecGraphNodeInput<float> Left => (IExecGraphNodeInput<float>)AllWiredInputs[0];
+    public IExecGraphNodeInput<float> Right => (IExecGraphNodeInput<float>)AllWiredInputs[1];
+
+    public Eval_Op_Float_Divide()
+    {
+      // Two null slots so Left and Right can index 0 and 1 before anything is wired.
+      AllWiredInputs = new List<IExecGraphNodeInput>() { null, null };
+    }
+
+    public Eval_Op_Float_Divide(IExecGraphNode leftNode, uint leftIndex, IExecGraphNode rightNode, uint rightIndex) : this()
+    {
+      SetInput(leftNode, leftIndex, 0);
+      SetInput(rightNode, rightIndex, 1);
+    }
+
+    public object GetOutputValueBase(uint index, RootScriptingContext context)
+    {
+      // Left is read before Right, so upstream nodes are evaluated in that order.
+      float a = Left.GetValue(context);
+      float b = Right.GetValue(context);
+
+      // Float division does not throw on a zero divisor: 1/0 gives +Infinity, -1/0 gives -Infinity
+      // and 0/0 gives NaN. Those values flow on to downstream nodes.
+      return a / b;
+    }
+
+    public T GetOutputValue<T>(uint index, RootScriptingContext context) => EvaluatorHelper.GetOutputValueHelper<T>(this, index, context);
+
+    public void ClearInput(uint inputIndex) => EvaluatorHelper.ClearInputHelper(this, inputIndex);
+
+    public void SetInput(IExecGraphNode node, uint outputIndex, uint inputIndex) => EvaluatorHelper.SetInputHelper(this, node, outputIndex, inputIndex);
+
+    /// <summary>
+    /// The slot numbers here must match the AllWiredInputs positions that Left and Right read.
+    /// </summary>
+    static public MetaExecGraphNodeInput[] META_INPUTS_STATIC { get; } = new MetaExecGraphNodeInput[]
+    {
+      new MetaExecGraphNodeInput("Left", typeof(float), 0)
+      , new MetaExecGraphNodeInput("Right", typeof(float), 1)
+    };
+
+    static public MetaExecGraphNodeOutput[] META_OUTPUTS_STATIC { get; } = new MetaExecGraphNodeOutput[]
+    {
+      new MetaExecGraphNodeOutput("Result", typeof(float), 0)
+    };
+  }
+}

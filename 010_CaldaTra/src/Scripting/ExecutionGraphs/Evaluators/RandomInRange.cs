@@ -1,0 +1,6 @@
+using CaldaTra.Scripting.ScriptingContexts;
+using CaldaTra.Structures;
+
+namespace CaldaTra.Scripting.ExecutionGraphs.Evaluators
+{
+}

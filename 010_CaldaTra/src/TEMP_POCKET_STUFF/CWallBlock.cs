@@ -1,0 +1,17 @@
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Mathematics;
+using CaldaTra.Engine.Rendering;
+using CaldaTra.Engine.Systems;
+
+namespace CaldaTra.TEMP_POCKET_STUFF
+{
+    /// <summary>
+    /// Component with no members beyond the base constructor taking the system provider.
+    /// </summary>
+    public class CWallBlock : ComponentBase
+    {
+        public CWallBlock(ISystemProvider systemProvider) 
+            : base(systemProvider)
+        { }
+    }
+}

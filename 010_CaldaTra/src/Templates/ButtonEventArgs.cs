@@ -1,0 +1,6 @@
+using CaldaTra.Engine.Systems;
+using CaldaTra.UI;
+
+namespace CaldaTra.Templates
+{
+}

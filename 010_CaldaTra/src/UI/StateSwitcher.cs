@@ -1,0 +1,5 @@
+using CaldaTra.Structures.DataCaching;
+
+namespace CaldaTra.UI
+{
+}

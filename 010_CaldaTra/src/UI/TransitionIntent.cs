@@ -1,0 +1,24 @@
+namespace CaldaTra.UI
+{
+    /*
+     * This class is to be used by transitions to
+     * describe what needs to happen next.
+     */
+    public class TransitionIntent
+    {
+        /// <summary>
+        /// Set only at construction; the transition fills in IntentResult and ResultValue
+        /// afterwards to report its outcome.
+        /// </summary>
+        public int IntCode { get; private set; }
+        public object SourceValue { get; private set; }
+        public TransitionIntentResult IntentResult { get; set; }
+        public object ResultValue { get; set; }
+
+        public TransitionIntent(int intCode, object sourceValue)
+        {
+            IntCode = intCode;
+            SourceValue = sourceValue;
+        }
+    }
+}
