@@ -8,7 +8,6 @@ using Java.Lang;
 using Microsoft.Xna.Framework;
 using CaldaTra.AndroidImplementation;
 using CaldaTra.Engine;
-using CaldaTra.Engine.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

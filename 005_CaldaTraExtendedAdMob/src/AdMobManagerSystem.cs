@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Gms.Ads;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Util;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Extended.Cloud.Common.Ads;
 using CaldaTra.Platform;

@@ -5,14 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using CaldaTra.Engine.Util;
 using System.Linq;
 using CaldaTra.UI.Widgets.Complex;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Extended.Cloud.Common.Ads;
 using CaldaTra.Engine;
-using CaldaTra.Engine.Systems.Analytics.Events;
 using CaldaTra.Extended.Cloud.Common.InAppPurchasing;
 using CaldaTra.Extended.AdMob.Exceptions;
 

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using CaldaTra.AndroidImplementation;
 using CaldaTra.AndroidImplementation.Android;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Cloud.Common.Platform;
 using CaldaTra.Engine.Systems;
 using Android.Content;
 using Android.Gms.Auth.Api.SignIn;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using CaldaTra.Extended.Cloud.Common.Platform;
 
 namespace CaldaTra.Extended.Cloud.Common
 {

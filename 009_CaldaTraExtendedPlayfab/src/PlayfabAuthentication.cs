@@ -9,13 +9,9 @@ using PlayFab.Json;
 using PlayFab.ClientModels;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI.Widgets.Complex;
-using CaldaTra.Extended.Cloud.PlayFab;
-using CaldaTra.GamingServices;
-using CaldaTra.Extended.Cloud.Common.Platform;
 using CaldaTra.Engine;
 using CaldaTra.Extended.Cloud.Common.InAppPurchasing;
 using System.Threading;
-using CaldaTra.Extended.Playfab.Exceptions;
 
 namespace CaldaTra.Extended.Playfab
 {

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
 using CaldaTra;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Playfab.Exceptions;
 using System.Threading.Tasks;
 using CaldaTra.Engine.Systems;
 using System.IO;

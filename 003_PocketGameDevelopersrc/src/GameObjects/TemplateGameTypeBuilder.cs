@@ -4,15 +4,11 @@ using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.AIComponents;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Engine.Physics.Colliders2D;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utilities;
 using CaldaTra.Graphics;
 using CaldaTra.TEMP_POCKET_STUFF;
-using CaldaTra.TEMP_POCKET_STUFF.AI;
 using CaldaTra.UI;
 using CaldaTra.UI.UIRendering;
 using CaldaTra.UI.Widgets;
@@ -23,13 +19,8 @@ using CaldaTra.Engine.AssetManagement;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Cameras;
-using CaldaTra.Engine.Utilities.DataStructures;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;
 using Microsoft.Xna.Framework.Input;
-using CaldaTra.Engine.Networking.RoomStuff;
-using static CaldaTra.Engine.Networking.GameClient;
-using static CaldaTra.Engine.Networking.ClientVisualMapping;
-using static CaldaTra.Engine.Entities.AStarPathfindingGrid;
 
 
 namespace PocketGameDeveloper.src.GameObjects

@@ -1,5 +1,4 @@
 using System;
-using CaldaTra.Engine.Game;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using System.IO;

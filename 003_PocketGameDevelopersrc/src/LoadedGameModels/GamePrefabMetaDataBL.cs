@@ -1,6 +1,4 @@
-using PocketGameDeveloper.src.UI.Screens.Modules.FolderModule;
 using CaldaTra.Engine.EditorTools;
-using CaldaTra.Engine.Game;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using System;

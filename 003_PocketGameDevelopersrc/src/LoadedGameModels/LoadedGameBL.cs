@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CaldaTra.Engine.Game;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.Engine.EditorTools;

@@ -1,4 +1,3 @@
-using CaldaTra.Native;
 using CaldaTra.Platform;
 
 namespace PocketGameDeveloper

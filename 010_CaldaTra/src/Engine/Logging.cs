@@ -5,17 +5,6 @@ using System.IO.Compression;
 namespace CaldaTra.Engine
 {
 	/// <summary>
-	/// LogSystems can target ILogWriters, when given a LogMessage and it's timestamp they should be able to write to what they
-	/// are targeting. 
-	/// </summary>
-    public interface ILogWriter
-    {
-		ILogWriter Clone();
-		void Initialize(ILogSystem logSystem);
-		void WriteMessage(LogMessage message);
-    }
-
-	/// <summary>
 	/// DebugMemoryLogWriter writes logs to memory (Referenced mostly for debugging purposes for when you want to use a
 	/// console in your project or something.)
 	/// </summary>

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Utility;
 
 namespace CaldaTra.Graphics
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Serialization;
 
 namespace CaldaTra.Performance
 {

@@ -3,9 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 
 using CaldaTra.Engine;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Ext;
 using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Scripting.Evaluators.CollectionEvaluators;

@@ -8,7 +8,6 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Message;
 
 namespace CaldaTra.Physics
 {

@@ -5,7 +5,6 @@ using CaldaTra.Engine.Properties.Animation;
 using System;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.StateManagement;
 using CaldaTra.Engine.Systems;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

@@ -4,7 +4,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
 using System;

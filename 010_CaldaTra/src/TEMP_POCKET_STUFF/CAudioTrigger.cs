@@ -1,7 +1,6 @@
 namespace CaldaTra.TEMP_POCKET_STUFF;
 
 using CaldaTra;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Systems;

@@ -4,26 +4,17 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.FileIO;
-using CaldaTra.Engine.Graphics;
-using CaldaTra.Engine.Graphics.Collections;
-using CaldaTra.Engine.Graphics.Sprite;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.Systems.Rendering;
-using CaldaTra.Engine.Utilities;
 using CaldaTra.Engine.Properties;
 using System.Xml.Serialization;
-using CaldaTra.Engine.Scene;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Audio;
 using CaldaTra.TEMP_POCKET_STUFF.MonsterPatrol;
-using CaldaTra.Engine.Math;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {    

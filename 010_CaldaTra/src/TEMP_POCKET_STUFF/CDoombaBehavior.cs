@@ -3,22 +3,14 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.Modification;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.Render;
-using CaldaTra.Engine.TileMap;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Storage;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Utilities.Referencing;
 using CaldaTra.Engine.Audio;
 #endregion
 

@@ -13,23 +13,13 @@ using System.Linq;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Debug;
 using CaldaTra.Engine.Audio;
-using CaldaTra.Engine.AI;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Animation.SpriteSheets;
-using CaldaTra.Engine.Animation.TileMaps;
-using CaldaTra.Engine.Animation.MapGenerator.Specific;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Fonts;
-using CaldaTra.Content;
-using CaldaTra.Debugging;
-using CaldaTra.Interpolation;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

@@ -1,20 +1,14 @@
-using CaldaTra.CoreContent;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Events;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Editor.Controls;
 using System;
 using System.Linq;
-using CaldaTra.Engine.TypeConversion;
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Resources;                
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

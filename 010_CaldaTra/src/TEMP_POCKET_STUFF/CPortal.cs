@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Engine.Health;
-using CaldaTra.Engine.Displays;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Properties;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Graphics;
 using System;
 using System.Reflection;
 using CaldaTra.Engine.Referencing;
@@ -9,7 +8,6 @@ using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Assets;
 using CaldaTra.Engine.Audio;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

@@ -1,6 +1,5 @@
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Engine.Displays;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Properties;

@@ -10,7 +10,6 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Physics;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
-using CaldaTra.Engine.EditorSupport;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

@@ -5,22 +5,16 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using CaldaTra;
-using CaldaTra.Eagine.Rendering;
-using CaldaTra.Eagine;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Message;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Graphics.DrawCommandBase;
-using CaldaTra.Utility.Components;
-using CaldaTra.Engine.Math;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

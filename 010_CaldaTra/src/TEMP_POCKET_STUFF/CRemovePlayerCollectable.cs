@@ -3,22 +3,13 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Audio;
-using CaldaTra.Engine.Components.GuiComponents;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.InputEntities;
-using CaldaTra.Engine.GraphicsBackend;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Engine.StrayScript;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Editor;
-using CaldaTra.Server.StrayScript;
-using CaldaTra.Engine.Scenes;
-using CaldaTra.GuiTypes;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

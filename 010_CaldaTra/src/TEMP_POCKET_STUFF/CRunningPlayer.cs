@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using CaldaTra.Engine.Audio;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Systems;
@@ -9,7 +8,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Text;
 using System;
 using System.Collections.Generic;
 using System.Linq;

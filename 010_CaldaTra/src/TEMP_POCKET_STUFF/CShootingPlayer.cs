@@ -10,7 +10,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects;
-using CaldaTra.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

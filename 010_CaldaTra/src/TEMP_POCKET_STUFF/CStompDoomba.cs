@@ -2,19 +2,13 @@ using System;
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Animation.Serialization;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.Serialization;
-using CaldaTra.Engine.Graphics;
-using CaldaTra.Engine.Mathematics;
-using CaldaTra.Engine.Mathematics.Serialization;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.ContentProcessing.MapData;
 
 
 

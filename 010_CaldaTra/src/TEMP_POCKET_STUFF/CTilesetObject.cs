@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.EntityComponents;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

@@ -1,15 +1,10 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Control;
-using CaldaTra.Engine.DeveloperConsole.Console;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Content;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using System.Linq;
 using CaldaTra.Engine.Physics;
-using Aether.Physics2D.Dynamics;
 using System;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Audio;

@@ -1,8 +1,6 @@
-using CaldaTra.Engine.Assets;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

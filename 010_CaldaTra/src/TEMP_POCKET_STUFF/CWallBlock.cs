@@ -1,6 +1,4 @@
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Mathematics;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

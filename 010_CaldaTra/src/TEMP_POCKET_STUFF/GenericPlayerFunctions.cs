@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
 using CaldaTra.Engine;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.State;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Input.Serialization;
-using CaldaTra.Engine.Debug;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;

@@ -7,7 +7,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI;
 using CaldaTra.Engine;
-using CaldaTra.UI.Animation;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
@@ -15,9 +14,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Threading;
-using CaldaTra.Debugging;
 using CaldaTra.Engine.Cameras;
-using CaldaTra.UI.Layouts;
 using CaldaTra.Engine.Animation;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

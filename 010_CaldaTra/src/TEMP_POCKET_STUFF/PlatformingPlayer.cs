@@ -1,5 +1,3 @@
-using Aether.Physics2D.Dynamics;
-using Aether.Physics2D.Dynamics.Contacts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.Animation;

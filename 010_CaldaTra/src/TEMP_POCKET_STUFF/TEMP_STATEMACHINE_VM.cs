@@ -3,7 +3,6 @@ namespace CaldaTra.TEMP_POCKET_STUFF;
 using System;
 using System.Collections.Generic;
 
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Structures;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
-using CaldaTra.UI.ControlData;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 
 namespace CaldaTra.TEMP_POCKET_STUFF

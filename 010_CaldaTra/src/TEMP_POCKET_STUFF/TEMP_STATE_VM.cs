@@ -2,7 +2,6 @@ namespace CaldaTra.TEMP_POCKET_STUFF;
 
 using System;
 
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Entities;
 
 using CaldaTra.Structures;

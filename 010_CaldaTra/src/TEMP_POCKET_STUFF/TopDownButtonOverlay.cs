@@ -3,14 +3,10 @@ using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Log;
-using CaldaTra.Engine.MemberInfo;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
-using CaldaTra.UI.Widgets.Primitives;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Transitions;
 using CaldaTra.Platform;
 using CaldaTra.UI.Widgets;
 

@@ -2,7 +2,6 @@ using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.UI.StyleMatching.Rules;
 using System;
 using Microsoft.Xna.Framework;
 

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Structures.Geometry;
 using CaldaTra.UI.UIRendering;
-using CaldaTra.Engine.Rendering;
 
 
 namespace CaldaTra.UI

@@ -1,6 +1,5 @@
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.UI.StyleMatching;
 
 namespace CaldaTra.UI
 {

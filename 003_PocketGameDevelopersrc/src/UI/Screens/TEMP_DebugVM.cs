@@ -7,8 +7,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Graphics;
 using CaldaTra.Engine.TilemapSystem.TileTypes;
 using CaldaTra.Structures;
-using CaldaTra.Engine.Content;
-using CaldaTra.detail.PlatformComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
@@ -16,9 +14,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using CaldaTra.Engine.TilemapSystem;
-using CaldaTra.Engine.Scenes;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Serializer;
 using CaldaTra.UI;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using CaldaTra.Engine.Concepts.Resources;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;

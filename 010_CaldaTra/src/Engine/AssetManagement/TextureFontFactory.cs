@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Environment;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using R = Microsoft.Xna.Framework.Rectangle;

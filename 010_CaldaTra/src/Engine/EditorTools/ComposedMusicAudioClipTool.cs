@@ -1,7 +1,6 @@
 using ProtoBuf;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utility;
 using System;
 using System.Collections.Generic;
 

@@ -2,8 +2,6 @@ using System;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Serialization;
 using ProtoBuf;
-using CaldaTra.Engine.Utility;
-using CaldaTra.Engine.StrayContentPipeline;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 

@@ -4,15 +4,11 @@ using ProtoBuf;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Ecs.Components;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.ContentTypes.ImportSettings;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Engine.Graphics;
 
 namespace CaldaTra.Engine.EditorTools
 {

@@ -6,11 +6,9 @@ namespace CaldaTra.Engine.EditorTools
     using Microsoft.Xna.Framework;
     using CaldaTra.Engine.Animation;
     using CaldaTra.Engine.ContentTypes;
-    using CaldaTra.Engine.Ecs.Components;
     using CaldaTra.Engine.Referencing;
     using CaldaTra.Engine.Serialization;
     using CaldaTra.Engine.Systems;
-    using CaldaTra.Engine.Systems.Entities.EntityComponents;
     using CaldaTra.Platform;
 
     /// <summary>

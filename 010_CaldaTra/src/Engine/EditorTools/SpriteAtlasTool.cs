@@ -6,11 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.InfoAndData;
-using CaldaTra.Engine.ParallelizationInfo;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.StoreAssets;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using ProtoBuf;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.StoreAssets;
 
 namespace CaldaTra.Engine.EditorTools
 {

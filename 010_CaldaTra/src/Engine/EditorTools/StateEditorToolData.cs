@@ -1,6 +1,5 @@
 using ProtoBuf;
 using System.Collections.Generic;
-using CaldaTra.Engine.StoreAssets;
 
 namespace CaldaTra.Engine.EditorTools
 {

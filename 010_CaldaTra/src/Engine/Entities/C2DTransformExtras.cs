@@ -2,13 +2,9 @@ namespace CaldaTra.Engine.Entities;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
 using CaldaTra.TEMP_POCKET_STUFF;
-using CaldaTra.Utility.Datatypes;
-using CaldaTra.Utility.Geometry;
-using AETransform = Aether.Physics2D.Common.Transform;
 
 /// <summary>
 /// Keeps a facing direction that is reset from a saved initial value at each level start.

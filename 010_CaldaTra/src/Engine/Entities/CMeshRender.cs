@@ -1,18 +1,13 @@
 using System.Collections.Generic;
-using CaldaTra.Audio;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Lights;
-using CaldaTra.Engine.Lighting;
 using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Serialization;
-using CaldaTra.Engine.Scenes;
-using CaldaTra.Utilities;
 
 namespace CaldaTra.Engine.Entities
 {

@@ -1,15 +1,7 @@
-using CaldaTra.Engine.Components;
-using CaldaTra.Engine.FSM;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Scenes;
 using CaldaTra.Engine.Systems;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using nkast.Aether.Physics2D.Common;
-using nkast.Aether.Physics2D.Dynamics;
-using nkast.Aether.Physics2D.Dynamics.Joints;
-using CaldaTra.Utilities;
-using CaldaTra.Serialization;
 
 namespace CaldaTra.Engine.Entities
 {

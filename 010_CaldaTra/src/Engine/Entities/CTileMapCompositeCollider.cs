@@ -9,8 +9,6 @@ using Newtonsoft.Json;
 using CaldaTra.Structures;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Commands;
-using CaldaTra.Engine.Commands.PropertyCommands;
 using CaldaTra.Engine.Serialization;
 
 namespace CaldaTra.Engine.Entities

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Cameras;
 using CaldaTra.Engine.Systems;

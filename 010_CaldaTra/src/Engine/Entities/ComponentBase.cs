@@ -1,6 +1,5 @@
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Serialization;
 using CaldaTra.Engine.Systems;
 
 namespace CaldaTra.Engine.Entities

@@ -2,7 +2,6 @@ using ProtoBuf;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Physics;

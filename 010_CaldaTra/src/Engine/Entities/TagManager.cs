@@ -1,4 +1,3 @@
-using CaldaTra.Engine.Data;
 using CaldaTra.Structures;
 
 namespace CaldaTra.Engine.Entities

@@ -3,7 +3,6 @@ namespace CaldaTra.Engine.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.Cameras;
-using CaldaTra.Utility.Interfaces;
 
 /// <summary>
 /// Mouse snapshot pair; deltas and press or release edges compare this frame against the last

@@ -1,7 +1,6 @@
 namespace CaldaTra.Engine.Input;
 
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utility.Interfaces;
 
 /// <summary>
 /// Input system that snapshots keyboard, mouse and optionally touch once per frame; the raw objects

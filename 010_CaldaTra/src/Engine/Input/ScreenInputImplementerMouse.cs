@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CaldaTra.Engine.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Graphics;
-using CaldaTra.Engine.Components.Graphics.CGUI;
 
 namespace CaldaTra.Engine.Input
 {

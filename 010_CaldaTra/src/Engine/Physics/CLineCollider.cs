@@ -1,9 +1,6 @@
 namespace CaldaTra.Engine.Physics
 {
-    using Entities;
-    using Properties;
     using CaldaTra.Engine.Properties;
-    using CaldaTra.Engine.Properties.Editor;
     using CaldaTra.Engine.Systems;
     using CaldaTra.Structures;
     using System;

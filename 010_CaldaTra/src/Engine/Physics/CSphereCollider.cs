@@ -1,17 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Engines;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Logging;
-using CaldaTra.Engine.Model.Colliders;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Engine.Rendering.DebugRendering;
-using CaldaTra.Engine.Rendering.Graphics;
-using CaldaTra.Engine.Rendering.Graphics.SpriteBatching;
-using CaldaTra.Engine.Rendering.Tilemap;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utilities;
 using Color = Microsoft.Xna.Framework.Color;
 
 namespace CaldaTra.Engine.Physics

@@ -1,22 +1,13 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Structures;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.Reflection;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Graphics;
-using CaldaTra.Graphics.Rendering;
-using CaldaTra.Graphics.Modelling;
-using CaldaTra.Platforms.Iphone;
-using CaldaTra.Platforms.Windows;
 using CaldaTra.UI;
-using Platforms.Windows;
 using CaldaTra.Engine.Physics;
-using CaldaTra.AI;
 
 namespace CaldaTra.Engine.Properties
 {

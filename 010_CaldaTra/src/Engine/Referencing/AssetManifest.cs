@@ -1,20 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using CaldaTra.Engine.Platform;
 using ProtoBuf;
 using CaldaTra.Platform;
-using CaldaTra.Engine.Storage;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.ExtensionMethods;
 using System.Linq;
-using CaldaTra.Templates.SceneManagement;
-using CaldaTra.Engine.Scene.Entities;
-using CaldaTra.Engine.Camera;
-using MonoGame.Framework.Utilities.Deflate;
-using CaldaTra.Engine.Platform.Impl;
-using CaldaTra.Engine.Scene;
 
 namespace CaldaTra.Engine.Referencing
 {

@@ -3,7 +3,6 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.GameSpecific;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,16 +1,9 @@
 using System;
-using CaldaTra.Engine.Platform;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.ExtensionMethods;
-using CaldaTra.Engine.Platform.Drives;
 using ProtoBuf;
-using CaldaTra.Templates.Events;
-using CaldaTra.Templates.SceneManagement;
 using System.Runtime.CompilerServices;
-using CaldaTra.Engine.Camera;
-using CaldaTra.Engine.Scene;
-using CaldaTra.Host;
 
 
 namespace CaldaTra.Engine.Referencing

@@ -1,4 +1,3 @@
-using CaldaTra.Engine.Platform;
 using System;
 using ProtoBuf;
 using CaldaTra.Platform;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaldaTra.Structures;
-using CaldaTra.Utilities.Logging;
 using CaldaTra.Engine.Serialization;
 using System.Reflection;
 using CaldaTra.Engine.Systems;

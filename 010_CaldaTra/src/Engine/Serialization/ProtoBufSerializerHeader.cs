@@ -1,5 +1,4 @@
 using ProtoBuf;
-using CaldaTra.Utility.Interfaces;
 using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Serialization

@@ -2,7 +2,6 @@ using ProtoBuf;
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using CaldaTra.Utility.Interfaces;
 using CaldaTra.Structures;
 using Microsoft.Xna.Framework.Content;
 using System.Text.RegularExpressions;

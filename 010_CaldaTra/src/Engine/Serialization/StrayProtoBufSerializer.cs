@@ -1,13 +1,10 @@
 using ProtoBuf;
 using ProtoBuf.Meta;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utility.Interfaces;
-using CaldaTra.Utility.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO.Compression;
-using CaldaTra.Utility.Logging;
 using System.IO;
 
 namespace CaldaTra.Engine.Serialization

@@ -1,7 +1,6 @@
 using ProtoBuf;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Engine.Structures;
 using CaldaTra.Engine.Systems;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using ProtoBuf;
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using CaldaTra.Engine.Rendering.Billboarding;
 using CaldaTra;
 using CaldaTra.ExtensionMethods;
 

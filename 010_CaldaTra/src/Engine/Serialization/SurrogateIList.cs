@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using CaldaTra.Engine.Rendering.Billboarding;
 using CaldaTra;
 using ProtoBuf.Meta;
 using CaldaTra.ExtensionMethods;

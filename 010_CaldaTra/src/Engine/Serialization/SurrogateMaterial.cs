@@ -2,7 +2,6 @@ using ProtoBuf;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Graphics;
-using static CaldaTra.Graphics.DrawCommandBase;
 using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Serialization

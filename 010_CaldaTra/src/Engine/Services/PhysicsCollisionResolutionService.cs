@@ -4,8 +4,6 @@ using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Physics.Partitioning;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Structures;
-using CaldaTra.Utilities;
-using CaldaTra.Utilities.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

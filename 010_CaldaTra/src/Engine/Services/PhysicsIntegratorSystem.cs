@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Utilities.Logging;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Performance;
 using CaldaTra.Engine.Systems;
 using Microsoft.Xna.Framework;
-using CaldaTra.Graphics.Implementation.Forward;
 using System.Text;
 using CaldaTra.Threading;
 using CaldaTra.Physics;

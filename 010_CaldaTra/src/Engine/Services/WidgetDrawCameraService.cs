@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Cameras;
 using CaldaTra.Engine.Entities;

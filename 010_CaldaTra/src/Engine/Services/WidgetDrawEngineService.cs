@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Resources;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
@@ -10,12 +8,8 @@ using CaldaTra.UI.Widgets;
 using System;
 using System.Collections.Generic;
 
-using CaldaTra.Engine.UI;
-using CaldaTra.UI.Widgets.RenderExtensions;
 
 using Color = Microsoft.Xna.Framework.Color;
-using CaldaTra.UI.Styles;
-using CaldaTra.Engine.Windows;
 
 namespace CaldaTra.Engine.Services
 {

@@ -4,10 +4,8 @@ using System.Linq;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
-using CaldaTra.UI.BaseControls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using CaldaTra.Engine.Graphics;
 using Color = Microsoft.Xna.Framework.Color;
 
 namespace CaldaTra.Engine.Services

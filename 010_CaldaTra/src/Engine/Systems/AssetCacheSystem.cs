@@ -6,18 +6,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CaldaTra.Engine.AssetManagement;
-using CaldaTra.Services;
 using System.Text;
 using System.Threading.Tasks;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Utility;
-using CaldaTra.Utility.DebugTools;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.TestFixtures;
 
 namespace CaldaTra.Engine.Systems
 {

@@ -1,6 +1,5 @@
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Utility.Interfaces;
 using CaldaTra.Platform;
 using System;
 using System.Text;
@@ -11,7 +10,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.UI;
 using CaldaTra.Engine.Audio;
-using CaldaTra.Scripting.StateMachines;
 using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.UI.UIRendering;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;

@@ -2,13 +2,11 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.TranslatedContent.Audio;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CaldaTra.Platform;
-using CaldaTra.TranslatedContent;
 
 namespace CaldaTra.Engine.Systems
 {

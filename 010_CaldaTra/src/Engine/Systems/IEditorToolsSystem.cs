@@ -3,8 +3,6 @@ using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Serialization;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;
-using CaldaTra.TranslatedContent.Animations;
-using CaldaTra.TranslatedContent.Audio;
 
 namespace CaldaTra.Engine.Systems
 {

@@ -2,7 +2,6 @@ using CaldaTra.Engine.Referencing;
 using System;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Platform;
-using CaldaTra.TranslatedContent;
 
 namespace CaldaTra.Engine.Systems
 {

@@ -1,4 +1,3 @@
-using CaldaTra.TranslatedContent;
 
 namespace CaldaTra.Engine.Systems
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Cameras;
-using CaldaTra.Engine.EditorTools.Rendering;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Graphics;
 
 namespace CaldaTra.Engine.Systems

@@ -1,4 +1,3 @@
-using CaldaTra.Gameplay.Systems;
 
 namespace CaldaTra.Engine.Systems
 {

@@ -6,7 +6,6 @@ using ProtoBuf;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
-using CaldaTra.TEMP_POCKET_STUFF.Physics;
 
 namespace CaldaTra.Scripting.Evaluators
 {

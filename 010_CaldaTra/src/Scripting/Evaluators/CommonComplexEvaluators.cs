@@ -4,7 +4,6 @@ using Newtonsoft.Json.Serialization;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.State;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Platform;
 using CaldaTra.Scripting.ScriptingContexts;

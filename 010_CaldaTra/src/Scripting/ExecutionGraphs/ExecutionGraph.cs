@@ -1,5 +1,4 @@
 using CaldaTra.Engine;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;

@@ -1,4 +1,3 @@
-using CaldaTra.Gameplay.WorldChunking;
 
 namespace CaldaTra.Structures.DataCaching
 {

@@ -1,17 +1,11 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.MapParsing.Tiled;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using System.Collections.Generic;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utility.MemoryManagement;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Processing;
-using CaldaTra.Utility.Extensions;
 using ProtoBuf;
-using CaldaTra.Struct.Messaging;
-using CaldaTra.Physics.Boxes;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents
 {

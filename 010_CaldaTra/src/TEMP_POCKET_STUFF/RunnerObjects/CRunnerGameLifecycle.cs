@@ -1,16 +1,12 @@
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.RenderEngine;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Utility;
 using Microsoft.Xna.Framework;
-using CaldaTra.Utility.Extensions;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Binding.GUI;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Animation;
 using System.Collections.Generic;

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using CPlatformer.CommentaryAndFeedback;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Messages;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

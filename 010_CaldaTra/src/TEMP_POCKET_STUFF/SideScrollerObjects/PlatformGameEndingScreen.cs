@@ -3,7 +3,6 @@ using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Systems.Level;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;

@@ -7,13 +7,9 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Systems;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Geometry;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Input.Xna;
-using CaldaTra.Engine.Particles;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Utilities;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

@@ -12,7 +12,6 @@ using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates;
-using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.PlayerSpecificStates;
 using System;
 using System.Collections.Generic;
 

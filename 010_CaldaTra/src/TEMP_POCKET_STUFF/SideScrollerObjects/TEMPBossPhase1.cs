@@ -1,27 +1,19 @@
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Exceptions;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utility;
-using CaldaTra.Engine.Timing;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Events;
-using CaldaTra.TEMP_POCKET_STUFF.LuaStuff;
 using ProtoBuf;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses;
-using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.BaseClasses;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates;
-using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.PlayerStates;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects

@@ -13,9 +13,6 @@ using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates;
 using System;
 using System.Collections.Generic;
-using CaldaTra.Engine.Graphics;
-using NMaier;
-using CaldaTra.SideScrollerEntities;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

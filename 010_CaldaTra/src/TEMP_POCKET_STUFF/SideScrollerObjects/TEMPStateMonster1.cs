@@ -10,27 +10,19 @@ using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Input.InputMapping;
-using CaldaTra.Engine.Input.Devices;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Systems.MetaData;
-using CaldaTra.Engine.StrayMath;
-using CaldaTra.Utility;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates;
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;
 
 
-using aetherVector2 = Aether.Physics2D.Common.Vector2;
 using Point = Microsoft.Xna.Framework.Point;
 
 using cb = CaldaTra.Utility.ConsoleBuffer;
-using static CaldaTra.Engine.StrayConsole;
-using static CaldaTra.Engine.EntityCreation;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

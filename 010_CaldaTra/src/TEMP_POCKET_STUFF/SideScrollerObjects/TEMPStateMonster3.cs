@@ -1,6 +1,4 @@
-using CaldaTra.Components.Animation;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Physics;
@@ -15,12 +13,7 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
-using Aether.Physics2D.Common;
 using Newtonsoft.Json.Linq;
-using CaldaTra.Engine.Animation.Drawable;
-using CaldaTra.Engine.Framework;
-using CaldaTra.Engine.Visuals.Renderable;
-using CaldaTra.Framework.Control.RealtimeInput;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

@@ -5,19 +5,15 @@ using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Utilities;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Physics;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates;
-using CaldaTra.Engine.Systems.Profiling;
-using CaldaTra.TEMP_POCKET_STUFF.TrayEngineStuff.SingleplayerStates;
 
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;
 

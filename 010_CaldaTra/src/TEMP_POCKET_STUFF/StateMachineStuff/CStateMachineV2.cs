@@ -4,7 +4,6 @@ using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Transactions;
 using CaldaTra.Scripting.ScriptingContexts;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff

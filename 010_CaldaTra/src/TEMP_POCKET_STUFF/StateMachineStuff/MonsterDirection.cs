@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utilities;
 using System;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff

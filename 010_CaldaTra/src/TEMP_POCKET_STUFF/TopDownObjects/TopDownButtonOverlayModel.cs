@@ -1,12 +1,9 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine;
-using CaldaTra.Engine.Components;
-using CaldaTra.Engine.Components.DataComponent;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Headless.EventArguments;
 using System;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects

@@ -1,17 +1,13 @@
 using System;
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Component;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utilities.MemberValueTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Utilities;
-using CaldaTra.Engine.Scenes;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
 {

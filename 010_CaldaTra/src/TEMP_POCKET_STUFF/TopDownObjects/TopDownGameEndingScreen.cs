@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaldaTra.UI;
-using CaldaTra.UI.TextProcessing;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using CaldaTra.Engine.Systems;

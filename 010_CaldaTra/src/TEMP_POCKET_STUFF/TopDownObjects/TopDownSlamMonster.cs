@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using System;
-using CaldaTra.Engine.Collections;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Physics;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Editor.EditorUI.Winforms;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;

@@ -1,7 +1,5 @@
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
-using CaldaTra.UI.Events;
-using CaldaTra.UI.Panels;
 using CaldaTra.UI.Widgets;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.UIModules

@@ -7,8 +7,6 @@ using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Events;
-using CaldaTra.UI.Panels;
 using CaldaTra.UI.Widgets;
 using SystemMath = System.Math;
 

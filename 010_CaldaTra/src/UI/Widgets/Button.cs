@@ -1,7 +1,6 @@
 using System;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine;
-using CaldaTra.UI.Mapping;
 using CaldaTra.Structures;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

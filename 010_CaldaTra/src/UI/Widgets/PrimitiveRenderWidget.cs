@@ -2,13 +2,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Structures;
 using CaldaTra.Structures;
 using CaldaTra.Graphics;
 using System.Collections.Generic;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utility;
 
 namespace CaldaTra.UI.Widgets
 {

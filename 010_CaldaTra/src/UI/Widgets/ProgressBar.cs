@@ -7,7 +7,6 @@ using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using Property = CaldaTra.Engine.Properties.Property;
-using CaldaTra.Engine.Structures;
 using CaldaTra.Structures;
 using CaldaTra.Graphics;
 

@@ -3,7 +3,6 @@ using PocketGameDeveloper.src.Cloud;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Extended.Cloud.Requests.Responses;
 using CaldaTra.Threading;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using PocketGameDeveloper.src.UI.Screens.PlayScreen;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.UI.Networking;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Platform;
 using CaldaTra.UI;
@@ -15,12 +14,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using CaldaTra.Platform.WindowsPlatform;
 using CaldaTra.Engine;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Graphics;
-using CaldaTra.Extended.Cloud.Requests.Responses;
 using CaldaTra.Extended.Cloud;
 
 namespace PocketGameDeveloper.src.UI.Screens.Arcade

@@ -5,7 +5,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Cloud.Requests.Responses;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;

@@ -1,12 +1,10 @@
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Labeling;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using PocketGameDeveloper.src.UI.Widgets.Complex;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -7,12 +7,7 @@ using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.UI.Widgets.Complex;
 using CaldaTra.Threading;
-using CaldaTra.Extended.Cloud.Common.AzureCloudOperations;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
-using PocketGameDeveloper.src.UI.Screens.Errors;
-using Pocket;
-using PocketGameDeveloper.Portable.DataServices;
-using PocketGameDeveloper.Portable.DataServices.Responses;
 using CaldaTra.UI;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Properties.Animation;
@@ -21,7 +16,6 @@ using CaldaTra.Engine.Binding;
 using Microsoft.Xna.Framework.Input.Touch;
 using PocketGameDeveloper.Portable;
 using Microsoft.Xna.Framework.Input;
-using PocketGameDeveloper.src.UI.StandardButtons;
 
 namespace PocketGameDeveloper.src.UI.Screens.AssetPacks
 {

@@ -8,29 +8,15 @@ using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.Engine.Binding;
-using PocketGameDeveloper.Portable.States.AssetPacks;
-using Pocket;
 using CaldaTra.UI.Widgets.Complex;
-using PocketGameDeveloper.src.UI.StandardButtons;
-using PocketGameDeveloper.src.UI.Widgets.Complex;
 using PocketGameDeveloper.Portable;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.UI.Widgets.Master_Details;
-using PocketGameDeveloper.Portable.DataServices.Responses;
-using PocketGameDeveloper.src.UI.Screens.Theme;
-using Pocket.Screens.Models;
 using CaldaTra.Extended.Cloud.Common;
-using PocketGameDeveloper.src.Managers;
 using CaldaTra.Threading;
 using CaldaTra.Engine;
-using CaldaTra.Extended.Cloud.Common.AzureCloudOperations;
-using CaldaTra.Extended.Cloud.Common.Helpers;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
-using Pocket.Screens.States.Tutorial.Stage1;
 using Microsoft.Xna.Framework.Input;
-using PocketGameDeveloper.Portable.States.Stage1.Tutorial;
-using CaldaTra.Engine.Analytics;
 
 namespace PocketGameDeveloper.src.UI.Screens.AssetPacks
 {

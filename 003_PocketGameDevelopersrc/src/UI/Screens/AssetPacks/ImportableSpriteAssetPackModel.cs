@@ -16,13 +16,8 @@ using CaldaTra.Threading;
 using System.IO;
 using CaldaTra.Engine.Referencing;
 using PocketGameDeveloper.Portable;
-using PocketGameDeveloper.Portable.DataServices.Responses;
-using PocketGameDeveloper.Portable.DataServices;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Graphics;
-using PocketGameDeveloper.src.UI.Screens.Errors;
-using CaldaTra.Extended.Cloud.Common.AzureCloudOperations;
-using Pocket.Screens.States.Stage1.AssetPacks.StorageScreen;
 
 namespace PocketGameDeveloper.src.UI.Screens.AssetPacks
 {

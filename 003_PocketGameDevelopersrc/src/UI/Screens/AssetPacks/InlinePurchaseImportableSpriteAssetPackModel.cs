@@ -1,14 +1,8 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.EngineOverrides.PGDSystemProvider;
 using CaldaTra.AssetPacks;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Cloud.Common.CloudData;
 using CaldaTra.Extended.Cloud.Common.InAppPurchasing;
-using CaldaTra.Extended.PocketGameDeveloper.src.DataProviders.Cloud;
-using CaldaTra.Extended.PocketGameDeveloper.src.DataProviders.Local;
-using CaldaTra.Extended.PocketGameDeveloper.src.DataProviders.Local.Wallet;
-using CaldaTra.Extended.PocketGameDeveloper.src.UI.Screens.Modals;
 using CaldaTra.Structures;
 using CaldaTra.Threading;
 using CaldaTra.UI;

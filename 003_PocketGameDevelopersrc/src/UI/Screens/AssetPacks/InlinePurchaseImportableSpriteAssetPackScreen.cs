@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Engine.Abstracts.UI.Specific;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;

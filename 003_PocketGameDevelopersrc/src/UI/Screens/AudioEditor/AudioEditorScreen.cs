@@ -9,16 +9,13 @@ using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.Menus;
 using CaldaTra.Graphics;
 using System;
 using System.Linq;
 using System.Text.Unicode;
 using System.Threading.Tasks;
 
-using static CaldaTra.Platform.FileDriveType;
 using Color = Microsoft.Xna.Framework.Color;
-using PocketGameDeveloper.src.LoadedGamePanel.ServiceProviders;
 
 namespace PocketGameDeveloper.src.UI.Screens.AudioEditor
 {

@@ -5,7 +5,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Screens.View;
 using CaldaTra.UI.Widgets;
 
 using System.Net.Http; //built in to the .net c#

@@ -7,12 +7,8 @@ using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Engine.Rendering.Text;
-using CaldaTra.UI.Framework.TextBuilder;
 using System;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Utility;
 using CaldaTra.Engine.Referencing;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation

@@ -1,5 +1,4 @@
 using PocketGameDeveloper.src.LoadedGameModels;
-using CaldaTra.Capabilities.AssetPackages;
 using CaldaTra.Engine.ContentTypes;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation

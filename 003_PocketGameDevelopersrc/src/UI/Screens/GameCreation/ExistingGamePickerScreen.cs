@@ -2,30 +2,20 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PocketGameDeveloper.GameCreation;
-using PocketGameDeveloper.src.Common.Structures;
-using PocketGameDeveloper.src.UI.Screens.Mainscreen;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
-using PocketGameDeveloper.src.UI.Screens.Modules.ExistingGameInfoModule;
-using PocketGameDeveloper.src.UI.Screens.Modules.GenericPopupModule;
 using PocketGameDeveloper.src.UI.Screens.Modules.RatingModule;
 using CaldaTra;
-using CaldaTra.Backend;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Gameplay.SaveData;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Support.Logging;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
-using CaldaTra.Platform.PortableIO;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Versioning;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 {

@@ -1,27 +1,17 @@
 using System;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra;
-using CaldaTra.Backend;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Support.Logging;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 
 using CaldaTra.Platform;
-using PocketGameDeveloper.src.UI.Screens.Modules.GenericPopupModule;
-using PocketGameDeveloper.src.UI.Screens.Misc;
-using PocketGameDeveloper.src.UI.Screens.Mainscreen;
-using CaldaTra.Platform.PortableIO;
-using CaldaTra.Versioning;
-using CaldaTra.Engine.Gameplay.SaveData;
 using CaldaTra.Engine.Binding;
 using Microsoft.Xna.Framework;
 using CaldaTra.Structures;
-using PocketGameDeveloper.src.UI.Controls;
-using CaldaTra.Templating.Json;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using PocketGameDeveloper.src.UI.Screens.Modules;
-using PocketGameDeveloper.src.UI.Screens.Modules.GenericPopupModule;
 using CaldaTra;
-using CaldaTra.Backend;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Support.Logging;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

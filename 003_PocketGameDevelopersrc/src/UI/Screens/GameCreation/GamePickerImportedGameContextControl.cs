@@ -4,7 +4,6 @@ using CaldaTra.UI.Widgets;
 using CaldaTra.Structures;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Common;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Binding.Converters;

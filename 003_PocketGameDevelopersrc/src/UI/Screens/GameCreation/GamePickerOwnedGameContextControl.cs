@@ -5,7 +5,6 @@ using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using CaldaTra.Engine.Referencing;
 
-using CaldaTra.Engine.Common;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Binding.Converters;

@@ -12,11 +12,7 @@ using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Engine.Rendering.Text;
-using CaldaTra.UI.Framework.TextBuilder;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Utility;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 {

@@ -8,7 +8,6 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.EC;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

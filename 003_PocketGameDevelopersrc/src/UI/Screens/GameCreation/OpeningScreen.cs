@@ -16,12 +16,8 @@ using Contentful.Core;
 using Contentful.Core.Search;
 using Newtonsoft.Json;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
-using PocketGameDeveloper.src.Structs.Common;
 using CaldaTra.Platform;
-using PocketGameDeveloper.src.UI.Screens.ToBeSorted;
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.UI.Screens.GameEditor.TileMap.TilePaletteLibrary;
-using PocketGameDeveloper.src.UI.Screens.GameEditor.Animations;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 {

@@ -1,6 +1,5 @@
 using PocketGameDeveloper.src.UI.Screens.Components.Styles;
 using PocketGameDeveloper.src.UI.Screens.Modules;
-using CaldaTra.Engine.Contexts;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
@@ -12,22 +11,17 @@ using CaldaTra.Structures;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Cloud.Common.Services;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Utility.TypeConverters;
-using PocketGameDeveloper.src.UI.Screens.ToBeSorted;
 using PocketGameDeveloper.src.UI.Screens.Community;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
-using PocketGameDeveloper.src.Structs.Common;
 using CaldaTra.Platform;
 using System.IO;
 using System.Net.Http;
 using Contentful.Core;
 using Contentful.Core.Search;
 using Newtonsoft.Json;
-using CaldaTra.Extended.Cloud.Common.Services.Responses;
 using System.Threading.Tasks;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation

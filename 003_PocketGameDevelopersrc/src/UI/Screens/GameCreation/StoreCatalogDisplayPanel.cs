@@ -6,7 +6,6 @@ using PocketGameDeveloper.src.UI.Screens.Modules.Store;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Common;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 

@@ -1,19 +1,12 @@
 using PocketGameDeveloper.src.LoadedGameModels;
-using PocketGameDeveloper.src.LoadedGameObjects;
-using PocketGameDeveloper.src.RuntimeClone;
-using PocketGameDeveloper.src.RuntimeDataObjects;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Display;
 using CaldaTra.Engine.Input;
-using CaldaTra.Engine.Stray2D.World;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.Primatives;
-using CaldaTra.Utility;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 {

@@ -5,7 +5,6 @@ using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Common;
 using CaldaTra.Engine.Binding;
 
 namespace PocketGameDeveloper.src.UI.Screens.GameCreation

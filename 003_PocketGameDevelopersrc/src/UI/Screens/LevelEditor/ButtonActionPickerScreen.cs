@@ -1,15 +1,11 @@
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using PocketGameDeveloper.src.Levels.UILayer;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.InputManagement;
-using CaldaTra.Engine.ObjectModel;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Structures.Collections;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

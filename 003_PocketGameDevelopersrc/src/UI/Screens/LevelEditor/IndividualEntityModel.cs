@@ -1,4 +1,3 @@
-using PocketGameDeveloper.src.Systems.Game;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;

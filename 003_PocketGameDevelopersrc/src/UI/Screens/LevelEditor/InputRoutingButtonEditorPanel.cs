@@ -1,12 +1,9 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.Levels.UILayer;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.InputManagement;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.ObjectModel;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;

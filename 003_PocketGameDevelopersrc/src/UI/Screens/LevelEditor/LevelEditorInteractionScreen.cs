@@ -1,12 +1,8 @@
 using PocketGameDeveloper.src.LevelPlacementHelpers;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
 
-using CaldaTra.Extended.Cloud.Common.Systems;
-using CaldaTra.Extended.ServerData.Common.Structures.ClientRequests;
 using CaldaTra.Graphics;
-using CaldaTra.Logging;
 using CaldaTra.Structures;
 using CaldaTra.UI.Widgets;
 using System;
@@ -17,8 +13,6 @@ using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools;
 using CaldaTra.Engine.Binding;
 using CaldaTra.UI;
-using CaldaTra.UI.UIStyle;
-using PocketGameDeveloper.src.UI.Screens.MainMenu;
 using EXVector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor

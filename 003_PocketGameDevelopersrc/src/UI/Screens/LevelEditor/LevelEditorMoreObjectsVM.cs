@@ -6,7 +6,6 @@ using CaldaTra.UI;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Systems;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen;
-using CaldaTra.Platform.GameMessages;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 {

@@ -1,44 +1,22 @@
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Extended.ServerData.Common.Structures.ClientRequests;
 using CaldaTra.Graphics;
 using CaldaTra.Structures;
-using CaldaTra.UI.UIStyle;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.LevelPlacementHelpers;
-using PocketGameDeveloper.src.PlacementFactories;
-using PocketGameDeveloper.src.GameWorldObjectFactories;
 
-using PocketGameDeveloper.src.Projects;
-using CaldaTra.Logging;
 using CaldaTra.Engine.Referencing;
-using PocketGameDeveloper.src.UI.ReferenceableUIComponents;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools;
 using CaldaTra.Engine.Binding;
 using CaldaTra.UI;
-using PocketGameDeveloper.src.UI.Screens.Upload;
-using PocketGameDeveloper.src.UI.Screens.MainMenu;
 using System.ComponentModel;
-using CaldaTra.Engine.GameWorldObjects;
-using CaldaTra.Engine.Rendering;
-using PocketGameDeveloper.src.GameWorldObjectFactories.Isometric;
-using CaldaTra.Extended.Cloud.ClientSideAI;
-using CaldaTra.Extended.ServerData.Common.Structures.ResponseStructures;
 using System.Net.Http;
-using static PocketGameDeveloper.src.PlacementFactories.ExtendedGamePlatformer;
-using CaldaTra.Engine.Rendering.Cameras;
-using CaldaTra.Utility;
-using static PocketGameDeveloper.src.PlacementFactories.ExtendedGameIsometric;
-using static PocketGameDeveloper.src.PlacementFactories.ExtendedGameMenuNew;
-using PocketGameDeveloper.src.LevelPlacementHelpers.SidescrollerPlacement;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
-using PocketGameDeveloper.src.UI.Screens.ProjectCreator;
 using CaldaTra.Engine.Input;
-using CaldaTra.Extended.Stock.Common.Structures;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 {

@@ -9,8 +9,6 @@ using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor;
-using CaldaTra.Engine.Resolution;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Props.Music;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor

@@ -13,7 +13,6 @@ using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Mode
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 using PocketGameDeveloper.src.UI.Screens.PlayScreen;
 using PocketGameDeveloper.src.UI.Screens.TileEditor;
-using PocketGameDeveloper.src.UI.Widgets;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Cameras;
 using CaldaTra.Engine.Properties.Animation;
@@ -22,7 +21,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
-using CaldaTra.TEMP_POCKET_STUFF.UI_TEMP_STUFF;
 using CaldaTra.UI;
 using System;
 using System.Collections.Generic;

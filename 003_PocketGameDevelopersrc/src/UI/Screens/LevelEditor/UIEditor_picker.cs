@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.Systems.Game;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
@@ -9,10 +8,8 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
-using CaldaTra.UI.Elements;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Utilities.SFile;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CaldaTra.Threading;
 using PocketGameDeveloper.src.UI.Screens.Components.Styles;
-using CaldaTra.Extended.Cloud.Messages.Common;
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules
 {

@@ -3,7 +3,6 @@ using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Extended.Cloud.Common.CloudCommons;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

@@ -1,9 +1,7 @@
-using PocketGameDeveloper.src.UI.Screens.GameBuilder;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
-using CaldaTra.UI.Events;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 

@@ -5,7 +5,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Events;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using System;

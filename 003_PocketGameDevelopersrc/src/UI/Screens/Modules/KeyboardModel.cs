@@ -4,10 +4,8 @@ using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Utility;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.UI;
-using CaldaTra.UI.Events;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 

@@ -4,7 +4,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Animation;
 using CaldaTra.UI.Widgets;
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules

@@ -1,5 +1,4 @@
 using CaldaTra;
-using PocketGameDeveloper.src.Utilities;
 using CaldaTra.Engine.Referencing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

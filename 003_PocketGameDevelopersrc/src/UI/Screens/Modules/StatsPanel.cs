@@ -1,17 +1,11 @@
 using Newtonsoft.Json;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Events;
-using CaldaTra.Engine.Events.MouseKeyboardEvents;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Graphics.Rendering;
-using CaldaTra.IO.Storage;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using PocketGameDeveloper.src.UI.Widgets;
 using CaldaTra.Engine;
-using PocketGameDeveloper.src.UI.Widgets.Containers;
 using PocketGameDeveloper.src.UI.Screens.Modules.Stats;
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules

@@ -4,12 +4,10 @@ using CaldaTra.Structures;
 using CaldaTra.UI;
 using System;
 using System.Threading.Tasks;
-using CaldaTra.IO.Storage;
 using CaldaTra.Threading;
 using System.Net.Http;
 using CaldaTra.Engine;
 using PocketGameDeveloper.src.UI;
-using PocketGameDeveloper.src.UI.Data;
 using PocketGameDeveloper.src.UI.Screens.Modules.Stats;
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules

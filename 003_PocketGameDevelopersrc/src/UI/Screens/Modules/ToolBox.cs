@@ -5,8 +5,6 @@ using System;
 using CaldaTra.Structures;
 using System.Collections.Generic;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
-using CaldaTra.Structures.Shapes;
-using CaldaTra.Structures.Factories;
 
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
-using CaldaTra.Extended.Cloud.Common.Commands.Requests;
 using System.Linq;
 using CaldaTra.UI;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.VisualEditorScreens.Components;
-using PocketGameDeveloper.src.UI.Screens.MusicEditor.Components;
 
 namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
 {

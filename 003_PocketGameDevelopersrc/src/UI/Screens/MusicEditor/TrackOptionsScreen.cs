@@ -13,7 +13,6 @@ using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.Physics;
 
 namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
 {

@@ -5,7 +5,6 @@ using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens;
-using CaldaTra.Extended.Cloud.Requests.Responses;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;

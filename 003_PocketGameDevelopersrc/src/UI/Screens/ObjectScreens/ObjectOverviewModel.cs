@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.Interfaces;
-using PocketGameDeveloper.src.UI.Screens.Interfaces;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
-using PocketGameDeveloper.src.UI.Screens.Settings;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;

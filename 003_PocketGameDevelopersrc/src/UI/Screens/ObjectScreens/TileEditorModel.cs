@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.Interfaces;
-using PocketGameDeveloper.src.UI.Screens.Interfaces;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;

@@ -11,7 +11,6 @@ using CaldaTra.Engine.Binding.Converters;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Graphics.UISkins;
 using CaldaTra.Structures;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder

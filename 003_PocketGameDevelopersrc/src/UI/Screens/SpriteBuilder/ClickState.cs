@@ -1,4 +1,3 @@
-using CaldaTra.Engine.Entities.Components.Input;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder {
     /// <summary>

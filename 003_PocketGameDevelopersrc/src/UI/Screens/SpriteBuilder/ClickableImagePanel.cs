@@ -12,7 +12,6 @@ using System;
 using Microsoft.Xna.Framework.Input.Touch;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
-using CaldaTra.Graphics.DrawCommandBase;
 using System.Collections.Generic;
 using CaldaTra.Structures;
 using System.Linq;

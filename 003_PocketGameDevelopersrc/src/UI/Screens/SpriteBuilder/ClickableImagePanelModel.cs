@@ -13,7 +13,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.Graphics;
-using CaldaTra.Structures.Factories;
 
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder

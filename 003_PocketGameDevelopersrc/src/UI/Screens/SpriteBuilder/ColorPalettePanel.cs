@@ -1,13 +1,11 @@
 using System;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.GameObjects;
-using PocketGameDeveloper.src.UI.Screens.MainMenu;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering.Makers;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;

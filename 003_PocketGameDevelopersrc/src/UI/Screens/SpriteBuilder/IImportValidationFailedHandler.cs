@@ -1,6 +1,4 @@
 using CaldaTra.Engine.Animation;
-using CaldaTra.Utility;
-using static CaldaTra.Engine.Animation.SpriteAnimationExporterImporter;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder {
     public interface IImportValidationFailedHandler {

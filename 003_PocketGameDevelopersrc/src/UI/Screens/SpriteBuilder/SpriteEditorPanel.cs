@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src.GameObjects;
-using PocketGameDeveloper.src.UI.Screens.Components.ButtonControls;
 using PocketGameDeveloper.src.UI.Screens.Components.UILineDrawing;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
@@ -10,7 +9,6 @@ using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Extended.Cloud;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

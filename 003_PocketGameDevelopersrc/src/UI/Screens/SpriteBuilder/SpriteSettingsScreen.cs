@@ -1,24 +1,13 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.Serialization;
 using PocketGameDeveloper.src.UI.Screens.Components;
 using PocketGameDeveloper.src.UI.Screens.Components.UILineDrawing;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.TemplateEditors;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.TemplateEditors.EntityTemplateEditor;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TypeQuerySelector;
-using PocketGameDeveloper.src.UI.TransitionIntents;
-using PocketGameDeveloper.src.UI.Widgets;
-using PocketGameDeveloper.src.UI.Widgets.GridView;
-using CaldaTra.Core;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Binding.ConverterTypes;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Objects.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
-using CaldaTra.UI.IntentResults;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 

@@ -1,22 +1,14 @@
 using Microsoft.Xna.Framework;
-using CaldaTra.Core;
 using CaldaTra.Engine.Binding;
 using CaldaTra.UI;
-using CaldaTra.Engine.Binding.ConverterTypes;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.GraphicsManagement;
-using CaldaTra.Engine.Objects.Entities;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI.Widgets;
 
-using CaldaTra.Utility;
 using PocketGameDeveloper.src.UI.Screens.Components;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TypeQuerySelector;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models;
-using PocketGameDeveloper.src.UI.TransitionIntents;
-using CaldaTra.UI.IntentResults;
 
 using Color = Microsoft.Xna.Framework.Color;
 

@@ -6,9 +6,7 @@ using CaldaTra.UI;
 
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models;
-using PocketGameDeveloper.src.UI.TransitionIntents;
 using CaldaTra.Engine.Systems;
-using CaldaTra.UI.IntentResults;
 using CaldaTra.UI.Widgets;
 
 

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.TemplateEditors.EntityTemplateEditor;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Binding.ConverterTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

@@ -1,4 +1,3 @@
-using PocketGameDeveloper.src.UI.Screens.MainMenu;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.Engine.AssetManagement;

@@ -1,10 +1,8 @@
-using PocketGameDeveloper.src.UI.Screens.MainMenu;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using System;
-using CaldaTra.Framework;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Properties.Animation;

@@ -1,4 +1,3 @@
-using CaldaTra.Content.Parsing.Project.Resources;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using System.Numerics;

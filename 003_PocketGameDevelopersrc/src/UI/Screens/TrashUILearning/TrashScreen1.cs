@@ -3,7 +3,6 @@ using PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons;
 using PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.CombatLog;
 using PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.ResourceBar;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Graphics.Color;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;

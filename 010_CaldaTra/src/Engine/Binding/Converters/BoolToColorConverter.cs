@@ -1,5 +1,4 @@
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Views;
 using System;
 
 namespace CaldaTra.Engine.Binding.Converters

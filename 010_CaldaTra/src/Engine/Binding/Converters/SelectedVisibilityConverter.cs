@@ -1,6 +1,5 @@
 using System;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Views;
 
 namespace CaldaTra.Engine.Binding.Converters
 {

@@ -8,7 +8,6 @@ using ProtoBuf;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Physics;
-using CaldaTra.Engine.Utility;
 using System.Linq;
 using CaldaTra.ExtensionMethods;
 

@@ -1,12 +1,9 @@
 using ProtoBuf;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.StateMachines.GenericStateMachine;
-using CaldaTra.StateMachines.InputComparison;
 using System;
 using System.Collections.Generic;
 using CaldaTra.ExtensionMethods;
-using CaldaTra.StateMachines.State;
 using CaldaTra.Engine.Entities.Sensors;
 
 namespace CaldaTra.Scripting.Evaluators.CollectionEvaluators

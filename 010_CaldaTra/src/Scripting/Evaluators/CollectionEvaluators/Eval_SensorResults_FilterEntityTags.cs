@@ -5,7 +5,6 @@ using System.Linq;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Engine.UI.Serialization;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Scripting.ScriptingContexts;
 

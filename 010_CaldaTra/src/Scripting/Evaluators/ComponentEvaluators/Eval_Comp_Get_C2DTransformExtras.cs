@@ -1,10 +1,8 @@
-using Aether.Physics2D.Dynamics.Joints;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.Scripting.Skrig;
 using ProtoBuf;
 
 namespace CaldaTra.Scripting.Evaluators.ComponentEvaluators;

@@ -1,14 +1,10 @@
 using Microsoft.Xna.Framework;
 using ProtoBuf;
-using CaldaTra.Components;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Engine.Entities;
 using CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Input;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.StateMachines.GenericStateMachine;
-using CaldaTra.StateMachines.InputComparison;
 using System;
 using System.Collections.Generic;
 

@@ -1,12 +1,8 @@
-using CaldaTra.Components;
 using ProtoBuf;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Resources;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.StateMachines.InputComparison;
-using CaldaTra.StateMachines.State;
 using System;
 using System.Collections.Generic;
 

@@ -2,10 +2,7 @@ using Microsoft.Xna.Framework;
 using ProtoBuf;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Input;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.StateMachines.GenericStateMachine;
-using CaldaTra.StateMachines.InputComparison;
 using System;
 using System.Collections.Generic;
 

@@ -4,8 +4,6 @@ using ProtoBuf;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.Scripting.Tools;
-using CaldaTra.StateMachines.GenericStateMachine;
 
 namespace CaldaTra.Scripting.Evaluators.ComponentEvaluators
 {

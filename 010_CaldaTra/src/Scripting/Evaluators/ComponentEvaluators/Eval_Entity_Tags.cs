@@ -3,10 +3,7 @@ using ProtoBuf;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Serialization;
-using CaldaTra.Input;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.StateMachines.GenericStateMachine;
-using CaldaTra.StateMachines.InputComparison;
 using System;
 using System.Collections.Generic;
 

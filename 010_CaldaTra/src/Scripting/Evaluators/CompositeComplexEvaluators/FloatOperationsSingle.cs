@@ -1,6 +1,5 @@
 using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.Scripting.ScriptingContexts;
-using CaldaTra.Engine.Implementations;
 
 namespace CaldaTra.Scripting.Evaluators.CompositeComplexEvaluators
 {

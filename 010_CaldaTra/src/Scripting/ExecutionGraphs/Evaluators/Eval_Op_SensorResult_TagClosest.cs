@@ -5,7 +5,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
-using CaldaTra.TEMP_POCKET_STUFF.Physics;
 
 namespace CaldaTra.Scripting.ExecutionGraphs.Evaluators
 {

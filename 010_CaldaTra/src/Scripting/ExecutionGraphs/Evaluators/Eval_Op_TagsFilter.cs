@@ -6,7 +6,6 @@ using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.ExtensionMethods;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
-using CaldaTra.TEMP_POCKET_STUFF.Physics;
 
 namespace CaldaTra.Scripting.ExecutionGraphs.Evaluators
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
-using CaldaTra.TEMP_POCKET_STUFF.Physics;
 using ProtoBuf;
 
 using CaldaTra.Engine.Entities;

@@ -2,7 +2,6 @@ using System;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Components;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.StateBehaviors;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Properties;

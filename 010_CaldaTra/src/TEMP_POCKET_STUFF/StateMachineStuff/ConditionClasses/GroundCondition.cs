@@ -4,7 +4,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Components;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses
 {

@@ -8,7 +8,6 @@ using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.StateActions;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Scenes;
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.StateBehaviors

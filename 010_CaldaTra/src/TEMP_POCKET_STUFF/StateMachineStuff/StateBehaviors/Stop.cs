@@ -5,7 +5,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Scenes;
 using CaldaTra.Engine.Systems;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

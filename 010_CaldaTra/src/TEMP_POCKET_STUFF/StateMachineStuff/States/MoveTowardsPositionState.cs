@@ -3,7 +3,6 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.EnumTypes;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Scripting.ScriptingContexts;

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Systems.Modules;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
 {

@@ -1,7 +1,6 @@
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Structures;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets.Containers;

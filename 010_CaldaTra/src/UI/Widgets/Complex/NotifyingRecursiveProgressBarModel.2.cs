@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Threading.Tasks;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Diagnostics;
 using CaldaTra.Threading;
 
 namespace CaldaTra.UI.Widgets.Complex

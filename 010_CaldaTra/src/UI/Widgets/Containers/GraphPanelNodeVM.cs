@@ -9,11 +9,8 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
-using CaldaTra.Structures.GUI.Docking;
 using CaldaTra.UI;
-using CaldaTra.UI.Animations;
 using CaldaTra.UI.Widgets;
-using CaldaTra.UI.Widgets.Controls;
 
 namespace CaldaTra.UI.Widgets.Containers
 {

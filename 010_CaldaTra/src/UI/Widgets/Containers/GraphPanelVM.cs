@@ -9,7 +9,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
-using CaldaTra.UI.Widgets.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
-using CaldaTra.Engine.Components;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.Structures;
-using CaldaTra.UI.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -10,7 +8,6 @@ using CaldaTra.Engine.Properties;
 using System.Collections.Generic;
 using System;
 using Microsoft.Xna.Framework.Input.Touch;
-using CaldaTra.Engine.Mathf.Geometry;
 namespace CaldaTra.UI.Widgets.Containers
 {
     public class ScrollPanel : UIControl

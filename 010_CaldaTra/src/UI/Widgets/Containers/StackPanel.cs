@@ -1,6 +1,4 @@
-using CaldaTra.Engine.Components;
 using Microsoft.Xna.Framework;
-using CaldaTra.UI.Controls;
 using System;
 using System.Linq;
 using CaldaTra.Engine.Properties;

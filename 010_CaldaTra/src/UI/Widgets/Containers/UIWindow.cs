@@ -2,15 +2,10 @@ using Microsoft.Xna.Framework;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
-using CaldaTra.Engine.Binding.States;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.UI.Events;
-using CaldaTra.UI.RenderCommands;
-using CaldaTra.UI.Styles;
-using CaldaTra.UI.Styles.Templates;
 using CaldaTra.Structures;
 
 namespace CaldaTra.UI.Widgets.Containers

@@ -1,21 +1,15 @@
-using CaldaTra.Content_Types;
-using CaldaTra.Content_Types.Animation;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.InputEvents;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using PocketGameDeveloper.src.UI.Screens.Components.DataValidation;
 using PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.Accessors;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Extended.Game.TopDown.Components;
-using CaldaTra.UI.Widgets.Specialized;
 
 namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 {

@@ -1,13 +1,11 @@
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Content_Types.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Game.TopDown.Components;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

@@ -1,4 +1,3 @@
-using CaldaTra.Content_Types;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.EditorTools;

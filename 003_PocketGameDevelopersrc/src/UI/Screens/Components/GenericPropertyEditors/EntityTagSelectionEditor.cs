@@ -1,20 +1,14 @@
-using CaldaTra.Content_Types;
-using CaldaTra.Content_Types.Animation;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Entities.InputEvents;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Extended.Game.TopDown.Components;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.Specialized;
-using PocketGameDeveloper.src.UI.Screens.Components.DataValidation;
 using PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.Accessors;
 
 namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.UI;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Components;
 using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;

@@ -5,7 +5,6 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Elements;
 using CaldaTra.UI.Widgets.Containers;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools

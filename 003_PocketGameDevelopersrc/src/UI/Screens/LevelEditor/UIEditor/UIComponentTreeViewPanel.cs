@@ -1,14 +1,10 @@
 using Microsoft.Xna.Framework;
 using System;
-using CaldaTra.Engine.AssetContentProcessing;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Events;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
-using CaldaTra.Structures.Events;
-using CaldaTra.Structures.UI.Transforming;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;

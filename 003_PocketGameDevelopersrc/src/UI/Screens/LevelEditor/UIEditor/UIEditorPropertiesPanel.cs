@@ -9,7 +9,6 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Scene;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;

@@ -1,13 +1,9 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.Devices;
-using PocketGameDeveloper.src.UI.Views;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Extended.Cloud.Common.Models;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

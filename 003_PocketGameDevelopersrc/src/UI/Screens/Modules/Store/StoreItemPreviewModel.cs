@@ -11,7 +11,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra;
 using CaldaTra.Engine.Properties.Animation;
 using PocketGameDeveloper.src.UI.Screens.Modules;
-using CaldaTra.Engine.Geom.AABB2D;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Threading;
 using Microsoft.Xna.Framework;

@@ -1,10 +1,8 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.Devices;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;

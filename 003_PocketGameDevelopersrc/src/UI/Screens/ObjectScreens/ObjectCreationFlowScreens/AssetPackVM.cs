@@ -4,7 +4,6 @@ using CaldaTra.UI.Widgets.Complex;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Scripting.Types.Machines.States;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.UI;
 using CaldaTra.Engine.Systems;

@@ -5,7 +5,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using PocketGameDeveloper.MyLib.Client;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.Components.Styles;
 using PocketGameDeveloper.src.UI.Screens.Modules;

@@ -6,7 +6,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.Utility;
 using CaldaTra.Structures;
 using PocketGameDeveloper.src.UI.Screens.Components.UILineDrawing;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyPanel;

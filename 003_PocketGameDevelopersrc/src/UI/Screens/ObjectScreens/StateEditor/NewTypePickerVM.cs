@@ -1,10 +1,8 @@
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.Modules;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.WorldScreens;
 using CaldaTra.Structures;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
-using CaldaTra.Engine.Object;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Services;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.WorldScreens;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

@@ -3,7 +3,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Systems.DebugTools;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionExecNodes;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;

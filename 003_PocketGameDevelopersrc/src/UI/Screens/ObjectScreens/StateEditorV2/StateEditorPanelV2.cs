@@ -2,7 +2,6 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.CoreContentTypes;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

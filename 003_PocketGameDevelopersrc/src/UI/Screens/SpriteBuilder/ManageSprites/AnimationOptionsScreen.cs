@@ -10,13 +10,10 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.World;
 using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.Containers.Decorators;
-using CaldaTra.UI.Widgets.EventHandlers;
 using System.Net.Http.Headers;
 using Color = Microsoft.Xna.Framework.Color;
 

@@ -9,12 +9,10 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.World;
 using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.EventHandlers;
 using System.Threading.Tasks;
 
 using Color = Microsoft.Xna.Framework.Color;

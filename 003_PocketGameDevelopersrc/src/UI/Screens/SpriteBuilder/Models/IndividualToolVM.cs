@@ -1,13 +1,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Asset_Editor;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
-using CaldaTra.Graphics.Sprite_Animation;
 using CaldaTra.Platform;
 using CaldaTra.Structures;
 using CaldaTra.UI;

@@ -1,7 +1,5 @@
-using PocketGameDeveloper.src.Modals.ManageSprites;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites;
-using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Modals.ManageSprites;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;

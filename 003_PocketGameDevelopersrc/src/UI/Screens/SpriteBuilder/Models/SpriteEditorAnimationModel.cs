@@ -15,7 +15,6 @@ using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites;
 using Microsoft.Xna.Framework;
-using CaldaTra.Platform.Windows;
 using Newtonsoft.Json;
 using CaldaTra.Threading;
 using CaldaTra.Engine.EditorTools;
@@ -25,9 +24,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Extended.Cloud.Common;
-using CaldaTra.Extended.Cloud.Common.Models;
 using CaldaTra.Extended.Cloud.Common.Authentication;
-using CaldaTra.Engine.Sound;
 using Microsoft.Xna.Framework.Media;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models

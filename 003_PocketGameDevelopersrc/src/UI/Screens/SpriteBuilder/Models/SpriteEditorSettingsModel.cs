@@ -16,12 +16,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static CaldaTra.Engine.Animation.SpriteAnimationExporterImporter;
 using System.IO;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine.Animation;
 using Microsoft.Xna.Framework;
-using CaldaTra.Extended.Cloud.Common.Models;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
 {

@@ -1,14 +1,8 @@
 using CaldaTra;
-using CaldaTra.Engine.Rendering;
 using Microsoft.Xna.Framework;
 
-using CaldaTra.Content.Parsing.BaseTypes;
-using CaldaTra.Content.Parsing.Resources.Xml;
-using CaldaTra.Engine.Rendering.Textures;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Input;
 using CaldaTra.Platform;
-using CaldaTra.Structures.TypeHelpers;
 using CaldaTra.UI;
 using CaldaTra.Engine.Binding;
 using CaldaTra.UI.Widgets;

@@ -2,7 +2,6 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
-using CaldaTra.Structures.TypeHelpers;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;

@@ -1,14 +1,9 @@
 using Microsoft.Xna.Framework.Graphics;
-using CaldaTra.Content.Parsing.UI;
-using CaldaTra.Engine.BaseTypes;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Input;
 using CaldaTra.Platform;
 using CaldaTra.Structures;
-using CaldaTra.Structures.TypeHelpers;
 using System.Collections.Generic;
 
 namespace PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens

@@ -4,14 +4,11 @@ using PocketGameDeveloper.src.UI.Screens.TrashUILearning;
 using PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons;
 using PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.FightButtonTransitions;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Engine.Systems.Graphics;
 using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using static CaldaTra.Engine.ContentTypes.STexture;
 
 namespace PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons
 {

@@ -2,12 +2,10 @@ using Microsoft.Xna.Framework;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Messaging;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
-using CaldaTra.UI.Screens;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 

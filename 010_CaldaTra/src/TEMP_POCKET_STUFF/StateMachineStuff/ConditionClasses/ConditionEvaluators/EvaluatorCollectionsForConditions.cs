@@ -3,13 +3,11 @@ using System.Linq;
 using CaldaTra.Scripting;
 using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Scripting.Evaluators.ComponentEvaluators;
-using CaldaTra.Scripting.Evaluators.BlackBoards;
 using CaldaTra.Scripting.Evaluators.CollectionEvaluators;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.Scripting.Evaluators.CompositeComplexEvaluators;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
-using CaldaTra.Engine.Utility;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionEvaluators
 {

@@ -1,18 +1,10 @@
 #region Using Statements
-using CaldaTra.Collections;
 using Microsoft.Xna.Framework;
-using CaldaTra.Data;
-using CaldaTra.Engine.Nodes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Entities.Sensors;
-using CaldaTra.Engine.Entities.Components;
-using CaldaTra.Engine.Rendering;
-using CaldaTra.Engine.StateManagement;
 using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.Scripting.ExecutionGraphs.Evaluators;
-using CaldaTra.Engine.Data.Math;
 using CaldaTra.Physics;
-using CaldaTra.Engine.Data;
 #endregion
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionExecNodes

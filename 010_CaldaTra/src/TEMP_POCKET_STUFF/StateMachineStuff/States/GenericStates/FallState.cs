@@ -11,7 +11,6 @@ using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using CaldaTra.Scripting.Evaluators;
 using Microsoft.Xna.Framework.Input;
-using CaldaTra.Content.ScriptingModules;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates
 {

@@ -1,4 +1,3 @@
-using GlobalExtrapolation;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;

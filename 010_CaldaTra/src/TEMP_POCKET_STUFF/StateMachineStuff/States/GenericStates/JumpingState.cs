@@ -1,4 +1,3 @@
-using GlobalExtrapolation;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.Scripting.Evaluators;

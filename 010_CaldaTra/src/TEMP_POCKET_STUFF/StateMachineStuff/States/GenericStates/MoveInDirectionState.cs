@@ -11,7 +11,6 @@ using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.Scripting.Evaluators;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;
-using CaldaTra.Engine.Events;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates
 {

@@ -1,4 +1,3 @@
-using GlobalExtrapolation;
 using CaldaTra.Scripting;
 using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Scripting.ScriptingContexts;

@@ -1,6 +1,5 @@
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
-using GlobalExtrapolation;
 using Microsoft.Xna.Framework;
 using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Scripting.ScriptingContexts;

@@ -2,7 +2,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
-using GlobalExtrapolation;
 using Microsoft.Xna.Framework;
 using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Scripting.ScriptingContexts;

@@ -1,4 +1,3 @@
-using CaldaTra.Engine.EnumTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.Engine.Entities;

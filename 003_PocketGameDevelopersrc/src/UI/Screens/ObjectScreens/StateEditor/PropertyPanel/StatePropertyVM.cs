@@ -5,8 +5,6 @@ using CaldaTra.Structures;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.UI;
-using CaldaTra.UI.Bindings;
-using CaldaTra.Utilitys;
 using System;
 using System.Collections.Generic;
 

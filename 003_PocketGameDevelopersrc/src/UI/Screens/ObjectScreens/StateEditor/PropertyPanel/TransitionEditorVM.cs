@@ -9,7 +9,6 @@ using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
-using CaldaTra.Utilitys;
 using System;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyPanel

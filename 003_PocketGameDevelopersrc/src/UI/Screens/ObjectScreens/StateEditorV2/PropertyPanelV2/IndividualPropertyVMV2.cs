@@ -1,21 +1,14 @@
 using System;
 using PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors;
-using PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.Modal;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.AIStateEditorScreen.PropertyPanel;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorScreen.PropertyPanel;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorScreenAdvanced.Elements;
-using CaldaTra.ContentTypes.CoreContentTypes;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Portable.Engine.Systems;
 using CaldaTra.Scripting.ExecutionGraphs;
 using CaldaTra.Structures;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
-using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuffAdvanced.Evaluators;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.Components.UILineDrawing;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PickerPanel;
 using CaldaTra.Engine.Systems;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.UI;

@@ -1,5 +1,4 @@
 using System;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PickerPanel;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyPanel;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Systems;

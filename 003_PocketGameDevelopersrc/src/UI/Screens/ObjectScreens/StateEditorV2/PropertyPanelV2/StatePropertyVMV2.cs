@@ -1,4 +1,3 @@
-using PocketGameDeveloper.src.Modal;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Properties.Animation;

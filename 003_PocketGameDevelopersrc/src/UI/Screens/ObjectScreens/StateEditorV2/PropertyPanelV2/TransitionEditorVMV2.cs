@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using CaldaTra;
-using CaldaTra.Engine.Assets.Construction;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
-using CaldaTra.Engine.Properties.Script;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
@@ -11,16 +9,9 @@ using CaldaTra.Threading;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
-using CaldaTra.UI.Widgets.UIAttibutes;
 using CaldaTra.UI.Widgets.Complex;
-using CaldaTra.UI.Widgets.Complex.Keyboards;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyPanel;
-using CaldaTra.Scripting.Types;
-using CaldaTra.Scripting.Types.Primitives;
 using CaldaTra.Scripting.ExecutionGraphs;
-using CaldaTra.Scripting.ExecutionGraphs.ExecNodes;
-using CaldaTra.Scripting.Types.Primitives.Launchers;
-using CaldaTra.Engine.Utilities;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2.PropertyPanelV2
 {

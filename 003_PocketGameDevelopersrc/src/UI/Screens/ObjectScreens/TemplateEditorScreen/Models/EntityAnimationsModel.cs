@@ -1,11 +1,7 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens.AllEntitySpriteAnimationsPopup;
 using CaldaTra.Engine.Animation;
-using CaldaTra.Engine.Content;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Images;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI.Widgets;
 using CaldaTra.Structures;

@@ -9,7 +9,6 @@ using CaldaTra.Structures;
 using System;
 using CaldaTra.Engine.Referencing;
 using System.Collections.Generic;
-using CaldaTra.Engine.Assets;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models
 {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.Modules;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.EntityEditorScreen.Screens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
 using CaldaTra.Engine;

@@ -7,7 +7,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Properties.Animation;
-using CaldaTra.Engine.Projects;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;

@@ -6,7 +6,6 @@ using CaldaTra.UI.Widgets;
 using CaldaTra.UI.UIRendering;
 using CaldaTra.Structures;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utility.Structures;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Referencing;
 using Microsoft.Xna.Framework;
@@ -19,8 +18,6 @@ using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens.ScenePickerScreen;
-using PocketGameDeveloper.src.UI.LevelEditorUIModules;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models
 {

@@ -3,7 +3,6 @@ using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.Structures;
 using CaldaTra.Engine.Systems;
-using CaldaTra.Utility.Structures;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;

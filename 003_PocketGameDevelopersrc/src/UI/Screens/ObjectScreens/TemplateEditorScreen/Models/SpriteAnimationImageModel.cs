@@ -6,7 +6,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Referencing;
-using CaldaTra.ContentTypes;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

@@ -7,7 +7,6 @@ using CaldaTra.Structures;
 using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Referencing;
 
-using CaldaTra.ContentTypes;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models
 {

@@ -1,4 +1,3 @@
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.EntityEditorScreen.Screens;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Entities;

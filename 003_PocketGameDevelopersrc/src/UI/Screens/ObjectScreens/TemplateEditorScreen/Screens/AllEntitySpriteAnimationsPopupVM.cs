@@ -5,7 +5,6 @@ using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
-using CaldaTra.Engine.Items;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;

@@ -5,7 +5,6 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
-using CaldaTra.UI.Widgets.UIControls;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens
 {

@@ -11,7 +11,6 @@ using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
 using System;
 
-using static PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens.AllEntitySpriteAnimationsPopup;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens
 {

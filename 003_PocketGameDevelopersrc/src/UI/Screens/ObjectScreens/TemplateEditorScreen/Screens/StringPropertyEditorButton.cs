@@ -6,8 +6,6 @@ using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Mode
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
-using CaldaTra.Engine.Content;
-using CaldaTra.Engine.Exceptions;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;

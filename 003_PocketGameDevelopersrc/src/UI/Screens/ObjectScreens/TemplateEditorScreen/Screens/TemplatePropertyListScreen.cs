@@ -1,9 +1,5 @@
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.LoadedGameModels;
-using PocketGameDeveloper.src.UI.Screens.Common.ModuleUi;
-using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelBrowser;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.SoundObject_AccessControlScreen.UiControls;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.SoundObject_AccessControlScreen.ViewModels;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Systems;

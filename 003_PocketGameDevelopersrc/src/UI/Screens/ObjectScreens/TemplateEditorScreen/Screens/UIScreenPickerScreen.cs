@@ -1,7 +1,6 @@
 using PocketGameDeveloper.src.LoadedGameModels;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
-using PocketGameDeveloper.src.UI.Screens.TemplateEditorScreen.Widgets;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Referencing;
@@ -9,8 +8,6 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
-using CaldaTra.UI.Widgets.ItemsSource;
-using CaldaTra.UI.Widgets.UIByPass;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens
 {

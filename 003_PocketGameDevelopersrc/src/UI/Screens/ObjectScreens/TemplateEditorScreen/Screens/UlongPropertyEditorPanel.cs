@@ -1,16 +1,10 @@
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.LoadedGameModels;
-using PocketGameDeveloper.src.UI.Screens.Common.ModuleUi;
-using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelBrowser;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
-using PocketGameDeveloper.src.UI.Screens.ObjectScreens.SoundObject_AccessControlScreen.ViewModels;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
-using CaldaTra.Engine.Assets;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Properties;
-using CaldaTra.Engine.Properties.Controller;
-using CaldaTra.Engine.Rendering;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;

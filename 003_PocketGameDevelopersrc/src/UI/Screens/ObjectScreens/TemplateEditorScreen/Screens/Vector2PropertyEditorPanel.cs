@@ -1,8 +1,5 @@
 using Microsoft.Xna.Framework;
-using PocketGameDeveloper.src.UI.Screens.Common.ModuleUi;
-using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelBrowser;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
-using CaldaTra.Engine.Assets;
 using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.Properties;

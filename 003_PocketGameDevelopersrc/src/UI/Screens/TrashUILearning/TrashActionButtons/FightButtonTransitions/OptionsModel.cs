@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Messaging;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
-using CaldaTra.Engine.Graphics;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
