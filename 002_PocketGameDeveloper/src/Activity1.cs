@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using Java.Lang;
 using Microsoft.Xna.Framework;
 using CaldaTra.AndroidImplementation;
@@ -30,7 +29,7 @@ namespace PocketGameDeveloper
         
 
         //for unhandled exceptions
-        Thread.IUncaughtExceptionHandler oldExceptionHandler;
+        Java.Lang.Thread.IUncaughtExceptionHandler oldExceptionHandler;
         UncaughtExceptionHandler uncaughtHandler;
 
         public event EventHandler<OnActivityResultEventArgs> OnActivityResultReceived;
@@ -46,9 +45,9 @@ namespace PocketGameDeveloper
         public class UncaughtExceptionHandler : Java.Lang.Object, Java.Lang.Thread.IUncaughtExceptionHandler
         {
             // Store the reference to the system's exception handler.
-            private Thread.IUncaughtExceptionHandler oldHandler;
+            private Java.Lang.Thread.IUncaughtExceptionHandler oldHandler;
 
-            public UncaughtExceptionHandler(Thread.IUncaughtExceptionHandler oldHandler)
+            public UncaughtExceptionHandler(Java.Lang.Thread.IUncaughtExceptionHandler oldHandler)
             {
                 this.oldHandler = oldHandler;
             }
@@ -85,13 +84,13 @@ namespace PocketGameDeveloper
             //https://stackoverflow.com/questions/2933514/uncaught-exc-handler-for-java-android
 
             //store system handler for later chaining
-            oldExceptionHandler = Thread.DefaultUncaughtExceptionHandler;
+            oldExceptionHandler = Java.Lang.Thread.DefaultUncaughtExceptionHandler;
 
             //wrap in our own object for our static environment field
             uncaughtHandler = new UncaughtExceptionHandler(oldExceptionHandler);
 
             //set our new wrapped handler
-            Thread.DefaultUncaughtExceptionHandler = uncaughtHandler;
+            Java.Lang.Thread.DefaultUncaughtExceptionHandler = uncaughtHandler;
 
             // The callback turns Crashlytics and Analytics collection on from the app side, before
             // the game can log anything, so collection settings are in place before the first log

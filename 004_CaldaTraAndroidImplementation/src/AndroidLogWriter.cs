@@ -33,7 +33,7 @@ namespace CaldaTra.AndroidImplementation
 			switch (message.Level)
 			{
 				case LogMessageLevel.Debug:
-					Log.Wtf("CaldaTra", logSystem.FormatMessage(message));
+					global::Android.Util.Log.Wtf("CaldaTra", logSystem.FormatMessage(message));
 					break;
 				case LogMessageLevel.Information:
 				case LogMessageLevel.Warning:

@@ -6,7 +6,6 @@ using Android.Widget;
 using Microsoft.Xna.Framework;
 using Android.Text;
 using CaldaTra.Engine.Systems;
-using Android.Views;
 
 namespace CaldaTra.AndroidImplementation
 {

@@ -1,5 +1,4 @@
 using System;
-using Android.Content;
 
 namespace CaldaTra.AndroidImplementation
 {

@@ -41,7 +41,7 @@ namespace CaldaTra.Extended.AdMob
         public const string AnalyticsKeyRewardedAdOpened = "AdMobRewardedAdOpened";
         public const string AnalyticsKeyRewardedAdStarted = "AdMobRewardedAdStarted";
 
-        Context context;
+        Android.Content.Context context;
         string admobAppId;
         ILogSystem Log;
         IAnalyticsSystem analytics;
@@ -73,7 +73,7 @@ namespace CaldaTra.Extended.AdMob
         /// </summary>
         public bool IsTestDevice { get; private set; }
 
-        public AdMobManagerSystem(Context context, string admobAppId)
+        public AdMobManagerSystem(Android.Content.Context context, string admobAppId)
         {
             this.context = context;
 

@@ -1,5 +1,4 @@
 using System.CodeDom.Compiler;
-using Android.Runtime;
 
 namespace CaldaTra.Extended.AdMob
 {

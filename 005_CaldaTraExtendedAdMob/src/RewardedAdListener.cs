@@ -1,12 +1,6 @@
 using System;
-using Android.App;
-using Android.Content;
 using Android.Gms.Ads;
 using Android.Gms.Ads.Rewarded;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using CaldaTra.Extended.Cloud.Common.Ads;
 
 namespace CaldaTra.Extended.AdMob

@@ -69,7 +69,7 @@ namespace CaldaTra.Extended.AdMob
 
         public bool IsIAPRewarded { get; private set; }
 
-        public RewardedAdWrapper(string appId, string adPlacementFriendlyName, string nativeAdPlacementId, bool isIAPRewarded, string iapAdId, Context context, bool isTestDevice, ISystemProvider systemProvider)
+        public RewardedAdWrapper(string appId, string adPlacementFriendlyName, string nativeAdPlacementId, bool isIAPRewarded, string iapAdId, Android.Content.Context context, bool isTestDevice, ISystemProvider systemProvider)
         {
             IsIAPRewarded = isIAPRewarded;
 
@@ -102,7 +102,7 @@ namespace CaldaTra.Extended.AdMob
         /// </summary>
         /// <param name="context"></param>
         /// <param name="rewardedAdId"></param>
-        void InitializeAds(Context context, string rewardedAdId)
+        void InitializeAds(Android.Content.Context context, string rewardedAdId)
         {
             AdRequest request = new AdRequest.Builder().Build();
         }

@@ -7,7 +7,6 @@ using Android.Content;
 using Android.Gms.Auth.Api.SignIn;
 using Android.App;
 using Result = Android.App.Result;
-using Android.Gms.Auth.Api;
 
 namespace CaldaTra.Extended.Cloud.Android
 {

@@ -9,7 +9,11 @@ namespace CaldaTra.Extended.Cloud.Common
     public enum CacheLocation
     {
         Cloud,
-        LocalCache
+        LocalCache,
+        /// <summary>
+        /// Nothing came from a cache or the cloud.
+        /// </summary>
+        Error,
     }
 
     /// <summary>

@@ -7,7 +7,8 @@ namespace CaldaTra.Extended.Cloud.Common
     /// </summary>
     public enum NativeAuthPlatforms
     {
-        Google
+        Google,
+        GooglePlayServices = Google,
     }
 
     public interface INativePlatformAuthenticationBase

@@ -12,5 +12,13 @@ namespace CaldaTra.Extended.Cloud.Common
         RefreshLoginIfFailed,
         RefreshLoginIfNoLogin,
         RefreshLoginNever,
+
+        // The same behaviours under the names the PlayFab service reads.
+        RefreshAlways = RefreshLoginAlways,
+        AlwaysLogin = RefreshLoginAlways,
+        RefreshIfFailed = RefreshLoginIfFailed,
+        RefreshIfNoLogin = RefreshLoginIfNoLogin,
+        OnlyLoginIfNotLoggedIn = RefreshLoginIfNoLogin,
+        RefreshForced = RefreshLoginNever,
     }
 }

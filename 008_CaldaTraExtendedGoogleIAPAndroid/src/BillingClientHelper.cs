@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.BillingClient.Api;
-using Android.Runtime;
-using Java.Lang;
 using CaldaTra.Extended.Cloud.Common.NativeIAP;
 
 namespace CaldaTra.Extended.GoogleIAP.Android;

@@ -1,6 +1,3 @@
-using Android.BillingClient.Api;
-using Android.Service.QuickAccessWallet;
-
 namespace CaldaTra.Extended.GoogleIAP.Android;
 
 /// <summary>

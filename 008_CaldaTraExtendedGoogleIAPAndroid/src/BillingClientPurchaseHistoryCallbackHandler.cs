@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.BillingClient.Api;
-using Java.Lang;
 using CaldaTra.Extended.Cloud.Common.NativeIAP;
 
 namespace CaldaTra.Extended.GoogleIAP.Android;

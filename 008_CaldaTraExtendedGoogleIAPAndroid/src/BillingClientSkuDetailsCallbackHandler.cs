@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.BillingClient.Api;
-using Java.Lang;
 using CaldaTra.Extended.Cloud.Common.NativeIAP;
 
 namespace CaldaTra.Extended.GoogleIAP.Android;

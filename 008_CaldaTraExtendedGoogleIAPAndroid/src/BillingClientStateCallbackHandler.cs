@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Android.BillingClient.Api;
-using Java.Lang;
 using CaldaTra.Extended.Cloud.Common.NativeIAP;
 
 namespace CaldaTra.Extended.GoogleIAP.Android;
@@ -30,7 +29,7 @@ public class BillingClientStateCallbackHandler : Java.Lang.Object, IBillingClien
     /// <summary>
     /// Gets the awaitable task
     /// </summary>
-    public Task AwaitableResult => tcs.Task;
+    public Task<bool> AwaitableResult => tcs.Task;
     
     #endregion
 

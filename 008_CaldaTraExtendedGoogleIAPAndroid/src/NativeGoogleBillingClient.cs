@@ -7,7 +7,6 @@ using Android.BillingClient.Api;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
-using Android.Content;
 using CaldaTra.UI.Widgets.Complex;
 using CaldaTra.Extended.GoogleIAP.Android.Exceptions;
 using CaldaTra.Engine.Systems;
@@ -566,7 +565,7 @@ namespace CaldaTra.Extended.GoogleIAP.Android
 			bool isExceptionFailure = false;
 			string failureReason = string.Empty;
 
-			if(purchaseResult.Result.ResponseCode == BillingResponseCode.UserCanceled)
+			if(purchaseResult.Result.ResponseCode == BillingResponseCode.UserCancelled)
 			{
 				isFailure = true;
 				isExceptionFailure = false;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using PlayFab;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Extended.Cloud.Common.Authentication;
-using PlayFab.Json;
 using PlayFab.ClientModels;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI.Widgets.Complex;
@@ -48,7 +47,8 @@ namespace CaldaTra.Extended.Playfab
         {
             Android,
             iOS,
-            Windows
+            Windows,
+            LoginWithGooglePlayGamesServices = Android,
         }
 
         public PlayfabAuthentication(string titleId, AuthPlatform authPlatform, Dictionary<NativeAuthPlatforms, INativePlatformAuthenticationBase> nativeAuthPlatforms, Platform.IFileSystemAccessor fileSystem)

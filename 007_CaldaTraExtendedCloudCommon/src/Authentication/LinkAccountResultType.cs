@@ -11,5 +11,10 @@ namespace CaldaTra.Extended.Cloud.Common.Authentication
         /// </summary>
         RequiresUserInput,
         DeviceAlreadyLinked,
+
+        // The same outcomes under the names the PlayFab service reads.
+        None = Failed,
+        Link = Success,
+        OutdatedPlayfabId = DeviceAlreadyLinked,
     }
 }

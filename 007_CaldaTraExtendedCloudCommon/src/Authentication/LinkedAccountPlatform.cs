@@ -17,5 +17,10 @@ namespace CaldaTra.Extended.Cloud.Common.Authentication
         /// None is last, not zero, so a default value means AndroidDeviceId.
         /// </summary>
         None,
+
+        // The same platforms under the names the PlayFab service reads.
+        Android = AndroidDeviceId,
+        Google = GooglePlay,
+        Custom = CustomId,
     }
 }

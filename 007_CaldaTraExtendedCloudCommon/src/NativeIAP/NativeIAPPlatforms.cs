@@ -7,5 +7,6 @@ namespace CaldaTra.Extended.Cloud.Common.NativeIAP
         /// </summary>
         None,
         GooglePlay,
+        GooglePlayServices = GooglePlay,
     }
 }

@@ -88,7 +88,7 @@ namespace CaldaTra.Physics
         {
             Vector2 lower = Vector2.Zero;
             Vector2 upper = Vector2.One;
-            AABB aabb = new AABB(ref lower, ref upper);
+            tainicom.Aether.Physics2D.Collision.AABB aabb = new tainicom.Aether.Physics2D.Collision.AABB(ref lower, ref upper);
 
             AetherPhysicsQueryCallbackHandler<T> callbackHandler = new AetherPhysicsQueryCallbackHandler<T>();
 

@@ -1,5 +1,7 @@
 namespace CaldaTra.Engine.Physics
 {
+    using Entities;
+    using Properties;
     using CaldaTra.Engine.Properties;
     using CaldaTra.Engine.Systems;
     using CaldaTra.Structures;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
-using Firebase.Crashlytics;
 using CaldaTra.Engine.Systems;
 
 namespace CaldaTra.Extended.FirebaseCrashlytics.Android

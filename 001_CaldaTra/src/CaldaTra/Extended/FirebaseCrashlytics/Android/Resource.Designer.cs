@@ -2,7 +2,6 @@
 
 namespace CaldaTra.Extended.FirebaseCrashlytics.Android
 {
-	using global::_Microsoft.Android.Resource.Designer;
 	using global::System;
 
 	/// <summary>

@@ -1,0 +1,36 @@
+using CaldaTra.Extended.FirebaseCrashlytics.Android;
+using Xunit;
+
+namespace PocketGameDeveloper.Tests
+{
+    public class CrashReportTests
+    {
+        [Fact]
+        public void CrashLogReachesTheServiceOnlyAfterOptIn()
+        {
+            var log = new StringWriter();
+            var previous = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                int started = 0;
+                var crashes = new FirebaseCrashlyticsSystem(Android.App.Application.Context, () => started++);
+                crashes.CrashLog("before consent");
+                crashes.InitializeForOptIn(false);
+                crashes.CrashLog("after deny");
+                crashes.InitializeForOptIn(true);
+                crashes.InitializeForOptIn(true);
+                crashes.CrashLog("after allow");
+
+                Assert.Equal(1, started);
+                Assert.DoesNotContain("before consent", log.ToString());
+                Assert.DoesNotContain("after deny", log.ToString());
+                Assert.Contains("after allow", log.ToString());
+            }
+            finally
+            {
+                Console.SetError(previous);
+            }
+        }
+    }
+}
