@@ -20,5 +20,12 @@ namespace CaldaTra.Extended.Cloud.Common
             WasSuccess = wasSuccess;
             ErrorMessage = errorMessage;
         }
+
+        /// <summary>
+        /// A successful result straight from a native store.
+        /// </summary>
+        public CloudOperationResult(T result) : this(result, CacheLocation.NoCache, true)
+        {
+        }
     }
 }

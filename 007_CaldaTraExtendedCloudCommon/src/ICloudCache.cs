@@ -14,6 +14,11 @@ namespace CaldaTra.Extended.Cloud.Common
         /// Nothing came from a cache or the cloud.
         /// </summary>
         Error,
+        /// <summary>
+        /// Straight from a native store, which no cache stands in front of.
+        /// </summary>
+        NoCache,
+        Web = Cloud,
     }
 
     /// <summary>

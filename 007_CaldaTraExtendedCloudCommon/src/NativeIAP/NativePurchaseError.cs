@@ -29,5 +29,11 @@ namespace CaldaTra.Extended.Cloud.Common.NativeIAP
         /// </summary>
         ServiceDisconnected,
         ServiceTimeout,
+
+        // The names the Google billing client reads for the same errors.
+        ProductNotOwned = NotOwned,
+        ProductUnavailable = ItemUnavailable,
+        ActionNotSupported = FeatureNotSupported,
+        Unknown = GeneralError,
     }
 }

@@ -19,5 +19,11 @@ namespace CaldaTra.Extended.Cloud.Common.NativeIAP
         /// Set to eleven explicitly, leaving ten unused, so new members must not take that gap.
         /// </summary>
         Operation_AlreadyOwned = 11,
+
+        // The names the Google billing client reads for the same states.
+        PaymentPending = State_Pending,
+        Pending = State_NotAknowledged,
+        Purchased = State_Purchased,
+        Unknown = Unspecified,
     }
 }

@@ -190,7 +190,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             }
             else
             {
-                var audioClip = (IAudioClip)trackVM.rawInstrument.InstrumentAsset;
+                var audioClip = (IAudioClip)trackVM.rawInstrument.InstrumentAsset.Ref;
 
                 ClipName = audioClip.Name;
                 tool.SetName(ClipName);

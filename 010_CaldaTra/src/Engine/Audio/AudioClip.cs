@@ -9,7 +9,7 @@ using System.Collections.Generic;
 namespace CaldaTra.Engine.Audio
 {
     [ProtoContract]
-    public class SFXRAudioClip : IAudioClip, ISerializableReferenceAsset
+    public class AudioClip : IAudioClip, ISerializableReferenceAsset
     {
         byte[] buffer;
         public bool BufferHasChanged { get; set; }
@@ -68,17 +68,17 @@ namespace CaldaTra.Engine.Audio
 
         public ISystemProvider OriginSystemProvider { get; set; }
 
-        public SFXRAudioClip()
+        public AudioClip()
         {
 
         }
 
-        public SFXRAudioClip(ISystemProvider systemProvider)
+        public AudioClip(ISystemProvider systemProvider)
         {
             this.OriginSystemProvider = systemProvider;
         }
 
-        public SFXRAudioClip(SFXRSoundParams parms, string name, ISystemProvider systemProvider)
+        public AudioClip(SFXRSoundParams parms, string name, ISystemProvider systemProvider)
             : this(systemProvider)
         {
             this.parms = parms;
