@@ -7,6 +7,7 @@ using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Properties;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Audio;
+using CaldaTra.Engine.Physics;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

@@ -16,6 +16,7 @@ using Microsoft.Xna.Framework.Graphics;
 using CaldaTra.Threading;
 using CaldaTra.Engine.Cameras;
 using CaldaTra.Engine.Animation;
+using CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents;
 
 namespace CaldaTra.TEMP_POCKET_STUFF
 {

@@ -14,5 +14,7 @@ namespace CaldaTra.UI
         HoldingBeforeMinimum,
         ReleaseSuccessful,
         ReleaseFail,
+        // The button reads the held-past-the-trigger state under this name.
+        PassedMinimum = HoldingAfterMinimum,
     }
 }

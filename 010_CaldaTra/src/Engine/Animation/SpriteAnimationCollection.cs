@@ -157,5 +157,24 @@ namespace CaldaTra.Engine.Animation
         {
             return new SurrogateSpriteAnimationCollection(this, serializationContext);
         }
+
+        /// <summary>
+        /// The animations stay loaded: an animation handle may be held elsewhere too.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+        {
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+        {
+            allHandlesOwned.AddRange(NamesToSpriteAnimations.Values);
+        }
+
+        /// <summary>
+        /// The animation handles are disposed by the asset cache; nothing else is held.
+        /// </summary>
+        public void HandleAssetUnloaded()
+        {
+        }
     }
 }

@@ -62,5 +62,23 @@ namespace CaldaTra.Engine.Animation {
             // surrogate.
             return TransformToSerializableTyped(serializationContext);
         }
+
+        /// <summary>
+        /// The frame image belongs to its atlas, so it stays loaded.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload) {
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned) {
+            if (FrameImage != null) {
+                allHandlesOwned.Add(FrameImage);
+            }
+        }
+
+        /// <summary>
+        /// The image handle is disposed by the asset cache; nothing else is held.
+        /// </summary>
+        public void HandleAssetUnloaded() {
+        }
     }
 }

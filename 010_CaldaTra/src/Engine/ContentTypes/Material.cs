@@ -99,6 +99,28 @@ public partial class Material : ISerializableReferenceAsset, ISerializableTransf
     {
         return TransformToSerializableTyped(serializationContext);
     }
+
+    /// <summary>
+    /// The shader and the property block may be shared with other materials, so they stay loaded.
+    /// </summary>
+    public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+    {
+    }
+
+    public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+    {
+        if (ShaderToUse != null)
+            allHandlesOwned.Add(ShaderToUse);
+        if (_propertyBlock != null)
+            allHandlesOwned.Add(_propertyBlock);
+    }
+
+    /// <summary>
+    /// The handles are disposed by the asset cache; nothing else is held.
+    /// </summary>
+    public void HandleAssetUnloaded()
+    {
+    }
 }
 /// <summary>
 /// <see cref="MaterialProperty"/> contains a single variable that exists in a shader.

@@ -34,6 +34,28 @@ public partial class SModel : ISerializableReferenceAsset
     {
         this.Meshes = Meshes;
     }
+
+    /// <summary>
+    /// The meshes belong to this model alone, so they are unloaded with it.
+    /// </summary>
+    public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+    {
+        for (int i = 0; i < Meshes.Length; i++)
+        {
+            allToUnload.Add(Meshes[i]);
+        }
+    }
+
+    /// <summary>
+    /// The meshes are held directly, not through handles.
+    /// </summary>
+    public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+    {
+    }
+
+    public void HandleAssetUnloaded()
+    {
+    }
 }
 
 /// <summary>
@@ -114,6 +136,25 @@ public partial class SModelMesh : ISerializableReferenceAsset, ILoadable
         HasLoaded = false;
         if (ObjectUnloaded != null)
             ObjectUnloaded(this, new EventArgs());
+    }
+
+    /// <summary>
+    /// Materials may be shared with other meshes, so they stay loaded.
+    /// </summary>
+    public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+    {
+    }
+
+    public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+    {
+        allHandlesOwned.AddRange(Materials);
+    }
+
+    /// <summary>
+    /// The material handles are disposed by the asset cache; nothing else is held.
+    /// </summary>
+    public void HandleAssetUnloaded()
+    {
     }
 }
     

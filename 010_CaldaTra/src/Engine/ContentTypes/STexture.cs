@@ -260,5 +260,21 @@ namespace CaldaTra.Engine.ContentTypes
         {
             return TransformToSerializableTyped(serializationContext);
         }
+
+        /// <summary>
+        /// A texture references no other asset and owns no handles; its GPU copy is released by
+        /// Unload.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+        {
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+        {
+        }
+
+        public void HandleAssetUnloaded()
+        {
+        }
     }
 }

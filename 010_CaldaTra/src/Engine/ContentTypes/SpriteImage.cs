@@ -164,4 +164,29 @@ public partial class SpriteImage : ISerializableReferenceAsset, ILoadable,
     {
         return TransformToSerializableTyped(serializationContext);
     }
+
+    /// <summary>
+    /// The atlas is shared by all its images, so it stays loaded.
+    /// </summary>
+    public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+    {
+    }
+
+    public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+    {
+        if (SourceAtlasHandle != null)
+            allHandlesOwned.Add(SourceAtlasHandle);
+    }
+
+    /// <summary>
+    /// Detaches from the atlas, which Unload leaves attached, so a later atlas rebuild no longer
+    /// reaches this image.
+    /// </summary>
+    public void HandleAssetUnloaded()
+    {
+        if (SourceAtlasHandle != null && SourceAtlasHandle.ReferenceIsValid)
+        {
+            SourceAtlas.OnBuffersModified -= SourceAtlas_OnBuffersModified;
+        }
+    }
 }

@@ -198,6 +198,32 @@ namespace CaldaTra.Engine.ContentTypes
             }
         }
 
+        /// <summary>
+        /// The font sizes are unloaded with the container: they are built for it alone.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+        {
+            for (int i = 0; i < initialFonts.Count; i++)
+            {
+                if (initialFonts[i] != null && initialFonts[i].ReferenceIsValid)
+                {
+                    allToUnload.Add(initialFonts[i].Ref);
+                }
+            }
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+        {
+            allHandlesOwned.AddRange(initialFonts);
+        }
+
+        /// <summary>
+        /// The font handles are disposed by the asset cache; nothing else is held.
+        /// </summary>
+        public void HandleAssetUnloaded()
+        {
+        }
+
         #endregion
 
     }

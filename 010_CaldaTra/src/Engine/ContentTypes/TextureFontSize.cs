@@ -786,6 +786,28 @@ namespace CaldaTra.Engine.ContentTypes
             ObjectUnloaded?.Invoke(this, new EventArgs());
         }
 
+        /// <summary>
+        /// The font texture is unloaded with the font: it is made for this size alone.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+        {
+            if (FontTexture != null && FontTexture.ReferenceIsValid)
+                allToUnload.Add(FontTexture.Ref);
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+        {
+            if (FontTexture != null)
+                allHandlesOwned.Add(FontTexture);
+        }
+
+        /// <summary>
+        /// The texture handle is disposed by the asset cache; nothing else is held.
+        /// </summary>
+        public void HandleAssetUnloaded()
+        {
+        }
+
         private class CharComparer : IEqualityComparer<char>
         {
             public static readonly CharComparer Default = new CharComparer();

@@ -580,6 +580,17 @@ namespace CaldaTra.Engine.Referencing
                 return this.systemProvider;
             }
         }
+
+        /// <summary>
+        /// A type manifest references no assets and owns no handles, so these have nothing to
+        /// gather or release.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload) {
+        }
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned) {
+        }
+        public void HandleAssetUnloaded() {
+        }
     }
 
     /// <summary>

@@ -109,6 +109,70 @@ namespace CaldaTra.Engine.Serialization
 		}
 
 		/// <summary>
+		/// An xml package has no header, so the whole rest of the stream is the file.
+		/// </summary>
+		public byte[] ReadRawBytesForEntireFile(Stream inputStream)
+		{
+			using (MemoryStream toRead = new MemoryStream())
+			{
+				inputStream.CopyTo(toRead);
+				return toRead.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// Reads the package and writes the entries from assetGroupStartIndex on, assetGroupSize of
+		/// them, as a package of their own, which ReadAtomsAsFileFromBlob reads back.
+		/// </summary>
+		public byte[] ReadRawBytesForAssetGroup(Stream inputStream, int assetGroupStartIndex, int assetGroupSize)
+		{
+			StrayXmlWrapper package = ReadPackage(inputStream, typeManifestSystem);
+			StrayXmlWrapper group = new StrayXmlWrapper();
+			group.PackageContents.AddRange(package.PackageContents.GetRange(assetGroupStartIndex, assetGroupSize));
+			return WritePackage(group);
+		}
+
+		/// <summary>
+		/// The size of each entry is the size of a package holding that entry alone.
+		/// </summary>
+		public List<long> ByteSizeOfAllAssetsInFile(Stream inputStream, int startIndex, int numberToReturn)
+		{
+			StrayXmlWrapper package = ReadPackage(inputStream, typeManifestSystem);
+			List<long> sizes = new List<long>();
+			for (int i = startIndex; i - startIndex < numberToReturn && i < package.PackageContents.Count; i++)
+			{
+				StrayXmlWrapper single = new StrayXmlWrapper();
+				single.PackageContents.Add(package.PackageContents[i]);
+				sizes.Add(WritePackage(single).Length);
+			}
+			return sizes;
+		}
+
+		public List<object> ReadAtomsAsFileFromBlob(PackageToDeserialize toDeserialize)
+		{
+			using (MemoryStream inputStream = new MemoryStream(toDeserialize.BlobToDeserialize))
+			{
+				return ReadPackage(inputStream, toDeserialize.TypeResolutions).PackageContents;
+			}
+		}
+
+		private StrayXmlWrapper ReadPackage(Stream inputStream, ITypeManifestSystem typeMappings)
+		{
+			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeMappings.AllRegisteredTypes());
+			return (StrayXmlWrapper)serializer.Deserialize(inputStream);
+		}
+
+		private byte[] WritePackage(StrayXmlWrapper package)
+		{
+			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeManifestSystem.AllRegisteredTypes());
+			using (MemoryStream output = new MemoryStream())
+			{
+				serializer.Serialize(output, package);
+				return output.ToArray();
+			}
+		}
+
+		/// <summary>
 		/// Constructs a new Serializer object so that we can properly interact with multiple streams at once.
 		/// </summary>
 		/// <returns>New IStraySerializer instance</returns>

@@ -14,7 +14,7 @@ namespace CaldaTra.Engine.Serialization
 		/// atoms.
 		/// </summary>
 		[ProtoMember(1)]
-		public BlendState BlendState { get; set; }
+		public DrawCommandBase.BlendState BlendState { get; set; }
 
 		private Referencing.ObjectHandle<Shader> shaderToUse;
 		private Referencing.ObjectHandle<MaterialPropertyBlock> propertyBlock;

@@ -38,6 +38,16 @@ namespace CaldaTra.Engine.Serialization
 			this.PopulateWithSourceTyped(source, serializationContext);
 		}
 		
+		public void PopulateWithSourceTyped(SModelMeshPart source, StraySerializationContext serializationContext)
+		{
+			NumVertices = source.NumVertices;
+			PrimitiveCount = source.PrimitiveCount;
+			StartIndex = source.StartIndex;
+			VertexOffset = source.VertexOffset;
+			Indices = source.Indices;
+			Vertices = source.Vertices;
+		}
+		
 		public void PopulateWithSource(object source, StraySerializationContext serializationContext)
 		{
 			PopulateWithSourceTyped((SModelMeshPart)source, serializationContext);

@@ -208,6 +208,18 @@ namespace CaldaTra.Engine.Services
         }
 
         /// <summary>
+        /// Removes every live entity of the engine from the entity services.
+        /// </summary>
+        public void RemoveEntity()
+        {
+            var entities = _engine.Entities;
+            for (int i = 0; i < entities.Count; i++)
+            {
+                RemoveEntity(entities[i].Ref);
+            }
+        }
+
+        /// <summary>
         /// Searches only enabled services; a disabled one returns null.
         /// </summary>
         public BaseService GetService(int PassPriority)

@@ -10,7 +10,7 @@ namespace CaldaTra.Engine.Systems
         /// The StrayPixel version that produced the currently running RootGameData. Tends to match the
         /// constant value produced.
         /// </summary>
-        int RootStrayPixelVersionNumber { get; }
+        int RootQuavaVanVersionNumber { get; }
 
         /// <summary>
         /// Unique game identifier that stays the same when the game is copied or moved locations, but which

@@ -64,7 +64,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
             // whole state graph's execution graph.
             switch (this.GraphLocation)
             {
-                case StateMachineExecGraphReferenceLocation.State:
+                case StateMachineExecGraphReferenceLocation.CurrentState:
                     execGraphRef = currentState.ExecutionGraph;
                     break;
 

@@ -102,7 +102,7 @@ namespace CaldaTra.UI.Widgets
         #region Constructors
         public SpriteImagePanel(ISystemProvider systemProvider): base(systemProvider)
         {
-            UIStyleType = UIStyleType.SpriteImagePanel;
+            UIStyleType = UIRendering.UIStyleTypes.SpriteImagePanel;
             engineSystem = systemProvider.GetSystem<IEngineSystem>().Engine;
         }
 
@@ -112,7 +112,7 @@ namespace CaldaTra.UI.Widgets
         /// </summary>
         public SpriteImagePanel(ObjectHandle<SpriteImage> image, ISystemProvider systemProvider): base(systemProvider)
         {
-            UIStyleType = UIStyleType.SpriteImagePanel;
+            UIStyleType = UIRendering.UIStyleTypes.SpriteImagePanel;
             SpriteImage = image;
             engineSystem = systemProvider.GetSystem<IEngineSystem>().Engine;
         }

@@ -93,7 +93,7 @@ namespace CaldaTra.UI.Widgets
         #region Constructors
         public TextBlock(ISystemProvider systemProvider):base(systemProvider)
         {
-            UIStyleType = UIStyleType.TextBlock;
+            UIStyleType = UIRendering.UIStyleTypes.TextBlock;
             engineSystem = systemProvider.GetSystem<IEngineSystem>();
         }
 

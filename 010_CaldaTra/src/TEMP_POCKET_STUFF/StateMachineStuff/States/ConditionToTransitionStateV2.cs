@@ -60,7 +60,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
         public bool CheckCondition(StateGraphV2 graph, StateV2 currentState, RootScriptingContext context)
         {
             SafeLoadAssetReference<ExecutionGraph> ruleGraphReference = null;
-            if (RuleGraphLocation == StateMachineExecGraphReferenceLocation.State)
+            if (RuleGraphLocation == StateMachineExecGraphReferenceLocation.CurrentState)
             {
                 ruleGraphReference = currentState.ExecutionGraph;
             }

@@ -82,7 +82,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates
                 ObjectHandle<PrefabWrapper> loot = Loot.Evaluate(context);
 
                 PrefabWrapper instanciatedLoot = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(loot.Ref);
-                ObjectHandle<EntityBase> instanceEntity = instanciatedLoot.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<EntityBase>(instanciatedLoot.WrappedObject.BaseRef);
+                ObjectHandle<EntityBase> instanceEntity = instanciatedLoot.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<EntityBase>((EntityBase)instanciatedLoot.WrappedObject.BaseRef);
                 // Loot appears one unit above the dying entity with Z forced to 0.
                 instanceEntity.Ref.GetComponent<CTransform>().Ref.Position = new Vector3(entity.Transform.Ref.Position.X, entity.Transform.Ref.Position.Y + 1, 0);
 

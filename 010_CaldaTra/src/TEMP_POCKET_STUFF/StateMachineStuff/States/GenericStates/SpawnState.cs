@@ -80,7 +80,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates
                 PrefabWrapper thisPrefab = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(objToSpawn.Ref);
                 // The entity handle is requested from the prefab's own system provider rather than
                 // the spawning entity's.
-                ObjectHandle<EntityBase> instanceEntity = thisPrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<EntityBase>(thisPrefab.WrappedObject.BaseRef);
+                ObjectHandle<EntityBase> instanceEntity = thisPrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<EntityBase>((EntityBase)thisPrefab.WrappedObject.BaseRef);
 
                 Vector2 newPos = new Vector2(
                     entity.Transform.Ref.Position.X + spawnPos.X,
