@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine;
 using CaldaTra.Engine.Cameras;
+using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Properties;
