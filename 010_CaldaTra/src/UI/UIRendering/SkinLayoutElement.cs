@@ -271,4 +271,35 @@ public class SkinLayoutElement : ISerializableReferenceAsset, ISerializableAtom
 
         return completeLayout;
     }
+
+    /// <summary>
+    /// The child elements belong to this element and are unloaded with it; the texture region is
+    /// shared and stays.
+    /// </summary>
+    public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+    {
+        foreach (SkinLayoutElement child in children)
+        {
+            if (allToUnload.Add(child))
+            {
+                child.AssembleUnloadGroup(allToUnload);
+            }
+        }
+    }
+
+    public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+    {
+        if (textureRegion != null)
+        {
+            allHandlesOwned.Add(textureRegion);
+        }
+        foreach (SkinLayoutElement child in children)
+        {
+            child.RetrieveAllHandles(allHandlesOwned);
+        }
+    }
+
+    public void HandleAssetUnloaded()
+    {
+    }
 }
