@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
+using cb = CaldaTra.Utility.ConsoleBuffer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -22,7 +23,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
-using Console = CaldaTra.Platform.CConsole;
 using CaldaTra.Engine.Properties;
 
 using System;

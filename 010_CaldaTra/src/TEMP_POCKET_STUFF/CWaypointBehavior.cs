@@ -20,7 +20,6 @@ using CaldaTra.Engine.Entities;
 using CaldaTra;
 using CaldaTra.Engine;
 using CaldaTra.Engine.ContentTypes;
-using Console = CaldaTra.Platform.CConsole;
 using CaldaTra.Engine.Properties;
 using System;
 using Microsoft.Xna.Framework;

@@ -25,5 +25,15 @@ namespace CaldaTra.Scripting.ExecutionGraphs
 		{
 			throw new NotSupportedException();
 		}
+
+		public void SetInput(IExecGraphNode node, uint outputIndex, uint inputIndex)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void ClearInput(uint inputIndex)
+		{
+			throw new NotSupportedException();
+		}
 	}
 }

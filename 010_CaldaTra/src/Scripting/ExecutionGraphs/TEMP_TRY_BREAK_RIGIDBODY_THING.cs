@@ -51,5 +51,10 @@ namespace CaldaTra.Scripting.ExecutionGraphs
 
 			return null;
 		}
+
+		public void ClearInput(uint inputIndex) => Evaluators.EvaluatorHelper.ClearInputHelper(this, inputIndex);
+
+		public void SetInput(IExecGraphNode node, uint outputIndex, uint inputIndex)
+			=> Evaluators.EvaluatorHelper.SetInputHelper(this, node, outputIndex, inputIndex);
 	}
 }
