@@ -597,7 +597,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (deathAnimationProperty.Value.Ref != null)
                         {
 
-                            animator.StartAnimation(deathAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                            animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false);
                             dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
                                 
                             if (deathSound != null && deathSound.Value != null)
@@ -714,7 +714,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             {
                                 // The left attack animation is also the fallback for right-facing
                                 // attacks, so it must be set whenever a projectile is assigned.
-                                animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, false, true, false);
                             }
 
                             //dash right
@@ -722,11 +722,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             {
                                 if (AttackRightAnimationProperty != null && AttackRightAnimationProperty.Value != null && AttackRightAnimationProperty.Value.Ref != null)
                                 {
-                                    animator.StartAnimation(AttackRightAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                    animator.StartAnimation(AttackRightAnimationProperty.Value.Ref, false, false, true, false);
                                 }
                                 else
                                 {
-                                    animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                    animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, false, true, false);
                                 }
                             }
                             //if dash animation is over then go back into normal walking animation and stop dashing.
@@ -771,7 +771,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             //dash left
                             if (CurrentDirection.X == -1)
                             {
-                                animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, false, true, false);
                             }
 
                             //dash right
@@ -779,11 +779,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             {
                                 if (AttackRightAnimationProperty != null && AttackRightAnimationProperty.Value != null && AttackRightAnimationProperty.Value.Ref != null)
                                 {
-                                    animator.StartAnimation(AttackRightAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                    animator.StartAnimation(AttackRightAnimationProperty.Value.Ref, false, false, true, false);
                                 }
                                 else
                                 {
-                                    animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                    animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, false, true, false);
                                 }
                             }
                             //if dash animation is over then go back into normal walking animation and stop dashing.
@@ -840,7 +840,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         {
                             if (TakeDamageAnimationProperty.Value.Ref != null)
                             {
-                                animator.StartAnimation(TakeDamageAnimationProperty.Value.Ref, force: false, loop: false, adjustCollider: true, resetTime: false);
+                                animator.StartAnimation(TakeDamageAnimationProperty.Value.Ref, false, false, true, false);
                             }
 
                         }

@@ -385,7 +385,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 rigidBody = EntityHandle.Ref.GetComponent<CRigidBody>();
                 // Opts out of wind only. The monster still receives other forces, such as gravity,
                 // unless they are configured elsewhere.
-                rigidBody.Ref.ForcesThatAffectThis &= ~ForceCategories.Wind;
+                rigidBody.Ref.ForcesThatAffectThis &= ~ForceCategories.ForceCategory1;
             }
 
             //GET PLAYER POSITION

@@ -321,7 +321,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     collisionConfigured = true;
                 }
 
-                this.systemProvider.GetSystem<IEngineSystem>().Engine.Log.LogCritical("I BE PLAYER {0}", this.EntityHandle.Ref.SerializedAssetId);
+                cb.LogCritical("I BE PLAYER {0}", this.EntityHandle.Ref.SerializedAssetId);
             }
 
             // After setup, the scene's force accumulator gets the gravity property as a downward

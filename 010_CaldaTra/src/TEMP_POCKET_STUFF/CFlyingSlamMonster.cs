@@ -240,7 +240,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 rigidBody = EntityHandle.Ref.GetComponent<CRigidBody>();
                 // Gameplay forces are removed, so velocity is fully controlled by this script.
-                rigidBody.Ref.ForcesThatAffectThis &= ~ForceCategories.GameplayPossible;
+                rigidBody.Ref.ForcesThatAffectThis &= ~ForceCategories.All;
             }
 
             //Find Player

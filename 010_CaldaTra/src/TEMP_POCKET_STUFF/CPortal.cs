@@ -162,7 +162,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (animator != null && portalAnimationProperty.Value?.ReferenceIsValid == true)
             {
                 animator.DefaultAnimation = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<SpriteAnimation>(portalAnimationProperty.Value.Ref);
-                animator.StartAnimation(animator.DefaultAnimation.Ref, force: false, looping: true, persistThroughUpdates: false, reverse: false, keepStyles: false);
+                animator.StartAnimation(animator.DefaultAnimation.Ref, false, true, false, false, false);
             }
         }
 
@@ -280,7 +280,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
             if (animator != null && enterPortalAnimationProperty.Value?.ReferenceIsValid == true)
             {
-                animator.StartAnimation(enterPortalAnimationProperty.Value.Ref, force: true, looping: false, persistThroughUpdates: false, reverse: false, keepStyles: false);
+                animator.StartAnimation(enterPortalAnimationProperty.Value.Ref, true, false, false, false, false);
             }
             // Clears the tracked entity on the source portal. Tracking then belongs to whichever
             // portal the entity last touched without teleporting.
@@ -291,12 +291,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
             if (animator != null && exitPortalAnimationProperty.Value?.ReferenceIsValid == true)
             {
-                animator.StartAnimation(exitPortalAnimationProperty.Value.Ref, force: true, looping: false, persistThroughUpdates: false, reverse: false, keepStyles: false);
+                animator.StartAnimation(exitPortalAnimationProperty.Value.Ref, true, false, false, false, false);
             }
 
             if (portalAudioClip != null && portalAudioClip.Value != null && portalAudioClip.Value.ReferenceIsValid)
             {
-                systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(portalAudioClip.Value.Ref, force: false, persistThroughUpdates: false);
+                systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(portalAudioClip.Value.Ref, false, false);
             }
 
             // Marks the arrival so the destination's own collision handler will not immediately

@@ -205,7 +205,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 					Realcollider.EntityCollisionEvent += RealCol_EntityCollisionEvent;
 					collisionRegistered = true;
 				}
-                Logger.LogCritical("Projectile {0}", EntityHandle.Ref.SerializedAssetId);
+                cb.LogCritical("Projectile {0}", EntityHandle.Ref.SerializedAssetId);
 
 			}
 

@@ -91,7 +91,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (animator != null && idleAnimationProperty.Value?.ReferenceIsValid == true)
             {
                 animator.DefaultAnimation = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<SpriteAnimation>(idleAnimationProperty.Value.Ref);
-                animator.StartAnimation(animator.DefaultAnimation.Ref, force: false, looping: true, persistThroughUpdates: false, reverse: false, keepStyles: false);
+                animator.StartAnimation(animator.DefaultAnimation.Ref, false, true, false, false, false);
             }
 
         }
@@ -128,7 +128,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 // Called every dying frame with force false, so it starts the collected animation
                 // without restarting it each frame. The collected animation must be set, because
                 // its Ref is read without a null check.
-                animator.StartAnimation(collectedAnimationProperty.Value.Ref, force: false, looping: false, persistThroughUpdates: true, false, false);
+                animator.StartAnimation(collectedAnimationProperty.Value.Ref, false, false, true, false, false);
 
                 // Elapsed time is kept in milliseconds, so it is compared against MaxDuration
                 // multiplied by 1000.
@@ -138,7 +138,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 // frame while dying.
                 if (collectSound != null && collectSound.Value != null && collectSound.Value.ReferenceIsValid && !collectSoundStarted)
                 {
-                    systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(collectSound.Value.Ref, force: false, persistThroughUpdates: false);
+                    systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(collectSound.Value.Ref, false, false);
                     collectSoundStarted = true;
                 }
 
@@ -160,7 +160,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             else {
                 // Re-requested each idle frame without force, so a running loop keeps playing. The
                 // idle animation must be set, because its Ref is read without a null check.
-                animator.StartAnimation(idleAnimationProperty.Value.Ref, force: false, looping: true, persistThroughUpdates: false, false, false);
+                animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
 
             }
         }

@@ -151,7 +151,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     entityCollider.EntityCollisionEvent += Col_EntityCollisionEvent;
                     collisionConfigured = true;
                 }
-                Logging.cb.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
+                cb.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
             }
 
             // OnAdded normally creates the bag. This is a fallback that retries the setup, and
@@ -317,7 +317,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         var cTopDownGameLifeCycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CTopDownGameLifeCycle>() as ObjectHandle<CTopDownGameLifeCycle>;
                         if (cTopDownGameLifeCycle == null)
                         {
-                            Logging.cb.LogCritical("Can't find {0} so can't end game due to Killed to death", nameof(CTopDownGameLifeCycle));
+                            cb.LogCritical("Can't find {0} so can't end game due to Killed to death", nameof(CTopDownGameLifeCycle));
                         }
                         else
                         {
@@ -368,7 +368,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     var cTopDownGameLifeCycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CTopDownGameLifeCycle>() as ObjectHandle<CTopDownGameLifeCycle>;
                     if (cTopDownGameLifeCycle == null)
                     {
-                        Logging.cb.LogCritical("Can't find {0} so can't end game due to spiked", nameof(CTopDownGameLifeCycle));
+                        cb.LogCritical("Can't find {0} so can't end game due to spiked", nameof(CTopDownGameLifeCycle));
                     }
                     else
                     {
@@ -383,7 +383,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     var cTopDownGameLifeCycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CTopDownGameLifeCycle>() as ObjectHandle<CTopDownGameLifeCycle>;
                     if (cTopDownGameLifeCycle == null)
                     {
-                        Logging.cb.LogCritical("Can't find {0} so can't end game due to finish line", nameof(CTopDownGameLifeCycle));
+                        cb.LogCritical("Can't find {0} so can't end game due to finish line", nameof(CTopDownGameLifeCycle));
                     }
                     else
                     {

@@ -176,7 +176,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         collisionConfigured = true;
                     }
 
-                    CustomBindings.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
+                    cb.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
                 }
 
                 // This is a late setup path for when OnAdded did not initialise the property bag.

@@ -247,7 +247,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 					cc.EntityCollisionEvent += Col_EntityCollisionEvent;
 					collisionConfigured = true;
 				}
-				CaldaTra.Utility.Logger.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
+				cb.LogCritical("I BE PLAYER {0}", EntityHandle.Ref.SerializedAssetId);
 			}
 			// Recovers when OnAdded ran before the entity had a property bag; Update stops early
 			// for that frame if the bag is still missing.

@@ -323,7 +323,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF {
                     realCol.EntityCollisionEvent += RealCol_EntityCollisionEvent;
                     collisionRegistered = true;
                 }
-                CDeveloperConsoleComponent.LogCritical("I BE DOOMBA MY ID IS {0}", EntityHandle.Ref.SerializedAssetId);
+                cb.LogCritical("I BE DOOMBA MY ID IS {0}", EntityHandle.Ref.SerializedAssetId);
             }
 
 

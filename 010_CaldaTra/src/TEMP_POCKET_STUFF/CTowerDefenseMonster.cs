@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
-using cb = CaldaTra.Utility.ConsoleBuffer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;

@@ -218,7 +218,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     collisionRegistered = true;
                 }
 
-                logger.LogCritical("I BE Tower MY location IS {0}", this.EntityHandle.Ref.Transform.Ref.Position);
+                cb.LogCritical("I BE Tower MY location IS {0}", this.EntityHandle.Ref.Transform.Ref.Position);
             }
 
             // A missing property bag makes this frame do nothing beyond the collider step.

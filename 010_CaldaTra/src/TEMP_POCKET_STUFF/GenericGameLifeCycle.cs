@@ -55,7 +55,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         }
 
 
-        public void   GameOver(string gameOverMessage, Dictionary<ulong, ObjectHandle<CCollectable>> collectables, Dictionary<ulong, int> numCollected)
+        public void   GameOver(string gameOverMessage, Dictionary<ulong, ObjectHandle<CCollectable>> collectables = null, Dictionary<ulong, int> numCollected = null)
         {
             // This guard stops repeated game-over calls from stacking transitions while the screen
             // is open.

@@ -270,7 +270,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     theActualCollider.EntityCollisionEvent += RealCol_EntityCollisionEvent;
                     collisionRegistered = true;
                 }
-                Console.LogCritical("I BE DOOMBA MY ID IS {0}", EntityHandle.Ref.SerializedAssetId);
+                cb.LogCritical("I BE DOOMBA MY ID IS {0}", EntityHandle.Ref.SerializedAssetId);
 
             }
 

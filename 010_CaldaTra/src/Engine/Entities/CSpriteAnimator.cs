@@ -341,7 +341,8 @@ namespace CaldaTra.Engine.Entities
 
         //if we're attempting to set ourselves to the same animation that we're already playing, then whatever the 'restart' bool is set to
         //dictates if we simply continue playing or whether we restart the animation.
-        public void StartAnimation(SpriteAnimation newAnimation, bool restart, bool looping, bool holdOnFinish, bool flipX = false, bool flipY = false)
+        //Left out, the flags neither restart the current animation nor hold the last frame, and the new animation loops.
+        public void StartAnimation(SpriteAnimation newAnimation, bool restart = false, bool looping = true, bool holdOnFinish = false, bool flipX = false, bool flipY = false)
         {
             // The same animation without restart keeps its timing and only updates the flip. Loop
             // and hold settings stay as they were.

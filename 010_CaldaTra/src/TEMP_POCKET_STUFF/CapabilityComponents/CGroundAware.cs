@@ -39,7 +39,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents
         /// <summary>
         /// Scripting for this component runs on Thread2.
         /// </summary>
-        public CGroundAware(ISystemProvider systemProvider) : base(RunOnThreadID.Thread2, systemProvider)
+        public CGroundAware(ISystemProvider systemProvider) : base(systemProvider)
         {
         }
         public override void InitializeProperties()

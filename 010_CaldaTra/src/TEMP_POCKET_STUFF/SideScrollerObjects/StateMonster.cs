@@ -276,6 +276,19 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 
         #endregion
 
+        /// <summary>
+        /// The hit goes to the entity's CHealth, whose IsDead the state machine checks to enter its
+        /// death state. The damage is truncated to CHealth's whole points.
+        /// </summary>
+        public void TakeDamage(float damage)
+        {
+            ObjectHandle<CHealth> health = this.EntityHandle.Ref.GetComponent<CHealth>();
+            if (health != null && health.ReferenceIsValid)
+            {
+                health.Ref.Damage((int)damage);
+            }
+        }
+
         #region EntityEvents
         /// <summary>
         /// Only collisions with an entity that has a PlatformingPlayer component are considered.

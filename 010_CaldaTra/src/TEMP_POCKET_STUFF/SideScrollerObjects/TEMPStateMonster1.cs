@@ -22,7 +22,6 @@ using CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods;
 
 using Point = Microsoft.Xna.Framework.Point;
 
-using cb = CaldaTra.Utility.ConsoleBuffer;
 
 namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 {

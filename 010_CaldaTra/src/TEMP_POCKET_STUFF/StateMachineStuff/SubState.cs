@@ -17,9 +17,22 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
         private float actionAnimationTimePassed = 0f;
         private bool actionAnimation = false;
 
+        /// <summary>
+        /// The entity this sub-state acts for; its actions are built with it.
+        /// </summary>
+        protected EntityBase EntityHandle;
+
         public SubState(EntityBase entityHandle)
         {
+            EntityHandle = entityHandle;
+        }
 
+        /// <summary>
+        /// The directional animation names are taken for the callers' sake only: as said above, the
+        /// state does not change animations itself.
+        /// </summary>
+        public SubState(EntityBase entityHandle, string rightAnimation, string leftAnimation, string upAnimation, string downAnimation) : this(entityHandle)
+        {
         }
     }
 }

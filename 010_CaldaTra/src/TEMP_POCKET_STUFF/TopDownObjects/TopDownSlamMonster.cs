@@ -150,7 +150,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
             // The guard keeps repeated calls from Update from creating the bag properties twice.
             if (!this.propertyBagInitialized)
             {
-                this.propBag = this.EntityHandle.Ref.GetComponent<CaldaTra.Engine.Entities.CPropertyBag>();
+                this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
 
                 this.propBag.Ref.CreateProperty<float>(PropertyNameMonsterDamage, "", "", true, false, false, 1.0f);
                 this.propBag.Ref.FriendlyNameMapping[PropertyNameMonsterDamage] = "Damage      ";

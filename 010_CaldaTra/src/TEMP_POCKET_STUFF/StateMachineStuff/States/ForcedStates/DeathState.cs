@@ -67,7 +67,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.ForcedStates
             // Loot must be dropped while the entity is still in its scene, because the drop reads
             // both its position and ParentScene.
             dropLoot(context, systemProvider, entity);
-            entity.ParentScene.Ref.RemoveEntity(entity);
+            entity.ParentScene.Ref.RemoveEntity(entity.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(entity));
             // Unloading comes after the scene removal so the scene never holds an entity that has
             // already been unloaded.
             entity.OriginSystemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(entity);
