@@ -140,7 +140,7 @@ namespace PocketGameDeveloper
                 //add services to the services injector
 
                 //start up the core game
-                g = new Game1(new AndroidFileSystemAccessor(this, this), firebaseCrashlytics, new CaldaTra.Extended.SettingsPlugin.SettingsPluginSettingsSystem(), 
+                g = new Game1(new AndroidFileSystemAccessor(this, this), firebaseCrashlytics, new CaldaTra.Engine.Systems.UserSettingsDictionarySystem(), 
                     new CaldaTra.Extended.Playfab.PlayfabCloudServiceSystem("YOUR_PLAYFAB_TITLE_ID", CaldaTra.Extended.Playfab.PlayfabAuthentication.AuthPlatform.LoginWithGooglePlayGamesServices, 
                     new Dictionary<CaldaTra.Extended.Cloud.Common.NativeAuthPlatforms, CaldaTra.Extended.Cloud.Common.INativePlatformAuthenticationBase>()
                     {

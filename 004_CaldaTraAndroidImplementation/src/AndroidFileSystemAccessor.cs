@@ -77,7 +77,7 @@ namespace CaldaTra.AndroidImplementation
         /// </summary>
         public String AbsolutePathFromRelative(string relativePath, FileDriveTypeDefinition location)
         {
-            if(location.DriveType == FileDriveType.Game)
+            if(IsOnDisk(location.DriveType))
             {
                 var systemProvider = this.systemProvider.GetSystem<IFilePathSystem>();
                 var testing = Path.Combine(systemProvider.GameDirectory(), relativePath);
@@ -98,7 +98,7 @@ namespace CaldaTra.AndroidImplementation
         /// </summary>
         public bool FileExists(string path, FileDriveTypeDefinition location)
         {            
-            if (location.DriveType == FileDriveType.Game)
+            if (IsOnDisk(location.DriveType))
             {
                 return System.IO.File.Exists(path);
             }
@@ -168,7 +168,7 @@ namespace CaldaTra.AndroidImplementation
                     throw;
                 }
             }
-            else if (location.DriveType == FileDriveType.Game)
+            else if (IsOnDisk(location.DriveType))
             {
                 // FileMode.Open throws when the file is missing. The caller owns and must dispose
                 // the returned stream.
@@ -182,12 +182,21 @@ namespace CaldaTra.AndroidImplementation
         }
 
         /// <summary>
+        /// Drive kinds whose files are opened by their path on the device's storage; the others are
+        /// read from manifest resources.
+        /// </summary>
+        private static bool IsOnDisk(FileDriveType driveType)
+        {
+            return driveType == FileDriveType.Packaged || driveType == FileDriveType.Asset;
+        }
+
+        /// <summary>
         /// Only the Game drive can be written. The parent folder is created first because
         /// FileMode.Create makes the file but not missing folders. An existing file is truncated.
         /// </summary>
         public System.IO.Stream FileWriteStream(string path, FileDriveTypeDefinition location)
         {
-            if(location.DriveType == FileDriveType.Game)
+            if(IsOnDisk(location.DriveType))
             {
                 var directory = DirectoryNameFromPath(path);
                 if(!DirectoryExists(directory))
@@ -208,7 +217,7 @@ namespace CaldaTra.AndroidImplementation
         /// the document the user picked. A cancel, a missing handler or any exception returns a
         /// false result with a null stream rather than throwing.
         /// </summary>
-        public async Task<NativeFilePickerResult> FileWriteStreamWithWithDialogPicker(string pickerDisplayTitle, string defaultFileName, CommonFileLocations startLocationRoot, string pathAfterStartLocation, NativeFilePickerFileTypeFilter extensionType)
+        public async Task<NativeWriteFilePickerResult> FileWriteStreamWithWithDialogPicker(string pickerDisplayTitle, string defaultFileName, CommonFileLocations startLocationRoot, string pathAfterStartLocation, NativeFilePickerFileTypeFilter extensionType)
         {
             Intent intent = new Intent(Intent.ActionCreateDocument);
 
@@ -216,7 +225,7 @@ namespace CaldaTra.AndroidImplementation
             intent.AddCategory(Intent.CategoryOpenable);
 
             // Set the file type.  "*/*" = any type.
-            intent.SetType("audio/wav");
+            intent.SetType(MimeTypeForFilter(extensionType));
 
             // Set the suggested file name.
             intent.PutExtra(Intent.ExtraTitle, defaultFileName);
@@ -236,7 +245,7 @@ namespace CaldaTra.AndroidImplementation
                     // when the wrapping auto-close stream is closed.
                     var parcelLoaded = rootActivity.ContentResolver.OpenFileDescriptor(result.ReturnedIntent.Data, "w");
                     var output = new ParcelFileDescriptor.AutoCloseOutputStream(parcelLoaded);
-                    return new NativeFilePickerResult(true, new AndroidAutoCloseOutputStream(output));
+                    return new NativeWriteFilePickerResult(true, new AndroidAutoCloseOutputStream(output));
                 }
             }
             catch (ActivityNotFoundException activityNotFoundException)
@@ -250,7 +259,93 @@ namespace CaldaTra.AndroidImplementation
                 analytics.CrashRecordException(exception);
             }
 
-            return new NativeFilePickerResult(false, null);
+            return new NativeWriteFilePickerResult(false, null);
+        }
+
+        /// <summary>
+        /// The Storage Access Framework pickers exist from API 19.
+        /// </summary>
+        public bool PlatformSupportsNativeFilePicker()
+        {
+            return (int)Build.VERSION.SdkInt >= 19;
+        }
+
+        /// <summary>
+        /// Opens the system open-document screen and returns a read stream for each picked document.
+        /// A cancel or any exception returns a false result with no files rather than throwing.
+        /// </summary>
+        public async Task<NativeReadFilePickerResult> FileReadStreamWithDialogPicker(string pickerDisplayTitle, CommonFileLocations startLocationRoot, NativeFilePickerFileTypeFilter extensionType, string pathAfterStartLocation = "", bool allowMultiple = false)
+        {
+            Intent intent = new Intent(Intent.ActionOpenDocument);
+            intent.AddCategory(Intent.CategoryOpenable);
+            intent.SetType(MimeTypeForFilter(extensionType));
+            intent.PutExtra(Intent.ExtraAllowMultiple, allowMultiple);
+
+            try
+            {
+                // Same listen-then-start order as the save picker, with its own request code.
+                var listen = new Android.AndroidActivityResultListener(rootActivity, activityCallbacks, 3005, systemProvider);
+                rootActivity.StartActivityForResult(Intent.CreateChooser(intent, pickerDisplayTitle), 3005);
+                var result = await listen.Task;
+
+                if (result.ResultCode == Result.Ok && result.ReturnedIntent.Data != null)
+                {
+                    var picked = result.ReturnedIntent.Data;
+                    var stream = rootActivity.ContentResolver.OpenInputStream(picked);
+                    return new NativeReadFilePickerResult(true, new NativeReadFilePickerSingleResult(picked.LastPathSegment, stream));
+                }
+            }
+            catch (Exception exception)
+            {
+                analytics.CrashLog("Failed to open file read picker due to exception");
+                analytics.CrashRecordException(exception);
+            }
+
+            return new NativeReadFilePickerResult(false);
+        }
+
+        /// <summary>
+        /// Opens the system folder picker and returns the path of the folder the user picked. A
+        /// cancel or any exception returns a false result with no path.
+        /// </summary>
+        public async Task<NativeDirectoryPickerResult> DirectoryPathWithDialogPicker(string pickerDisplayTitle, CommonFileLocations startLocationRoot, string pathAfterStartLocation = "")
+        {
+            Intent intent = new Intent(Intent.ActionOpenDocumentTree);
+
+            try
+            {
+                var listen = new Android.AndroidActivityResultListener(rootActivity, activityCallbacks, 3006, systemProvider);
+                rootActivity.StartActivityForResult(Intent.CreateChooser(intent, pickerDisplayTitle), 3006);
+                var result = await listen.Task;
+
+                if (result.ResultCode == Result.Ok && result.ReturnedIntent.Data != null)
+                {
+                    return new NativeDirectoryPickerResult(true, result.ReturnedIntent.Data.Path);
+                }
+            }
+            catch (Exception exception)
+            {
+                analytics.CrashLog("Failed to open directory picker due to exception");
+                analytics.CrashRecordException(exception);
+            }
+
+            return new NativeDirectoryPickerResult(false, null);
+        }
+
+        /// <summary>
+        /// The document type the pickers offer for a filter; no filter offers any type.
+        /// </summary>
+        private static string MimeTypeForFilter(NativeFilePickerFileTypeFilter extensionType)
+        {
+            switch (extensionType)
+            {
+                case NativeFilePickerFileTypeFilter.AudioWav:
+                    return "audio/wav";
+                case NativeFilePickerFileTypeFilter.Zip:
+                    return "application/zip";
+                default:
+                    return "*/*";
+            }
         }
 
         public Type GetTypeFromAssembly(string typeName)
@@ -284,18 +379,20 @@ namespace CaldaTra.AndroidImplementation
         }
 
         /// <summary>
-        /// Lists direct children only, as full paths, with folders before files.
+        /// Lists direct children only, or with Recursive everything below, as full paths, with
+        /// folders before files.
         /// </summary>
         public List<string> EnumerateDirectory(string path, FileEnumerationType enumerationType)
         {
             List<string> returnStrings = new List<string>();
+            var searchOption = enumerationType.HasFlag(FileEnumerationType.Recursive) ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
             if(enumerationType.HasFlag(FileEnumerationType.SubDirectories))
             {
-                returnStrings.AddRange(Directory.EnumerateDirectories(path));
+                returnStrings.AddRange(Directory.EnumerateDirectories(path, "*", searchOption));
             }
             if(enumerationType.HasFlag(FileEnumerationType.Files))
             {
-                returnStrings.AddRange(Directory.EnumerateFiles(path));
+                returnStrings.AddRange(Directory.EnumerateFiles(path, "*", searchOption));
             }            
             return returnStrings;
         }
@@ -371,6 +468,21 @@ namespace CaldaTra.AndroidImplementation
 
             global::Android.Graphics.Bitmap converted = global::Android.Graphics.BitmapFactory.DecodeByteArray(data, 0, data.Length);
             converted.Compress(global::Android.Graphics.Bitmap.CompressFormat.Png, 100, output);
+        }
+
+        /// <summary>
+        /// Decodes the image in input the same way, writes it as PNG into output and returns the
+        /// PNG bytes.
+        /// </summary>
+        public byte[] ConvertFromImageToByteArray(Stream input, Stream output)
+        {
+            using (MemoryStream png = new MemoryStream())
+            {
+                ConvertFromJPGtoPNG(input, png);
+                byte[] bytes = png.ToArray();
+                output.Write(bytes, 0, bytes.Length);
+                return bytes;
+            }
         }
 
         /// <summary>
@@ -714,9 +826,8 @@ namespace CaldaTra.AndroidImplementation
         /// An empty permission set counts as granted. Below API 23 PermissionChecker is used; from
         /// 23 on the package manager is asked directly. A single missing permission returns false.
         /// </summary>
-        public bool HasPermissions(CaldaTra.Platform.Permissions permission)
+        private bool HasPermissions(List<string> permissionsToQuery)
         {
-            List<string> permissionsToQuery = ConvertToAndroidPermissions(permission);
             if ((int)Build.VERSION.SdkInt < 23)
             {
                 foreach(var querying in permissionsToQuery)
@@ -744,16 +855,17 @@ namespace CaldaTra.AndroidImplementation
         /// Runtime requests exist only from API 23. Below that, permissions are granted at install,
         /// so nothing is asked. The answer arrives with request code 1.
         /// </summary>
-        public void RequestPermissions(CaldaTra.Platform.Permissions permission)
+        private bool RequestPermissions(List<string> permissionsToQuery)
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if ((int)Build.VERSION.SdkInt >= 23 && permissionsToQuery.Count > 0)
             {
-                List<string> permissionsToQuery = ConvertToAndroidPermissions(permission);
                 rootActivity.RequestPermissions(permissionsToQuery.ToArray(), 1);
+                return true;
             }
+            return false;
         }
 
-        public bool CanRequestPermissions(CaldaTra.Platform.Permissions permissions)
+        private bool CanRequestPermissions()
         {
             if((int)Build.VERSION.SdkInt < 23)
             {
@@ -762,28 +874,83 @@ namespace CaldaTra.AndroidImplementation
             return true;
         }
 
+        public bool HasGeneralPermissions(GeneralPermissions permissions)
+        {
+            return HasPermissions(ConvertToAndroidPermissions(permissions));
+        }
+
+        public bool CanRequestGeneralPermissions(GeneralPermissions permissions)
+        {
+            return CanRequestPermissions();
+        }
+
+        /// <summary>
+        /// Returns whether the request was sent; the answer arrives later with request code 1.
+        /// </summary>
+        public bool RequestGeneralPermissions(GeneralPermissions permissions)
+        {
+            return RequestPermissions(ConvertToAndroidPermissions(permissions));
+        }
+
+        /// <summary>
+        /// Games are kept under the shared Documents folder (see DefaultGameLocation).
+        /// </summary>
+        public FileSystemLocationType DefaultGamesDirectoryLocation
+        {
+            get { return FileSystemLocationType.GlobalExternalDocuments; }
+        }
+
+        public bool HasDirectoryPermissions(FileSystemLocationType fileLocationType)
+        {
+            return HasPermissions(ConvertToAndroidPermissions(fileLocationType));
+        }
+
+        public bool CanRequestDirectoryPermissions(FileSystemLocationType fileLocationType)
+        {
+            return CanRequestPermissions();
+        }
+
+        /// <summary>
+        /// Returns whether the request was sent; the answer arrives later with request code 1.
+        /// </summary>
+        public bool RequestDirectoryPermissions(FileSystemLocationType fileLocationType)
+        {
+            return RequestPermissions(ConvertToAndroidPermissions(fileLocationType));
+        }
+
         /// <summary>
         /// Each flag is tested with a full-mask comparison, so a combined flag only matches when
-        /// all its bits are set. ReadExternalStorage can appear more than once, which does not
-        /// change a check or a request.
+        /// all its bits are set.
         /// </summary>
-        private List<string> ConvertToAndroidPermissions(CaldaTra.Platform.Permissions permission)
+        private List<string> ConvertToAndroidPermissions(GeneralPermissions permission)
         {
-            List<string> permissionsToQuery = new List<string>();            
-            if ((permission & Platform.Permissions.ReadEndWriteAssets) == Platform.Permissions.ReadEndWriteAssets)
+            List<string> permissionsToQuery = new List<string>();
+            if ((permission & GeneralPermissions.Internet) == GeneralPermissions.Internet)
+            {
+                permissionsToQuery.Add(global::Android.Manifest.Permission.Internet);
+            }
+
+            if ((permission & GeneralPermissions.NetworkState) == GeneralPermissions.NetworkState)
+            {
+                permissionsToQuery.Add(global::Android.Manifest.Permission.AccessNetworkState);
+            }
+
+            return permissionsToQuery;
+        }
+
+        /// <summary>
+        /// The app's own folders need no permission (its external folder from API 19 on); the
+        /// shared Documents and Downloads folders need reading and writing external storage.
+        /// </summary>
+        private List<string> ConvertToAndroidPermissions(FileSystemLocationType fileLocationType)
+        {
+            List<string> permissionsToQuery = new List<string>();
+            if (fileLocationType == FileSystemLocationType.GlobalExternalDocuments
+                || fileLocationType == FileSystemLocationType.GlobalExternalDownloads
+                || (fileLocationType == FileSystemLocationType.AppExternal && (int)Build.VERSION.SdkInt < 19))
             {
                 permissionsToQuery.Add(global::Android.Manifest.Permission.ReadExternalStorage);
                 permissionsToQuery.Add(global::Android.Manifest.Permission.WriteExternalStorage);
-            }
-
-            if((permission & Platform.Permissions.ReadOnlyAssets) == Platform.Permissions.ReadOnlyAssets)
-            {                
-                permissionsToQuery.Add(global::Android.Manifest.Permission.ReadExternalStorage);
-            }
-
-            if((permission & Permissions.ReadGameData) == Permissions.ReadGameData)
-            {
-                permissionsToQuery.Add(global::Android.Manifest.Permission.ReadExternalStorage);
             }
 
             return permissionsToQuery;

@@ -30,15 +30,16 @@ namespace CaldaTra.AndroidImplementation
 
 		public void WriteMessage(LogMessage message)
 		{
-			switch (message.Level)
+			switch ((LogLevel)message.Level)
 			{
-				case LogMessageLevel.Debug:
+				case LogLevel.SuperVerbose:
+				case LogLevel.Verbose:
 					global::Android.Util.Log.Wtf("CaldaTra", logSystem.FormatMessage(message));
 					break;
-				case LogMessageLevel.Information:
-				case LogMessageLevel.Warning:
-				case LogMessageLevel.Error:
-				case LogMessageLevel.FatalError:
+				case LogLevel.Info:
+				case LogLevel.Warning:
+				case LogLevel.Error:
+				case LogLevel.Critical:
 					return;
 			}
 

@@ -54,7 +54,7 @@ namespace CaldaTra.AndroidImplementation
 					input.SetSelection(defaultText.Length);
 				}
 
-				if (inputType == ScreenInputType.Text)
+				if (inputType == ScreenInputType.Password)
 				{
 					input.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword;
 				}

@@ -266,9 +266,9 @@ namespace CaldaTra.Extended.AdMob
             //If we're IAP rewarded and they skipped the ad without seeing it, let the backend know
             if (IsIAPRewarded)
             {
-                // Skipped is reported on every close of an IAP placement, including one that
+                // Closed (a skip) is reported on every close of an IAP placement, including one that
                 // follows a reward.
-                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Skipped);
+                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Closed);
             }
 
             adCallbackLock.Release();
@@ -290,7 +290,7 @@ namespace CaldaTra.Extended.AdMob
             //If we're IAP rewarded, let the backend know the reward was granted
             if (IsIAPRewarded)
             {
-                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Granted);
+                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.End);
             }
 
             adCallbackLock.Release();
@@ -316,7 +316,7 @@ namespace CaldaTra.Extended.AdMob
             //If we're IAP rewarded, let the backend know the ad is being viewed
             if (IsIAPRewarded)
             {
-                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Viewing);
+                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Opened);
             }
 
             adCallbackLock.Release();
@@ -332,7 +332,7 @@ namespace CaldaTra.Extended.AdMob
             //If we're IAP rewarded, let the backend know the ad is being watched
             if (IsIAPRewarded)
             {
-                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Watching);
+                iapSystem.ReportRewardedAdStatus(iapRewardedAdId, currentWatchingReward.IAPReward.RewardId, IAPRewardedAdStatus.Start);
             }
 
             adCallbackLock.Release();

@@ -14,5 +14,18 @@ namespace CaldaTra.Extended.Cloud.Common
         OnDiskCache = 2,
         FromCloudThisSession = 1,
         FromCloudImmediate = 0,
+
+        // The same levels under the names other callers use.
+        // A copy kept on disk or in memory is enough:
+        LocalDiskThisSession = OnDiskCache,
+        FromLocalSessionCache = OnDiskCache,
+        CacheToDisk = OnDiskCache,
+        PersistentLocal = OnDiskCache,
+        // A copy fetched from the cloud once this session is enough:
+        PreferRefreshedCache = FromCloudThisSession,
+        NeverFetched = FromCloudThisSession,
+        // Always fetched from the cloud:
+        AllCaches = FromCloudImmediate,
+        OnlineAndRefresh = FromCloudImmediate,
     }
 }

@@ -23,7 +23,24 @@ namespace CaldaTra.Platform
         Packaged,
         EmbeddedInAssembly,
         Asset,
-        ActuallyEmbededInAssemblySinceEmbeddedInAssemblyIsDumbOnWindowsWtfGarvedexWhy
+        ActuallyEmbededInAssemblySinceEmbeddedInAssemblyIsDumbOnWindowsWtfGarvedexWhy,
+
+        // The Android accessor and the app name the same kinds differently. Files on the device's
+        // storage, opened by their full path:
+        Game = Packaged,
+        HardDrive = Packaged,
+        User = Packaged,
+        Temp = Packaged,
+        Internal = Packaged,
+        InternalDocuments = Packaged,
+        InternalStorage = Packaged,
+        AppData = Packaged,
+        Local = Packaged,
+        Base = Packaged,
+        AssetContent = Asset,
+        // Files read from an assembly's manifest resources:
+        Resources = EmbeddedInAssembly,
+        MonogameEmbeddedContent = ActuallyEmbededInAssemblySinceEmbeddedInAssemblyIsDumbOnWindowsWtfGarvedexWhy
     }
 
     /// <summary>
@@ -77,7 +94,20 @@ namespace CaldaTra.Platform
     {
         Directory = 1 << 0,
         File = 1 << 1,
-        All = Directory | File
+        All = Directory | File,
+        /// <summary>
+        /// Added to the others to list everything below the folder, not only its direct children.
+        /// </summary>
+        Recursive = 1 << 2,
+
+        // The same kinds under the names the Android accessor and the app use; paths are full paths.
+        SubDirectories = Directory,
+        DirectoriesOnly = Directory,
+        DirectoriesAbsolute = Directory,
+        Files = File,
+        FilesOnly = File,
+        FilesAbsolute = File,
+        FilesAndDirectories = All
     }
 
     /// <summary>

@@ -3,7 +3,8 @@
 // Settings come from environment variables and may be set in code (tests) before use:
 //   ANDROID_STANDIN_ROOT           folder holding external storage, shared preferences, the intent log
 //                                  (default: <LocalApplicationData or temp>/android-standin)
-//   ANDROID_STANDIN_PICKER_FILE    file the document picker answers with; unset = user cancels
+//   ANDROID_STANDIN_PICKER_FILE    file (or, for the folder picker, folder) the document pickers answer
+//                                  with; unset = user cancels
 //   ANDROID_STANDIN_KEYBOARD_TEXT  text the user types into a text dialog and confirms; unset = user cancels
 //   ANDROID_STANDIN_SDK_INT        API level the device reports (default 33)
 namespace AndroidStandIn

@@ -57,12 +57,46 @@ namespace AndroidStandIn
             {
                 return AnswerCreateDocument();
             }
+            if (target.Action == global::Android.Content.Intent.ActionOpenDocument)
+            {
+                return AnswerOpenDocument();
+            }
+            if (target.Action == global::Android.Content.Intent.ActionOpenDocumentTree)
+            {
+                return AnswerOpenDocumentTree();
+            }
             var answer = Device.GetActivityAnswer(target.Action);
             if (answer != null)
             {
                 return answer(target);
             }
             return (global::Android.App.Result.Canceled, null);
+        }
+
+        /// <summary>The user opens the file the picker-file setting names; a missing file cancels.</summary>
+        private static (global::Android.App.Result, global::Android.Content.Intent) AnswerOpenDocument()
+        {
+            string picked = Device.PickerFile;
+            if (string.IsNullOrEmpty(picked) || !File.Exists(picked))
+            {
+                return (global::Android.App.Result.Canceled, null);
+            }
+            var data = new global::Android.Content.Intent(null, global::Android.Net.Uri.FromFile(new global::Java.IO.File(Path.GetFullPath(picked))));
+            return (global::Android.App.Result.Ok, data);
+        }
+
+        /// <summary>The user picks the folder the picker-file setting names; it is created if missing.</summary>
+        private static (global::Android.App.Result, global::Android.Content.Intent) AnswerOpenDocumentTree()
+        {
+            string picked = Device.PickerFile;
+            if (string.IsNullOrEmpty(picked) || File.Exists(picked))
+            {
+                return (global::Android.App.Result.Canceled, null);
+            }
+            string fullPath = Path.GetFullPath(picked);
+            Directory.CreateDirectory(fullPath);
+            var data = new global::Android.Content.Intent(null, global::Android.Net.Uri.FromFile(new global::Java.IO.File(fullPath)));
+            return (global::Android.App.Result.Ok, data);
         }
 
         /// <summary>The user saves under the picker-file setting; the document is created empty.</summary>

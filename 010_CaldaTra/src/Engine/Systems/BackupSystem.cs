@@ -79,7 +79,7 @@ namespace CaldaTra.Engine.Systems
 
       // With overwrite off an existing backup is left untouched and the method returns without
       // creating anything.
-      if (fileSystem.FileExists(pathToBackup))
+      if (fileSystem.FileExists(pathToBackup, new FileDriveTypeDefinition()))
       {
         if (overwriteBackupIfExists)
         {
@@ -93,7 +93,7 @@ namespace CaldaTra.Engine.Systems
         }
       }
 
-      using (Stream newZipStream = fileSystem.FileWriteStream(pathToBackup))
+      using (Stream newZipStream = fileSystem.FileWriteStream(pathToBackup, new FileDriveTypeDefinition()))
       {
         fileSystem.ZipDirectory(fullPathToGame, newZipStream);
       }
@@ -117,7 +117,7 @@ namespace CaldaTra.Engine.Systems
         return false;
       }
 
-      List<string> filesInDirectory = fileSystem.EnumerateDirectory(directoryForBackups);
+      List<string> filesInDirectory = fileSystem.EnumerateDirectory(directoryForBackups, FileEnumerationType.File);
       if (filesInDirectory != null && filesInDirectory.Count > 0)
       {
         return true;
@@ -138,7 +138,7 @@ namespace CaldaTra.Engine.Systems
       string pathToBackup = backup.FullPathToBackup;
       log.LogCriticalSource("Attempting restore of backup {0} to location {1} with overwrite:{2}", "BackupManager", backup.ToString(), pathToRestoreLocation, overwriteExistingGame);
 
-      if (!fileSystem.FileExists(pathToBackup))
+      if (!fileSystem.FileExists(pathToBackup, new FileDriveTypeDefinition()))
       {
         log.LogCriticalSource("Load backup of {0} failed because the file doesn't exist", "BackupManager", pathToBackup);
         return false;
@@ -167,7 +167,7 @@ namespace CaldaTra.Engine.Systems
       // archive.
       fileSystem.SafeDeleteDirectoryContents(temporaryGameName, false);
 
-      using (Stream stream = fileSystem.FileReadStream(pathToBackup))
+      using (Stream stream = fileSystem.FileReadStream(pathToBackup, new FileDriveTypeDefinition()))
       {
         long length = stream.Length;
         byte[] fileData = new byte[length];
@@ -212,7 +212,7 @@ namespace CaldaTra.Engine.Systems
         return null;
       }
 
-      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups);
+      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups, FileEnumerationType.File);
       BackupInfo mostRecentBackup = null;
 
       foreach (string filePath in files)
@@ -271,7 +271,7 @@ namespace CaldaTra.Engine.Systems
       }
 
 
-      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups);
+      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups, FileEnumerationType.File);
       foreach (string filePath in files)
       {
         BackupInfo parsedInfo;
@@ -299,7 +299,7 @@ namespace CaldaTra.Engine.Systems
       }
 
 
-      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups);
+      List<string> files = fileSystem.EnumerateDirectory(directoryForBackups, FileEnumerationType.File);
       foreach (string filePath in files)
       {
         BackupInfo parsedInfo;

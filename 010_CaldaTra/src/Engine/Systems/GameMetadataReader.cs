@@ -81,7 +81,7 @@ namespace CaldaTra.Engine.Systems
       loadedMetadata[key] = value;
 
       string metadataPath = Path.Combine(pathToGame, "GameMetadata.json");
-      using (Stream stream = fileSystem.FileWriteStream(metadataPath))
+      using (Stream stream = fileSystem.FileWriteStream(metadataPath, new FileDriveTypeDefinition()))
       {
         DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Dictionary<string, string>));
         jsonSerializer.WriteObject(stream, loadedMetadata);
@@ -98,7 +98,7 @@ namespace CaldaTra.Engine.Systems
       string metadataPath = Path.Combine(pathToGame, "GameMetadata.json");
       try
       {
-        using (Stream stream = fileSystem.FileReadStream(metadataPath))
+        using (Stream stream = fileSystem.FileReadStream(metadataPath, new FileDriveTypeDefinition()))
         {
           DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Dictionary<string, string>));
           object obj = jsonSerializer.ReadObject(stream);

@@ -3,7 +3,8 @@
 // the program's start). Intents started here are recorded by the device; a started activity's
 // answer comes back through OnActivityResult: the create-document picker answers with the file
 // the ANDROID_STANDIN_PICKER_FILE setting names (created empty, as the document provider does) or
-// cancels; actions another stand-in registered answers (AndroidStandIn.Device.SetActivityAnswer)
+// cancels; the open-document picker answers with that file when it exists and the folder picker
+// with that path as a folder; actions another stand-in registered answers (AndroidStandIn.Device.SetActivityAnswer)
 // answer as it says; anything else comes back cancelled. Permission requests are granted.
 using Android.Content;
 using Android.OS;

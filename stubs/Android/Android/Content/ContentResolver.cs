@@ -59,6 +59,24 @@ namespace Android.Content
             }
         }
 
+        /// <summary>A read stream over the file behind the Uri (Xamarin binds InputStream as Stream).</summary>
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri)
+        {
+            string path = uri.LocalPath;
+            if (path == null)
+            {
+                throw new System.IO.FileNotFoundException("No content provider: " + uri);
+            }
+            try
+            {
+                return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            }
+            catch (IOException e)
+            {
+                throw new System.IO.FileNotFoundException(path + ": open failed: " + e.Message);
+            }
+        }
+
         internal AndroidStandIn.SharedPreferencesFile SystemSettings
         {
             get { return AndroidStandIn.SharedPreferencesFile.Get(AndroidStandIn.Device.SettingsFolder, "system"); }

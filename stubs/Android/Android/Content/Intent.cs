@@ -6,6 +6,8 @@ namespace Android.Content
     public class Intent : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
+        public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
+        public const string ActionOpenDocumentTree = "android.intent.action.OPEN_DOCUMENT_TREE";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendto = "android.intent.action.SENDTO";
@@ -17,6 +19,7 @@ namespace Android.Content
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
+        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
 
         // Not called by the app; the chooser's own action and the extra holding the chosen intent.
         internal const string ActionChooser = "android.intent.action.CHOOSER";
@@ -105,6 +108,12 @@ namespace Android.Content
         }
 
         public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, bool value)
         {
             extras[name] = value;
             return this;

@@ -56,6 +56,30 @@ namespace Android.Net
             }
         }
 
+        /// <summary>The decoded path part of the URI.</summary>
+        public string Path
+        {
+            get
+            {
+                return System.Uri.TryCreate(text, UriKind.Absolute, out System.Uri parsed) ? System.Uri.UnescapeDataString(parsed.AbsolutePath) : null;
+            }
+        }
+
+        /// <summary>The decoded last segment of the path (a document's file name).</summary>
+        public string LastPathSegment
+        {
+            get
+            {
+                string path = Path;
+                if (string.IsNullOrEmpty(path))
+                {
+                    return null;
+                }
+                string trimmed = path.TrimEnd('/');
+                return trimmed.Substring(trimmed.LastIndexOf('/') + 1);
+            }
+        }
+
         public override string ToString()
         {
             return text;
