@@ -26,6 +26,20 @@ namespace CaldaTra.ExtensionMethods
 		}
 
 		/// <summary>
+		/// The values at offsets 1 to count, in list order, each cast to T.
+		/// </summary>
+		public static T[] ValuesAtOffsets<T>(this LinkedListNode<object> node, int count)
+		{
+			object[] values = node.ValuesAtOffsets(1, count);
+			T[] typedValues = new T[count];
+			for (int i = 0; i < count; i++)
+			{
+				typedValues[i] = (T)values[i];
+			}
+			return typedValues;
+		}
+
+		/// <summary>
 		/// The values at offsets firstOffset to firstOffset + count - 1, in list order.
 		/// </summary>
 		public static object[] ValuesAtOffsets(this LinkedListNode<object> node, int firstOffset, int count)

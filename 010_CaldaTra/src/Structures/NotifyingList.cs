@@ -76,6 +76,18 @@ namespace CaldaTra.Structures
             RaiseModified(CollectionModificationType.Removed, index);
         }
 
+        /// <summary>
+        /// Removes every given item that is in the list, with a single notification.
+        /// </summary>
+        public void RemoveCollection(IEnumerable<T> collection)
+        {
+            foreach (T item in collection)
+            {
+                items.Remove(item);
+            }
+            RaiseModified(CollectionModificationType.RemovedMultiple, -1);
+        }
+
         public void Clear()
         {
             items.Clear();

@@ -77,9 +77,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             // component property with its own default of (-1, 0). The bag default is (0, 1).
             CurrentDirectionMetadata = CreateProperty<Vector2>(PropertyNamePortalDirection, category: "category",
                               description: "description",
-                              isEditable: true,
-                              groupName: string.Empty,
-                              value: new Vector2(-1, 0));
+                              serializable: true,
+                              inheritancePropertyName: string.Empty,
+                              defaultValue: new Vector2(-1, 0));
 
             CurrentDirectionProperty = GetProperty(CurrentDirectionMetadata);
             // Resetting here means a re-run of property initialization subscribes to the collider

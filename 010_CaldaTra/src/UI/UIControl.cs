@@ -179,10 +179,10 @@ namespace CaldaTra.UI
         /// </summary>
         public ObjectHandle Parent { get { return LogicalParent; } }
 
-        public float ActualX { get; protected set; }
-        public float ActualY { get; protected set; }
-        public float ActualWidth { get; protected set; }
-        public float ActualHeight { get; protected set; }
+        public float ActualX { get; set; }
+        public float ActualY { get; set; }
+        public float ActualWidth { get; set; }
+        public float ActualHeight { get; set; }
 
         /// <summary>
         /// Outer size wanted by the last measure, margins included.

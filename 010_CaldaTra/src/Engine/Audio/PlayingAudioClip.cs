@@ -17,6 +17,10 @@ namespace CaldaTra.Engine.Audio
         public enum ClipStatus
         {
             NotStarted = 0,
+            /// <summary>
+            /// Another name for NotStarted: the clip is set up but has not played yet.
+            /// </summary>
+            Initialized = NotStarted,
             Playing = 1,
             Paused = 2,
             Stopped = 3,

@@ -5,7 +5,7 @@ namespace CaldaTra.Engine.EditorTools
 {
     /// <summary>
     /// Base of the data an editor tool keeps for one asset, stored by tool id in
-    /// EditorToolDataCollectionForAsset. ProtoInclude tags 10 to 17 pick the stored subtype and
+    /// EditorToolDataCollectionForAsset. ProtoInclude tags 10 to 18 pick the stored subtype and
     /// must not change or be used again, or saved editor data will not load.
     /// </summary>
     [ProtoContract]
@@ -17,6 +17,7 @@ namespace CaldaTra.Engine.EditorTools
     [ProtoInclude(15, typeof(SpriteAtlasToolData))]
     [ProtoInclude(16, typeof(StateEditorToolData))]
     [ProtoInclude(17, typeof(UIScreenToolData))]
+    [ProtoInclude(18, typeof(EntityTagToolData))]
     public abstract class BaseEditorToolData
     {
         /// <summary>

@@ -315,7 +315,7 @@ namespace CaldaTra.Engine.EditorTools
             {
                 // A duplicate-safe path is chosen at save time, so two animations with the same
                 // name do not overwrite each other.
-                string dupeSafeFile = this.filePath.CreateDuplicateSafeAssetFileLocation<SpriteAnimation>(fileName);
+                SerializedFileLocation dupeSafeFile = this.filePath.CreateDuplicateSafeAssetFileLocation<SpriteAnimation>(fileName);
                 this.assetCache.SaveAssetToDisk(anim, dupeSafeFile);
             }
         }
@@ -339,7 +339,7 @@ namespace CaldaTra.Engine.EditorTools
                 this.atlasTool.PauseAssetSaving();
             }
         }
-        public void UnPauseAssetSaving(bool saveGame)
+        public void UnPauseAssetSaving(bool saveGame = true)
         {
             this.assetSavingIsPaused = false;
             if(this.atlasTool != null)

@@ -8,6 +8,7 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Graphics;
 using CaldaTra.UI;
 using CaldaTra.Engine.Physics;
+using static CaldaTra.Graphics.DrawCommandBase;
 
 namespace CaldaTra.Engine.Properties
 {

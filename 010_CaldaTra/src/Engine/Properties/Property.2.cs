@@ -126,7 +126,7 @@ namespace CaldaTra.Engine.Properties
             // Unsubscribes from the old template before subscribing to the new, so at most one
             // template feeds change events.
             if (oldTemplate != null) {
-                Property<T> templateProperty = oldTemplate.GetProperty(Metadata, inherit: false);
+                Property<T> templateProperty = oldTemplate.GetProperty(Metadata, createOnMissing: false);
                 if (templateProperty != null) {
                     oldTemplateValue = templateProperty.Value; // Should resolve to the lowest inherited value as well.
                     templateProperty.PropertyChanged -= TemplateProperty_PropertyChanged;
@@ -137,7 +137,7 @@ namespace CaldaTra.Engine.Properties
             }
 
             if (newTemplate != null) {
-                Property<T> templateProperty = newTemplate.GetProperty(Metadata, inherit: false);
+                Property<T> templateProperty = newTemplate.GetProperty(Metadata, createOnMissing: false);
                 if (templateProperty != null) {
                     newTemplateValue = templateProperty.Value;
                     templateProperty.PropertyChanged += TemplateProperty_PropertyChanged;
@@ -171,7 +171,7 @@ namespace CaldaTra.Engine.Properties
         {
             // Unsubscribe the previous template
             if (currentTemplateObject != null) {
-                Property<T> templateProperty = currentTemplateObject.GetProperty(Metadata, inherit: false);
+                Property<T> templateProperty = currentTemplateObject.GetProperty(Metadata, createOnMissing: false);
                 if (templateProperty != null) {
                     templateProperty.PropertyChanged -= TemplateProperty_PropertyChanged;
                 }
@@ -249,7 +249,7 @@ namespace CaldaTra.Engine.Properties
             // The template is found through the owner's inheritance property, which must hold a
             // valid ObjectHandle to a BaseObject.
             if (!string.IsNullOrEmpty(Metadata.InheritancePropertyName)) {
-                Property parentReferenceProperty = Owner.GetProperty(Metadata.InheritancePropertyName, inherit: false); // reference properties ARE NOT supposed to inherit a value if it wasn't previously valid. So the parent property isn't validated inside of TemplateProperty_PropertyChanged, See TemplateChanged.
+                Property parentReferenceProperty = Owner.GetProperty(Metadata.InheritancePropertyName, createOnMissing: false); // reference properties ARE NOT supposed to inherit a value if it wasn't previously valid. So the parent property isn't validated inside of TemplateProperty_PropertyChanged, See TemplateChanged.
                 if (parentReferenceProperty != null) {
                     ObjectHandle inheritHandle = parentReferenceProperty.BaseValue as ObjectHandle;
                     if (inheritHandle != null && inheritHandle.ReferenceIsValid) {

@@ -642,7 +642,7 @@ namespace CaldaTra.Engine.Referencing
         /// <param name="isTransient">Whether or not the property is transient.</param>
         /// <param name="defaultValue">The default value of the property.</param>
         /// <returns>The property metadata for the created property.</returns>
-        public PropertyMetadata<T> CreateProperty<T>(string name, string category, string description, bool isSerialized, bool oldIsInherited, bool isTransient, T defaultValue)
+        public PropertyMetadata<T> CreateProperty<T>(string name, string category, string description, bool isSerialized, bool oldIsInherited, bool isTransient = false, T defaultValue = default(T))
         {
             // Only a false flag takes the path without inheritance; a true flag logs an error and
             // falls back to inheriting from Template.
@@ -652,6 +652,17 @@ namespace CaldaTra.Engine.Referencing
             }
             cb.LogErrorSource("You're creating a property with true inheritance but using old constructors, fix this you idiot!  PropertyName is {0}", "CaldaTra", name);
             return CreateProperty(name, category, description, isSerialized, "Template", isTransient, defaultValue);
+        }
+
+        /// <summary>
+        /// Same as the overload above, taken when the default is not a T: for a handle property
+        /// whose default is given as the asset itself, the default becomes a handle to that asset.
+        /// </summary>
+        public PropertyMetadata<T> CreateProperty<T>(string name, string category, string description, bool isSerialized, bool oldIsInherited, bool isTransient, object defaultValue)
+        {
+            ISerializableReferenceAsset defaultAsset = defaultValue as ISerializableReferenceAsset;
+            object defaultHandle = defaultAsset == null ? defaultValue : systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(defaultAsset);
+            return CreateProperty(name, category, description, isSerialized, oldIsInherited, isTransient, (T)defaultHandle);
         }
 
         /// <summary>
@@ -687,6 +698,25 @@ namespace CaldaTra.Engine.Referencing
                 PropertyCreated(this, new PropertyCreatedEvent(this, createdMeta, created));
             }
             return createdMeta;
+        }
+
+        /// <summary>
+        /// Creates 'owned' property metadata from named, optional arguments; what is left out has no
+        /// inheritance, is serialized and not transient, and takes the type's default value.
+        /// </summary>
+        /// <typeparam name="T">The value type of the property being created.</typeparam>
+        /// <param name="name">The name of the property.  This needs to be unique.</param>
+        /// <param name="category">The user-defined category of the property.</param>
+        /// <param name="description">User-defined description of the property.</param>
+        /// <param name="serializable">Whether or not the property will be serialized in [JSON].</param>
+        /// <param name="inheritancePropertyName">The name of the property whose object this property inherits its value from.</param>
+        /// <param name="enabled">Whether or not the property is transient.</param>
+        /// <param name="defaultValue">The default value of the property.</param>
+        /// <param name="valueForDisplayIfNull">The value to show while the property holds null; the metadata has no place for it, so it is not kept.</param>
+        /// <returns>The property metadata for the created property.</returns>
+        public PropertyMetadata<T> CreateProperty<T>(string name, string category = "", string description = "", bool serializable = true, string inheritancePropertyName = "", bool enabled = false, T defaultValue = default(T), T valueForDisplayIfNull = default(T))
+        {
+            return CreateProperty(name, category, description, serializable, inheritancePropertyName, enabled, defaultValue);
         }
 
         public Property<T> CreateProperty<T>(PropertyMetadata<T> metadata)

@@ -1,5 +1,6 @@
 using CaldaTra.Engine.Properties;
 using System;
+using CaldaTra.Engine.Serialization;
 
 namespace CaldaTra.Engine.Referencing
 {

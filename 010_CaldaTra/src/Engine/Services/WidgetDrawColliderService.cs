@@ -9,6 +9,8 @@ using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Services
 {
+    using ComponentCollection = CaldaTra.Engine.Services.DoubleComponent<CaldaTra.Engine.Entities.CTransform, CaldaTra.Engine.Physics.IComponentCollider>.ComponentCollection;
+
     /// <summary>
     /// Draws collider outlines, the physics quadtree and SAT resolution debug shapes for every
     /// entity that has both a transform and a collider, gated by the engine's debug flags.

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Services
 {
+    using ComponentCollection = CaldaTra.Engine.Services.DoubleComponent<CaldaTra.Engine.Entities.CTransform, CaldaTra.Engine.Lights.SDirectionalLight>.ComponentCollection;
+
     /// <summary>
     /// Draws one line per directional light, from the entity position along the light direction
     /// turned by the entity rotation.

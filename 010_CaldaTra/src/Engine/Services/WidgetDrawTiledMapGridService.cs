@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Services
 {
+    using ComponentCollection = CaldaTra.Engine.Services.DoubleComponent<CaldaTra.Engine.Entities.CTransform, CaldaTra.Engine.Entities.CTileMapLayer>.ComponentCollection;
+
     /// <summary>
     /// Outlines each tile map layer's bounds in purple at z 0.01.
     /// </summary>

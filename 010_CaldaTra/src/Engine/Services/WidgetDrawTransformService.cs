@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 namespace CaldaTra.Engine.Services
 {
+    using ComponentCollection = CaldaTra.Engine.Services.SingleComponent<CaldaTra.Engine.Entities.CTransform>.ComponentCollection;
+
     /// <summary>
     /// Draws each transform's forward, right and up vectors from its position: blue, red, green.
     /// </summary>

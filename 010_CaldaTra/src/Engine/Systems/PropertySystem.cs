@@ -12,7 +12,7 @@ namespace CaldaTra.Engine.Systems
     /// Registry of property metadata keyed by name. Each new name gets the next sequential id, so
     /// ids reflect creation order within this registry.
     /// </summary>
-    public class PropertySystem : IPropertySystem, ISystem, IMergeableSystem<PropertySystem>, ISerializableTransformSource<SurrogatePropertySystem>
+    public class PropertySystem : IPropertySystem, ISystem, IMergeableSystem<PropertySystem>, ISerializableTransformSource<SurrogatePropertySystem>, ISerializableReferenceAsset
     {
         internal Dictionary<string, PropertyMetadata> AllPropertyMetadata;
 
@@ -163,5 +163,21 @@ namespace CaldaTra.Engine.Systems
         }
 
         public ISystemProvider OriginSystemProvider => systemProvider;
+
+        /// <summary>
+        /// The property system references no assets and owns no handles, so these have nothing to
+        /// gather or release.
+        /// </summary>
+        public void AssembleUnloadGroup(HashSet<ISerializableReferenceAsset> allToUnload)
+        {
+        }
+
+        public void RetrieveAllHandles(List<ObjectHandle> allHandlesOwned)
+        {
+        }
+
+        public void HandleAssetUnloaded()
+        {
+        }
     }
 }

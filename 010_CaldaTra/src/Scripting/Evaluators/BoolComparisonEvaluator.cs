@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using ProtoBuf;
 
+using CaldaTra.ExtensionMethods;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;

@@ -9,6 +9,10 @@ namespace CaldaTra.Engine.TilemapSystem.TileTypes
     public enum RuleRequirement
     {
         Ignore = 0,
+        /// <summary>
+        /// Another name for Ignore: any neighbour passes.
+        /// </summary>
+        Free = Ignore,
         Match = 1,
         NotMatch = 2
     }

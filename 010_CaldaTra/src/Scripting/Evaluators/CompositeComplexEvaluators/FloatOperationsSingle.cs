@@ -8,6 +8,10 @@ namespace CaldaTra.Scripting.Evaluators.CompositeComplexEvaluators
     /// </summary>
     public enum FloatOperationsSingle
     {
-        Absolute
+        Absolute,
+        /// <summary>
+        /// Another name for Absolute.
+        /// </summary>
+        Abs = Absolute
     }
 }
