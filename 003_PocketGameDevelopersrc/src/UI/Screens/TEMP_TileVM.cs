@@ -1,5 +1,6 @@
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.TilemapSystem;
 using CaldaTra.Engine.TilemapSystem.TileTypes;
 using CaldaTra.Structures;

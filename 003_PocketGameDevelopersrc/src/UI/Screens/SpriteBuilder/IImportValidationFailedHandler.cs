@@ -1,4 +1,5 @@
 using CaldaTra.Engine.Animation;
+using static CaldaTra.Engine.Animation.SpriteAnimationExporterImporter;
 
 namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder {
     public interface IImportValidationFailedHandler {

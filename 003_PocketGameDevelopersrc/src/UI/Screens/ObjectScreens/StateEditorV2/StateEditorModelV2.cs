@@ -3,6 +3,7 @@ using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Structures;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionExecNodes;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States;

@@ -9,6 +9,7 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Structures;
 using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
