@@ -10,7 +10,7 @@ namespace CaldaTra.Structures
     {
         public event EventHandler<SimplePropertyChangeEventArgs> SimplePropertyChanged;
 
-        public void NotifyPropertyChange(string propertyName)
+        public void NotifyPropertyChange([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // Without any subscribers, notifying does nothing.
             if(SimplePropertyChanged != null)

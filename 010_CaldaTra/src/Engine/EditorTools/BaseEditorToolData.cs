@@ -18,6 +18,7 @@ namespace CaldaTra.Engine.EditorTools
     [ProtoInclude(16, typeof(StateEditorToolData))]
     [ProtoInclude(17, typeof(UIScreenToolData))]
     [ProtoInclude(18, typeof(EntityTagToolData))]
+    [ProtoInclude(19, typeof(GamePrefabToolData))]
     public abstract class BaseEditorToolData
     {
         /// <summary>

@@ -11,7 +11,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
         public enum ResultType
         {
             NewGame,
-            ExistingGame
+            ExistingGame,
+            NewGameTemplate = NewGame
         }
 
         public ResultType Result { get; set; }

@@ -180,7 +180,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
         }
 
 
-        public UILineDrawing.DrawGridForControl Grid { get; set; }
+        public Components.UILineDrawing.DrawGridForControl Grid { get; set; }
 
         private float topOfUIVolumeScale;
 

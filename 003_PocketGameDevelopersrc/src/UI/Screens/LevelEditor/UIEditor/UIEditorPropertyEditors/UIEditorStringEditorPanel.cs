@@ -35,7 +35,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor.UIEditorProper
 			Button connectedIndicatorButton = new Button(systemProvider);
 			// Overlays the value button only while the text is linked, so taps hit this button and
 			// explain why the value cannot be set.
-			connectedIndicatorButton.AddBinding(new DataBinding(nameof(connectedIndicatorButton.UIIsVisible), nameof(propVM.TextPropertyBound), systemProvider));
+			connectedIndicatorButton.AddBinding(new DataBinding(UIControl.PropertyNameIsVisible, nameof(componentVM.TextPropertyBound), systemProvider));
 			connectedIndicatorButton.UIStyleVariant = 4; //Fancy skin
 			connectedIndicatorButton.Width = 0.75f;
 			connectedIndicatorButton.X = 0.25f;
@@ -60,7 +60,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor.UIEditorProper
 
 			var fullCableImage = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("connect_full");
 			var connectedIndicator = new SpriteImagePanel(fullCableImage, systemProvider);
-			connectedIndicator.AddBinding(new DataBinding(nameof(connectedIndicator.UIIsVisible), nameof(propVM.TextPropertyBound), systemProvider));
+			connectedIndicator.AddBinding(new DataBinding(UIControl.PropertyNameIsVisible, nameof(componentVM.TextPropertyBound), systemProvider));
 			connectTextTempButton.AddChild(connectedIndicator);
 
 		}
