@@ -67,7 +67,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
                 IndividualToolVM vmToAdd = new IndividualToolVM(key, tools[key], systemProvider, this);
                 ListOfTools.Add(vmToAdd);
 
-                if (key == ClickableImagePanelModel.BrushType.Pencil)
+                if (key == ClickableImagePanelModel.BrushType.Brush)
                 {
                     pencilVM = vmToAdd;
                     pencilVM.ToolSelected = true;

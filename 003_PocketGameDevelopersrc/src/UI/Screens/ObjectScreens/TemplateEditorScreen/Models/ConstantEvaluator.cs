@@ -1,5 +1,6 @@
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models
 {

@@ -78,7 +78,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         /// The clicked control's data context is the chosen animation model; its animation goes
         /// back as a successful result.
         /// </summary>
-        public void OnEntitySelectedHandler(object source, SpriteSelectedEventArgs args)
+        public void OnEntitySelectedHandler(object source, Screens.AllEntitySpriteAnimationsPopup.SpriteSelectedEventArgs args)
         {
             UIControl control = source as UIControl;
             ScreenManager manager = control.ScreenManager.Ref;

@@ -295,7 +295,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             // Clicks on animation rows open the animation picker, and clicks on general rows open
             // the object picker. The physics and sound lists get no click handler.
             animationsPropertyList.PropertyItemClicked += AnimationsPropertyList_PropertyItemClicked;
-            editablePropertyList.PropertyItemClicked += EditablePropertyList_PropertyItemClicked;
+            this.editablePropertyList.PropertyItemClicked += EditablePropertyList_PropertyItemClicked;
 
             ///
             /// the animations for an entity
