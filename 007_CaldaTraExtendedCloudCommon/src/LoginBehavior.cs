@@ -20,5 +20,15 @@ namespace CaldaTra.Extended.Cloud.Common
         RefreshIfNoLogin = RefreshLoginIfNoLogin,
         OnlyLoginIfNotLoggedIn = RefreshLoginIfNoLogin,
         RefreshForced = RefreshLoginNever,
+
+        // The app's screens' names: all of them want a user, logging in only when none is.
+        Standard = RefreshLoginIfNoLogin,
+        RequireLoggedIn = RefreshLoginIfNoLogin,
+        RequireLogin = RefreshLoginIfNoLogin,
+        PromptForLoginIfUserNotSignedIn = RefreshLoginIfNoLogin,
+        LoginLastUser = RefreshLoginIfNoLogin,
+        LoginGuest = RefreshLoginIfNoLogin,
+        RequestAnySavedOrAnonymousLogin = RefreshLoginIfNoLogin,
+        OnlyIfExplicitlyNecessary = RefreshLoginIfFailed,
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using CaldaTra.Engine;
 using CaldaTra.Engine.Binding.Converters;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;

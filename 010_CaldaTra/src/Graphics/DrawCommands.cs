@@ -315,7 +315,8 @@ namespace CaldaTra.Graphics
             Opaque,
 			AlphaBlend,
 			Additive,
-			NonPremultiplied
+			NonPremultiplied,
+			AlphaBlendBorder = AlphaBlend
         }
 
 		/// <summary>

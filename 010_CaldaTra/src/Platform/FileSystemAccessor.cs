@@ -84,6 +84,10 @@ namespace CaldaTra.Platform
         AudioWav = 1 << 0,
         Zip = 1 << 1,
         PGD = 1 << 2,
+
+        // The other version's names: a game export is a PGD file.
+        Wav = AudioWav,
+        Binary = PGD,
     }
 
     /// <summary>
@@ -107,7 +111,8 @@ namespace CaldaTra.Platform
         Files = File,
         FilesOnly = File,
         FilesAbsolute = File,
-        FilesAndDirectories = All
+        FilesAndDirectories = All,
+        FilesRelative = File
     }
 
     /// <summary>

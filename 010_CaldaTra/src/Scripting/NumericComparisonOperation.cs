@@ -9,6 +9,8 @@ namespace CaldaTra.Scripting
         GreaterThan,   // >
         LessThan,      // <
         GreaterThanEquals, // >=
-        LessThanEquals // <=
+        LessThanEquals, // <=
+
+        GreaterThanOrEqualTo = GreaterThanEquals,
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Properties.Animation;
+using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
@@ -198,12 +200,27 @@ namespace CaldaTra.UI
             PrepareScreen(screen.Ref);
             AllScreens.Add(screen);
             screenIsModal.Add(isModal);
+            PlayTransitionAnimation(screen.Ref.TransitionToAnimation);
 
             if (incomingScreenAction != null)
             {
                 incomingScreenAction(screen.Ref, TransitionState.TransitionTo);
             }
             RequestMeasure();
+        }
+
+        /// <summary>
+        /// Starts a screen's enter or back animation from its beginning on the timeline service.
+        /// </summary>
+        private void PlayTransitionAnimation(ITimeline animation)
+        {
+            if (animation == null)
+            {
+                return;
+            }
+            systemProvider.GetSystem<IServiceManagerSystem>().GetService<TimelineService>().Register(animation);
+            animation.Reset();
+            animation.Play();
         }
 
         /// <summary>
@@ -240,6 +257,10 @@ namespace CaldaTra.UI
             if (outgoingScreenAction != null)
             {
                 outgoingScreenAction(closing.Ref, TransitionState.TransitionBack);
+            }
+            if (closing.ReferenceIsValid)
+            {
+                PlayTransitionAnimation(closing.Ref.TransitionBackAnimation);
             }
             if (unload && closing.ReferenceIsValid)
             {

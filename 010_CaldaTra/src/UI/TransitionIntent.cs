@@ -15,10 +15,22 @@ namespace CaldaTra.UI
         public TransitionIntentResult IntentResult { get; set; }
         public object ResultValue { get; set; }
 
+        /// <summary>
+        /// Codes of the intents the opening screen starts, read back when their screen returns.
+        /// </summary>
+        public enum IntentCodes { EditorScreen = 1, Community = 2 }
+
         public TransitionIntent(int intCode, object sourceValue)
         {
             IntCode = intCode;
             SourceValue = sourceValue;
+        }
+
+        /// <summary>
+        /// An intent with only its code, for a screen that needs no source value.
+        /// </summary>
+        public TransitionIntent(int intCode) : this(intCode, null)
+        {
         }
     }
 }

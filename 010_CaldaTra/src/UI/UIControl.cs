@@ -106,6 +106,8 @@ namespace CaldaTra.UI
         private PropertyMetadata<bool> IsVisibleMetadata;
         private Property<bool> IsVisibleProperty;
         public bool IsVisible { get { return IsVisibleProperty.Value; } set { IsVisibleProperty.Value = value; } }
+        /// <summary>IsVisible under its property name, as callers name it in bindings (nameof).</summary>
+        public bool UIIsVisible { get { return IsVisible; } set { IsVisible = value; } }
 
         public const string PropertyNameBackgroundSkin = "UIBackgroundSkin";
         private PropertyMetadata<ObjectHandle<SkinLayoutElement>> BackgroundSkinMetadata;
@@ -124,6 +126,13 @@ namespace CaldaTra.UI
         private PropertyMetadata<int> UIStyleTypeMetadata;
         private Property<int> UIStyleTypeProperty;
         public int UIStyleType { get { return UIStyleTypeProperty.Value; } set { UIStyleTypeProperty.Value = value; } }
+
+        /// <summary>
+        /// Named UIStyleVariant values, numbered as the default theme's designs (DefaultThemeDesigns):
+        /// 0 the empty design that leaves the control's own look, 1 pure white, 2 drop shadow,
+        /// 4 grey, 5 inset grey, 7 grey transparent.
+        /// </summary>
+        public enum StyleVariants { Default = 0, defaultStyle = 0, Custom = 0, Neon = 1, grassGreen = 2, Medium = 4, Dark = 5, DarkHighlighted = 7 }
 
         public const string PropertyNameUIStyleVariant = "UIStyleVariant";
         private PropertyMetadata<int> UIStyleVariantMetadata;

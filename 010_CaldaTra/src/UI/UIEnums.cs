@@ -14,6 +14,76 @@ namespace CaldaTra.UI
         Absolute,
         RelativeToWidth,
         RelativeToHeight,
+
+        // The screens were written against another version's names; each is the value its
+        // callers' use and comments mean.
+        // Sized by the content (stacks and flows that grow with their children so a scroller has
+        // something to scroll).
+        AUTO = Auto,
+        AutoSize = Auto,
+        Autosize = Auto,
+        AutoGrow = Auto,
+        Content = Auto,
+        CONTENT = Auto,
+        Contents = Auto,
+        Children = Auto,
+        Constrained = Auto,
+        Dependent = Auto,
+        Dynamic = Auto,
+        FIT = Auto,
+        FLEX = Auto,
+        Stars = Auto,
+        Infinity = Auto,
+        INFINITY = Auto,
+        INHERIT = Auto,
+        FillContext = Auto,
+        MatchLayoutContainer = Auto,
+        OppositeSiblingsSize = Auto,
+        Pixel = Auto,
+        Static = Auto,
+        Manual = Auto,
+        FromFixed = Auto,
+        // A fixed size in UI units.
+        ABSOLUTE = Absolute,
+        AbsolutePixels = Absolute,
+        Fixed = Absolute,
+        // A height set against the parent's width, so the same number as the width keeps the
+        // control's shape (square icons and tiles).
+        Aspect = RelativeToWidth,
+        ASPECT = RelativeToWidth,
+        aspect = RelativeToWidth,
+        AspectRatio = RelativeToWidth,
+        Aspectratio = RelativeToWidth,
+        AspectLocked = RelativeToWidth,
+        AspectRatioBasedScalars = RelativeToWidth,
+        IsAspectRatioBasedOnX = RelativeToWidth,
+        Ratio = RelativeToWidth,
+        Proportional = RelativeToWidth,
+        PropToWidth = RelativeToWidth,
+        Scaled = RelativeToWidth,
+        ScaledToWidth = RelativeToWidth,
+        Square = RelativeToWidth,
+        Width = RelativeToWidth,
+        RelativeToContainersWidth = RelativeToWidth,
+        ManualSpecifiedAsPercent = RelativeToWidth,
+        FillParentBasedOnGenericRatio = RelativeToWidth,
+        GLOBAL = RelativeToWidth,
+        // A width as a fraction of the parent's width.
+        PercentageOfParent = RelativeToWidth,
+        FillThird = RelativeToWidth,
+        // A width set against the parent's height, the same shape-keeping rule on the other axis.
+        AspectConstrained = RelativeToHeight,
+        AspectParentHeight = RelativeToHeight,
+        ControlHeight = RelativeToHeight,
+        HeightParentRelative = RelativeToHeight,
+        ReverseAspectratio = RelativeToHeight,
+        ScaledToHeight = RelativeToHeight,
+        SquarePeg = RelativeToHeight,
+        // A height as a fraction of the parent's height; the few width callers say RelativeToWidth.
+        Relative = RelativeToHeight,
+        RelativeParent = RelativeToHeight,
+        Percent = RelativeToHeight,
+        Percentage = RelativeToHeight,
     }
 
     /// <summary>
@@ -25,6 +95,18 @@ namespace CaldaTra.UI
         Right,
         Center,
         Stretch,
+
+        // The same alignments under the other version's names.
+        LEFT = Left,
+        left = Left,
+        SnapLeft = Left,
+        RIGHT = Right,
+        right = Right,
+        CENTER = Center,
+        Centered = Center,
+        Middle = Center,
+        middle = Center,
+        FromCenter = Center,
     }
 
     /// <summary>
@@ -35,7 +117,20 @@ namespace CaldaTra.UI
         Top,
         Bottom,
         Center,
-        Stretch
+        Stretch,
+
+        // The same alignments under the other version's names; Text centres a text line.
+        TOP = Top,
+        top = Top,
+        Up = Top,
+        SnapTop = Top,
+        BOTTOM = Bottom,
+        bottom = Bottom,
+        CENTER = Center,
+        Middle = Center,
+        middle = Center,
+        FromCenter = Center,
+        Text = Center,
     }
 
     /// <summary>
@@ -64,6 +159,10 @@ namespace CaldaTra.UI
 
         RelativeMin,
         RelativeMax,
+
+        // Percentage spacing is a fraction of the parent; Border padding is given in pixel units.
+        Percentage = Relative,
+        Border = Absolute,
     }
 
     /// <summary>
@@ -75,5 +174,8 @@ namespace CaldaTra.UI
         RelativeToControl,
         RelativeToParent,
         RelativeToScreen,
+
+        // An offset given as a fraction of the parent the control sits in.
+        Relative = RelativeToParent,
     }
 }

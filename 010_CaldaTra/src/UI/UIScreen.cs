@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Properties;
+using CaldaTra.Engine.Properties.Animation;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI.UIRendering;
 
@@ -29,6 +30,16 @@ namespace CaldaTra.UI
         private PropertyMetadata<bool> IsRenderBlockerMetadata;
         private Property<bool> IsRenderBlockerProperty;
         #endregion
+
+        /// <summary>
+        /// Played by the ScreenManager when this screen is put on top of the stack; null plays nothing.
+        /// </summary>
+        public ITimeline TransitionToAnimation { get; set; }
+
+        /// <summary>
+        /// Played by the ScreenManager when this screen is closed by a transition back; null plays nothing.
+        /// </summary>
+        public ITimeline TransitionBackAnimation { get; set; }
 
         public UIScreen(ISystemProvider systemProvider) : base(systemProvider)
         {

@@ -72,31 +72,31 @@ namespace PocketGameDeveloper.src.UI.Themes
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(emptyStyle));
 
             UIControlStyle pureWhitePanelReference = new UIControlStyle(systemProvider);
-            pureWhitePanelReference.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.DefaultWhitePanel);
+            pureWhitePanelReference.SetValue(UIControl.PropertyNameBackgroundSkin, skins.DefaultWhitePanel);
             // Only the PureWhite design sets a Border padding type; the other panel designs leave
             // padding type unset.
-            pureWhitePanelReference.SetValue(nameof(TextureSkinLayoutElement.UIPaddingType), PaddingMarginType.Border);
+            pureWhitePanelReference.SetValue(UIControl.PropertyNamePaddingType, PaddingMarginType.Border);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.PureWhite, assetCacheSystem.RequestHandleForAsset(pureWhitePanelReference));
 
             UIControlStyle dropShadow = new UIControlStyle(systemProvider);
-            dropShadow.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.WhiteDropShadow);
+            dropShadow.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.DropShadow, assetCacheSystem.RequestHandleForAsset(dropShadow));
              
             UIControlStyle skinDesign4 = new UIControlStyle(systemProvider);
-            skinDesign4.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.RoundEdgeWhitePanel);
+            skinDesign4.SetValue(UIControl.PropertyNameBackgroundSkin, skins.RoundEdgeWhitePanel);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.RoundedWhite, assetCacheSystem.RequestHandleForAsset(skinDesign4));
              
 
             UIControlStyle skinDesign8 = new UIControlStyle(systemProvider);
-            skinDesign8.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GrayTransparentPanel);
+            skinDesign8.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GrayTransparentPanel);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.GrayTransparent, assetCacheSystem.RequestHandleForAsset(skinDesign8));
 
             UIControlStyle skinDesign5 = new UIControlStyle(systemProvider);
-            skinDesign5.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GreyRoundedPanel);
+            skinDesign5.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GreyRoundedPanel);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.Grey, assetCacheSystem.RequestHandleForAsset(skinDesign5));
 
             UIControlStyle skinDesign6 = new UIControlStyle(systemProvider);
-            skinDesign6.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GrayInsetPanel);
+            skinDesign6.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GrayInsetPanel);
             theme.AddStyle((int)DefaultControlThemes.UIControl, (int)DefaultThemeDesigns.InsetGrey, assetCacheSystem.RequestHandleForAsset(skinDesign6));
         }
 
@@ -108,7 +108,7 @@ namespace PocketGameDeveloper.src.UI.Themes
             // Base text style holding only the UI font; the PureWhite and DropShadow text designs
             // point to it as their Template and add a background.
             UIControlStyle defaultTextBlockUIControlTheme = new UIControlStyle(systemProvider);
-            defaultTextBlockUIControlTheme.SetValue(nameof(TextBlock.UITextBlockFont), fonts.UIFont);
+            defaultTextBlockUIControlTheme.SetValue(TextBlock.PropertyNameTextBlockFont, fonts.UIFont);
 
             theme.AddStyle((int)DefaultControlThemes.UITextBlock, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(defaultTextBlockUIControlTheme));
 
@@ -116,12 +116,12 @@ namespace PocketGameDeveloper.src.UI.Themes
             // A handle is requested again for the same style object rather than reused; both
             // templates and the Empty entry refer to this one style.
             textBlockDesign2.SetValue<ObjectHandle>(nameof(UIControlStyle.Template), assetCacheSystem.RequestHandleForAsset(defaultTextBlockUIControlTheme));
-            textBlockDesign2.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.DefaultWhitePanel);
+            textBlockDesign2.SetValue(UIControl.PropertyNameBackgroundSkin, skins.DefaultWhitePanel);
             theme.AddStyle((int)DefaultControlThemes.UITextBlock, (int)DefaultThemeDesigns.PureWhite, assetCacheSystem.RequestHandleForAsset(textBlockDesign2));
 
             UIControlStyle textBlockDesign3 = new UIControlStyle(systemProvider);
             textBlockDesign3.SetValue<ObjectHandle>(nameof(UIControlStyle.Template), assetCacheSystem.RequestHandleForAsset(defaultTextBlockUIControlTheme));
-            textBlockDesign3.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.DefaultWhitePanel);
+            textBlockDesign3.SetValue(UIControl.PropertyNameBackgroundSkin, skins.DefaultWhitePanel);
             // DropShadow text uses the plain white panel skin, not the drop shadow skin the panel
             // and button designs use.
             theme.AddStyle((int)DefaultControlThemes.UITextBlock, (int)DefaultThemeDesigns.DropShadow, assetCacheSystem.RequestHandleForAsset(textBlockDesign3));
@@ -138,27 +138,27 @@ namespace PocketGameDeveloper.src.UI.Themes
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(defaultButtonReferenceTheme));
 
             UIControlStyle button1Design2 = new UIControlStyle(systemProvider);
-            button1Design2.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.DefaultWhitePanel);
+            button1Design2.SetValue(UIControl.PropertyNameBackgroundSkin, skins.DefaultWhitePanel);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.PureWhite, assetCacheSystem.RequestHandleForAsset(button1Design2));
 
             UIControlStyle button1Design3 = new UIControlStyle(systemProvider);
-            button1Design3.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.WhiteDropShadow);
+            button1Design3.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.DropShadow, assetCacheSystem.RequestHandleForAsset(button1Design3));
 
             UIControlStyle skinDesign4 = new UIControlStyle(systemProvider);
-            skinDesign4.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.RoundEdgeWhitePanel);
+            skinDesign4.SetValue(UIControl.PropertyNameBackgroundSkin, skins.RoundEdgeWhitePanel);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.RoundedWhite, assetCacheSystem.RequestHandleForAsset(skinDesign4));
 
             UIControlStyle skinDesign8 = new UIControlStyle(systemProvider);
-            skinDesign8.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GrayTransparentPanel);
+            skinDesign8.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GrayTransparentPanel);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.GrayTransparent, assetCacheSystem.RequestHandleForAsset(skinDesign8));
 
             UIControlStyle skinDesign5 = new UIControlStyle(systemProvider);
-            skinDesign5.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GreyRoundedPanel);
+            skinDesign5.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GreyRoundedPanel);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.Grey, assetCacheSystem.RequestHandleForAsset(skinDesign5));
 
             UIControlStyle skinDesign6 = new UIControlStyle(systemProvider);
-            skinDesign6.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GrayInsetPanel);
+            skinDesign6.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GrayInsetPanel);
             theme.AddStyle((int)DefaultControlThemes.UIButton, (int)DefaultThemeDesigns.InsetGrey, assetCacheSystem.RequestHandleForAsset(skinDesign6));
         }
 
@@ -170,43 +170,43 @@ namespace PocketGameDeveloper.src.UI.Themes
         private void BuildWindowThemes(UITheme theme, DefaultFontBuilder fonts, DefaultTextureSkinBuilder skins)
         {
             UIControlStyle pureWhite1 = new UIControlStyle(systemProvider);
-            pureWhite1.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.WhiteDropShadow);
+            pureWhite1.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             theme.AddStyle((int)DefaultControlThemes.UIWindow, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(pureWhite1));
 
             UIControlStyle windowDesign2WindowStyle = new UIControlStyle(systemProvider);
-            windowDesign2WindowStyle.SetValue(nameof(ScrollablePanel.UIHeight), 0.20f);
-            windowDesign2WindowStyle.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.WhiteDropShadow);
+            windowDesign2WindowStyle.SetValue(UIControl.PropertyNameHeight, 0.20f);
+            windowDesign2WindowStyle.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             // Padding of 2 units, 0.125 on each edge, with Border padding type.
-            windowDesign2WindowStyle.SetValue(nameof(ScrollablePanel.UIPadding), new Vector4(unitPixelScale, unitPixelScale, unitPixelScale, unitPixelScale) * 2.0f);
-            windowDesign2WindowStyle.SetValue(nameof(ScrollablePanel.UIPaddingType), PaddingMarginType.Border);
+            windowDesign2WindowStyle.SetValue(UIControl.PropertyNamePadding, new Vector4(unitPixelScale, unitPixelScale, unitPixelScale, unitPixelScale) * 2.0f);
+            windowDesign2WindowStyle.SetValue(UIControl.PropertyNamePaddingType, PaddingMarginType.Border);
 
             theme.AddStyle((int)DefaultControlThemes.UIWindowTop, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(windowDesign2WindowStyle));
 
             UIControlStyle windowDesign2BottomStyle = new UIControlStyle(systemProvider);
-            windowDesign2BottomStyle.SetValue(nameof(ScrollablePanel.UIHeight), 0.8f);
-            windowDesign2BottomStyle.SetValue(nameof(ScrollablePanel.UIYPosition), 0.20f);
-            windowDesign2BottomStyle.SetValue(nameof(ScrollablePanel.UIPadding), new Vector4(unitPixelScale, unitPixelScale, unitPixelScale, unitPixelScale) * 2.0f);
-            windowDesign2BottomStyle.SetValue(nameof(ScrollablePanel.UIPaddingType), PaddingMarginType.Border);
+            windowDesign2BottomStyle.SetValue(UIControl.PropertyNameHeight, 0.8f);
+            windowDesign2BottomStyle.SetValue(UIControl.PropertyNameY, 0.20f);
+            windowDesign2BottomStyle.SetValue(UIControl.PropertyNamePadding, new Vector4(unitPixelScale, unitPixelScale, unitPixelScale, unitPixelScale) * 2.0f);
+            windowDesign2BottomStyle.SetValue(UIControl.PropertyNamePaddingType, PaddingMarginType.Border);
 
             theme.AddStyle((int)DefaultControlThemes.UIWindowBottom, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(windowDesign2BottomStyle));
 
             UIControlStyle windowDesign2TopContentStyle = new UIControlStyle(systemProvider);
-            windowDesign2TopContentStyle.SetValue(nameof(TextBlock.UITextBlockFont), fonts.UIFont);
+            windowDesign2TopContentStyle.SetValue(TextBlock.PropertyNameTextBlockFont, fonts.UIFont);
             // The title spans 0.8 of the width, leaving the right side of the bar for the exit
             // button.
-            windowDesign2TopContentStyle.SetValue(nameof(ScrollablePanel.UIWidth), 0.8f);
+            windowDesign2TopContentStyle.SetValue(UIControl.PropertyNameWidth, 0.8f);
 
             theme.AddStyle((int)DefaultControlThemes.UIWindowTitle, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(windowDesign2TopContentStyle));
 
             UIControlStyle windowDesign2ExitButton = new UIControlStyle(systemProvider);
-            windowDesign2ExitButton.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.XButtonDarkBrown);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameBackgroundSkin, skins.XButtonDarkBrown);
             // Right aligned at X 0 so the button sits against the right edge; both sizes are
             // relative to the parent bar, centred vertically.
-            windowDesign2ExitButton.SetValue(nameof(ScrollablePanel.UIHorizontalAlignment), HorizontalAlignment.Right);
-            windowDesign2ExitButton.SetValue(nameof(ScrollablePanel.UIXPosition), 0.0f);
-            windowDesign2ExitButton.SetValue(nameof(ScrollablePanel.UIVerticalAlignment), VerticalAlignment.Center);
-            windowDesign2ExitButton.SetValue(nameof(ScrollablePanel.UIHeightType), DimensionType.RelativeParent);
-            windowDesign2ExitButton.SetValue(nameof(ScrollablePanel.UIWidthType), DimensionType.RelativeParent);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameHorizontalAlignment, HorizontalAlignment.Right);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameX, 0.0f);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameVerticalAlignment, VerticalAlignment.Center);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameHeightType, DimensionType.RelativeParent);
+            windowDesign2ExitButton.SetValue(UIControl.PropertyNameWidthType, DimensionType.RelativeToWidth);
 
             theme.AddStyle((int)DefaultControlThemes.UIWindowExitButton, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(windowDesign2ExitButton));
 
@@ -219,11 +219,11 @@ namespace PocketGameDeveloper.src.UI.Themes
         { 
             ProgressBar defaultButton = new ProgressBar(systemProvider);
             UIControlStyle theme1Design1 = new UIControlStyle(systemProvider); 
-            theme1Design1.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.WhiteDropShadow);
+            theme1Design1.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             theme.AddStyle((int)DefaultControlThemes.UIProgressBar, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(theme1Design1));
 
             UIControlStyle theme1Design1Backing = new UIControlStyle(systemProvider);
-            theme1Design1Backing.SetValue(nameof(TextureSkinLayoutElement.UIBackgroundSkin), skins.GreyRoundedPanel);
+            theme1Design1Backing.SetValue(UIControl.PropertyNameBackgroundSkin, skins.GreyRoundedPanel);
             theme.AddStyle((int)DefaultControlThemes.UIProgressBarBacking, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(theme1Design1Backing));
         }
     }

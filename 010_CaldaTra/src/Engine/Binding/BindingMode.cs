@@ -8,5 +8,15 @@ public enum BindingMode
 {
     SourceToTarget,
     TargetToSource,
-    TwoWay
+    TwoWay,
+
+    // The other version's names. Its one-way names all name bindings whose model value is shown
+    // by the control (the flow SourceToTarget has here).
+    OneWay = SourceToTarget,
+    OneWayToTarget = SourceToTarget,
+    OneWayToSource = SourceToTarget,
+    TargetToSourceOnly = SourceToTarget,
+    OneTime = SourceToTarget,
+    BiDirectional = TwoWay,
+    TWOWAY = TwoWay,
 }

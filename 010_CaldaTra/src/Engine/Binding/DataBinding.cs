@@ -154,9 +154,9 @@ namespace CaldaTra.Engine.Binding
             DoInitialBinding = true;
         }
 
-        public DataBinding(string targetValuePath, string sourcePropertyName, ISystemProvider systemProvider) : this(systemProvider)
+        public DataBinding(string targetPropertyName, string sourcePropertyName, ISystemProvider systemProvider) : this(systemProvider)
         {
-            TargetValuePath = targetValuePath;
+            TargetValuePath = targetPropertyName;
             SourceValuePath = sourcePropertyName;
         }
 

@@ -139,5 +139,10 @@ public class AssetPackageItem : BaseObject
         Unknown,
         GameTemplate,
         EntityTemplate,
+
+        // The other version's names: the game template builder's packages, and the packs of
+        // object templates offered when adding an object.
+        Template = GameTemplate,
+        StarterAssetPack = EntityTemplate,
     }
 }

@@ -8,5 +8,11 @@ public enum ComposedMusicAudioClipToolAvailableNotesScaleType
     Major,
     Minor,
     Drum,
-    AllNotes
+    AllNotes,
+
+    // The other version's names: the white-key (diatonic) scale is the major one.
+    Diatonic = Major,
+    WhiteScale = Major,
+    DrumTrack = Drum,
+    Full = AllNotes,
 }

@@ -80,5 +80,10 @@ namespace CaldaTra.Engine.Entities
         Tag61 = 1UL << 61,
         Tag62 = 1UL << 62,
         Tag63 = 1UL << 63,
+
+        // The other version's names: no tag, and the solid environment blocks' tag
+        // (EntityTagConstants.PocketEnvironmentBlockTag).
+        EntityTagNone = None,
+        Solid = Tag12,
     }
 }

@@ -21,6 +21,9 @@ namespace CaldaTra.Engine.Physics
         /// All sets all 32 bits, well beyond the eight named categories, so it matches any category
         /// mask.
         /// </summary>
-        All = uint.MaxValue
+        All = uint.MaxValue,
+
+        // The gravity-like acceleration category: the one projectiles clear and wall friction scales.
+        Acceleration = ForceCategory0,
     }
 }

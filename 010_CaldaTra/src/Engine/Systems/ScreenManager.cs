@@ -14,5 +14,18 @@ namespace CaldaTra.Engine.Systems
         Password,
         FileName,
         EntityName,
+
+        // The other version's names; the keyboard only treats Password apart, and the number
+        // entries parse what is typed.
+        Normal = EntityName,
+        Text = EntityName,
+        text = EntityName,
+        alpha = EntityName,
+        Alphabet = EntityName,
+        AlphaText = EntityName,
+        Name = EntityName,
+        TextForName = EntityName,
+        Number = EntityName,
+        NumbersOnly = EntityName,
     }
 }

@@ -281,7 +281,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Arcade
                         // is logged and not counted.
                         if (tempUnzippedContents.Count != 1)
                         {
-                            Log.LogCritical("Why are there multiple things here?!");
+                            systemProvider.GetSystem<ILogSystem>().LogCritical("Why are there multiple things here?!");
                             systemProvider.GetSystem<CaldaTra.Engine.Systems.IAnalyticsSystem>().CrashRecordException(
                                 new System.IO.InvalidDataException("Trying to import from temp unzip and it has contents of " + tempUnzippedContents.Count));
                         }

@@ -147,7 +147,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			var backup = backupSystem.GetMostRecentBackupForScenario("INL", fullPathToGame);
 			// Overwrites the broken game in place with the newest backup. The result is not
 			// checked before leaving the screen.
-			var result = backupSystem.TryLoadBackup(backup, fullPathToGame, overwriteFile: true);
+			var result = backupSystem.TryLoadBackup(backup, fullPathToGame, overwriteExistingGame: true);
 			
 			// Always attempt to transition back to the Main Menu, even on failure.
 			this.ScreenManager.Ref.TransitionBack();

@@ -54,7 +54,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 		
 			newGameButton.UIStyleVariant = 3; //fancy skin
 
-			newGameButton.AddBinding(new DataBinding(nameof(newGameButton.UIIsVisible), "AsyncThingsHappening", systemProvider));
+			newGameButton.AddBinding(new DataBinding(UIControl.PropertyNameIsVisible, "AsyncThingsHappening", systemProvider));
 			// Negated so the button hides while AsyncThingsHappening is true and shows otherwise;
 			// index 0 is the binding just added.
 			newGameButton.DataBindings[0].DataConverter = new BoolNegateConverter();
@@ -65,7 +65,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			rightSide.AddChild(newGameButton);
 
 			SpriteImagePanel newGameButtonIcon = new SpriteImagePanel(systemProvider);
-			newGameButtonIcon.AddBinding(new DataBinding(nameof(newGameButtonIcon.SpriteImagePanelSpriteImage), nameof(GamePickerImportedGameContextModel.NewGameButtonImage), systemProvider));
+			newGameButtonIcon.AddBinding(new DataBinding(SpriteImagePanel.PropertyNameSpriteImage, nameof(GamePickerImportedGameContextModel.NewGameButtonImage), systemProvider));
 			newGameButtonIcon.Width = 0.5f;
 			newGameButtonIcon.X = 0.25f;
 			newGameButtonIcon.Y = 0.01f;

@@ -81,7 +81,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 
 			// The path is a literal string, so it must match the AsyncThingsHappening property
 			// name on the data context; negated to hide the button while busy.
-			newGameButton.AddBinding(new DataBinding(nameof(newGameButton.UIIsVisible), "AsyncThingsHappening", systemProvider));
+			newGameButton.AddBinding(new DataBinding(UIControl.PropertyNameIsVisible, "AsyncThingsHappening", systemProvider));
 			newGameButton.DataBindings[0].DataConverter = new BoolNegateConverter();
 			newGameButton.AddEventBinding(new SimpleEventBinding(nameof(GamePickerOwnedGameContextModel.NewGameButton_ButtonPressed), nameof(Button.ButtonPressed), systemProvider));
 			// Pressed and clicked go to separate handlers on the model by method name.
@@ -89,7 +89,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			rightSide.AddChild(newGameButton);
 
 			SpriteImagePanel newGameButtonIcon = new SpriteImagePanel(systemProvider);
-			newGameButtonIcon.AddBinding(new DataBinding(nameof(newGameButtonIcon.SpriteImagePanelSpriteImage), nameof(GamePickerOwnedGameContextModel.NewGameButtonImage), systemProvider));
+			newGameButtonIcon.AddBinding(new DataBinding(SpriteImagePanel.PropertyNameSpriteImage, nameof(GamePickerOwnedGameContextModel.NewGameButtonImage), systemProvider));
 			newGameButtonIcon.Width = 0.5f;
 			newGameButtonIcon.X = 0.25f;
 			newGameButtonIcon.Y = 0.01f;
@@ -118,7 +118,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			TextBlock gameCountTextBlock = new TextBlock(systemProvider);
 			gameCountTextBlock.Width = 0.5f;
 			// Shows the model's GameCountText next to the "Games:" label.
-			gameCountTextBlock.AddBinding(new DataBinding(nameof(gameCountTextBlock.UITextBlockText), nameof(GamePickerOwnedGameContextModel.GameCountText), systemProvider));
+			gameCountTextBlock.AddBinding(new DataBinding(TextBlock.PropertyNameText, nameof(GamePickerOwnedGameContextModel.GameCountText), systemProvider));
 			gameCoinPanel.AddChild(gameCountTextBlock);
 			gameCountPanel.AddChild(gameCoinPanel);
 		}

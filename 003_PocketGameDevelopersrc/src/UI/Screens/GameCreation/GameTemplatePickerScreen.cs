@@ -109,7 +109,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             rootPreviewPanel.Height = 0.6f;
             // The preview panel stays hidden until a template is picked, because
             // TemplateIsSelected only becomes true inside the model's SelectedModel setter.
-            DataBinding previewEnableBinding = new DataBinding(nameof(rootPreviewPanel.UIIsVisible), nameof(model.TemplateIsSelected), systemProvider);
+            DataBinding previewEnableBinding = new DataBinding(UIControl.PropertyNameIsVisible, nameof(model.TemplateIsSelected), systemProvider);
             rootPreviewPanel.AddBinding(previewEnableBinding);
 
             //Add stuff to the preview panel
@@ -136,7 +136,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             endButtonContainer.Height = 0.13f;
             // With a relative width, 0.13 is applied against the container's height rather than
             // the screen width, which keeps the confirm button square.
-            endButtonContainer.WidthType = DimensionType.Relative;
+            endButtonContainer.WidthType = DimensionType.RelativeToWidth;
             endButtonContainer.Width = 0.13f;
             endButtonContainer.UIStyleVariant = (int)StyleVariants.Medium;
             endButtonContainer.BackgroundSkinColor = new Color(57, 65, 75);
@@ -150,7 +150,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             endButton.ButtonPressed += SelectGameButton_ButtonPressed;
             // This reuses the UIIsVisible name from the preview panel, so the confirm button is
             // hidden whenever the preview is hidden.
-            DataBinding selectedGameEnableBinding = new DataBinding(nameof(rootPreviewPanel.UIIsVisible), nameof(model.TemplateIsSelected), systemProvider);
+            DataBinding selectedGameEnableBinding = new DataBinding(UIControl.PropertyNameIsVisible, nameof(model.TemplateIsSelected), systemProvider);
             endButton.AddBinding(selectedGameEnableBinding);
 
             endButtonContainer.AddChild(endButton);
@@ -180,7 +180,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             dragHandleImage.IsVisible = true;
             dragHandleImage.Height = 0.6f;
             dragHandleImage.Y = 0.2f;
-            dragHandleImage.WidthType = DimensionType.Relative;
+            dragHandleImage.WidthType = DimensionType.RelativeToWidth;
             dragHandleImage.Width = 0.6f;
             defaultObjectsCheckbox.AddChild(dragHandleImage);
 
@@ -192,7 +192,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             defaultObjectsCheckmarkImage.Y = 0.1f;
             // The checkmark is shown only while IncludeDefaultObjects is true, so it follows the
             // persisted setting as soon as the screen opens.
-            defaultObjectsCheckmarkImage.AddBinding(new DataBinding(nameof(defaultObjectsCheckmarkImage.UIIsVisible), nameof(model.IncludeDefaultObjects), systemProvider));
+            defaultObjectsCheckmarkImage.AddBinding(new DataBinding(UIControl.PropertyNameIsVisible, nameof(model.IncludeDefaultObjects), systemProvider));
             defaultObjectsCheckmarkImage.ImageColor = Color.White;
             defaultObjectsCheckbox.AddChild(defaultObjectsCheckmarkImage);
 

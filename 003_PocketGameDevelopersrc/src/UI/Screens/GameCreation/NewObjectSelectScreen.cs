@@ -1,5 +1,6 @@
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
+using PocketGameDeveloper.src.UI.Themes;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
@@ -62,7 +63,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             assetCache = systemProvider.GetSystem<IAssetCacheSystem>();
 
             rootScreen = new UIControl(systemProvider);
-            rootScreen.UIStyleVariant = (int)ViewMode.RectTransparent;
+            rootScreen.UIStyleVariant = (int)DefaultThemeDesigns.PureWhite;
             rootScreen.BackgroundSkinColor = new Microsoft.Xna.Framework.Color(120, 120, 120);
             this.AddChild(rootScreen);
 
@@ -138,13 +139,13 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
                     Direction = StackPanelDirection.DownToUp,
                     Width = 0.19f,
                     Height = 0.2f,
-                    UIStyleVariant = (int)ViewMode.RectTransparent,
+                    UIStyleVariant = (int)DefaultThemeDesigns.PureWhite,
                     Padding = new Microsoft.Xna.Framework.Vector4(0f,0.1f,0f,0.75f),
                     BackgroundSkinColor = new Microsoft.Xna.Framework.Color(210, 210, 210)
                 };
 
                 Button itemButton = new Button(systemProvider);
-                // All tiles share one handler; the clicked button's ViewModel tells them apart.
+                // All tiles share one handler; the clicked button's DataContext tells them apart.
                 itemButton.ButtonClicked += ObjTestObject_ButtonClicked;
                  itemStack.AddChild(itemButton);
 
@@ -179,7 +180,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
                 }
 
                 // The handle is stored so the click handler can get back to the template.
-                itemButton.ViewModel = assetPack;
+                itemButton.DataContext = assetPack;
 
                 TextBlock itemName = new TextBlock(systemProvider);
 
@@ -229,7 +230,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             lPanel.Y = 0.125f;
             lPanel.Height = 0.7f;
             lPanel.Width = 0.35f;
-            lPanel.UIStyleVariant = (int)ViewMode.Rect2;
+            lPanel.UIStyleVariant = (int)DefaultThemeDesigns.RoundedWhite;
             lPanel.BackgroundSkinColor = new Microsoft.Xna.Framework.Color(57, 65, 75);
             rootScreen.AddChild(lPanel);
 
@@ -285,7 +286,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             useButton.ButtonPressed += UseObjectButton_ButtonPressed;
             useButton.ButtonClicked += UseObjectButton_ButtonClicked;
             useButton.Height = 0.15f;
-            useButton.UIStyleVariant = (int)ViewMode.Rect3;
+            useButton.UIStyleVariant = (int)DefaultThemeDesigns.DropShadow;
             rPanel.AddChild(useButton);
 
             TextBlock useButtonText = new TextBlock(systemProvider)
@@ -314,7 +315,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             StackPanel theme = new StackPanel(systemProvider);
             theme.Direction = StackPanelDirection.DownToUp;
             theme.Width = 0.55f;
-            theme.UIStyleVariant = (int)ViewMode.Rect2;
+            theme.UIStyleVariant = (int)DefaultThemeDesigns.RoundedWhite;
             theme.BackgroundSkinColor = new Microsoft.Xna.Framework.Color(57, 65, 75);
             theme.HeightType = DimensionType.Constrained;
             theme.Padding = new Microsoft.Xna.Framework.Vector4(0.15f, 0.15f, 0.15f, 0.2f);
@@ -327,8 +328,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
         private void ObjTestObject_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             Button itemButton = (Button)sender;
-            // BaseRef is the template behind the handle set as ViewModel in CreateUI.
-            AssetPackageItem itemData = (AssetPackageItem)itemButton.ViewModel.BaseRef;
+            // BaseRef is the template behind the handle set as DataContext in CreateUI.
+            AssetPackageItem itemData = (AssetPackageItem)((ObjectHandle)itemButton.DataContext).BaseRef;
             ObjectHandle<SpriteImage> assetPackIcon = itemData.Identifiers["AssetPackIcon"] as ObjectHandle<SpriteImage>;
 
             infoPanelImage.SpriteImage = assetPackIcon;
@@ -339,13 +340,13 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             // Resets the previous tile's highlight; on the first click there is none.
             if (lastButtonPushed != null)
             {
-                lastButtonPushed.UIStyleVariant = (int)ViewMode.RectTransparent;
+                lastButtonPushed.UIStyleVariant = (int)DefaultThemeDesigns.PureWhite;
                 lastButtonPushed.BackgroundSkinColor = new Microsoft.Xna.Framework.Color(180, 180, 180);
             }
             lastButtonPushed = itemButton;
 
             //change the colors to see which one was selected
-            itemButton.UIStyleVariant = (int)ViewMode.RectTransparent;
+            itemButton.UIStyleVariant = (int)DefaultThemeDesigns.PureWhite;
             // White marks the current choice against the grey of earlier ones.
             itemButton.BackgroundSkinColor = Microsoft.Xna.Framework.Color.White;
 
@@ -363,13 +364,13 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
         private void UseObjectButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             Button btn = (Button)sender;
-            btn.UIStyleVariant = (int)ViewMode.Rect2;
+            btn.UIStyleVariant = (int)DefaultThemeDesigns.RoundedWhite;
 
             AssetPackageItem toUse = model.currentSelectedObject;
             // Goes back before creating, so the creation happens with the previous screen
             // restored.
             this.ScreenManager.Ref.TransitionBack();
-            levelModel.CreateObjectTemplate(this, toUse);
+            levelModel.CreateObjectTemplate(toUse);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 
             // The custom style variant keeps the theme from restyling this root control, so the
             // child buttons carry their own grassGreen look.
-            this.UIStyleVariant = (int)BaseThemedControl.StyleVariants.Custom;
+            this.UIStyleVariant = (int)StyleVariants.Custom;
             // Sizes and positions here are fractions of the parent, so 0.05 + 0.9 leaves an equal
             // 0.05 margin on each side.
             StackPanel verticalStack = new StackPanel(systemProvider);

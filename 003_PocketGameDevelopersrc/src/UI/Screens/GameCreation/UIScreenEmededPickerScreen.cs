@@ -70,7 +70,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			scenePickerModel.measurmentForContextMenuForUI = this.measurmentForContextMenu2;
 			// The menu's vertical position comes from the model, which moves it next to the screen
 			// that was pressed.
-			contextMenu.AddBinding(new DataBinding(nameof(contextMenu.UIYPosition), nameof(scenePickerModel.UIContextMenuYPos), systemProvider));
+			contextMenu.AddBinding(new DataBinding(UIControl.PropertyNameY, nameof(scenePickerModel.UIContextMenuYPos), systemProvider));
 			this.measurmentForContextMenu2.AddChild(contextMenu);
 
 			// The model keeps a reference to the menu so it can show or hide it.

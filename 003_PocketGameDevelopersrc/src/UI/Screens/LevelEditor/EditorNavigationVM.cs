@@ -77,7 +77,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             // down.
             s.UIStyleVariant = 3;
 
-            GenericAudioClipPickerModel vm = new GenericAudioClipPickerModel("This is where all your sound effects" + System.Environment.NewLine + " live", s.ScreenManager.Ref, model.LoadedGameEngine, systemProvider, loadCreatedAudioOnly: true);
+            GenericAudioClipPickerModel vm = new GenericAudioClipPickerModel("This is where all your sound effects" + System.Environment.NewLine + " live", s.ScreenManager.Ref, model.LoadedGameEngine, systemProvider);
             GenericAudioClipPickerScreen picker = new GenericAudioClipPickerScreen(vm, systemProvider);
             picker.DataContext = vm;
 

@@ -65,9 +65,10 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         private void ChangeButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             ButtonActionPickerModel pickerModel = new ButtonActionPickerModel();
-            foreach (string fillOption in Enum.GetNames(typeof(AspectRatioFillOptions)))
+            // One entry per fill; the enum also holds other names for the same values.
+            foreach (AspectRatioFillOptions fillOption in Enum.GetValues<AspectRatioFillOptions>().Distinct())
             {
-                pickerModel.OptionNames.Add(fillOption);
+                pickerModel.OptionNames.Add(fillOption.ToString());
             }
             ButtonActionPickerScreen picker = new ButtonActionPickerScreen(systemProvider);
             picker.DataContext = pickerModel;

@@ -29,6 +29,8 @@ using System.Threading.Tasks;
 using CaldaTra.UI.UIRendering;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
+using NewObjectSelectModel = PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens.NewObjectSelectModel;
+using NewObjectSelectScreen = PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens.NewObjectSelectScreen;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 {
@@ -670,7 +672,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 			if (firstCam != null)
 				LoadedGameEngine.GetSystem<IEngineSystem>().Engine.RegisterCamera(firstCam);
 
-			var playScreenModel = new PlayGameModel(RenderTargetTexture, RenderTargetId, LoadedGameEngine, this, systemProvider: systemProvider
+			var playScreenModel = new PlayGameModel(RenderTargetTexture, RenderTargetId, LoadedGameEngine, this, levelEditorScreen: null, systemProvider: systemProvider
 				, enableFrameByFrame: EnableFrameByFrame);
 			var playscreen = new PlayGameScreen(playScreenModel, GameEngineRenderStateManager,systemProvider);
 

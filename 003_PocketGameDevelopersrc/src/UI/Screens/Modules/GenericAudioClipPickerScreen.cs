@@ -14,6 +14,14 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules;
 /// </summary>
 class GenericAudioClipPickerScreen : UIControl, IUITemplateSelector
 {
+	/// <summary>
+	/// Intent codes a caller opens the picker with; every code but 42 shows the accept buttons.
+	/// </summary>
+	public enum ReturnCodes
+	{
+		SaveCodeReturn = 57,
+	}
+
 	private GenericAudioClipPickerModel model;
 
 	/// <summary>
@@ -243,7 +251,7 @@ class GenericAudioClipPickerScreen : UIControl, IUITemplateSelector
 		}
 		// Every tile, including the dummy, raises HandleClick, so that handler must tell the dummy
 		// apart by itself.
-		backPanel.AddEventBinding(new SimpleEventBinding(nameof(GenericAudioClipPickerModel.HandleClick), "ButtonClicked", systemProvider));
+		backPanel.AddEventBinding(new SimpleEventBinding(nameof(IndividualAudioClipModel.HandleClick), "ButtonClicked", systemProvider));
 		backPanel.Width = 0.2f;
 		backPanel.Height = 0.175f;
 

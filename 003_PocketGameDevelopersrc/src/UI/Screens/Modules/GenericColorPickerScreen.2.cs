@@ -213,7 +213,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
             ImagePanel previewColorOpacity = new ImagePanel(singleWhitePixelTexture, systemProvider);
             previewColorOpacity.ImageColor = SelectedColor;
             // The checkerboard drawn underneath shows through according to the selected alpha.
-            previewColorOpacity.BlendState = DrawCommandBase.BlendState.AlphaBlendBorder;
+            previewColorOpacity.BlendState = DrawCommandBase.BlendState.NonPremultiplied;
 
             ResultingColorImage = previewColorOpacity;
             opacityColorButton.AddChild(previewColorOpacity);

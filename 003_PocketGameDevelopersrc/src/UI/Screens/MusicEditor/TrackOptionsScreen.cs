@@ -79,7 +79,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             ObjectHandle<SpriteImage> checkMarkSprite = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("default_checkmark");
             SpriteImagePanel checkMark = new SpriteImagePanel(checkMarkSprite, systemProvider);
             checkMark.Width = 0.7f;
-            checkMark.WidthType = DimensionType.Ratio;
+            checkMark.WidthType = DimensionType.RelativeToHeight;
             checkMark.Height = 0.7f;
             checkMark.X = 0.25f;
             checkMark.Y = 0.15f;
@@ -180,7 +180,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             SpriteImagePanel instrumentImage = new SpriteImagePanel(systemProvider);
             instrumentImage.AddBinding(new DataBinding("SpriteImagePanelSpriteImage", "PreviewImage", systemProvider));
             instrumentImage.Height = 0.7f;
-            instrumentImage.WidthType = DimensionType.Ratio;
+            instrumentImage.WidthType = DimensionType.RelativeToHeight;
             instrumentImage.Width = 0.5f;
             instrumentImage.X = 0.35f;
             instrumentImage.Y = 0.3f;

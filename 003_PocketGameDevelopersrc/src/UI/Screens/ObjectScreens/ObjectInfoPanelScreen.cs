@@ -1,4 +1,5 @@
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.UI;
@@ -150,7 +151,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens
             AssetPackageItem toUse = model.selectedObject;
             // Passes this screen as the caller so the level model knows which screen requested the
             // creation.
-            levelModel.CreateObjectTemplate(this, toUse);
+            levelModel.CreateObjectTemplate(toUse);
         }
     }
 }

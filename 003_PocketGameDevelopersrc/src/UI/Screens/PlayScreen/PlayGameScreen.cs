@@ -37,6 +37,8 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
 
         ConcurrentStack<bool> updatePauseMonitor;
 
+        ILogSystem Log => systemProvider.GetSystem<ILogSystem>();
+
         public PlayGameScreen(ISystemProvider systemProvider) : base(systemProvider)
         {
             // Starts with one entry pushed so the game is held paused until this screen is

@@ -498,7 +498,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
 
         private void Model_ColorChanged(object sender, EventArgs e)
         {
-            Log.LogInfo("UI SHOULD RESPOND TO COLOR CHANGED");
+            systemProvider.GetSystem<CaldaTra.Engine.ILogSystem>().LogInfo("UI SHOULD RESPOND TO COLOR CHANGED");
             // The 1x1 texture is tinted by ImageColor and drawn over the checkerboard with alpha
             // blending, so a translucent color shows the checkerboard through it.
             colorButtonImage.ImageColor = model.CurrentColor;

@@ -84,7 +84,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
             
             Button reset = new Button(systemProvider);
             reset.Height = 0.1f;
-            reset.WidthType = DimensionType.AspectRatioBasedScalars;
+            reset.WidthType = DimensionType.RelativeToHeight;
             reset.Width = 0.1f;
             reset.AddEventBinding(new SimpleEventBinding("ResetClicked","ButtonClicked", systemProvider));
             // Placed at Y 0.9, directly under the zoom-level row that spans 0.8 to 0.9.

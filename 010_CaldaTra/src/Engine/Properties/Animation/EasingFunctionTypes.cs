@@ -44,6 +44,10 @@ namespace CaldaTra.Engine.Properties.Animation
         BackEaseInOut,
         BounceEaseIn,
         BounceEaseOut,
-        BounceEaseInOut
+        BounceEaseInOut,
+
+        // The other version's names.
+        Cubic_Out = CubicEaseOut,
+        SingleOsciallatingSine = SineEaseInOut,
     }
 }

@@ -28,7 +28,7 @@ namespace CaldaTra.Engine.Properties.Animation
         public FloatAnimator(
             EasingFunctionTypes easingType, 
             float start, float end, float duration, 
-            float beginTime, bool repeat, bool autoReverse, bool removeOnFinish)
+            float beginTime, bool repeat = false, bool autoReverse = false, bool removeOnFinish = true)
             : base(duration, beginTime, repeat, autoReverse, removeOnFinish)
         {
             Start = start;

@@ -14,6 +14,10 @@ namespace CaldaTra.Engine.TilemapSystem.TileTypes
         /// </summary>
         Free = Ignore,
         Match = 1,
-        NotMatch = 2
+        NotMatch = 2,
+
+        // The other version's names: solid is the rule's own tile, air any other.
+        MustBeSolid = Match,
+        MustBeAir = NotMatch,
     }
 }

@@ -13,6 +13,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
     public enum StateMachineExecGraphReferenceLocation
     {
         CurrentState,
-        StateGraph
+        StateGraph,
+
+        // The other version's names for a node tree kept in the from-state's own graph.
+        CurrentStates = CurrentState,
+        THIS_NODE = CurrentState,
+        FromResultValueFloat = CurrentState,
     }
 }

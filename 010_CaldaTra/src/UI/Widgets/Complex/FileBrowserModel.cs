@@ -13,6 +13,8 @@ namespace CaldaTra.UI.Widgets.Complex {
         public enum FileBrowserMode {
             Traditional,
             FlatFiltered,
+            // Picking a file of one type to import lists the matching files.
+            Import = FlatFiltered,
         }
 
         public enum FileBrowserSelectionMode {

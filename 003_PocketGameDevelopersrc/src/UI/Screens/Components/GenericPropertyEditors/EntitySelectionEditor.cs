@@ -32,7 +32,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 			var rootWrapper = new UIControl(systemProvider);
 			//backing
 			var rootButton = new Button(systemProvider);
-			rootButton.UIStyleVariant = UIStyleVariant.Custom1;
+			rootButton.UIStyleVariant = CaldaTra.UI.UIStyleVariant.Custom1;
 			rootButton.WidthType = DimensionType.AspectConstrained;
 			rootButton.Width = 0.9f;
 			rootButton.Height = 0.9f;

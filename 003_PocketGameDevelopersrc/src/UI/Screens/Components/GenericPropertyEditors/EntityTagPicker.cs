@@ -3,6 +3,7 @@ using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Structures;
 using CaldaTra.UI;
@@ -29,11 +30,11 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
         private void ConstructUI()
         {
             var frame = new UIControl(systemProvider);
-            frame.UIStyleVariant = UIStyleVariant.Window1Backing;
+            frame.UIStyleVariant = CaldaTra.UI.UIStyleVariant.Window1Backing;
             AddChild(frame);
 
 			var contentPanel = new UIControl(systemProvider);
-			contentPanel.UIStyleVariant = UIStyleVariant.Window1;
+			contentPanel.UIStyleVariant = CaldaTra.UI.UIStyleVariant.Window1;
 			contentPanel.Width = 0.95f;
 			contentPanel.Height = 0.95f;
 			contentPanel.X = 0.025f;
@@ -112,7 +113,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 
             rootButton.Width = 0.225f;
             rootButton.Height = 0.175f;
-            rootButton.UIStyleVariant = UIStyleVariant.Custom1;
+            rootButton.UIStyleVariant = CaldaTra.UI.UIStyleVariant.Custom1;
 
             // Resolved by name on the tile's data context, EntityTagVM.RootButton_ButtonClicked.
             rootButton.AddEventBinding(new SimpleEventBinding("RootButton_ButtonClicked", EntityEventType.ButtonClicked.ToString(), systemProvider));

@@ -41,7 +41,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor
                 // The title text follows the model's prompt property through a one-way binding.
                 title.AddBinding(
                 new DataBinding(
-                    targetPropertyName: nameof(title.UITextBlockText),
+                    targetPropertyName: TextBlock.PropertyNameText,
                     sourcePropertyName: nameof(model.ScreenPromptPorperty),
                     systemProvider: systemProvider
                 ));

@@ -14,6 +14,7 @@ using CaldaTra.AssetPacks;
 using CaldaTra.Structures;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
+using PocketGameDeveloper.src.UI.Themes;
 
 namespace PocketGameDeveloper.src.UI.Screens.Modules.Store
 {
@@ -30,7 +31,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules.Store
 
         private void InitializeUI()
         {
-            UIStyleVariant = (int)DefaultStyles.Big;
+            UIStyleVariant = (int)DefaultThemeDesigns.DropShadow;
             ScrollPanel scrollPanel = new ScrollPanel(systemProvider);
             scrollPanel.HorizontalScrollEnabled = false;
             scrollPanel.VerticalScrollEnabled = true;
@@ -65,7 +66,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules.Store
         public AssetPackItemControl(ISystemProvider systemProvider) : base(systemProvider)
         {
             this.Height = 0.4f;
-            this.UIStyleVariant = (int)DefaultStyles.Bold;
+            this.UIStyleVariant = (int)DefaultThemeDesigns.RoundedWhite;
             Button itemButton = new Button(systemProvider);
             // Clicks are routed to HandleClick on the item's data context.
             itemButton.AddEventBinding(new SimpleEventBinding("HandleClick", "ButtonClicked", systemProvider));

@@ -444,8 +444,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
                             new Eval_Entity_Get_StateContext())),
                     new ConstantEvaluator<Dictionary<Vector2, ScriptedSpriteAnimationToPlay>>(new Dictionary<Vector2, ScriptedSpriteAnimationToPlay>
                     {
-                        {Vector2.UnitX, new ScriptedSpriteAnimationToPlay(new SafeLoadAssetReference<SpriteAnimation>(defaultAnim.SerializedAssetId,LoadedGameEngine), loop:true) }, 
-                        {-Vector2.UnitX, new ScriptedSpriteAnimationToPlay(new SafeLoadAssetReference<SpriteAnimation>(defaultAnim.SerializedAssetId,LoadedGameEngine),flipEffect:true,loop:true) },
+                        {Vector2.UnitX, new ScriptedSpriteAnimationToPlay(new SafeLoadAssetReference<SpriteAnimation>(defaultAnim.SerializedAssetId,LoadedGameEngine), flipX:false, flipY:false, loop:true, holdLastFrame:false) }, 
+                        {-Vector2.UnitX, new ScriptedSpriteAnimationToPlay(new SafeLoadAssetReference<SpriteAnimation>(defaultAnim.SerializedAssetId,LoadedGameEngine),flipX:true,flipY:false,loop:true,holdLastFrame:false) },
                     }));
         }
 

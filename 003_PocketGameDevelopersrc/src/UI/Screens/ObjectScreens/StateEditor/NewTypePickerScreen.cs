@@ -22,7 +22,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             UIStyleVariant = 1;
             Padding = new Microsoft.Xna.Framework.Vector4(0.02f);
             var titleTextBlock = new TextBlock(systemProvider);
-            titleTextBlock.AddBinding(new DataBinding(BindingConstants.UITextBlockText, "ScreenTitle", systemProvider));
+            titleTextBlock.AddBinding(new DataBinding(TextBlock.PropertyNameText, "ScreenTitle", systemProvider));
             AddChild(titleTextBlock);
             StackPanel selectionPanel = new StackPanel(systemProvider);
             selectionPanel.Width = .4f;
@@ -34,7 +34,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             // Each item of "Types" is built by ConstructForData with that item as its data
             // context.
             selectionPanel.ItemsSourceTemplate = this;
-            selectionPanel.AddBinding(new DataBinding(BindingConstants.ItemsSource, "Types", systemProvider));
+            selectionPanel.AddBinding(new DataBinding(UIControl.PropertyNameItemsSource, "Types", systemProvider));
             AddChild(selectionPanel);
 
             StackPanel descriptionPanel = new StackPanel(systemProvider);
@@ -51,7 +51,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             TextBlock typenameText = new TextBlock(systemProvider);
             typenameText.TextHorizontalJustification = CaldaTra.UI.HorizontalAlignment.Center;
             typenameText.Height = .3f;
-            typenameText.AddBinding(new DataBinding(BindingConstants.UITextBlockText, "TypeName", systemProvider));
+            typenameText.AddBinding(new DataBinding(TextBlock.PropertyNameText, "TypeName", systemProvider));
             descriptionPanel.AddChild(typenameText);
 
             TextBlock typedescription = new TextBlock(systemProvider);
@@ -59,7 +59,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             typedescription.X = .05f;
             typedescription.Width = .9f;
             typedescription.AllowWordWrap = true;
-            typedescription.AddBinding(new DataBinding(BindingConstants.UITextBlockText, "TypeDescription", systemProvider));
+            typedescription.AddBinding(new DataBinding(TextBlock.PropertyNameText, "TypeDescription", systemProvider));
             descriptionPanel.AddChild(typedescription);
 
             ExitButton ExitButton = new ExitButton(systemProvider);
@@ -77,7 +77,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             button.AddEventBinding(new SimpleEventBinding("setSelected", "ButtonClicked", systemProvider));
             // Selection is shown by style: true maps to variant 1 and false to variant 3, matching
             // the default of 3 set above.
-            button.AddBinding(new DataBinding(BindingConstants.UIStyleVariant, "Selected", systemProvider));
+            button.AddBinding(new DataBinding(UIControl.PropertyNameUIStyleVariant, "Selected", systemProvider));
             // Index 0 is the Selected binding because it is the first data binding added to this
             // button.
             button.DataBindings[0].DataConverter = new CaldaTra.Engine.Binding.Converters.BoolToIntConverter(1, 3);
@@ -85,7 +85,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             typename.Width = .5f;
             typename.X = .05f;
             typename.TextVerticalJustfication = VerticalAlignment.Center;
-            typename.AddBinding(new DataBinding(BindingConstants.UITextBlockText, "TypeName", systemProvider));
+            typename.AddBinding(new DataBinding(TextBlock.PropertyNameText, "TypeName", systemProvider));
             // The row's children are the name at index 0 and the icon at index 1; the picker's
             // Select button is added later at index 2 and found by that position.
             button.AddChild(typename);
@@ -94,7 +94,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             icon.X = .8f;
             icon.Height = .8f;
             icon.Y = .1f;
-            icon.AddBinding(new DataBinding(BindingConstants.SpriteImagePanelSpriteImage, "AddImage", systemProvider));
+            icon.AddBinding(new DataBinding(SpriteImagePanel.PropertyNameSpriteImage, "AddImage", systemProvider));
             button.AddChild(icon);
             return button;
         }

@@ -116,10 +116,10 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor
             // Slides the button in along X from -1 to 0 over 0.3 seconds; Y and Z stay at 0.
             ITimeline buttonAnimate = new PropertyAnimator<Vector3>(goButton.UIRenderTransform.GetProperty<Vector3>("RenderTransformPositionOffset"),
                 new CaldaTra.Engine.Properties.Animation.Vector3Animator(
-                    new FloatAnimator(EasingFunctionTypes.Cubic_Out, xStart: -1, xEnd: 0f, duration: 0.3f),
-                    new FloatAnimator(EasingFunctionTypes.Cubic_Out, xStart: 0, xEnd: 0f, duration: 0f),
-                    new FloatAnimator(xStart: 0, xEnd: 0f, duration: 0f),
-                    duration: 0.3f));
+                    new FloatAnimator(EasingFunctionTypes.Cubic_Out, start: -1, end: 0f, duration: 0.3f),
+                    new FloatAnimator(EasingFunctionTypes.Cubic_Out, start: 0, end: 0f, duration: 0f),
+                    new FloatAnimator(EasingFunctionTypes.Linear, start: 0, end: 0f, duration: 0f),
+                    totalDuration: 0.3f));
             systemProvider.GetSystem<IServiceManagerSystem>().GetService<TimelineService>().Register(buttonAnimate);
 
             buttonAnimate.Reset();

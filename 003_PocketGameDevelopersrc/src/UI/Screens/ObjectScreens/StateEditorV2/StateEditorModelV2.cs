@@ -365,7 +365,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
         public void setInitialState(StateV2 toSetTo)
         {
             graph.InitialState = toSetTo;
-            GraphVM.SetInitialNodeToCurrent();
+            GraphVM.SetInitialNodeToCurrent(false);
         }
 
         public void AddSpriteAnimationsForState(StateV2 state)
@@ -461,7 +461,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
 
             // The intent code tells TransitionReturnedWithIntentResult to create a state. The
             // picker returns the chosen type key as ResultValue.
-            TransitionIntent intent = new TransitionIntent((uint)StateEditorIntents.StateEditorIntentCodes.Intent_CreateNewState, "");
+            TransitionIntent intent = new TransitionIntent((int)StateEditorIntents.StateEditorIntentCodes.Intent_CreateNewState, "");
 
             ScreenManager.TransitionToNewScreenForControl(newTypePickerScreen, null, null, intent);
         }
@@ -623,7 +623,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
             headerText.Text = "heeloo";
             AddChild(headerText);
 
-            WidthType = DimensionType.Relative;
+            WidthType = DimensionType.RelativeToWidth;
             HeightType = DimensionType.AspectLocked;
         }
     }

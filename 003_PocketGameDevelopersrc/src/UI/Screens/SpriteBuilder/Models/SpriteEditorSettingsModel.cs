@@ -237,7 +237,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             thisButton.UIStyleVariant = 3;
             thisButton.BackgroundSkinColor = Color.White;
 
-            SpriteImage saveDiskImage = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("saveDiskCheck");
+            ObjectHandle<SpriteImage> saveDiskImage = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("saveDiskCheck");
             mySetIcon.SpriteImage = saveDiskImage;
 
 

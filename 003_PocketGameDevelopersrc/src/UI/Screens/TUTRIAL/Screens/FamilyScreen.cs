@@ -11,6 +11,7 @@ using CaldaTra.Structures;
 using CaldaTra.Engine.Entities;
 using CaldaTra.UI.TemplateBinding;
 using CaldaTra.Engine.Referencing;
+using PocketGameDeveloper.src.UI.Screens.TUTRIAL.Models;
 
 namespace PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens
 {

@@ -21,7 +21,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 			LessThanEquals = 1,
 			Equals = 2,
 			GreaterThanEquals = 3,
-			GreaterThan = 4
+			GreaterThan = 4,
+
+			GreaterThanOrEqual = GreaterThanEquals
 		}
 		
 		/// <summary>
@@ -101,7 +103,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 		public enum BoolComparisonConditionType
 		{
 			Equals = 0,
-			NotEquals = 1
+			NotEquals = 1,
+
+			IsEqual = Equals
 		}
 
 		/// <summary>

@@ -102,7 +102,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
 
         public void HandleLaunchPicker(object src, ScreenLocationClickedArgs args)
         {
-            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("You don't have any sounds yet." + Environment.NewLine + "Tap 'New Sound' or 'New Song' to make one.", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, et, canBeActuallyMusic: false);
+            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("You don't have any sounds yet." + Environment.NewLine + "Tap 'New Sound' or 'New Song' to make one.", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, et, showMusic: false);
             UI.Screens.Modules.GenericAudioClipPickerScreen newScreen = new UI.Screens.Modules.GenericAudioClipPickerScreen(dataModel, et);
             newScreen.DataContext = dataModel;
 

@@ -163,7 +163,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         public void HandleLaunchPicker(object src, ScreenLocationClickedArgs args)
         {
             // Music may be picked here, unlike the single clip editor.
-            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("Pick a sound effect", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, systemProvider, canBeActuallyMusic : true);
+            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("Pick a sound effect", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, systemProvider, showMusic: true);
             UI.Screens.Modules.GenericAudioClipPickerScreen newScreen = new UI.Screens.Modules.GenericAudioClipPickerScreen(dataModel, systemProvider);
             newScreen.DataContext = dataModel;
 

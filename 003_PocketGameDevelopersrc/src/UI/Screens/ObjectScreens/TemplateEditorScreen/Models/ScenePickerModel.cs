@@ -18,6 +18,8 @@ using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using static PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens.ScenePickerScreen;
+using StyleVariants = CaldaTra.UI.UIControl.StyleVariants;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models
 {

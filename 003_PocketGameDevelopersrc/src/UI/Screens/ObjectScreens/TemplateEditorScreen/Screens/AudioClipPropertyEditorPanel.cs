@@ -94,7 +94,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             audioIcon.X = 0.1f;
             audioIcon.Width = 0.35f;
             audioIcon.HorizontalAlignment = HorizontalAlignment.Center;
-            audioIcon.WidthType = DimensionType.Relative;
+            audioIcon.WidthType = DimensionType.RelativeToWidth;
             audioIcon.Height = 0.35f;
             audioIcon.Y = 0.625f;
 

@@ -79,7 +79,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             ObjectHandle<SpriteImage> imageCheckmarkHandle = assetCacheSys.LoadAssetBySpecialName<SpriteImage>("default_checkmark");
             SpriteImagePanel propertyCheckBoxCheckmark = new SpriteImagePanel(imageCheckmarkHandle, systemProvider);
             propertyCheckBoxCheckmark.Width = 0.7f;
-            propertyCheckBoxCheckmark.WidthType = DimensionType.Relative;
+            propertyCheckBoxCheckmark.WidthType = DimensionType.RelativeToWidth;
             propertyCheckBoxCheckmark.Height = 0.7f;
             propertyCheckBoxCheckmark.X = 0.25f;
             propertyCheckBoxCheckmark.Y = 0.15f;

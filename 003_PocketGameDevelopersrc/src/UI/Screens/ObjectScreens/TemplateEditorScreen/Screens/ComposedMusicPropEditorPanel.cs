@@ -133,7 +133,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             pickerThumbnail.X = 0.1f;
             pickerThumbnail.Width = 0.35f;
             pickerThumbnail.HorizontalAlignment = HorizontalAlignment.Center;
-            pickerThumbnail.WidthType = DimensionType.Aspect;
+            pickerThumbnail.WidthType = DimensionType.RelativeToHeight;
             pickerThumbnail.Height = 0.35f;
             pickerThumbnail.Y = 0.625f;
 

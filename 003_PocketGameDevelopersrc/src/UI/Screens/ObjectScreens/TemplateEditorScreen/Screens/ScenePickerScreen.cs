@@ -284,7 +284,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
 
             screenToolTip.AddChild(questionMarkImage);
 
-            ContextMenuModule.ContextMenuPanel contextMenu = new ContextMenuModule.ContextMenuPanel(systemProvider);
+            Modules.ContextMenuModule.ContextMenuPanel contextMenu = new Modules.ContextMenuModule.ContextMenuPanel(systemProvider);
 
             //Add screen
             contextMenu.lowerLeftButton.IsVisible = true;

@@ -30,7 +30,7 @@ namespace PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.
 
             //hardcoded until I figure out how to do margins and padding
             flowPanel.X = 0.05f;
-            flowPanel.WidthType = DimensionType.Relative;
+            flowPanel.WidthType = DimensionType.RelativeToWidth;
             flowPanel.HeightType = DimensionType.Relative;
 
             //hardcoded until I figure out how to do margins and padding
