@@ -134,7 +134,7 @@ namespace CaldaTra.Engine.ContentTypes
         /// <summary>
         /// Copies the given colors into the pixel data and uploads it.
         /// </summary>
-        public void SetColor(Color[] Colors)
+        public void SetColor(params Color[] Colors)
         {
             /* if same object, the copy is skipped since the pixel data already holds the given colors. */
             if (Colors != pixels) {
