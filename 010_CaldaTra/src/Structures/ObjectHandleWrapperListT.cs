@@ -44,17 +44,17 @@ namespace CaldaTra.Structures
         public T this[int index]
         {
             get { return handles[index].BaseRef as T; }
-            set { handles[index] = assetCache.RequestHandleForAsset<T>(value); }
+            set { handles[index] = assetCache.RequestHandleForAsset((ISerializableReferenceAsset)value); }
         }
 
         public void Add(T item)
         {
-            handles.Add(assetCache.RequestHandleForAsset<T>(item));
+            handles.Add(assetCache.RequestHandleForAsset((ISerializableReferenceAsset)item));
         }
 
         public void Insert(int index, T item)
         {
-            handles.Insert(index, assetCache.RequestHandleForAsset<T>(item));
+            handles.Insert(index, assetCache.RequestHandleForAsset((ISerializableReferenceAsset)item));
         }
 
         public int IndexOf(T item)

@@ -374,7 +374,7 @@ namespace CaldaTra.UI
         public void AddChild(UIControl child)
         {
             Children.Add(child);
-            child.LogicalParent = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<UIControl>(this);
+            child.LogicalParent = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset((ISerializableReferenceAsset)this);
             if (appliedTheme != null)
             {
                 child.UpdateStyle(appliedTheme, true);
@@ -430,7 +430,7 @@ namespace CaldaTra.UI
                 {
                     itemsSourceChildren.Insert(e.Index, created);
                     Children.Insert(ChildIndexForItem(e.Index), created);
-                    created.LogicalParent = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<UIControl>(this);
+                    created.LogicalParent = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset((ISerializableReferenceAsset)this);
                     if (appliedTheme != null)
                     {
                         created.UpdateStyle(appliedTheme, true);

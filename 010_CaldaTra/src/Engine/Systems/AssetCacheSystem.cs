@@ -1424,6 +1424,9 @@ namespace CaldaTra.Engine.Systems
                 if (loadedAssetManifest != null)
                 {
                     Merge((AssetManifest)loadedAssetManifest);
+                    // The loaded files are read from the drive the game was loaded from, whatever
+                    // drive they were saved to.
+                    assetManifest.ChangeFileLocations(driveLocation);
                 }
                 else
                 {
