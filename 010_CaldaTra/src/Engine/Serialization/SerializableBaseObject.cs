@@ -17,7 +17,7 @@ namespace CaldaTra.Engine.Serialization
     /// locally set serialized values and its magic events.
     /// </summary>
     [ProtoContract]
-    public class SerializableBaseObject : ISerializableTransformTarget<BaseObject>
+    public class SerializableBaseObject : ISerializableTransformTarget<BaseObject>, ISerializableAtom
     {
         /// <summary>
         /// Known engine types are constructed directly. Any other type falls back to reflection and
