@@ -85,7 +85,9 @@ namespace PocketGameDeveloper
             graphics = new GraphicsDeviceManager(this);
             useMouse = true;
             // useMouse ends up false. It is set twice here and not read anywhere in this class.
-            graphics.IsFullScreen = true;
+            // On a phone the game fills the screen; on the desktop its window plays the phone's
+            // screen, at the preferred back-buffer size.
+            graphics.IsFullScreen = OperatingSystem.IsAndroid();
             useMouse = false;
             IsMouseVisible = true;
             // Variable time step without vsync lets Update and Draw run as often as the device

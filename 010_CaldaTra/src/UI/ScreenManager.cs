@@ -169,25 +169,20 @@ namespace CaldaTra.UI
         public void TransitionToWithIntent(ObjectHandle<UIScreen> screen, Action<UIScreen, TransitionState> outgoingScreenAction = null, Action<UIScreen, TransitionState> incomingScreenAction = null, TransitionIntent intentObject = null)
         {
             PushScreen(screen, false, outgoingScreenAction, incomingScreenAction);
-            if (intentObject != null)
-            {
-                screen.Ref.TransitionedToWithIntent(intentObject, this);
-            }
+            screen.Ref.TransitionedToWithIntent(intentObject, this);
         }
 
         /// <summary>
         /// Opens the control on a new modal screen over the current one; the screen is unloaded
-        /// again when it closes.
+        /// again when it closes. Its controls are told the intent, which may be null, and this
+        /// manager.
         /// </summary>
         public void TransitionToNewScreenForControl(UIControl control, Action<UIScreen, TransitionState> outgoingScreenAction = null, Action<UIScreen, TransitionState> incomingScreenAction = null, TransitionIntent intent = null)
         {
             ObjectHandle<UIScreen> screen = ActivateNewScreen();
             screen.Ref.AddChild(control);
             PushScreen(screen, true, outgoingScreenAction, incomingScreenAction);
-            if (intent != null)
-            {
-                screen.Ref.TransitionedToWithIntent(intent, this);
-            }
+            screen.Ref.TransitionedToWithIntent(intent, this);
         }
 
         private void PushScreen(ObjectHandle<UIScreen> screen, bool isModal, Action<UIScreen, TransitionState> outgoingScreenAction, Action<UIScreen, TransitionState> incomingScreenAction)

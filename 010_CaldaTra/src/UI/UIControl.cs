@@ -140,9 +140,9 @@ namespace CaldaTra.UI
         public int UIStyleVariant { get { return UIStyleVariantProperty.Value; } set { UIStyleVariantProperty.Value = value; } }
 
         /// <summary>
-        /// The theme style currently applied. The look properties (padding, margin, background
-        /// skin and color) name it as their inheritance property, so any of them not set on the
-        /// control reads the style's value.
+        /// The theme style currently applied. It is also made the control's Template, so any
+        /// property inheriting from Template (the look properties, and those a subclass adds such
+        /// as a text block's font) that is not set on the control reads the style's value.
         /// </summary>
         public const string PropertyNameUIStyle = "UIStyle";
         private PropertyMetadata<ObjectHandle> UIStyleMetadata;
@@ -294,20 +294,21 @@ namespace CaldaTra.UI
             IsVisibleMetadata = CreateProperty(PropertyNameIsVisible, "category", "description", true, "Template", true);
             IsVisibleProperty = GetProperty(IsVisibleMetadata, false);
 
-            // The look properties read the applied style when they have no value of their own.
+            // The look properties read the applied style (the Template) when they have no value of
+            // their own.
             UIStyleMetadata = CreateProperty(PropertyNameUIStyle, "category", "description", false, string.Empty, true, (ObjectHandle)null);
             UIStyleProperty = GetProperty(UIStyleMetadata, false);
-            PaddingMetadata = CreateProperty(PropertyNamePadding, "category", "description", true, PropertyNameUIStyle, Vector4.Zero);
+            PaddingMetadata = CreateProperty(PropertyNamePadding, "category", "description", true, "Template", Vector4.Zero);
             PaddingProperty = GetProperty(PaddingMetadata, false);
-            PaddingTypeMetadata = CreateProperty(PropertyNamePaddingType, "category", "description", true, PropertyNameUIStyle, PaddingMarginType.Relative);
+            PaddingTypeMetadata = CreateProperty(PropertyNamePaddingType, "category", "description", true, "Template", PaddingMarginType.Relative);
             PaddingTypeProperty = GetProperty(PaddingTypeMetadata, false);
-            MarginMetadata = CreateProperty(PropertyNameMargin, "category", "description", true, PropertyNameUIStyle, Vector4.Zero);
+            MarginMetadata = CreateProperty(PropertyNameMargin, "category", "description", true, "Template", Vector4.Zero);
             MarginProperty = GetProperty(MarginMetadata, false);
-            MarginTypeMetadata = CreateProperty(PropertyNameMarginType, "category", "description", true, PropertyNameUIStyle, PaddingMarginType.Relative);
+            MarginTypeMetadata = CreateProperty(PropertyNameMarginType, "category", "description", true, "Template", PaddingMarginType.Relative);
             MarginTypeProperty = GetProperty(MarginTypeMetadata, false);
-            BackgroundSkinMetadata = CreateProperty(PropertyNameBackgroundSkin, "category", "description", true, PropertyNameUIStyle, (ObjectHandle<SkinLayoutElement>)null);
+            BackgroundSkinMetadata = CreateProperty(PropertyNameBackgroundSkin, "category", "description", true, "Template", (ObjectHandle<SkinLayoutElement>)null);
             BackgroundSkinProperty = GetProperty(BackgroundSkinMetadata, false);
-            BackgroundSkinColorMetadata = CreateProperty(PropertyNameBackgroundSkinColor, "category", "description", true, PropertyNameUIStyle, Color.White);
+            BackgroundSkinColorMetadata = CreateProperty(PropertyNameBackgroundSkinColor, "category", "description", true, "Template", Color.White);
             BackgroundSkinColorProperty = GetProperty(BackgroundSkinColorMetadata, false);
 
             UIStyleTypeMetadata = CreateProperty(PropertyNameUIStyleType, "category", "description", true, "Template", UIStyleTypes.UIControlType);
@@ -734,8 +735,9 @@ namespace CaldaTra.UI
         }
 
         /// <summary>
-        /// Takes the theme's style for this control's type and variant; the look properties not
-        /// set on the control then read that style. With applyToChildren the whole subtree follows.
+        /// Takes the theme's style for this control's type and variant as its Template; the
+        /// properties not set on the control then read that style. With applyToChildren the whole
+        /// subtree follows.
         /// </summary>
         public virtual void UpdateStyle(ObjectHandle<UITheme> currentTheme, bool applyToChildren)
         {
@@ -749,10 +751,7 @@ namespace CaldaTra.UI
                 if (!ReferenceEquals(oldStyle, newStyle))
                 {
                     UIStyleProperty.Value = style;
-                    foreach (Property p in AllProperties)
-                    {
-                        p.TemplateChanged(oldStyle, newStyle, PropertyNameUIStyle);
-                    }
+                    Template = style;
                 }
             }
 
