@@ -15,7 +15,7 @@ namespace PocketGameDeveloper.Tests
         }
 
         [Fact]
-        public void StartShowsTheOpeningScreenAndThePrivacyPopup()
+        public void StartShowsTheOpeningScreenAndThePrivacyPopupWhichKeepsTheAnswer()
         {
             var activity = new Activity1();
             AndroidStandIn.ActivityHost.Attach(activity);
@@ -34,12 +34,25 @@ namespace PocketGameDeveloper.Tests
                     screens = ui.ScreenManager.Ref.AllScreens.Select(a => a.Ref).ToList();
                 }
             }
-            game?.Exit();
-            run.Join(TimeSpan.FromSeconds(30));
-
             Assert.NotNull(screens);
             Assert.Contains(screens, s => s.Children.Any(c => c is OpeningScreen));
-            Assert.Contains(screens, s => s.Children.Any(c => c is PrivacyInfoPopup));
+            var popup = screens.SelectMany(s => s.Children).OfType<PrivacyInfoPopup>().Single();
+
+            // Allow, pressed on the game's own thread as a tap would be.
+            var engine = Field<CaldaTra.Engine.EngineInstance>(game, "_engine");
+            engine.GetSystem<CaldaTra.Threading.IThreadingSyncSystem>().RegisterThreadedAction(new CaldaTra.Threading.ThreadedActionSimpleAction(
+                () => ((PrivacyInfoVM)popup.DataContext).YesButton_ButtonClicked(null, null)));
+            var screenManager = Field<CUIManager>(game, "uiManager").ScreenManager.Ref;
+            for (int i = 0; i < 100 && screenManager.AllScreens.Count > 1; i++)
+            {
+                Thread.Sleep(100);
+            }
+            int left = screenManager.AllScreens.Count;
+            game.Exit();
+            run.Join(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(1, left);
+            Assert.Equal("Allow", ((CaldaTra.Platform.IFileSystemAccessor)engine.GetSystem<CaldaTra.Platform.IFileSystemAccessor>()).GetLocalSetting("AllowFabricData"));
         }
     }
 }
