@@ -7,6 +7,7 @@ using Xunit;
 
 namespace PocketGameDeveloper.Tests
 {
+    [Collection("Device")]
     public class FileAccessTests
     {
         private static AndroidFileSystemAccessor NewAccessor(Activity1 activity)

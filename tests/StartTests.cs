@@ -11,6 +11,7 @@ using Xunit;
 
 namespace PocketGameDeveloper.Tests
 {
+    [Collection("Device")]
     public class StartTests
     {
         private static T Field<T>(object owner, string name)
@@ -75,6 +76,8 @@ namespace PocketGameDeveloper.Tests
             int left = started.screens.AllScreens.Count;
             string stored = engine.GetSystem<IFileSystemAccessor>().GetLocalSetting("AllowFabricData");
 
+            // Another test on this device may have granted the folder already.
+            bool grantedBefore = engine.GetSystem<IFileSystemAccessor>().HasDirectoryPermissions(FileSystemLocationType.GlobalExternalDocuments);
             OnGameThread(started.game, () => opening.CreateGame(new Button(engine), null));
             bool pickerAfterFirstTap = Shown(started.screens).Any(c => c is ExistingGamePickerScreen);
             bool granted = engine.GetSystem<IFileSystemAccessor>().HasDirectoryPermissions(FileSystemLocationType.GlobalExternalDocuments);
@@ -84,7 +87,7 @@ namespace PocketGameDeveloper.Tests
 
             Assert.Equal(1, left);
             Assert.Equal("Allow", stored);
-            Assert.False(pickerAfterFirstTap);
+            Assert.Equal(grantedBefore, pickerAfterFirstTap);
             Assert.True(granted);
             Assert.True(pickerAfterSecondTap);
         }
