@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using CaldaTra.Engine.Systems;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
@@ -48,10 +49,17 @@ namespace CaldaTra.Scripting.ScriptingContexts
         }
 
         /// <summary>
-        /// A name never set, or set with a value of another type, reads as default(T).
+        /// The name of a member of this context (e.g. CurrentStateDurationInSeconds, which the
+        /// conditions read by name) reads that member. Any other name never set, or set with a value
+        /// of another type, reads as default(T).
         /// </summary>
         public T Value<T>(string valueName)
         {
+            PropertyInfo member = GetType().GetProperty(valueName);
+            if (member != null && member.GetValue(this) is T memberValue)
+            {
+                return memberValue;
+            }
             if (values.TryGetValue(valueName, out object value) && value is T typedValue)
             {
                 return typedValue;

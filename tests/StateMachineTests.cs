@@ -1,0 +1,87 @@
+using CaldaTra.Engine;
+using CaldaTra.Engine.AssetManagement;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Physics;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Scripting;
+using CaldaTra.TEMP_POCKET_STUFF;
+using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
+using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionEvaluators;
+using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates;
+using Microsoft.Xna.Framework;
+using PocketGameDeveloper.src;
+using Xunit;
+
+namespace PocketGameDeveloper.Tests
+{
+    [Collection("Device")]
+    public class StateMachineTests
+    {
+        private readonly App app;
+
+        public StateMachineTests(App app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// An object with a state machine, built as the state editor builds one (an Idle action, a Move
+        /// action and a Duration transition), plays in a game engine of its own as play mode runs it:
+        /// the duration condition moves it from Idle to Move, and Move sets the object going.
+        /// </summary>
+        [Fact]
+        public void StateMachineChangesStateAndMovesTheObject()
+        {
+            var (before, after, velocity, moved) = app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                ObjectHandle<Scene> scene = game.GetSystem<IAssetFactorySystem>().AssetFactory<SceneFactory>().CreateEmptyScene("StateScene");
+
+                StateGraph graph = new StateGraph(game);
+                IdleState idle = new IdleState();
+                MoveInDirectionState move = new MoveInDirectionState();
+                graph.AddState(idle);
+                graph.AddState(move);
+                graph.AddNewTransition(EvaluatorCollectionsForConditions.CreateStateDurationEvaluator(0.1f, NumericComparisonOperation.GreaterThan), idle, move);
+
+                EntityBase monster = new EntityBase("Monster", game);
+                monster.AddComponent(new CTransform(game));
+                monster.AddComponent(new CRigidBody(game));
+                monster.AddComponent(new CRectangleCollider(new Vector2(-.5f, .5f), new Vector2(.5f, -.5f), game));
+                monster.AddComponent(new CSpriteAnimator(game));
+                CStateMachine machine = new CStateMachine(game);
+                monster.AddComponent(machine);
+                machine.StateGraphToLoad = new SafeLoadAssetReference<StateGraph>(graph, game);
+                scene.Ref.AddEntity(game.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(monster));
+
+                game.AddScene(scene.Ref.Name, scene);
+                game.SceneManager.SetActiveScene(scene);
+                game.Process();
+                foreach (ObjectHandle handler in scene.Ref.FindComponentsOfBaseType<IGameStateMessageHandler>())
+                {
+                    ((IGameStateMessageHandler)handler.BaseRef).LevelStart();
+                }
+                var frames = new LoadedGameEngineRenderStateManager(app.Engine, game, LoadedGameEngineRenderStateManager.GameMode.PlayMode);
+                TimeSpan step = TimeSpan.FromSeconds(1d / 60d);
+                frames.Update(new GameTime(step, step));
+                State first = machine.stateMachine.CurrentState;
+                for (int i = 2; i <= 30; i++)
+                {
+                    frames.Update(new GameTime(step * i, step));
+                }
+                State later = machine.stateMachine.CurrentState;
+                Vector3 v = monster.GetComponent<CRigidBody>().Ref.Velocity;
+                float x = monster.Transform.Ref.Position.X;
+                game.UnloadScene(scene.Ref.Name);
+                return (first, later, v, x);
+            });
+
+            Assert.IsType<IdleState>(before);
+            Assert.IsType<MoveInDirectionState>(after);
+            Assert.Equal(4f, velocity.X, 3);
+            Assert.True(moved > 0f, $"x {moved}");
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Referencing;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Graphics;
+using CaldaTra.Structures;
+using CaldaTra.UI;
+using CaldaTra.UI.Widgets;
+using CaldaTra.UI.Widgets.Containers;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using PocketGameDeveloper.src.UI.Screens.Modules;
+using Xunit;
+
+namespace PocketGameDeveloper.Tests
+{
+    [Collection("Device")]
+    public class UITests
+    {
+        private readonly App app;
+
+        public UITests(App app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>The screen that opens the app's confirm dialog: it keeps what comes back.</summary>
+        private class Opener : ITransitionEventDataContext
+        {
+            public TransitionIntent Returned;
+
+            public void TransitionReturnedWithIntentResult(TransitionIntent intent)
+            {
+                Returned = intent;
+            }
+
+            public void TransitionedToWithIntent(TransitionIntent intent, ScreenManager screenManager)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A screen of a StackPanel holding a TextBlock and a Button, put on the app's screen stack,
+        /// is laid out and drawn with the theme; a press and release, read from the mouse by the
+        /// app's CUIManager, clicks the button, which opens the app's confirm dialog with an intent;
+        /// tapping its Yes returns the intent, OK, to the opener.
+        /// </summary>
+        [Fact]
+        public void ScreenLaysOutDrawsClicksAndGetsItsResult()
+        {
+            var engine = app.Engine;
+            var ui = App.Field<CUIManager>(app.Game, "uiManager");
+            var opener = new Opener();
+            var intent = new TransitionIntent(91, "frame");
+            var stack = new StackPanel(engine);
+            var text = new TextBlock(engine);
+            var button = new Button(engine);
+            ConfirmActionScreen confirm = null;
+            ObjectHandle<UIScreen> screen = null;
+            int depth = 0;
+            var draws = new List<DrawCommandBase>();
+
+            void Tap(UIControl target) => app.OnGameThread(() =>
+            {
+                // CUIManager maps window pixels over the viewport onto the UI's units.
+                Viewport view = engine.GetSystem<IGraphicsSystem>().Graphics.Viewport;
+                int x = (int)(view.X + (target.ActualX + target.ActualWidth / 2) / app.Screens.Width * view.Width);
+                int y = (int)(view.Y + (target.ActualY + target.ActualHeight / 2) / app.Screens.Height * view.Height);
+                var up = new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                var down = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                var time = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                // The two frames of a tap as the engine's mouse snapshot holds them, each read by
+                // CUIManager.Update and handed through the ScreenManager down to the controls.
+                var mouse = engine.Input.RawMouse;
+                mouse.PreviousState = up;
+                mouse.CurrentState = down;
+                ui.Update(time);
+                mouse.PreviousState = down;
+                mouse.CurrentState = up;
+                ui.Update(time);
+                mouse.PreviousState = up;
+            });
+
+            app.OnGameThread(() =>
+            {
+                stack.Direction = StackPanelDirection.Vertical;
+                stack.X = 0.25f;
+                stack.Y = 0.2f;
+                stack.Width = 0.5f;
+                stack.Height = 0.6f;
+                text.Text = "Delete this frame?";
+                text.Height = 0.4f;
+                button.Height = 0.4f;
+                button.UIStyleVariant = 3;
+                stack.AddChild(text);
+                stack.AddChild(button);
+                stack.DataContext = opener;
+                button.ButtonClicked += (sender, e) =>
+                {
+                    confirm = new ConfirmActionScreen(engine);
+                    confirm.DataContext = new ConfirmActionVM("Delete this frame?", "trash", engine);
+                    button.ScreenManager.Ref.TransitionToNewScreenForControl(confirm, null, null, intent);
+                };
+                screen = app.Screens.ActivateNewScreen();
+                screen.Ref.AddChild(stack);
+                app.Screens.TransitionTo(screen);
+            });
+            app.OnGameThread(() => screen.Ref.CalculateTextureRenderQuads(Matrix.Identity, new GameTime(), true, ref draws, ref depth));
+
+            var inside = new RectangleFloat(0, 0, app.Screens.Width, app.Screens.Height);
+            Assert.All(new UIControl[] { stack, text, button }, c =>
+            {
+                Assert.True(c.ActualWidth > 0 && c.ActualHeight > 0);
+                Assert.True(inside.Contains(new Vector2(c.ActualX + c.ActualWidth, c.ActualY + c.ActualHeight)));
+            });
+            Assert.Equal(stack.ActualY, text.ActualY);
+            Assert.Equal(text.ActualY + text.ActualHeight, button.ActualY, 3);
+            Assert.True(button.BackgroundSkin.ReferenceIsValid);
+            Assert.True(draws.Count >= 2);
+
+            Tap(button);
+            Assert.NotNull(confirm);
+            Assert.Same(confirm, app.Shown().Last());
+            Tap(((UIControl)confirm.Children[1]).Children.OfType<Button>().First());
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+
+            Assert.Same(intent, opener.Returned);
+            Assert.Equal(TransitionIntentResult.Success, opener.Returned.IntentResult);
+            Assert.Equal(1, opener.Returned.ResultValue);
+            Assert.DoesNotContain(app.Screens.AllScreens, s => ReferenceEquals(s, screen));
+        }
+    }
+}
