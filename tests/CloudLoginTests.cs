@@ -30,7 +30,11 @@ namespace PocketGameDeveloper.Tests
         [Fact]
         public async Task DeviceLoginFindsTheSamePlayerOnTheNextRun()
         {
-            System.Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_DIR", Directory.CreateTempSubdirectory().FullName);
+            // The stand-in keeps the folder it first found, so a folder the run already named stays.
+            if (System.Environment.GetEnvironmentVariable("PLAYFAB_STANDIN_DIR") == null)
+            {
+                System.Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_DIR", Directory.CreateTempSubdirectory().FullName);
+            }
 
             var first = await NewRun().LoginWithDeviceDefaultSilentAsync();
             Assert.True(first.WasSuccess, first.Error);

@@ -394,7 +394,15 @@ namespace CaldaTra.Extended.GoogleIAP.Android
 			{
 				string googleBillingType = itemType == NativeItemType.NIAPProduct ? BillingClient.SkuType.Inapp : BillingClient.SkuType.Subs;
 
-				throw new NotImplementedException("ALEX FIX THIS YOU DUMB DUMB YOU FORGOT TO REIMPLEMENT");
+				QueryPurchasesResult result = await BillingClient.QueryPurchasesAsync(googleBillingType);
+				if(result?.Result == null || result.Result.ResponseCode != BillingResponseCode.Ok)
+				{
+					string err = $"Failed to get purchases, received code {result?.Result?.ResponseCode}";
+					analytics.CrashLog(err);
+					return new CloudOperationResult<List<NativePurchaseResult>>(new List<NativePurchaseResult>(), CacheLocation.NoCache, false, err);
+				}
+
+				return new CloudOperationResult<List<NativePurchaseResult>>(BillingClientHelper.ConvertGooglePurchasesToNativePurchases(result.Purchases ?? new List<Purchase>()));
 			}
 			catch(Exception ex)
 			{

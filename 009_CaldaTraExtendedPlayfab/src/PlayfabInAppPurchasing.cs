@@ -9,6 +9,7 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Extended.Cloud.Common;
 using CaldaTra.Extended.Cloud.Common.InAppPurchasing;
 using CaldaTra.Extended.Cloud.Common.NativeIAP;
+using CaldaTra.Threading;
 using CaldaTra.UI.Widgets.Complex;
 using Newtonsoft.Json;
 using PlayFab;
@@ -32,6 +33,7 @@ namespace CaldaTra.Extended.Playfab
 
         ICloudServiceSystem cloudService;
         IAnalyticsSystem analytics;
+        ISystemProvider systemProvider;
 
         /// <summary>
         /// Purchases and out-of-band redemptions run one at a time, so one native purchase is
@@ -61,6 +63,7 @@ namespace CaldaTra.Extended.Playfab
         {
             this.cloudService = cloudService;
             this.analytics = systemProvider.GetSystem<IAnalyticsSystem>();
+            this.systemProvider = systemProvider;
 
             // The store reports purchases that finished while nobody waited for them; a pending
             // payment may also have gone through while the app was paused.
@@ -647,10 +650,12 @@ namespace CaldaTra.Extended.Playfab
                 purchaseLock.Release();
             }
 
-            // Raised after the lock is released, so a handler may purchase again.
+            // Raised after the lock is released, so a handler may purchase again, and on the game
+            // thread, since handlers show screens.
+            IThreadingSyncSystem threading = systemProvider.GetSystem<IThreadingSyncSystem>();
             foreach (IAPPurchaseItemResult result in resolved)
             {
-                OnOutOfBandPurchaseResolved?.Invoke(this, result);
+                threading.RegisterThreadedAction(new ThreadedActionSimpleAction(() => OnOutOfBandPurchaseResolved?.Invoke(this, result)));
             }
         }
 

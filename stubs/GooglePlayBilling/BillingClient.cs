@@ -1,5 +1,6 @@
 // Stand-in for Google Play Billing (Android.BillingClient.Api.BillingClient): the client the app
-// builds, connects and asks for products, purchase flows, consumes, acknowledgements and history.
+// builds, connects and asks for products, purchase flows, consumes, acknowledgements, owned
+// purchases and history.
 // Written from the app's callers in 008_CaldaTraExtendedGoogleIAPAndroid. Every request goes to
 // the local store (GooglePlayBillingStandIn.PlayStore); callbacks arrive later on another thread,
 // as the store's answers do on a phone.
@@ -50,6 +51,7 @@ namespace Android.BillingClient.Api
             PlayStore.Answer(() =>
             {
                 isReady = true;
+                PlayStore.Connected(purchasesUpdatedListener);
                 listener.OnBillingSetupFinished(new BillingResult(BillingResponseCode.Ok));
             });
         }
@@ -133,6 +135,19 @@ namespace Android.BillingClient.Api
                     return new QueryPurchaseHistoryResult(new BillingResult(BillingResponseCode.ServiceDisconnected), null);
                 }
                 return new QueryPurchaseHistoryResult(new BillingResult(BillingResponseCode.Ok), PlayStore.History(skuType));
+            });
+        }
+
+        /// <summary>The purchases of the given type the user owns now (not consumed), paid or pending.</summary>
+        public Task<QueryPurchasesResult> QueryPurchasesAsync(string skuType)
+        {
+            return Task.Run(() =>
+            {
+                if (!isReady)
+                {
+                    return new QueryPurchasesResult(new BillingResult(BillingResponseCode.ServiceDisconnected), null);
+                }
+                return new QueryPurchasesResult(new BillingResult(BillingResponseCode.Ok), PlayStore.Owned(skuType));
             });
         }
 

@@ -159,6 +159,18 @@ namespace Android.BillingClient.Api
         public IList<PurchaseHistoryRecord> PurchaseHistoryRecords { get; }
     }
 
+    public class QueryPurchasesResult
+    {
+        internal QueryPurchasesResult(BillingResult result, IList<Purchase> purchases)
+        {
+            Result = result;
+            Purchases = purchases;
+        }
+
+        public BillingResult Result { get; }
+        public IList<Purchase> Purchases { get; }
+    }
+
     public class ConsumeResult
     {
         internal ConsumeResult(BillingResult billingResult)

@@ -1,0 +1,104 @@
+using CaldaTra.Engine;
+using CaldaTra.Engine.Audio;
+using CaldaTra.Engine.Systems;
+using CaldaTra.Platform;
+using CaldaTra.UI;
+using PocketGameDeveloper.src.UI.Screens.AudioEditor;
+using PocketGameDeveloper.src.UI.Screens.MusicEditor;
+using Xunit;
+
+namespace PocketGameDeveloper.Tests
+{
+    [Collection("Device")]
+    public class AudioTests
+    {
+        private readonly App app;
+
+        public AudioTests(App app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// In a newly made game, the sound editor's generator makes and plays two SFXR sounds; the
+        /// music editor takes them as two tracks, places a note on each, plays the song and
+        /// exports it as a WAV file as long as its tempo and notes make it.
+        /// </summary>
+        [Fact]
+        public async Task SoundsAndTwoTrackSongPlayAndExportWav()
+        {
+            string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+            AudioClip coin = null, jump = null;
+            app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                game.GetSystem<IAssetCacheSystem>().LoadGame("AudioGame " + Guid.NewGuid().ToString("N"), true, new FileDriveTypeDefinition(FileDriveType.Base));
+
+                var sounds = new List<AudioClip>();
+                foreach (var type in new[] { SFXRParamsGenerator.SoundType.PickupCoin, SFXRParamsGenerator.SoundType.Jump })
+                {
+                    var soundEditor = new AudioEditorModel(game, app.Engine, null);
+                    soundEditor.GenerateNewSound(type);
+                    sounds.Add(App.Field<AudioClip>(soundEditor, "clip"));
+                    Assert.Equal(PlayingAudioClip.ClipStatus.Playing, App.Field<PlayingAudioClip>(soundEditor, "playingClip").Status);
+                }
+                coin = sounds[0];
+                jump = sounds[1];
+
+                var musicEditor = new MusicEditorModel(game, app.Engine);
+                foreach (AudioClip sound in sounds)
+                {
+                    musicEditor.TransitionReturnedWithIntentResult(new TransitionIntent(48, "") { IntentResult = TransitionIntentResult.OK, ResultValue = sound });
+                }
+                // A whole note (4 beats) of C5 on the first track from beat 0, a quarter note of
+                // G5 on the second at beat 6.
+                var tracks = musicEditor.MusicTracks.Where(t => !t.IsDummyForAdd).ToList();
+                Assert.Equal(2, tracks.Count);
+                tracks[0].AddNote(tracks[0].InstrumentID, 0, 72, 0, 1, false);
+                tracks[1].AddNote(tracks[1].InstrumentID, 6, 79, 0, 4, false);
+                musicEditor.TogglePlaySong();
+                Assert.True(musicEditor.Playing);
+                Assert.Equal(PlayingAudioClip.ClipStatus.Playing, App.Field<PlayingAudioClip>(musicEditor, "playingAudioClip").Status);
+                musicEditor.TogglePlaySong();
+
+                AndroidStandIn.Device.PickerFile = wav;
+                musicEditor.HandleExportWavButton(null, EventArgs.Empty);
+            });
+            // The export runs on after the picker answers; the file is whole once it is as long as its RIFF size says.
+            byte[] file = new byte[0];
+            for (int i = 0; i < 100 && (file.Length < 44 || BitConverter.ToInt32(file, 4) + 8 != file.Length); i++)
+            {
+                await Task.Delay(100);
+                file = File.Exists(wav) ? File.ReadAllBytes(wav) : file;
+            }
+            AndroidStandIn.Device.PickerFile = null;
+
+            // Each clip is its synthesized envelope at 44100 Hz, 16-bit mono.
+            Assert.Equal((int)Math.Ceiling(coin.parms.TotalDuration * 44100) * 2, coin.Buffer.Length);
+            Assert.Contains(coin.Buffer, b => b != 0);
+
+            // 120 beats a minute: the quarter note at beat 6 ends at 3.5 s, and its sound decays after.
+            double seconds = Math.Max(7 * 60.0 / 120, 3.5 + jump.parms.EnvDecay);
+            var reader = new BinaryReader(new MemoryStream(file));
+            Assert.Equal("RIFF", new string(reader.ReadChars(4)));
+            Assert.Equal(file.Length - 8, reader.ReadInt32());
+            Assert.Equal("WAVEfmt ", new string(reader.ReadChars(8)));
+            reader.ReadInt32();
+            Assert.Equal(1, reader.ReadInt16());
+            short channels = reader.ReadInt16();
+            int rate = reader.ReadInt32();
+            int byteRate = reader.ReadInt32();
+            reader.ReadInt16();
+            short bits = reader.ReadInt16();
+            Assert.Equal("data", new string(reader.ReadChars(4)));
+            int dataLength = reader.ReadInt32();
+            Assert.Equal((1, 44100, 88200, 16), (channels, rate, byteRate, bits));
+            Assert.Equal(file.Length - 44, dataLength);
+            Assert.InRange(dataLength / 2, (int)(seconds * rate) - 2, (int)(seconds * rate) + 2);
+            short SampleAt(double s) => BitConverter.ToInt16(file, 44 + 2 * (int)(s * rate));
+            Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(1.0 + k / 44100.0) != 0);
+            Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(3.2 + k / 44100.0) != 0);
+            Assert.All(Enumerable.Range(0, 200), k => Assert.Equal(0, SampleAt(2.5 + k / 44100.0)));
+        }
+    }
+}
