@@ -41,12 +41,17 @@ namespace PocketGameDeveloper.Tests
             bool granted = engine.GetSystem<IFileSystemAccessor>().HasDirectoryPermissions(FileSystemLocationType.GlobalExternalDocuments);
             app.OnGameThread(() => opening.CreateGame(new Button(engine), null));
             bool pickerAfterSecondTap = app.Shown().Any(c => c is ExistingGamePickerScreen);
+            foreach (var picker in app.Shown().OfType<ExistingGamePickerScreen>().Reverse())
+            {
+                app.OnGameThread(() => ((ExistingGamePickerModel)picker.DataContext).ExitButton_ButtonClicked(new Button(engine), null));
+            }
 
             Assert.Equal(before - 1, left);
             Assert.Equal("Allow", stored);
             Assert.Equal(grantedBefore, pickerAfterFirstTap);
             Assert.True(granted);
             Assert.True(pickerAfterSecondTap);
+            Assert.Equal(left, app.Screens.AllScreens.Count);
         }
     }
 }

@@ -10,7 +10,8 @@ namespace PocketGameDeveloper.src
     public static class ImportExportHelper
     {
         /// <summary>
-        /// Only prepares the temp unzip folder; the stream argument is not read here.
+        /// Copies the .pgd stream into the temp unzip folder under Downloads, then unpacks it into
+        /// a new game folder beside it (ImportedGame, then ImportedGame(1), ...).
         /// </summary>
         public static void ImportPGDStreamToInternalDocumentsFolder(Stream pgdStream, ISystemProvider systemProvider)
         {
@@ -49,7 +50,13 @@ namespace PocketGameDeveloper.src
                 fileSystem.CreateDirectory(temporaryInternalDocumentsDirectory);
                 analytics.CrashLog("ImportPGDStreamToInternalDocumentsFolder: Temp directory created successfully");
 
-                int importCount = 0;
+                string pgdCopyPath = Path.Combine(temporaryInternalDocumentsDirectory, "ImportedGame");
+                using (var copyStream = fileSystem.FileWriteStream(pgdCopyPath, new FileDriveTypeDefinition(FileDriveType.InternalDocuments)))
+                {
+                    pgdStream.CopyTo(copyStream);
+                }
+
+                int importCount = ImportGameFromPathToFolderDirectory(pgdCopyPath, temporaryInternalDocumentsDirectory, internalDocumentsDirectoryToUnzipTo, systemProvider) ? 1 : 0;
                 analytics.CrashLog($"ImportPGDStreamToInternalDocumentsFolder: Import count = {importCount}");
             }
             catch (Exception e)

@@ -793,7 +793,8 @@ namespace CaldaTra.UI
 
         /// <summary>
         /// Called on the screen's controls when a screen it opened closes; the intent is null when
-        /// that screen closed without returning one.
+        /// that screen closed without returning one. A model that closes its own screen on the
+        /// return unloads the controls, which then hear no more of it.
         /// </summary>
         public virtual void TransitionReturnedWithIntentResult(TransitionIntent intent)
         {
@@ -803,7 +804,7 @@ namespace CaldaTra.UI
             }
             for (int i = 0; i < Children.Count; i++)
             {
-                Children[i].TransitionReturnedWithIntentResult(intent);
+                Children[i]?.TransitionReturnedWithIntentResult(intent);
             }
         }
         #endregion

@@ -129,7 +129,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
                 fileSystem.CreateDirectory(pathToFolder);
             }
             List<string> gameFolders = fileSystem.EnumerateDirectory(pathToFolder, FileEnumerationType.Directory)
-                .Where(a => !NonGameFolderNames.Contains(fileSystem.DirectoryNameFromPathActual(a)) && GameMetadataBL.IsPossibleGameDirectory(a, fileSystem))
+                .Where(a => !NonGameFolderNames.Contains(fileSystem.DirectoryNameFromPathActual(a)) && systemProvider.GetSystem<IFilePathSystem>().IsPossibleGameDirectory(a))
                 .ToList();
 
             if (context == PickerContext.OwnedGames)
