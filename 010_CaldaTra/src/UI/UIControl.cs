@@ -751,7 +751,9 @@ namespace CaldaTra.UI
                 if (!ReferenceEquals(oldStyle, newStyle))
                 {
                     UIStyleProperty.Value = style;
-                    Template = style;
+                    // The control holds its own handle to the style: the theme's handle is shared by
+                    // every control of that style, and unloading a control disposes its Template.
+                    Template = newStyle == null ? null : systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset((ISerializableReferenceAsset)newStyle);
                 }
             }
 
