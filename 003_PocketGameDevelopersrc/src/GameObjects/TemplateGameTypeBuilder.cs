@@ -63,6 +63,42 @@ namespace PocketGameDeveloper.src.GameObjects
             ConstructTopDownRPG(systemProvider);
             ConstructStateGame(systemProvider);
             ConstructUIScene(systemProvider);
+            ConstructObjectTemplates(systemProvider);
+        }
+
+        /// <summary>
+        /// Builds the starter pack of each object template: a prefab of a tile object named as the
+        /// template, which the New Object screen files under the template's filter key and offers
+        /// to games of its type groupings.
+        /// </summary>
+        public void ConstructObjectTemplates(ISystemProvider systemProvider)
+        {
+            var assetCache = systemProvider.GetSystem<IAssetCacheSystem>();
+            var filePaths = systemProvider.GetSystem<IFilePathSystem>();
+
+            foreach (HorribleTemplateData data in HorribleTemplateStaticClassOfDespair.ObjectTemplates)
+            {
+                EntityBase objectEntity = new EntityBase(data.TemplateName, systemProvider);
+                objectEntity.AddComponent(new CTransform(systemProvider));
+                objectEntity.AddComponent(new CTileMapTile(0, 0, 0, null, null, systemProvider));
+                objectEntity.AddComponent(new CSpriteAnimator(systemProvider));
+                PrefabWrapper prefab = new PrefabWrapper(assetCache.RequestHandleForAsset(objectEntity), systemProvider);
+
+                AssetPackageItem assetPackage = new AssetPackageItem(assetCache.RequestHandleForAsset(prefab), systemProvider);
+                assetPackage.Identifiers["AssetPackName"] = data.TemplateName;
+                assetPackage.Identifiers["AssetTypeColor"] = data.TypeColor;
+                assetPackage.Identifiers["AssetPackIcon"] = assetCache.LoadAssetBySpecialName<SpriteImage>(data.IconFriendlyName);
+                assetPackage.Identifiers["AssetPackDesc"] = data.TemplateDescription;
+                assetPackage.Identifiers["AssetPackFilterKey"] = data.AssetPackFilter;
+                assetPackage.AssetPackageType = AssetPackageItem.PackageType.StarterAssetPack;
+                foreach (var i in data.TypeGroupings)
+                {
+                    assetPackage.AssetPackageTypeGroupings.Add(i);
+                }
+                assetCache.SaveAssetToDisk(assetCache.RequestHandleForAsset(prefab), filePaths.CreateAssetFileLocation<PrefabWrapper>(data.PackFriendlyName + "_Prefab"));
+                assetCache.SaveAssetToDisk(assetCache.RequestHandleForAsset(assetPackage), filePaths.CreateAssetFileLocation<AssetPackageItem>(data.PackFriendlyName));
+                assetCache.RegisterSpecialNameForAsset(data.PackFriendlyName, assetCache.RequestHandleForAsset(assetPackage));
+            }
         }
 
 

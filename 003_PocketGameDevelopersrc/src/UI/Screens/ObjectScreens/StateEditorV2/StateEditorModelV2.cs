@@ -167,7 +167,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
             switch (stateNameKey)
             {
                 case AvailableStateTypesV2.Idle:
-                    IdleStateV2 idle = new IdleStateV2(systemProvider);
+                    IdleStateV2 idle = new IdleStateV2(new ExecutionGraph(LoadedGameEngine), LoadedGameEngine);
                     AddNewState(idle, friendlyName, stateNameKey, AvailableStateTypesV2.TypesToIcons[stateNameKey], animationTool);
                     break;
                 case AvailableStateTypesV2.moveDirection:
