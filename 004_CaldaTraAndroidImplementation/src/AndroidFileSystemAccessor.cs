@@ -509,6 +509,7 @@ namespace CaldaTra.AndroidImplementation
                     sendingIntent.SetComponent(new ComponentName(app.ActivityInfo.PackageName, app.ActivityInfo.Name));
                     sendingIntent.PutExtra(global::Android.Content.Intent.ExtraEmail, new[] { emailAddress });
                     sendingIntent.PutExtra(global::Android.Content.Intent.ExtraSubject, subjectLine);
+                    sendingIntent.PutExtra(global::Android.Content.Intent.ExtraText, messageBody);
                     if(!string.IsNullOrEmpty(attachmentFilePath))
                     {
                         var file = new File(attachmentFilePath);

@@ -144,8 +144,8 @@ namespace CaldaTra.Engine.Systems
         return false;
       }
 
-      // With overwrite on the existing game's contents are cleared before the unzip, so a restore
-      // that then fails leaves the game location emptied.
+      // With overwrite on the existing game's folder is removed before the unzip, so the restored
+      // folder can be moved into its place; a restore that then fails leaves the game missing.
       if (fileSystem.DirectoryExists(pathToRestoreLocation))
       {
         if (overwriteExistingGame == false)
@@ -155,7 +155,7 @@ namespace CaldaTra.Engine.Systems
         }
         else
         {
-          fileSystem.SafeDeleteDirectoryContents(pathToRestoreLocation);
+          fileSystem.SafeDeleteDirectoryContents(pathToRestoreLocation, true);
         }
       }
 

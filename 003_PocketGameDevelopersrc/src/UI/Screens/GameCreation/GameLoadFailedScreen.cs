@@ -98,7 +98,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			backgroundPanel.AddChild(backButton);
 
 			// The e-mail option is offered only when the platform can open a mail app and the file
-			// is not flagged unsupported. The button built here is not added to the panel.
+			// is not flagged unsupported.
 			if (fileSystem.PlatformSupportsNavigateToEmail() && !isUnsupported)
 			{
 
@@ -113,6 +113,9 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 				resendText.Text = "Send an Email";
 				resendText.TextHorizontalJustification = HorizontalAlignment.Center;
 				resendText.TextVerticalJustfication = VerticalAlignment.Center;
+				sendEmailButton.AddChild(resendText);
+
+				backgroundPanel.AddChild(sendEmailButton);
 			}
 
 			var backupSystem = systemProvider.GetSystem<IBackupSystem>();

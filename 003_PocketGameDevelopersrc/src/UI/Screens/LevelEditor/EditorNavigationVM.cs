@@ -137,7 +137,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         }
 
         /// <summary>
-        /// Opens level settings with a plain transition, so no return code comes back.
+        /// Opens level settings without an intent, so no return code comes back; the settings model
+        /// is still told the screen manager it opens its popups on.
         /// </summary>
         public void GearButon_ButtonClicked1(object sender, ScreenLocationClickedArgs e)
         {
@@ -150,7 +151,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             var newScreen = s.ScreenManager.Ref.ActivateNewScreen();
             newScreen.Ref.AddChild(levelSettingsScreen);
 
-            s.ScreenManager.Ref.TransitionTo(newScreen);
+            s.ScreenManager.Ref.TransitionToWithIntent(newScreen, null, null, null);
         }
 
         public void BackgroundButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)

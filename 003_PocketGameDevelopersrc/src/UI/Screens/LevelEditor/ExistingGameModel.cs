@@ -46,7 +46,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
         private ObjectHandle<STexture> gameIconTexture;
         /// <summary>
-        /// Setting a new icon saves it as the game's Icon.png.
+        /// Setting a new icon saves it as the game's Icon.png, in the folder PathToGame names now
+        /// (a rename in the level settings moves it).
         /// </summary>
         public ObjectHandle<STexture> GameIconTexture
         {
@@ -54,7 +55,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             set
             {
                 gameIconTexture = value;
-                using (Stream stream = fileSystem.FileWriteStream(GameMetadata.PathToIcon, new FileDriveTypeDefinition()))
+                using (Stream stream = fileSystem.FileWriteStream(Path.Combine(PathToGame, "Icon.png"), new FileDriveTypeDefinition()))
                 {
                     value.Ref.Texture.SaveAsPng(stream, value.Ref.Width, value.Ref.Height);
                 }

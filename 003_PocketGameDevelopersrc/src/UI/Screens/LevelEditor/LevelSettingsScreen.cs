@@ -503,7 +503,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             var folders = fileSystem.EnumerateDirectory(destinationFolder, FileEnumerationType.DirectoriesOnly);
 
             var orig = renameToString;
-            var matchingString = renameToString.ToLower();
+            var matchingString = renameToString;
 
             var counter = 1;
             bool didFind = false;
@@ -531,8 +531,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                 }
             } while (didFind);
 
-            // Once a suffix has been added, the returned name keeps the user's original casing. If
-            // no suffix was needed, the name comes back lowercased.
+            // The returned name keeps the user's casing; only the comparison ignores case.
             return matchingString;
         }
 
