@@ -40,13 +40,14 @@ namespace CaldaTra.Structures {
 		}
 
 		public void Excecute() {
+			PixelsChanged.Clear();
 			DoPaintBucket(FillStartPoint);
 			CurrentTexture.Ref.SetColor(ColorArray);
 		}
 
 		/// <summary>
-		/// Every filled pixel had InitialColor, so one colour restores them all; swapping the two
-		/// colours afterwards makes the next call redo the fill.
+		/// Every filled pixel had InitialColor, so one colour restores them all; the tool box's
+		/// redo then runs Excecute again, which fills the same area from the start point.
 		/// </summary>
 		public void Undo() {
 			Color initialColor = InitialColor;
@@ -55,9 +56,6 @@ namespace CaldaTra.Structures {
 				ColorArray[index] = initialColor;
 			}
 			CurrentTexture.Ref.SetColor(ColorArray);
-
-			InitialColor = ReplacementColor;
-			ReplacementColor = initialColor;
 		}
 
 		public void updateActionForDrawState(CurrentActionState action) {

@@ -12,6 +12,8 @@ namespace PocketGameDeveloper.src.UI.Screens.Community
     /// </summary>
     public class CommunityScreen : UIControl, IUITemplateSelector
     {
+        private ExitButton exitButton;
+
         public CommunityScreen(ISystemProvider systemProvider) : base(systemProvider)
         {
             this.UIStyleVariant = 1;
@@ -40,7 +42,18 @@ namespace PocketGameDeveloper.src.UI.Screens.Community
             feed.ItemsSourceTemplate = this;
             scrollPanel.AddChild(feed);
 
-            this.AddChild(new ExitButton(systemProvider));
+            exitButton = new ExitButton(systemProvider);
+            this.AddChild(exitButton);
+        }
+
+        /// <summary>
+        /// The close button hands the opener back the intent the page was opened with, so the
+        /// opening screen knows the news were seen.
+        /// </summary>
+        public override void TransitionedToWithIntent(TransitionIntent intent, ScreenManager screenManager)
+        {
+            exitButton.ReturnIntent = intent;
+            base.TransitionedToWithIntent(intent, screenManager);
         }
 
         public UIControl ConstructForData(object dataContext, UIControl parent)

@@ -9,7 +9,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
 {
     /// <summary>
     /// The close (X) button in the top right corner of a popup or screen: it goes back to the
-    /// previous screen without a result.
+    /// previous screen, handing it ReturnIntent (none unless the screen sets one).
     /// </summary>
     public class ExitButton : UIControl
     {
@@ -18,6 +18,11 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
         private ObjectHandle<SpriteImage> exitTexturePressed;
 
         public Button exitButton;
+
+        /// <summary>
+        /// The intent handed back to the screen below on closing; null goes back without a result.
+        /// </summary>
+        public TransitionIntent ReturnIntent;
 
         public ExitButton(ISystemProvider systemProvider) : base(systemProvider)
         {
@@ -75,7 +80,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
             SpriteImagePanel icon = (SpriteImagePanel)senderButton.Children[0];
             icon.SpriteImage = exitTexture;
 
-            senderButton.ScreenManager.Ref.TransitionBack(null, null);
+            senderButton.ScreenManager.Ref.TransitionBackReturningIntent(null, null, ReturnIntent);
         }
     }
 }

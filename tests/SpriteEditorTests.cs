@@ -1,0 +1,288 @@
+using CaldaTra.Engine.Animation;
+using CaldaTra.Engine.ContentTypes;
+using CaldaTra.Engine.EditorTools;
+using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Systems;
+using CaldaTra.TEMP_POCKET_STUFF;
+using CaldaTra.UI;
+using CaldaTra.UI.Widgets;
+using Microsoft.Xna.Framework;
+using PocketGameDeveloper.src.UI.Screens.GameCreation;
+using PocketGameDeveloper.src.UI.Screens.GameEditor;
+using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
+using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
+using CaldaTra.Platform;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
+using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models;
+using Xunit;
+
+namespace PocketGameDeveloper.Tests
+{
+    [Collection("Device")]
+    public class SpriteEditorTests
+    {
+        private readonly App app;
+
+        public SpriteEditorTests(App app)
+        {
+            this.app = app;
+        }
+
+        private ScreenLocationClickedArgs Click()
+        {
+            return new ScreenLocationClickedArgs(app.Engine.GetSystem<IInputSystem>(), Vector2.Zero, Vector2.Zero);
+        }
+
+        /// <summary>The controls of the screens shown now, with all their descendants.</summary>
+        private IEnumerable<UIControl> All()
+        {
+            var stack = new Stack<UIControl>(app.Shown());
+            while (stack.Count > 0)
+            {
+                UIControl c = stack.Pop();
+                yield return c;
+                for (int i = 0; i < c.Children.Count; i++)
+                {
+                    if (c.Children[i] != null)
+                    {
+                        stack.Push(c.Children[i]);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The shown control whose event is bound to the named method of its DataContext.</summary>
+        private UIControl Bound(string method)
+        {
+            var bindings = typeof(CaldaTra.Engine.Referencing.BaseObject).GetProperty("EventDataBindings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return All().Last(c => ((List<CaldaTra.Engine.Binding.SimpleEventBinding>)bindings.GetValue(c)).Any(b => b.TargetMethodName == method));
+        }
+
+        /// <summary>Back out of the object overview, then the editor's back, "save and quit" confirmed.</summary>
+        private void LeaveEditor(int screensBefore)
+        {
+            var overview = app.Shown().OfType<ObjectOverviewScreen>().SingleOrDefault();
+            if (overview != null)
+            {
+                var back = Bound("BackArrowButton_ButtonClicked");
+                app.OnGameThread(() => ((ObjectOverviewModel)overview.DataContext).BackArrowButton_ButtonClicked(back, Click()));
+            }
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            var editor = ((GameEditorModel)editorScreen.DataContext).LevelEditorModel;
+            app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && app.Screens.AllScreens.Count != screensBefore; i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        private LevelEditorVM CreateGame(string templateName)
+        {
+            var engine = app.Engine;
+            var opening = (OpeningScreenModel)app.ShownAtStart.OfType<OpeningScreen>().Single().DataContext;
+            app.OnGameThread(() => engine.GetSystem<CaldaTra.Platform.IFileSystemAccessor>().RequestDirectoryPermissions(CaldaTra.Platform.FileSystemLocationType.GlobalExternalDocuments));
+            app.OnGameThread(() => opening.CreateGame(new Button(engine), null));
+            var picker = (ExistingGamePickerModel)app.Shown().OfType<ExistingGamePickerScreen>().Last().DataContext;
+            var owned = picker.GamesInDirectory.OfType<GamePickerOwnedGameContextModel>().Single();
+            app.OnGameThread(() => owned.NewGameButton_ButtonClicked(new Button(engine), null));
+            var templates = (GameTemplatePickerModel)app.Shown().OfType<GameTemplatePickerScreen>().Single().DataContext;
+            app.OnGameThread(() =>
+            {
+                templates.AllGameTemplates.Single(t => t.TemplateName == templateName).HandleGameTemplateSelected(null, null);
+                if (!templates.IncludeDefaultObjects)
+                {
+                    templates.HandleDefaultObjectsToggled(null, null);
+                }
+                templates.HandleSelectionConfirmed(null, null);
+            });
+            for (int i = 0; i < 200 && app.Shown().Any(c => c is CaldaTra.UI.Widgets.Complex.NotifyingRecursiveProgressBarPopup); i++)
+            {
+                Thread.Sleep(300);
+            }
+            return ((GameEditorModel)app.Shown().OfType<GameEditorScreen>().Last().DataContext).LevelEditorModel;
+        }
+
+        /// <summary>
+        /// A "Hero" object in the open game: an entity with a sprite animator and a property bag,
+        /// saved as a prefab, with one 16 px animation made through the sprite animation tool.
+        /// </summary>
+        private AvailableEntityVM AddHero(LevelEditorVM editor)
+        {
+            return app.OnGameThread(() =>
+            {
+                var game = editor.LoadedGameEngine;
+                var cache = game.GetSystem<IAssetCacheSystem>();
+                var files = game.GetSystem<IFilePathSystem>();
+                var hero = new EntityBase("Hero", game);
+                hero.AddComponent(new CTransform(Vector3.Zero, game));
+                hero.AddComponent(new CPropertyBag(game));
+                var prefab = new PrefabWrapper(cache.RequestHandleForAsset(hero), game);
+                cache.SaveAssetToDisk(prefab, files.CreateAssetFileLocation<PrefabWrapper>("Prefab_Hero"));
+                var tool = game.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(hero);
+                tool.AssetDefaultFrameAnimation = 16;
+                SpriteAnimation idle = tool.CreateAnimation("Idle");
+                tool.AddNewFrameToAnimation(idle.SerializedAssetId);
+                hero.AddComponent(new CSpriteAnimator(idle, game));
+                cache.ResaveAsset(prefab);
+                var available = new AvailableEntityVM(cache.RequestHandleForAsset(prefab), null, game);
+                editor.setSelectedAvailableEntity(available);
+                editor.goToObjectOverviewForSelected();
+                return available;
+            });
+        }
+
+        /// <summary>
+        /// The object overview's "+", then "32 x 32" on the sprite selection screen: the sprite
+        /// editor opens on the object's animation, now one blank 32 px frame.
+        /// </summary>
+        private ClickableImagePanelModel OpenSpriteEditor(LevelEditorVM editor)
+        {
+            AddHero(editor);
+            var plus = Bound("AddNewSprite_ButtonClicked");
+            app.OnGameThread(() => ((EntityTemplateModel)plus.DataContext).AddNewSprite_ButtonClicked(plus, Click()));
+            var size32 = All().OfType<Button>().Single(b => b.DataContext is newSpriteButtonVM size && size.size == 32);
+            var clicked = typeof(SpriteSelectionScreen).GetMethod("ButtonButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            app.OnGameThread(() => clicked.Invoke(app.Shown().OfType<SpriteSelectionScreen>().Single(), new object[] { size32, Click() }));
+            return (ClickableImagePanelModel)app.Shown().OfType<SpriteEditorPanel>().Single().DataContext;
+        }
+
+        /// <summary>A tap on the canvas at a pixel of the current frame, as the canvas reports it.</summary>
+        private void Tap(ClickableImagePanelModel sprite, int x, int y, int toX = -1, int toY = -1)
+        {
+            Rectangle frame = sprite.CurrentAnimationFrameSourceRectangle;
+            var from = new Point(frame.X + x, frame.Y + y);
+            var to = toX < 0 ? from : new Point(frame.X + toX, frame.Y + toY);
+            app.OnGameThread(() =>
+            {
+                sprite.ClickablePanel_ImageClicked(null, new ClickableImageClickedEventArgs(from));
+                sprite.ClickablePanel_ImageReleased(null, new ClickableImageReleasedEventArgs(new List<Point> { from }, to));
+            });
+        }
+
+        private static Color Pixel(ClickableImagePanelModel sprite, int x, int y)
+        {
+            Rectangle frame = sprite.CurrentAnimationFrameBaseRectangle;
+            STexture atlas = sprite.CurrentAnimationFrameSourceTexture.Ref;
+            return atlas.GetColorArrayReference()[(frame.Y + y) * atlas.Width + frame.X + x];
+        }
+
+        /// <summary>
+        /// From the object overview to the sprite editor on a new 32 px sprite: an undo with
+        /// nothing to undo changes nothing; a brush dot in black, a red fill around it (undone and
+        /// redone); a second frame with a blue line; zoom 2 shows a quarter of the frame; back
+        /// saves the animation, and the game loaded again from disk shows the object's two frames.
+        /// </summary>
+        [Fact]
+        public void DrawAnimateAndSave()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Platformer");
+            ClickableImagePanelModel sprite = OpenSpriteEditor(editor);
+            Assert.Equal(new Rectangle(0, 0, 32, 32), new Rectangle(0, 0, sprite.CurrentAnimationFrameBaseRectangle.Width, sprite.CurrentAnimationFrameBaseRectangle.Height));
+
+            app.OnGameThread(() => sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Undo));
+            Assert.Equal(Color.Transparent, Pixel(sprite, 3, 3));
+            Tap(sprite, 3, 3);
+            app.OnGameThread(() =>
+            {
+                sprite.UIResponse_ColorPaletteColorChanged(this, new ColorPaletteColorChangedArgs(Color.Red));
+                sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.FillBucket);
+            });
+            Tap(sprite, 10, 10);
+            Color[] filled = { Pixel(sprite, 3, 3), Pixel(sprite, 0, 0), Pixel(sprite, 31, 31) };
+            app.OnGameThread(() => sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Undo));
+            Color undone = Pixel(sprite, 31, 31);
+            app.OnGameThread(() => sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Redo));
+            Assert.Equal(new[] { Color.Black, Color.Red, Color.Red }, filled);
+            Assert.Equal(Color.Transparent, undone);
+            Assert.Equal(Color.Red, Pixel(sprite, 31, 31));
+
+            app.OnGameThread(() =>
+            {
+                sprite.CurrentAnimation.InsertFrame(1, 0.1f);
+                sprite.UIResponse_ColorPaletteColorChanged(this, new ColorPaletteColorChangedArgs(Color.Blue));
+                sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Line);
+            });
+            Assert.Same(sprite.CurrentAnimation.AnimationFrames[1], sprite.CurrentAnimationFrame);
+            Tap(sprite, 0, 16, 31, 16);
+            Assert.Equal(new[] { Color.Blue, Color.Blue, Color.Transparent }, new[] { Pixel(sprite, 0, 16), Pixel(sprite, 31, 16), Pixel(sprite, 0, 0) });
+            app.OnGameThread(() => sprite.SetZoomLevel(2, new Vector2(0.5f, 0.5f)));
+            Assert.Equal(16, sprite.CurrentAnimationFrameSourceRectangle.Width);
+
+            string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
+            ulong heroId = sprite.SourceEntity.SerializedAssetId;
+            app.OnGameThread(() => sprite.UI_BackButtonClicked(null, null));
+            Assert.DoesNotContain(app.Shown(), c => c is SpriteEditorPanel);
+            app.OnGameThread(() =>
+            {
+                var reloaded = app.Engine.CreateNewInstance();
+                reloaded.GetSystem<IAssetCacheSystem>().LoadGame(Path.GetFileName(folder), false, new FileDriveTypeDefinition(FileDriveType.Base));
+                EntityBase hero = reloaded.GetSystem<IAssetCacheSystem>().LoadObject<EntityBase>(heroId).Ref;
+                SpriteAnimation idle = hero.GetComponent<CSpriteAnimator>().Ref.DefaultAnimation.Ref;
+                Assert.Equal("Idle", idle.AnimationName);
+                Assert.Equal(2, idle.AnimationFrames.Count);
+                SpriteImage second = idle.AnimationFrames[1].Ref.FrameImage.Ref;
+                Color[] pixels = second.SourceAtlas.Texture.Ref.GetColorArrayReference();
+                Assert.Equal(Color.Blue, pixels[(second.SourceRectangle.Y + 16) * second.SourceAtlas.Texture.Ref.Width + second.SourceRectangle.X + 5]);
+            });
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// Sprite settings, Export: the atlas and preview PNGs and the .anims-j manifest land in
+        /// ExportedAssets/gameId_assetId, which "Use Saved Sprite" then lists; frame options'
+        /// share writes Icon.png and sends it; Lock, with the player logged in, locks the sprite to
+        /// that player, and a locked sprite is not exported again.
+        /// </summary>
+        [Fact]
+        public void ExportShareAndLock()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Platformer");
+            ClickableImagePanelModel sprite = OpenSpriteEditor(editor);
+            Tap(sprite, 3, 3);
+            var panel = app.Shown().OfType<SpriteEditorPanel>().Single();
+            var open = typeof(SpriteEditorPanel).GetMethod("SpriteSettingsButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            app.OnGameThread(() => open.Invoke(panel, new object[] { panel, Click() }));
+            var export = Bound("ExportSpritesClick");
+            var settings = (PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models.SpriteEditorSettingsModel)export.DataContext;
+            app.OnGameThread(() => settings.ExportSpritesClick(export, Click()));
+
+            string key = editor.LoadedGameEngine.GetSystem<IGameMetadataSystem>().UniqueGameId + "_" + sprite.SourceEntity.SerializedAssetId;
+            string folder = Path.Combine(app.Engine.GetSystem<IFilePathSystem>().DefaultGameLocation(FileDriveType.Local), "ExportedAssets", key);
+            var saved = app.OnGameThread(() => new ImportableSpritesModel(sprite.SourceEntity, editor.LoadedGameEngine, app.Engine));
+            Thread.Sleep(500);
+            Assert.Equal(new[] { key + "_Atlas_0.png", key + ".anims-j", "Preview.png" }.OrderBy(f => f), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Contains(saved.ImportableSprites, s => s.PathToDirectory == folder);
+
+            var frame = sprite.CurrentAnimation.AnimationFrames[0];
+            int sent = AndroidStandIn.Device.SentIntents.Count;
+            app.OnGameThread(() => new PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.FrameOptionsModel(frame, sprite.CurrentAnimation, app.Engine).sendToDiscord().Wait());
+            string icon = Path.Combine(app.Engine.GetSystem<IFileSystemAccessor>().DefaultGameLocation(FileDriveType.AppData), "Icon.png");
+            Assert.True(File.Exists(icon));
+            Assert.Equal(sent + 1, AndroidStandIn.Device.SentIntents.Count);
+
+            var lockButton = Bound("LockSpriteClicked");
+            int screens = app.Screens.AllScreens.Count;
+            app.OnGameThread(() => settings.LockSpriteClicked(lockButton, Click()));
+            var tool = editor.LoadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(sprite.SourceEntity);
+            Assert.True(settings.IsLoggedIn);
+            Assert.Equal("LOCKED", settings.LockString);
+            Assert.True(tool.isLockedByUser);
+            Assert.Equal(settings.UserID, tool.owningUser);
+            Directory.Delete(folder, true);
+            app.OnGameThread(() => settings.ExportSpritesClick(export, Click()));
+            Assert.False(Directory.Exists(folder));
+            Assert.Equal(screens + 1, app.Screens.AllScreens.Count);
+            // The popup and the settings screen closed, then the sprite editor's back.
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            app.OnGameThread(() => sprite.UI_BackButtonClicked(null, null));
+            LeaveEditor(screensBefore);
+        }
+    }
+}
