@@ -180,6 +180,7 @@ namespace PocketGameDeveloper.Tests
             var picker = OpenScenePicker();
             Assert.Equal(first, picker.currentSceneID);
             Assert.Single(picker.Scenes);
+            int screens = picker.UIScreens.Count;
             app.OnGameThread(() =>
             {
                 picker.addScene(picker.LoadedGame.GameTemplateType);
@@ -188,8 +189,8 @@ namespace PocketGameDeveloper.Tests
             });
             Assert.Equal(3, picker.Scenes.Count);
             Assert.Contains(picker.Scenes, s => s.SceneMetaData.SceneType == "UIScreenType");
-            Assert.Single(picker.UIScreens);
-            Assert.NotNull(cache.FileLocationOfAsset(picker.UIScreens[0].SceneMetaData.SceneId));
+            Assert.Equal(screens + 1, picker.UIScreens.Count);
+            Assert.NotNull(cache.FileLocationOfAsset(picker.UIScreens.Last().SceneMetaData.SceneId));
 
             ScenePickerSceneVM level = picker.Scenes.First(s => s.SceneMetaData.SceneId != first && s.SceneMetaData.SceneType != "UIScreenType");
             ScenePickerSceneVM uiLevel = picker.Scenes.First(s => s.SceneMetaData.SceneType == "UIScreenType");
@@ -260,7 +261,7 @@ namespace PocketGameDeveloper.Tests
             ulong level = editor.CurrentScene.Ref.SerializedAssetId;
             var picker = OpenScenePicker();
             app.OnGameThread(() => picker.AddScreen());
-            var screen = picker.UIScreens.Single();
+            var screen = picker.UIScreens.Last();
             app.OnGameThread(() => screen.RootButton_ButtonPressed(ButtonFor(screen), Press()));
             Click(ButtonWithHandler(Shown<ScenePickerScreen>(), "RootUIButton_ButtonClicked") );
             WaitForPopups();

@@ -8,6 +8,7 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Serialization;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
+using CaldaTra.UI;
 using CaldaTra.UI.UIRendering;
 using CaldaTra.UI.Widgets.Complex;
 using PocketGameDeveloper.src.GameObjects;
@@ -168,6 +169,22 @@ namespace PocketGameDeveloper.src.LoadedGameModels
             ObjectHandle<UITheme> theme = assetCache.LoadAssetBySpecialName<UITheme>("default_game_uiTheme");
             DeserializedPackageToRegister themeInfo = ImportIntoLoadedGame(new List<ObjectHandle>() { theme });
             metadataSystem.SetMetadataValue("UIThemeID", themeInfo.OldToNewAssetIdRemapping[theme.SerializedReferenceId].ToString());
+
+            // The game's overlay screens, which CGameOverlayStateManager and GenericGameLifeCycle
+            // load by these ids when a level starts or the game ends.
+            var screens = new Dictionary<string, string>()
+            {
+                { GameMetadataSystem.MetadataUIDefaultPlatformerAndOtherScreenAssetID, TemplateGameTypeBuilder.allOverlayName },
+                { GameMetadataSystem.MetadataUIDefaultTowerDefenseScreenAssetId, TemplateGameTypeBuilder.towerOverlayName },
+                { GameMetadataSystem.MetadataUIDefaultRunnerScreenAssetId, TemplateGameTypeBuilder.runnerOverlayName },
+                { GameMetadataSystem.MetaDataUIGameOverAssetID, "default_gameover" },
+            };
+            foreach (var screen in screens)
+            {
+                ObjectHandle<UIScreen> appScreen = assetCache.LoadAssetBySpecialName<UIScreen>(screen.Value);
+                DeserializedPackageToRegister screenInfo = ImportIntoLoadedGame(new List<ObjectHandle>() { appScreen });
+                metadataSystem.SetMetadataValue(screen.Key, screenInfo.OldToNewAssetIdRemapping[appScreen.SerializedReferenceId].ToString());
+            }
 
             string templateType = gameTemplate.AssetPackageTypeGroupings.FirstOrDefault() ?? string.Empty;
             metadataSystem.SetMetadataValue("GameTemplateType", templateType);

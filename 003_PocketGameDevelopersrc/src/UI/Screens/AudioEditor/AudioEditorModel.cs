@@ -99,6 +99,8 @@ namespace PocketGameDeveloper.src.UI.Screens.AudioEditor
             if (clip == null)
             {
                 clip = new AudioClip(parms, CurrentSFXName, loadedGame);
+                // The file is named after the asset id, so each new sound takes its own id (and file) first.
+                clip.SerializedAssetId = loadedGame.GetSystem<IAssetCacheSystem>().RequestAssetId();
                 loadedGame.GetSystem<IAssetCacheSystem>().SaveAssetToDisk(clip, loadedGame.GetSystem<IFilePathSystem>().CreateAssetFileLocation<AudioClip>(clip.SerializedAssetId.ToString() + "_Audio"));
                 audioTool = loadedGame.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<AudioClipTool>(clip);
                 audioTool.SetName(CurrentSFXName);

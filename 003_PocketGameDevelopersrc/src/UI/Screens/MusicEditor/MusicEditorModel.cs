@@ -274,7 +274,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             if (Playing && playingAudioClip != null)
             {
                 //Going to scan through the notes for current playing note
-                if (playingAudioClip.Status == PlayingAudioClip.ClipStatus.Stopped)
+                if (playingAudioClip.Status == PlayingAudioClip.ClipStatus.Stopped || playingAudioClip.Status == PlayingAudioClip.ClipStatus.Finished)
                 {
                     // When the clip finishes on its own, toggling takes the stop branch and resets
                     // the time and marker.

@@ -494,6 +494,11 @@ namespace CaldaTra.UI.Widgets.Containers
         {
             for (int i = 0; i < Children.Count; i++)
             {
+                // A child's tap that closed this screen has unloaded its children.
+                if (Children[i] == null)
+                {
+                    continue;
+                }
                 // Offsets are absolute units, not sizes relative to the child, so scroll values
                 // map directly to pixels.
                 Children[i].UIRenderTransform.PositionOffsetType = RenderTransformSizingTypes.Absolute;
