@@ -1,3 +1,4 @@
+using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
@@ -7,10 +8,12 @@ using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.TEMP_POCKET_STUFF;
+using CaldaTra.TEMP_POCKET_STUFF.UIModules;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
@@ -78,10 +81,38 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// Runs frames of the playing game's engine as its loop runs them, with the mouse (a touch
+        /// here) held at a point across the overlay control found, at a fraction of its width.
+        /// </summary>
+        private static void Hold(ISystemProvider game, Func<UIControl, bool> control, float across, int frames)
+        {
+            var loaded = game.GetSystem<IEngineSystem>().Engine;
+            var overlay = loaded.FindComponent<CGameOverlayStateManager>().Ref.ManagedScreenManager.Ref;
+            UIControl target = overlay.AllScreens.Last().Ref.Children[0].Children.Single(control);
+            // the overlay's UI is fitted into the screen with bars above and below
+            float scale = loaded.ScreenWidth / overlay.Width;
+            float top = (loaded.ScreenHeight - overlay.Height * scale) / 2;
+            var at = new Point((int)((target.ActualX + target.ActualWidth * across) * scale), (int)(top + (target.ActualY + target.ActualHeight / 2) * scale));
+            var mouse = loaded.Input.RawMouse;
+            mouse.PreviousState = new MouseState(at.X, at.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            mouse.CurrentState = new MouseState(at.X, at.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            var services = game.GetSystem<IServiceManagerSystem>();
+            for (int i = 0; i < frames; i++)
+            {
+                var time = new GameTime(TimeSpan.FromSeconds(100 + i / 60d), TimeSpan.FromSeconds(1 / 60d));
+                loaded.PreUpdate(time);
+                services.ServiceUpdatePath(time);
+                mouse.PreviousState = mouse.CurrentState;
+            }
+        }
+
+        /// <summary>
         /// A platformer made from its template, a row of ground blocks and a player painted in:
         /// Play saves the scene and runs it full screen in the game's own engine; LevelStart starts
         /// the player and shows the game's button overlay; the player falls onto the ground and
-        /// stands there. Back ends the level and reloads the saved scene in the editor.
+        /// stands there; a touch held on the overlay's joystick runs it right, one on its jump
+        /// button lifts it. Back ends the level and reloads the saved scene in the editor, which
+        /// then saves and quits.
         /// </summary>
         [Fact]
         public void PlayAPlatformerAndReturnToTheEditor()
@@ -142,15 +173,34 @@ namespace PocketGameDeveloper.Tests
             // the ground's top edge is at -1.5; the player's box reaches 0.45 below its centre
             Assert.InRange(y, -1.1f, -1.0f);
 
+            // a touch held on the joystick's right side, then on the jump button (PGDA)
+            var (start, right, jumped) = app.OnGameThread(() =>
+            {
+                var player = editor.CurrentScene.Ref.Entities.Single(e => e.Ref.Name == "Player").Ref.Transform.Ref;
+                Vector3 from = player.Position;
+                Hold(game, c => c is InputJoystickWidget, 0.9f, 30);
+                Vector3 moved = player.Position;
+                Hold(game, c => (c as InputRoutingButton)?.ButtonName == "PGDA", 0.5f, 10);
+                return (from, moved, player.Position);
+            });
+            Assert.True(right.X > start.X + 0.5f, start + " -> " + right);
+            Assert.True(jumped.Y > right.Y + 0.5f, right + " -> " + jumped);
+
             app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
             WaitForPopups();
             Assert.DoesNotContain(app.Shown(), c => c is PlayGameScreen);
             Assert.Equal(sceneId, editor.CurrentScene.SerializedReferenceId);
             Assert.Equal(LoadedGameEngineRenderStateManager.GameMode.EditMode, editor.GameEngineRenderStateManager.CurrentGameMode);
             Assert.Contains(editor.CurrentScene.Ref.Entities, e => e.Ref.Name == "Player");
-            // Not yet: the scene no longer saves after play (a reference left null), so "save and
-            // quit" keeps the editor open; the editor's screen is closed as its save would close it.
-            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            // save and quit: the scene played saves again and the editor closes
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && app.Screens.AllScreens.Count != screensBefore; i++)
+            {
+                Thread.Sleep(300);
+            }
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
     }
