@@ -10,8 +10,13 @@ using PocketGameDeveloper.src.GameObjects;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using PocketGameDeveloper.src.LevelPlacementHelpers;
+using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools;
 using PocketGameDeveloper.src.UI.Screens.Modules;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
+using CaldaTra.Engine.Physics;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -80,7 +85,16 @@ namespace PocketGameDeveloper.Tests
 
         private ScreenLocationClickedArgs Tap()
         {
+            app.Engine.GetSystem<IInputSystem>().Handled = false;
             return new ScreenLocationClickedArgs(app.Engine.GetSystem<IInputSystem>(), Vector2.Zero, Vector2.Zero);
+        }
+
+        /// <summary>The object overview's back arrow: the prefab is re-saved and the editor returns.</summary>
+        private void LeaveOverview(ObjectOverviewModel overview)
+        {
+            var arrow = new Button(app.Engine);
+            arrow.AddChild(new SpriteImagePanel(app.Engine));
+            app.OnGameThread(() => overview.BackArrowButton_ButtonClicked(arrow, Tap()));
         }
 
         /// <summary>"+" on the level editor, then "Create!" on the starter pack the screen selected.</summary>
@@ -119,6 +133,90 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer, editor.SelectedAvailableEntity.Name);
             Assert.Equal("players", editor.SelectedAvailableEntity.EntityType);
 
+            LeaveOverview((ObjectOverviewModel)app.Shown().OfType<ObjectOverviewScreen>().Single().DataContext);
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// The default Running Player picked in the quick bar and the level tapped: Draw places it
+        /// in the scene and marks the scene dirty, Move places nothing, Erase takes it out again;
+        /// the layer button cycles through the map's three layers and its icon follows.
+        /// </summary>
+        [Fact]
+        public void PaintLevel()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            AvailableEntityVM player = editor.quickmodel.Entities.Single();
+            Button playerButton = Descendants(editorScreen).OfType<Button>().First(b => b.DataContext == player);
+            var tools = Descendants(editorScreen).Select(c => c.DataContext).OfType<LevelEditorToolsVM>().First();
+            var spot = new Vector2(500, 300);
+            var counts = new List<int>();
+            var dirty = new List<bool>();
+            var layers = new List<string>();
+            var icons = new HashSet<object>();
+
+            app.OnGameThread(() => player.HandleClick(playerButton, Tap()));
+            foreach (var tool in new[] { tools.Tools[0], tools.Tools[2], tools.Tools[1] })
+            {
+                app.OnGameThread(() =>
+                {
+                    tool.HandleClick(null, null);
+                    editor.LevelInteractionClick(spot);
+                    counts.Add(editor.CurrentScene.Ref.Entities.Count);
+                    dirty.Add(editor.sceneDirty);
+                });
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                app.OnGameThread(() =>
+                {
+                    editor.LayerButton_ButtonClicked(null, Tap());
+                    layers.Add(((ILevelLayerProvider)editor.PlacementHelper).CurrentLayerName);
+                    icons.Add(editor.CurrentLayerImage.Ref);
+                });
+            }
+
+            Assert.Same(player, editor.SelectedAvailableEntity);
+            Assert.Equal(new[] { counts[2] + 1, counts[2] + 1 }, counts.Take(2));
+            Assert.Equal(new[] { true, true, true }, dirty);
+            Assert.Equal(new[] { "Back Layer", "Front Layer", "Middle Layer" }.OrderBy(n => n), layers.OrderBy(n => n));
+            Assert.Equal(3, icons.Count);
+            LeaveEditor(screensBefore);
+            Assert.False(editor.sceneDirty);
+        }
+
+        /// <summary>
+        /// "Create!" opens the object overview on the new Running Player: a property changed and
+        /// the hitbox corner dragged past the other one (the hitbox stays upright); Back re-saves
+        /// the prefab and returns to the level editor.
+        /// </summary>
+        [Fact]
+        public void EditObject()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            string prefabs = Path.Combine(editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory(), "Prefabs");
+            var filesBefore = Directory.GetFiles(prefabs);
+            AddObject(editor);
+            string prefabFile = Directory.GetFiles(prefabs).Except(filesBefore).Single();
+            byte[] saved = File.ReadAllBytes(prefabFile);
+            var overview = (ObjectOverviewModel)app.Shown().OfType<ObjectOverviewScreen>().Single().DataContext;
+            var jumpHeight = overview.entityTemplateModel.EditablePropertyList.EditorProperties.OfType<EditableFloatPropertyModel>().Single(p => p.PropertyFriendlyName.Trim() == "Jump Height");
+            CRectangleCollider hitbox = overview.entityTemplateModel.TemplateEntity.GetComponent<CRectangleCollider>().Ref;
+
+            app.OnGameThread(() =>
+            {
+                jumpHeight.FloatValue = 20;
+                overview.CollisionModel.TopLeftColliderUIPoint = new Vector2(0.8f, 0.8f);
+            });
+            LeaveOverview(overview);
+
+            Assert.Equal(20, jumpHeight.FloatValue);
+            Assert.True(hitbox.TopLeft.X < hitbox.BottomRight.X && hitbox.TopLeft.Y > hitbox.BottomRight.Y);
+            Assert.NotEqual(saved, File.ReadAllBytes(prefabFile));
+            Assert.IsType<GameEditorScreen>(app.Screens.AllScreens.Last().Ref.Children.Single());
             LeaveEditor(screensBefore);
         }
     }

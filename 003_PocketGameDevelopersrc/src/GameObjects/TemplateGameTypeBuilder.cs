@@ -69,7 +69,9 @@ namespace PocketGameDeveloper.src.GameObjects
         /// <summary>
         /// Builds the starter pack of each object template: a prefab of a tile object named as the
         /// template, which the New Object screen files under the template's filter key and offers
-        /// to games of its type groupings.
+        /// to games of its type groupings. The object carries what the object editor reads: a
+        /// property bag (filled by the Running Player's own component), a hitbox and a first
+        /// animation, which travels in the pack beside the prefab.
         /// </summary>
         public void ConstructObjectTemplates(ISystemProvider systemProvider)
         {
@@ -82,9 +84,23 @@ namespace PocketGameDeveloper.src.GameObjects
                 objectEntity.AddComponent(new CTransform(systemProvider));
                 objectEntity.AddComponent(new CTileMapTile(0, 0, 0, null, null, systemProvider));
                 objectEntity.AddComponent(new CSpriteAnimator(systemProvider));
+                objectEntity.AddComponent(new CRigidBody(systemProvider));
+                objectEntity.AddComponent(new CRectangleCollider(new Vector2(-.5f, .5f), new Vector2(.5f, -.5f), systemProvider));
+                objectEntity.AddComponent(new CPropertyBag(systemProvider));
+                if (data.TemplateName == HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer)
+                {
+                    objectEntity.AddComponent(new CRunningPlayer(systemProvider));
+                }
                 PrefabWrapper prefab = new PrefabWrapper(assetCache.RequestHandleForAsset(objectEntity), systemProvider);
 
+                SpriteAnimationTool animationTool = systemProvider.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(objectEntity);
+                CaldaTra.Engine.Animation.SpriteAnimation idleAnimation = animationTool.CreateAnimation("Idle");
+                CaldaTra.Engine.Animation.SpriteAnimationFrame idleFrame = animationTool.AddNewFrameToAnimation(idleAnimation.SerializedAssetId);
+                animationTool.DisposeTool();
+
                 AssetPackageItem assetPackage = new AssetPackageItem(assetCache.RequestHandleForAsset(prefab), systemProvider);
+                assetPackage.SupportingItems.Add(assetCache.RequestHandleForAsset(idleAnimation));
+                assetPackage.SupportingItems.Add(assetCache.RequestHandleForAsset(idleFrame.FrameImage.Ref.SourceAtlas));
                 assetPackage.Identifiers["AssetPackName"] = data.TemplateName;
                 assetPackage.Identifiers["AssetTypeColor"] = data.TypeColor;
                 assetPackage.Identifiers["AssetPackIcon"] = assetCache.LoadAssetBySpecialName<SpriteImage>(data.IconFriendlyName);

@@ -114,7 +114,7 @@ namespace PocketGameDeveloper.src.LoadedGameModels
                 if (pack.Identifiers.TryGetValue("AssetPackFilterKey", out object groupName) &&
                     packInfo.OldToNewAssetIdRemapping.TryGetValue(pack.RootItem.SerializedReferenceId, out ulong objectId))
                 {
-                    EntityPrefabTool entityTool = editorTools.GetToolWithAssetState<EntityPrefabTool>(objectId);
+                    EntityPrefabTool entityTool = editorTools.GetToolWithAssetState<EntityPrefabTool>(LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<PrefabWrapper>(objectId).Ref.WrappedObject.BaseRef.SerializedAssetId);
                     entityTool.SetEntityType((string)groupName);
                 }
             }

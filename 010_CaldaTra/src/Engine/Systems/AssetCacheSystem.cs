@@ -469,15 +469,16 @@ namespace CaldaTra.Engine.Systems
             }
 
             // Registered handles that point at an unloaded asset are disposed and their list is
-            // dropped, so IsLoadedAndCachedInMemory reports false for each unloaded id.
+            // dropped, so IsLoadedAndCachedInMemory reports false for each unloaded id. A copy is
+            // walked, as each dispose takes its handle out of the live list.
             foreach (var a in allAssetsToUnload)
             {
                 var assetId = a.SerializedAssetId;
                 if (this.assetIdToActiveHandlesMapping.TryGetValue(assetId, out var existingHandles))
                 {
-                    for (int i = 0; i < existingHandles.Count; i++)
+                    foreach (var handle in new List<ObjectHandle>(existingHandles))
                     {
-                        existingHandles[i].DisposeHandle();
+                        handle.DisposeHandle();
                     }
                     this.assetIdToActiveHandlesMapping.Remove(assetId);
                 }

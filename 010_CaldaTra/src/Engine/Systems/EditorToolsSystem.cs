@@ -235,7 +235,7 @@ namespace CaldaTra.Engine.Systems
             if (!string.IsNullOrEmpty(gameDirectory))
             {
                 string headerPath = Path.Combine(gameDirectory, EditorToolDataFileName);
-                FileDriveTypeDefinition drive = new FileDriveTypeDefinition(FileDriveType.Packaged);
+                FileDriveTypeDefinition drive = filePath.GameDriveLocation();
                 if (fileAccessor.FileExists(headerPath, drive))
                 {
                     try

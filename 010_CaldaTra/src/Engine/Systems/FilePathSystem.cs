@@ -115,6 +115,11 @@ namespace CaldaTra.Engine.Systems
       return gameDirectory;
     }
 
+    public FileDriveTypeDefinition GameDriveLocation()
+    {
+      return driveLocation;
+    }
+
     public string DefaultGameLocation(FileDriveType driveType)
     {
       return fileSystem.DefaultGameLocation(driveType);

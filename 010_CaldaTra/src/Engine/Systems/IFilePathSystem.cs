@@ -22,6 +22,11 @@ namespace CaldaTra.Engine.Systems
         string GameDirectory();
 
         /// <summary>
+        /// Returns the drive set by SetGameDirectory, the one the game's files are read from.
+        /// </summary>
+        FileDriveTypeDefinition GameDriveLocation();
+
+        /// <summary>
         /// Builds an asset file location from a name and an asset type.
         /// </summary>
         SerializedFileLocation CreateAssetFileLocation(string name, Type t);
