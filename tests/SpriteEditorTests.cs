@@ -34,6 +34,13 @@ namespace PocketGameDeveloper.Tests
             return new ScreenLocationClickedArgs(app.Engine.GetSystem<IInputSystem>(), Vector2.Zero, Vector2.Zero);
         }
 
+        /// <summary>A tap on a button: its ButtonClicked event, as the input system raises it.</summary>
+        private void Press(Button button)
+        {
+            var clicked = (EventHandler<ScreenLocationClickedArgs>)typeof(Button).GetField("ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(button);
+            app.OnGameThread(() => clicked.Invoke(button, Click()));
+        }
+
         /// <summary>The controls of the screens shown now, with all their descendants.</summary>
         private IEnumerable<UIControl> All()
         {
@@ -282,6 +289,116 @@ namespace PocketGameDeveloper.Tests
             app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
             app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
             app.OnGameThread(() => sprite.UI_BackButtonClicked(null, null));
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// Tools, frame options and animation options in the sprite editor: the eraser clears a
+        /// brush dot; the palette's colour picker gives a colour that the square and the circle
+        /// draw (on the canvas's texture too) and the eyedropper picks back; a second frame (0.1 s)
+        /// gets 0.2 s from its options, which its button shows, and the first is deleted; a new
+        /// animation is renamed "Walk" and set to 11 fps in its options, and the list shows it;
+        /// the game loaded again from disk keeps both animations.
+        /// </summary>
+        [Fact]
+        public void AnimationAndFrameOptions()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Platformer");
+            ClickableImagePanelModel sprite = OpenSpriteEditor(editor);
+            Button Tool(ClickableImagePanelModel.BrushType type) => All().OfType<Button>().Last(b => b.DataContext is IndividualToolVM t && t.ToolType == type);
+            Tap(sprite, 3, 3);
+            Color dot = Pixel(sprite, 3, 3);
+            Press(Tool(ClickableImagePanelModel.BrushType.Eraser));
+            Tap(sprite, 3, 3);
+            Assert.Equal(new[] { Color.Black, Color.Transparent }, new[] { dot, Pixel(sprite, 3, 3) });
+
+            var panel = app.Shown().OfType<SpriteEditorPanel>().Single();
+            Press(App.Field<Button>(panel, "colorButton"));
+            var picker = app.Shown().OfType<PocketGameDeveloper.src.UI.Screens.Modules.GenericColorPickerScreen>().Single();
+            Button swatch = All().OfType<Button>().First(b => b.DataContext is Color c && c != Color.Black && c.A == 255);
+            Press(swatch);
+            Press((Button)picker.closingButtonStack.Children[0]);
+            Color picked = (Color)swatch.DataContext;
+            Assert.Equal(picked, sprite.CurrentColor);
+            Press(Tool(ClickableImagePanelModel.BrushType.Square));
+            Tap(sprite, 2, 2, 8, 8);
+            Press(Tool(ClickableImagePanelModel.BrushType.Circle));
+            Tap(sprite, 20, 20, 20, 24);
+            Color[] shown = app.OnGameThread(() =>
+            {
+                var texture = sprite.CurrentAnimationFrameSourceTexture.Ref.Texture;
+                var data = new Color[texture.Width * texture.Height];
+                texture.GetData(data);
+                return data;
+            });
+            Rectangle frame = sprite.CurrentAnimationFrameBaseRectangle;
+            Assert.Equal(picked, shown[(frame.Y + 20) * sprite.CurrentAnimationFrameSourceTexture.Ref.Width + frame.X + 20]);
+            Assert.Equal(new[] { picked, picked, Color.Transparent, picked, picked, Color.Transparent }, new[] { Pixel(sprite, 2, 2), Pixel(sprite, 8, 5), Pixel(sprite, 9, 9), Pixel(sprite, 20, 20), Pixel(sprite, 23, 20), Pixel(sprite, 24, 24) });
+            app.OnGameThread(() => sprite.UIResponse_ColorPaletteColorChanged(this, new ColorPaletteColorChangedArgs(Color.Blue)));
+            Press(Tool(ClickableImagePanelModel.BrushType.Square));
+            Press(Tool(ClickableImagePanelModel.BrushType.EyeDrop));
+            Tap(sprite, 8, 8);
+            Assert.Equal(picked, sprite.CurrentColor);
+            Assert.Equal(ClickableImagePanelModel.BrushType.Square, sprite.brushTools.ListOfTools.Single(t => t.ToolSelected).ToolType);
+
+            SpriteEditorAnimationModel idle = sprite.CurrentAnimationsCollection.AllAnimations[1];
+            Press((Button)Bound("AddFrameAtEnd"));
+            Assert.Equal(2, idle.AnimationFrames.Count);
+            Button FrameButton(int i) => All().OfType<Button>().Single(b => b.DataContext == idle.AnimationFrames[i]);
+            Press(FrameButton(1));
+            Press((Button)Bound("frameOptions"));
+            var duration = All().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.GenericFloatEditorVM>().Distinct().Single();
+            app.OnGameThread(() => duration.UpButton_ButtonClicked(null, Click()));
+            Button Exit<T>() => app.Shown().OfType<T>().Cast<UIControl>().Single().Children[0].Children.OfType<PocketGameDeveloper.src.UI.Screens.Modules.ExitButton>().Single().exitButton;
+            Press(Exit<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.FrameOptionsScreen>());
+            Assert.Equal("0.2", FrameButton(1).Children.OfType<TextBlock>().Single().Text);
+            Press(FrameButton(0));
+            Press((Button)Bound("frameOptions"));
+            Press((Button)Bound("deleteButton_ButtonClicked"));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            Assert.Single(idle.AnimationFrames);
+            Assert.Equal(0.2f, idle.AnimationFrames[0].FrameDuration, 3);
+            Assert.True(app.Shown().Last() is not PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.FrameOptionsScreen);
+
+            Press((Button)Bound("NewAnimationButton_ButtonClicked"));
+            SpriteEditorAnimationModel walk = sprite.CurrentAnimationsCollection.AllAnimations.Last();
+            Press(All().OfType<AnimationsPanel.AnimationAnimatedButton>().Single(b => b.AnimationModel == walk));
+            Press((Button)Bound("AnimationButton_ContextSettings"));
+            var options = (PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsVM)app.Shown().OfType<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsScreen>().Single().DataContext;
+            Environment.SetEnvironmentVariable("ANDROID_STANDIN_KEYBOARD_TEXT", "Walk");
+            try
+            {
+                app.OnGameThread(() => options.RenameButton_ButtonClicked(null, Click()));
+                for (int i = 0; i < 50 && options.AnimationName != "Walk"; i++)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ANDROID_STANDIN_KEYBOARD_TEXT", null);
+            }
+            app.OnGameThread(() => options.UpButton_ButtonClicked(null, Click()));
+            Press(Exit<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsScreen>());
+            Assert.Equal(new[] { "Idle", "Walk" }, sprite.CurrentAnimationsCollection.AllAnimations.Skip(1).Select(a => a.AnimationNameShort));
+            Assert.Equal(11f, walk.CalculatedFPS, 3);
+
+            string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
+            ulong heroId = sprite.SourceEntity.SerializedAssetId;
+            app.OnGameThread(() => sprite.UI_BackButtonClicked(null, null));
+            app.OnGameThread(() =>
+            {
+                var reloaded = app.Engine.CreateNewInstance();
+                reloaded.GetSystem<IAssetCacheSystem>().LoadGame(Path.GetFileName(folder), false, new FileDriveTypeDefinition(FileDriveType.Base));
+                EntityBase hero = reloaded.GetSystem<IAssetCacheSystem>().LoadObject<EntityBase>(heroId).Ref;
+                var animations = reloaded.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(hero).AllAnimationsForThisEntity().Select(a => a.Ref).ToList();
+                Assert.Equal(new[] { "Idle", "Walk" }, animations.Select(a => a.AnimationName));
+                Assert.Equal(new[] { 1, 1 }, animations.Select(a => a.AnimationFrames.Count));
+                Assert.Equal(0.2f, animations[0].AnimationFrames[0].Ref.FrameDuration, 3);
+                Assert.Equal(1f / 11f, animations[1].AnimationFrames[0].Ref.FrameDuration, 3);
+            });
             LeaveEditor(screensBefore);
         }
     }

@@ -40,8 +40,7 @@ namespace CaldaTra.Structures {
 		}
 
 		public void Excecute() {
-			// DrawCircle writes CurrentColor straight into ColorArray and records the old colours,
-			// so the blend below reads the recorded pixel rather than the array.
+			// DrawCircle records the old colours; SetColors below writes and uploads the new ones.
 			DrawCircle(CircleStartPoint.Item1, CircleStartPoint.Item2, Radius);
 
 			foreach (Tuple<Point[], Color[]> changed in PixelsChanged) {
@@ -116,7 +115,6 @@ namespace CaldaTra.Structures {
 						int colorArrayPosition = startRow + i;
 						Tuple<Point[], Color[]> initialPixel = new(new Point[] { pixelToChange }, new Color[] { ColorArray[colorArrayPosition] });
 						NewPixels.Add(initialPixel);
-						ColorArray[colorArrayPosition] = CurrentColor;
 					}
 				}
 			}

@@ -35,6 +35,8 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
 
         TextBlock selectedAnimationNameValue;
 
+        ExitButton exitButton;
+
         /// <summary>
         /// The asset cache is taken before CreateUI because building the layout loads the button
         /// icons through it.
@@ -186,9 +188,19 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
             previewimagePanel.BackgroundSkinColor = new Color(230, 230, 230); ;
             control.AddChild(previewimagePanel);
 
-            ExitButton exitButton = new ExitButton(systemProvider);
+            exitButton = new ExitButton(systemProvider);
             exitButton.Y = 0.0f;
             control.AddChild(exitButton);
+        }
+
+        /// <summary>
+        /// The close button hands the opener back the intent the screen was opened with, with the
+        /// result its model wrote into it.
+        /// </summary>
+        public override void TransitionedToWithIntent(TransitionIntent intent, ScreenManager screenManager)
+        {
+            exitButton.ReturnIntent = intent;
+            base.TransitionedToWithIntent(intent, screenManager);
         }
     }
 }

@@ -36,6 +36,8 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
 
         FrameOptionsModel model;
 
+        ExitButton exitButton;
+
         public FrameOptionsScreen(FrameOptionsModel model, ISystemProvider systemProvider) : base(systemProvider)
         {
             this.model = model;
@@ -113,8 +115,18 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
             dupeImagePanel.Y = 0.05f;
             dupliButton.AddChild(dupeImagePanel);
 
-            ExitButton exitButton = new ExitButton(systemProvider);
+            exitButton = new ExitButton(systemProvider);
             control.AddChild(exitButton);
+        }
+
+        /// <summary>
+        /// The close button hands the opener back the intent the screen was opened with, with the
+        /// result its model wrote into it.
+        /// </summary>
+        public override void TransitionedToWithIntent(TransitionIntent intent, ScreenManager screenManager)
+        {
+            exitButton.ReturnIntent = intent;
+            base.TransitionedToWithIntent(intent, screenManager);
         }
     }
 

@@ -124,7 +124,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
         {
             var tool = loadedGame.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(sourceEntity);
             var newAnimation = tool.CreateAnimation(animationName);
-            var frame = tool.AddNewFrameToAnimation(newAnimation.SerializedAssetId);
+            var frame = tool.AddNewFrameToAnimation(newAnimation.SerializedAssetId, firstFrameDuration);
 
             var newModel = new SpriteEditorAnimationModel(sourceEntity, newAnimation, loadedGame, systemProvider, this);
             // The new model is marked active without clearing lastActiveAnimation, so two models

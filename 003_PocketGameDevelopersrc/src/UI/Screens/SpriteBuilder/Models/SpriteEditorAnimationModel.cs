@@ -324,7 +324,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             SpriteAnimationTool myAnimationTool = this.LoadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(sourceEntity);
 
             //Create forward
-            SpriteAnimationFrame addedFrame = myAnimationTool.AddNewFrameToAnimation(this.animationToPlay.SerializedReferenceId);
+            SpriteAnimationFrame addedFrame = myAnimationTool.AddNewFrameToAnimation(this.animationToPlay.SerializedReferenceId, duration);
 
             //Create ViewModel of the frame
             SpriteEditorAnimationFrameModel newFrame = new SpriteEditorAnimationFrameModel(addedFrame, this.systemProvider, this );
