@@ -778,8 +778,9 @@ namespace CaldaTra.Engine.Systems
                 foreach(var toolEntityAndDatas in editorToolDatas)
                 {
                     // Assets shared between exported groups keep the editor data from the last
-                    // group processed.
-                    assetEditorData[toolEntityAndDatas.Key] = toolEntityAndDatas.Value;
+                    // group processed. A copy is handed out, as the importer remaps its ids and
+                    // keeps it, which must not change this system's own data.
+                    assetEditorData[toolEntityAndDatas.Key] = ProtoBuf.Serializer.DeepClone(toolEntityAndDatas.Value);
                 }
             }
         }
