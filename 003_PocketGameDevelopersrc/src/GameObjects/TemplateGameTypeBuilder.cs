@@ -71,7 +71,8 @@ namespace PocketGameDeveloper.src.GameObjects
         /// template, which the New Object screen files under the template's filter key and offers
         /// to games of its type groupings. The object carries what the object editor reads: a
         /// property bag (filled by the Running Player's own component), a hitbox and a first
-        /// animation, which travels in the pack beside the prefab.
+        /// animation, which travels in the pack beside the prefab. The animation is the animator's
+        /// default, and a sprite render draws its frame, so placed objects are drawn.
         /// </summary>
         public void ConstructObjectTemplates(ISystemProvider systemProvider)
         {
@@ -83,7 +84,8 @@ namespace PocketGameDeveloper.src.GameObjects
                 EntityBase objectEntity = new EntityBase(data.TemplateName, systemProvider);
                 objectEntity.AddComponent(new CTransform(systemProvider));
                 objectEntity.AddComponent(new CTileMapTile(0, 0, 0, null, null, systemProvider));
-                objectEntity.AddComponent(new CSpriteAnimator(systemProvider));
+                CSpriteAnimator animator = new CSpriteAnimator(systemProvider);
+                objectEntity.AddComponent(animator);
                 objectEntity.AddComponent(new CRigidBody(systemProvider));
                 objectEntity.AddComponent(new CRectangleCollider(new Vector2(-.5f, .5f), new Vector2(.5f, -.5f), systemProvider));
                 objectEntity.AddComponent(new CPropertyBag(systemProvider));
@@ -97,6 +99,8 @@ namespace PocketGameDeveloper.src.GameObjects
                 CaldaTra.Engine.Animation.SpriteAnimation idleAnimation = animationTool.CreateAnimation("Idle");
                 CaldaTra.Engine.Animation.SpriteAnimationFrame idleFrame = animationTool.AddNewFrameToAnimation(idleAnimation.SerializedAssetId);
                 animationTool.DisposeTool();
+                animator.DefaultAnimation = assetCache.RequestHandleForAsset(idleAnimation);
+                objectEntity.AddComponent(new CSpriteRender(idleFrame.FrameImage.Ref, DrawCommandBase.BlendState.AlphaBlend, DrawCommandBase.DepthBuffer.DepthRead, systemProvider));
 
                 AssetPackageItem assetPackage = new AssetPackageItem(assetCache.RequestHandleForAsset(prefab), systemProvider);
                 assetPackage.SupportingItems.Add(assetCache.RequestHandleForAsset(idleAnimation));
