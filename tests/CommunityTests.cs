@@ -25,7 +25,7 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// News: the badge is "new" while the CMS timestamp entry is newer than "communitylastseen" and
-        /// plain when the CMS can't be reached; the button opens the feed of the "communityPost"
+        /// plain when the CMS can't be reached, on a device of any culture; the button opens the feed of the "communityPost"
         /// entries; closing it clears the badge and leaves the setting newer than the entry.
         /// </summary>
         [Fact]
@@ -34,8 +34,8 @@ namespace PocketGameDeveloper.Tests
             var opening = (OpeningScreenModel)app.ShownAtStart.OfType<OpeningScreen>().Single().DataContext;
             var settings = app.Engine.GetSystem<IFileSystemAccessor>();
             string cms = Directory.CreateTempSubdirectory().FullName;
-            DateTime published = DateTime.Now.AddDays(-1);
-            File.WriteAllText(Path.Combine(cms, "7GnpzjW3JntYtkfl8fbtq7.json"), "{ \"fields\": { \"time\": \"" + published.ToString("s") + "\" } }");
+            DateTime published = new DateTime(2024, 3, 7);
+            File.WriteAllText(Path.Combine(cms, "7GnpzjW3JntYtkfl8fbtq7.json"), "{ \"fields\": { \"time\": \"" + published.ToString("yyyy-MM-dd HH:mm") + "\" } }");
             File.WriteAllText(Path.Combine(cms, "a.json"), "{ \"sys\": { \"contentType\": \"communityPost\" }, \"fields\": { \"title\": \"First\", \"icon\": \"charles\" } }");
             File.WriteAllText(Path.Combine(cms, "b.json"), "{ \"sys\": { \"contentType\": \"communityPost\" }, \"fields\": { \"title\": \"Second\", \"icon\": \"charles\" } }");
             string folderBefore = Environment.GetEnvironmentVariable("CONTENTFUL_STANDIN_DIR");
@@ -46,7 +46,7 @@ namespace PocketGameDeveloper.Tests
                 Environment.SetEnvironmentVariable("CONTENTFUL_STANDIN_DIR", Path.Combine(cms, "gone"));
                 string unreachable = Badge(opening);
                 Environment.SetEnvironmentVariable("CONTENTFUL_STANDIN_DIR", cms);
-                string olderSeen = Badge(opening);
+                string olderSeen = Badge(opening, "en-GB");
 
                 app.OnGameThread(() => opening.CommunityButton_Clicked(new Button(app.Engine), null));
                 var screen = app.Shown().OfType<CommunityScreen>().Single();
@@ -115,10 +115,17 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
 
-        /// <summary>Runs the opening screen's CMS check and returns the sprite the news button shows then.</summary>
-        private string Badge(OpeningScreenModel opening)
+        /// <summary>Runs the opening screen's CMS check (under the culture given) and returns the sprite the news button shows then.</summary>
+        private string Badge(OpeningScreenModel opening, string culture = null)
         {
-            app.OnGameThread(() => opening.getDataForUpdate()).Wait(TimeSpan.FromSeconds(30));
+            app.OnGameThread(() =>
+            {
+                var device = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = culture == null ? device : new CultureInfo(culture);
+                var check = opening.getDataForUpdate();
+                CultureInfo.CurrentCulture = device;
+                return check;
+            }).Wait(TimeSpan.FromSeconds(30));
             app.OnGameThread(() => { });
             return SpriteName(opening);
         }

@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using AndroidStandIn;
 using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Services;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.Platform;
@@ -177,7 +178,8 @@ namespace PocketGameDeveloper.Tests
             }
             finally
             {
-                Device.KeyboardText = null;
+                // unset again, so later tests' ANDROID_STANDIN_KEYBOARD_TEXT is read
+                typeof(Device).GetField("keyboardTextSet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             }
 
             Tap(ButtonUnder("Developer name"));
@@ -269,8 +271,8 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
-        /// An exception in the editor's update returns to the opening screen with
-        /// GameCrashedWhilePlayingScreen; "Email Game" zips the game to &lt;game&gt;_zipped.PGD and
+        /// An exception in the editor's update, then one in its draw, returns to the opening screen
+        /// with GameCrashedWhilePlayingScreen; "Email Game" zips the game to &lt;game&gt;_zipped.PGD and
         /// sends the e-mail intent with the exception text.
         /// </summary>
         [Fact]
@@ -279,10 +281,41 @@ namespace PocketGameDeveloper.Tests
             int screensBefore = app.Screens.AllScreens.Count;
             var editor = OpenGame();
             string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
-            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
-
-            app.OnGameThread(() => editor.LoadedGameEngine.GetSystem<IThreadingSyncSystem>().RegisterThreadedAction(
+            Crash(editor, () => editor.LoadedGameEngine.GetSystem<IThreadingSyncSystem>().RegisterThreadedAction(
                 new ThreadedActionSimpleAction(() => throw new InvalidOperationException("the editor broke"))));
+            Assert.Equal(screensBefore + 1, app.Screens.AllScreens.Count);
+
+            int sent = Intents().Length;
+            Tap(ButtonWith("Email Game"));
+            Assert.True(File.Exists(folder + "_zipped.PGD"));
+            string mail = string.Join("\n", Intents().Skip(sent));
+            Assert.Contains("SEND_MULTIPLE", mail);
+            Assert.Contains("the editor broke", mail);
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+
+            // a render pass of the game that throws, while the editor draws it
+            editor = OpenGame(folder);
+            Crash(editor, () => editor.LoadedGameEngine.GetSystem<IServiceManagerSystem>().RegisterService<BrokenRender>(new BrokenRender(editor.LoadedGameEngine)));
+            var drawCrash = (PocketGameDeveloper.src.UI.GameCrashedInfo)App.Field<TransitionIntent>(editor, "sourceIntent").ResultValue;
+            Assert.Equal(PocketGameDeveloper.src.UI.GameCrashedInfo.CrashableGameState.Editor_Draw, drawCrash.StateGameWasIn);
+            Assert.Equal(screensBefore + 1, app.Screens.AllScreens.Count);
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        private class BrokenRender : BaseService
+        {
+            public BrokenRender(ISystemProvider game) : base("broken", ServiceManager.RENDER_LOOP_START + 1000, game) { }
+
+            public override void Service(CaldaTra.Engine.EngineInstance engine, GameTime time) => throw new InvalidOperationException("the draw broke");
+        }
+
+        /// <summary>Breaks the open editor's game and waits for the crash screen over the opening screen.</summary>
+        private void Crash(LevelEditorVM editor, Action breakGame)
+        {
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            app.OnGameThread(breakGame);
             WaitFor(() => !app.Shown().Contains(editorScreen));
             if (!app.Shown().OfType<GameCrashedWhilePlayingScreen>().Any())
             {
@@ -293,17 +326,6 @@ namespace PocketGameDeveloper.Tests
                 app.OnGameThread(() => opening.TransitionReturnedWithIntentResult(App.Field<TransitionIntent>(editor, "sourceIntent")));
             }
             WaitFor(() => app.Shown().OfType<GameCrashedWhilePlayingScreen>().Any());
-            Assert.Equal(screensBefore + 1, app.Screens.AllScreens.Count);
-
-            int sent = Intents().Length;
-            Tap(ButtonWith("Email Game"));
-            Assert.True(File.Exists(folder + "_zipped.PGD"));
-            string mail = string.Join("\n", Intents().Skip(sent));
-            Assert.Contains("SEND_MULTIPLE", mail);
-            Assert.Contains("the editor broke", mail);
-
-            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
-            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
     }
 }

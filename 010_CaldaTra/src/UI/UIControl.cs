@@ -911,14 +911,15 @@ namespace CaldaTra.UI
 
         /// <summary>
         /// Adds this control's draw commands, then its children's in order (later children draw
-        /// above), then runs PostCalculateTextureRenderQuads over them all.
+        /// above), then runs PostCalculateTextureRenderQuads over them all. A control that closes
+        /// its screen while drawing (a game crash in the level editor) unloads the children below.
         /// </summary>
         public void CalculateTextureRenderQuads(Matrix world, GameTime gameTime, bool forceRecalculation, ref List<DrawCommandBase> drawCommands, ref int currentControlDepth)
         {
             HandleCalculateTextureRenderQuads(world, gameTime, forceRecalculation, ref drawCommands, ref currentControlDepth);
             for (int i = 0; i < Children.Count; i++)
             {
-                Children[i].CalculateTextureRenderQuads(world, gameTime, forceRecalculation, ref drawCommands, ref currentControlDepth);
+                Children[i]?.CalculateTextureRenderQuads(world, gameTime, forceRecalculation, ref drawCommands, ref currentControlDepth);
             }
             PostCalculateTextureRenderQuads(world, gameTime, forceRecalculation, ref drawCommands, ref currentControlDepth);
         }

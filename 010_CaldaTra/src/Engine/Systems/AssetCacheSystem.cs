@@ -563,12 +563,12 @@ namespace CaldaTra.Engine.Systems
             }
 
             //We don't care how many handles it has, but we go ahead and flip them all over to the unloaded status by Invoking the Asset Disposed event
-            //Handle_HandleDisposed will act out on them.
+            //Handle_HandleDisposed will act out on them, taking each out of the live list, so a copy is walked.
             if (this.assetIdToActiveHandlesMapping.TryGetValue(assetId, out var activeHandles))
             {
-                for (int i = 0; i < activeHandles.Count; i++)
+                foreach (var handle in new List<ObjectHandle>(activeHandles))
                 {
-                    activeHandles[i].DisposeHandle();
+                    handle.DisposeHandle();
                 }
                 this.assetIdToActiveHandlesMapping.Remove(assetId);
             }

@@ -148,8 +148,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             }
 
             DateTime storedTime;
-            //Parse the string for the previous last viewed time
-            bool parseResult = DateTime.TryParse(lasttime, out storedTime);
+            //Parse the string for the previous last viewed time, in the culture CommunityModel writes it in
+            bool parseResult = DateTime.TryParse(lasttime, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out storedTime);
             if (!parseResult)
             {
                 ThreadsafeUpdateVMState_LoadFailed();
