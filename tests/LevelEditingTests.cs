@@ -17,6 +17,7 @@ using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using CaldaTra.Engine.Physics;
+using CaldaTra.Engine.Entities;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -156,14 +157,18 @@ namespace PocketGameDeveloper.Tests
             var dirty = new List<bool>();
             var layers = new List<string>();
             var icons = new HashSet<object>();
+            var drawn = new List<bool>();
+            EntityBase placed = null;
 
             app.OnGameThread(() => player.HandleClick(playerButton, Tap()));
             foreach (var tool in new[] { tools.Tools[0], tools.Tools[2], tools.Tools[1] })
             {
                 app.OnGameThread(() =>
                 {
+                    drawn.Add(placed != null && editor.LoadedGameEngine.GetSystem<IGraphicsSystem>().AllDrawCommands.Values.Any(c => c.Contains(placed.GetComponent<CSpriteRender>().Ref.DrawCommand)));
                     tool.HandleClick(null, null);
                     editor.LevelInteractionClick(spot);
+                    placed ??= editor.CurrentScene.Ref.Entities.Last().Ref;
                     counts.Add(editor.CurrentScene.Ref.Entities.Count);
                     dirty.Add(editor.sceneDirty);
                 });
@@ -183,6 +188,20 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(new[] { true, true, true }, dirty);
             Assert.Equal(new[] { "Back Layer", "Front Layer", "Middle Layer" }.OrderBy(n => n), layers.OrderBy(n => n));
             Assert.Equal(3, icons.Count);
+            Assert.Equal(new[] { true, true }, drawn.Skip(1));
+
+            // The placement that brings the level to 100 entities warns of memory limits.
+            app.OnGameThread(() =>
+            {
+                editor.setSelectedBrush(LevelEditorBrushType.Draw);
+                for (int x = 0; x < 300 && editor.CurrentScene.Ref.Entities.Count < 100; x++)
+                {
+                    editor.LevelInteractionClick(new Vector2(20 + x % 14 * 40, 20 + x / 14 * 54));
+                }
+            });
+            var warning = app.Shown().OfType<GenericPopupWindow>().Single();
+            Assert.Contains("memory limits", string.Join(" ", Descendants(warning).OfType<TextBlock>().Select(t => t.Text)));
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null));
             LeaveEditor(screensBefore);
             Assert.False(editor.sceneDirty);
         }

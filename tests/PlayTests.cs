@@ -110,8 +110,8 @@ namespace PocketGameDeveloper.Tests
         /// A platformer made from its template, a row of ground blocks and a player painted in:
         /// Play saves the scene and runs it full screen in the game's own engine; LevelStart starts
         /// the player and shows the game's button overlay; the player falls onto the ground and
-        /// stands there; a touch held on the overlay's joystick runs it right, one on its jump
-        /// button lifts it. Back ends the level and reloads the saved scene in the editor, which
+        /// stands there; a touch held on the overlay's joystick runs it right into a coin, which the
+        /// overlay's money counts and the scene loses; one on its jump button lifts it. Back ends the level and reloads the saved scene in the editor, which
         /// then saves and quits.
         /// </summary>
         [Fact]
@@ -151,6 +151,18 @@ namespace PocketGameDeveloper.Tests
                     bag.GetProperty<ObjectHandle<SpriteAnimation>>(name).Value = game.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(look);
                 }
                 Paint(editor, player, Vector3.Zero);
+
+                // a coin in the player's way, drawn with the same sprite
+                EntityBase coin = new EntityBase("Coin", game);
+                coin.AddComponent(new CTransform(game));
+                coin.AddComponent(new CTileMapTile(game));
+                coin.AddComponent(new CSpriteAnimator(game));
+                coin.AddComponent(new CPropertyBag(game));
+                coin.AddComponent(new CRigidBody(game));
+                coin.AddComponent(new CRectangleCollider(new Vector2(-.5f, .5f), new Vector2(.5f, -.5f), game));
+                coin.AddComponent(new CCollectable(game));
+                coin.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(CCollectable.PropertyBagNameCollectableDefaultAnimation).Value = game.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(look);
+                Paint(editor, coin, new Vector3(2, -1, 0));
             });
 
             app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
@@ -174,17 +186,21 @@ namespace PocketGameDeveloper.Tests
             Assert.InRange(y, -1.1f, -1.0f);
 
             // a touch held on the joystick's right side, then on the jump button (PGDA)
-            var (start, right, jumped) = app.OnGameThread(() =>
+            // on its way right it runs into the coin: the overlay's model counts its value
+            var (start, right, jumped, money, coinLeft) = app.OnGameThread(() =>
             {
                 var player = editor.CurrentScene.Ref.Entities.Single(e => e.Ref.Name == "Player").Ref.Transform.Ref;
                 Vector3 from = player.Position;
-                Hold(game, c => c is InputJoystickWidget, 0.9f, 30);
+                Hold(game, c => c is InputJoystickWidget, 0.9f, 90);
                 Vector3 moved = player.Position;
                 Hold(game, c => (c as InputRoutingButton)?.ButtonName == "PGDA", 0.5f, 10);
-                return (from, moved, player.Position);
+                var hud = GenericPlayerFunctions.SetUIModel(game.GetSystem<IEngineSystem>().Engine, game);
+                return (from, moved, player.Position, hud.PlayerMoney, editor.CurrentScene.Ref.Entities.Any(e => e.Ref.Name == "Coin"));
             });
-            Assert.True(right.X > start.X + 0.5f, start + " -> " + right);
+            Assert.True(right.X > start.X + 2f, start + " -> " + right);
             Assert.True(jumped.Y > right.Y + 0.5f, right + " -> " + jumped);
+            Assert.Equal(1, money);
+            Assert.False(coinLeft);
 
             app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
             WaitForPopups();

@@ -68,9 +68,9 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             var editorAreaPanel = new UIControl(systemProvider);
             AddChild(editorAreaPanel);
             engineDrawingPanel = new ImagePanel(model.RenderTargetTexture, systemProvider);
-            // AspectFill fills the panel without distortion and may crop the edges of the render
-            // target.
-            engineDrawingPanel.ImageFillOptions = AspectRatioFillOptions.AspectFill;
+            // The render target has the screen's pixel size, as the panel has, so it fills the
+            // panel pixel for pixel and a tap lands where the level is drawn.
+            engineDrawingPanel.ImageFillOptions = AspectRatioFillOptions.Stretch;
             editorAreaPanel.AddChild(engineDrawingPanel);
 
             // Added after the drawing panel so it sits on top of it and receives presses over the
