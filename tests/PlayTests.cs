@@ -6,6 +6,7 @@ using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Graphics;
 using CaldaTra.Platform;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;
@@ -209,6 +210,93 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(LoadedGameEngineRenderStateManager.GameMode.EditMode, editor.GameEngineRenderStateManager.CurrentGameMode);
             Assert.Contains(editor.CurrentScene.Ref.Entities, e => e.Ref.Name == "Player");
             // save and quit: the scene played saves again and the editor closes
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && app.Screens.AllScreens.Count != screensBefore; i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        /// <summary>
+        /// A Top Down Game made from its template, with a wall, a health pickup and a player with
+        /// the top-down player component painted in: Play runs it without gravity and shows the
+        /// game's button overlay with the player's health; a touch held on the overlay joystick's
+        /// right side (the joystick set to one axis at a time, as the UI editor can) walks the
+        /// player right through the pickup, which raises the health shown, until the wall stops
+        /// it. Back returns to the editor, which then saves and quits.
+        /// </summary>
+        [Fact]
+        public void PlayATopDownGame()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Top Down Game");
+            var game = editor.LoadedGameEngine;
+            app.OnGameThread(() =>
+            {
+                // an object with a one-frame sprite filled in one colour, shown in all its states
+                EntityBase Thing(string name, Color colour, params ComponentBase[] parts)
+                {
+                    EntityBase thing = new EntityBase(name, game);
+                    thing.AddComponent(new CTransform(game));
+                    thing.AddComponent(new CTileMapTile(game));
+                    thing.AddComponent(new CSpriteAnimator(game));
+                    thing.AddComponent(new CPropertyBag(game));
+                    foreach (ComponentBase part in parts)
+                    {
+                        thing.AddComponent(part);
+                    }
+                    var sprites = game.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(thing);
+                    SpriteAnimation look = sprites.CreateAnimation("Look");
+                    SpriteImage image = sprites.AddNewFrameToAnimation(look.SerializedAssetId, 0.1f).FrameImage.Ref;
+                    sprites.DisposeTool();
+                    Rectangle area = image.SourceRectangle;
+                    var pixels = Enumerable.Range(0, area.Width * area.Height).Select(n => new Point(area.X + n % area.Width, area.Y + n / area.Width)).ToArray();
+                    image.SourceAtlas.Texture.Ref.SetColors(pixels, Enumerable.Repeat(colour, pixels.Length).ToArray());
+                    thing.GetComponent<CSpriteAnimator>().Ref.DefaultAnimation = game.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(look);
+                    thing.AddComponent(new CSpriteRender(image, DrawCommandBase.BlendState.AlphaBlend, DrawCommandBase.DepthBuffer.DepthRead, game));
+                    var bag = thing.GetComponent<CPropertyBag>().Ref;
+                    foreach (string property in bag.FriendlyNameMapping.Keys.Where(n => n.Contains("Anim")).ToList())
+                    {
+                        bag.GetProperty<ObjectHandle<SpriteAnimation>>(property).Value = game.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(look);
+                    }
+                    return thing;
+                }
+                EntityBase wall = Thing("Wall", Color.Gray);
+                wall.GetComponent<CTileMapTile>().Ref.CollisionLayers.Add("Ground");
+                Paint(editor, wall, Enumerable.Range(-3, 7).Select(y => new Vector3(3, y, 0)).ToArray());
+                var pickupBox = new CRectangleCollider(new Vector2(-.4f, .4f), new Vector2(.4f, -.4f), game) { IsTrigger = true };
+                Paint(editor, Thing("Heart", Color.Green, new CRigidBody(0, 0, game), pickupBox, new CMaxHealthUpgrade(game)), new Vector3(1, 0, 0));
+                Paint(editor, Thing("Hero", Color.Red, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new CMazePlayer(game)), Vector3.Zero);
+            });
+
+            app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
+            WaitForPopups();
+            var play = app.Shown().OfType<PlayGameScreen>().Single();
+            var (start, moved, health, shown) = app.OnGameThread(() =>
+            {
+                var hero = (CMazePlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CMazePlayer)).Single().BaseRef;
+                var at = hero.EntityHandle.Ref.Transform.Ref;
+                Vector3 from = at.Position;
+                var overlay = game.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedUIScreen.Ref.Children[0];
+                overlay.Children.OfType<InputJoystickWidget>().Single().SnapToSingleAxis = true;
+                Hold(game, c => c is InputJoystickWidget, 0.9f, 240);
+                return (from, at.Position, hero.getHealth(), ((GenericUIButtonOverlayModel)overlay.DataContext).CShooterHealthBarNumber);
+            });
+            Assert.Equal(0f, start.X, 1);
+            // the wall's left edge is at 2.5; the player's box reaches 0.45 right of its centre
+            Assert.InRange(moved.X, 1.9f, 2.1f);
+            Assert.Equal(start.Y, moved.Y, 1);
+            Assert.Equal(2f, health);
+            Assert.Equal(2f, shown);
+
+            app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
+            WaitForPopups();
+            Assert.DoesNotContain(app.Shown(), c => c is PlayGameScreen);
+            Assert.Equal(LoadedGameEngineRenderStateManager.GameMode.EditMode, editor.GameEngineRenderStateManager.CurrentGameMode);
             var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
             app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
             var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
