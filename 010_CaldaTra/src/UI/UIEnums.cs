@@ -43,8 +43,9 @@ namespace CaldaTra.UI
         Static = Auto,
         Manual = Auto,
         FromFixed = Auto,
+        // The state editor's lists (their only callers) grow with their items.
+        ABSOLUTE = Auto,
         // A fixed size in UI units.
-        ABSOLUTE = Absolute,
         AbsolutePixels = Absolute,
         Fixed = Absolute,
         // A height set against the parent's width, so the same number as the width keeps the

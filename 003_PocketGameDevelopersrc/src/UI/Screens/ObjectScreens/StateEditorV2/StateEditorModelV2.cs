@@ -155,7 +155,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
 
         public void CreateNewStateToAddByType(string stateNameKey, string friendlyName)
         {
-            var editorToolsSystem = systemProvider.GetSystem<IEditorToolsSystem>();
+            var editorToolsSystem = LoadedGameEngine.GetSystem<IEditorToolsSystem>();
 
             // Animation asset saving is paused while the new state is built. AddNewState turns it
             // back on, so every case that creates a state has to go through AddNewState.
@@ -167,7 +167,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
             switch (stateNameKey)
             {
                 case AvailableStateTypesV2.Idle:
-                    IdleStateV2 idle = new IdleStateV2(new ExecutionGraph(LoadedGameEngine), LoadedGameEngine);
+                    StateV2GraphBuilder.AddIdleStateV2(Entity, graph, out _, "Idle", new HashSet<SpriteAtlas>(), animationTool, null, LoadedGameEngine, out IdleStateV2 idle);
                     AddNewState(idle, friendlyName, stateNameKey, AvailableStateTypesV2.TypesToIcons[stateNameKey], animationTool);
                     break;
                 case AvailableStateTypesV2.moveDirection:
@@ -191,12 +191,13 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
                     AddNewState(jump, friendlyName, stateNameKey, AvailableStateTypesV2.TypesToIcons[stateNameKey], animationTool);
                     break;
             }
+            editorToolsSystem.FinishToolTransaction();
 
         }
 
         /// <summary>
-        /// Order matters here. The state joins the graph first, then its name and type are stored
-        /// under its StateId, and the tool is disposed before the view gets the node. The execution
+        /// Order matters here. The state has joined the graph in its builder; its name and type
+        /// are stored under its StateId, and the tool is disposed before the view gets the node. The execution
         /// graph file name combines friendlyName and StateId, for example "execGraph_Jump
         /// Action_7", so two actions with the same friendly name still get separate files. The
         /// graph is resaved last, after its execution graph is on disk.
@@ -204,7 +205,6 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
         public void AddNewState(StateV2 state, string friendlyName, string typeName, string iconName, EditorTools.SpriteAnimationTool animationTool)
         {
             AddSpriteAnimationsForState(state);
-            graph.AddState(state);
 
             var stateEditorTool = LoadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<EditorTools.StateEditorTool>(graph);
 

@@ -101,7 +101,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2.Propert
 
             var rawState = nodeValue.NodeValue;
 
-            var source = ((StatePropertyVM.newTransitionObject)sourceIntent.SourceValue);
+            var source = ((StatePropertyVMV2.newTransitionObject)sourceIntent.SourceValue);
             source.toStateID = rawState.StateId;
             sourceIntent.ResultValue = source;
 
