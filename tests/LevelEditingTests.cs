@@ -140,7 +140,8 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// The default Running Player picked in the quick bar and the level tapped: Draw places it
-        /// in the scene and marks the scene dirty, Move places nothing, Erase takes it out again;
+        /// in the scene and marks the scene dirty, Move places nothing and a Move drag pans the
+        /// camera, Erase takes it out again;
         /// the layer button cycles through the map's three layers and its icon follows.
         /// </summary>
         [Fact]
@@ -182,6 +183,17 @@ namespace PocketGameDeveloper.Tests
                     icons.Add(editor.CurrentLayerImage.Ref);
                 });
             }
+            // A Move drag left and down pans the editor camera right and up, so the level follows
+            // the pointer; the drag back restores the view.
+            Vector3 panned = Vector3.Zero;
+            app.OnGameThread(() =>
+            {
+                tools.Tools[2].HandleClick(null, null);
+                editor.EditorCameraDragged(spot, spot + new Vector2(-80, 40));
+                panned = editor.EditorCamera.Ref.EntityHandle.Ref.Transform.Ref.Position;
+                editor.EditorCameraDragged(spot + new Vector2(-80, 40), spot);
+            });
+            Assert.True(panned.X > 0 && panned.Y > 0);
 
             Assert.Same(player, editor.SelectedAvailableEntity);
             Assert.Equal(new[] { counts[2] + 1, counts[2] + 1 }, counts.Take(2));
