@@ -14,6 +14,7 @@ using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
@@ -83,17 +84,22 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// Runs frames of the playing game's engine as its loop runs them, with the mouse (a touch
-        /// here) held at a point across the overlay control found, at a fraction of its width.
+        /// here) held where the play screen draws the overlay control found, at a fraction of its
+        /// width.
         /// </summary>
-        private static void Hold(ISystemProvider game, Func<UIControl, bool> control, float across, int frames)
+        private void Hold(ISystemProvider game, PlayGameScreen play, Func<UIControl, bool> control, float across, int frames)
         {
             var loaded = game.GetSystem<IEngineSystem>().Engine;
             var overlay = loaded.FindComponent<CGameOverlayStateManager>().Ref.ManagedScreenManager.Ref;
             UIControl target = overlay.AllScreens.Last().Ref.Children[0].Children.Single(control);
-            // the overlay's UI is fitted into the screen with bars above and below
-            float scale = loaded.ScreenWidth / overlay.Width;
-            float top = (loaded.ScreenHeight - overlay.Height * scale) / 2;
-            var at = new Point((int)((target.ActualX + target.ActualWidth * across) * scale), (int)(top + (target.ActualY + target.ActualHeight / 2) * scale));
+            // the overlay spans the game's picture, whose corners are the play screen image's
+            // quad (top left, bottom right) in the app's UI units
+            var quad = new VertexPositionColorTexture[4];
+            App.Field<DrawCommandIndexedPrimitives>(play.Children.OfType<ImagePanel>().Single(), "imageDraw").SetupVertexBuffer.GetData(quad);
+            float scale = app.Engine.ScreenWidth / app.Screens.Width;
+            Vector2 corner = new Vector2(quad[1].Position.X, -quad[1].Position.Y), size = new Vector2(quad[2].Position.X, -quad[2].Position.Y) - corner;
+            Vector2 drawn = (corner + size * new Vector2(target.ActualX + target.ActualWidth * across, target.ActualY + target.ActualHeight / 2) / new Vector2(overlay.Width, overlay.Height)) * scale;
+            var at = new Point((int)drawn.X, (int)drawn.Y);
             var mouse = loaded.Input.RawMouse;
             mouse.PreviousState = new MouseState(at.X, at.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
             mouse.CurrentState = new MouseState(at.X, at.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
@@ -192,9 +198,9 @@ namespace PocketGameDeveloper.Tests
             {
                 var player = editor.CurrentScene.Ref.Entities.Single(e => e.Ref.Name == "Player").Ref.Transform.Ref;
                 Vector3 from = player.Position;
-                Hold(game, c => c is InputJoystickWidget, 0.9f, 90);
+                Hold(game, play, c => c is InputJoystickWidget, 0.9f, 90);
                 Vector3 moved = player.Position;
-                Hold(game, c => (c as InputRoutingButton)?.ButtonName == "PGDA", 0.5f, 10);
+                Hold(game, play, c => (c as InputRoutingButton)?.ButtonName == "PGDA", 0.5f, 10);
                 var hud = GenericPlayerFunctions.SetUIModel(game.GetSystem<IEngineSystem>().Engine, game);
                 return (from, moved, player.Position, hud.PlayerMoney, editor.CurrentScene.Ref.Entities.Any(e => e.Ref.Name == "Coin"));
             });
@@ -283,7 +289,7 @@ namespace PocketGameDeveloper.Tests
                 Vector3 from = at.Position;
                 var overlay = game.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedUIScreen.Ref.Children[0];
                 overlay.Children.OfType<InputJoystickWidget>().Single().SnapToSingleAxis = true;
-                Hold(game, c => c is InputJoystickWidget, 0.9f, 240);
+                Hold(game, play, c => c is InputJoystickWidget, 0.9f, 240);
                 return (from, at.Position, hero.getHealth(), ((GenericUIButtonOverlayModel)overlay.DataContext).CShooterHealthBarNumber);
             });
             Assert.Equal(0f, start.X, 1);

@@ -63,7 +63,9 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
             var fileSystem = systemProvider.GetSystem<IFilePathSystem>();
 
             ImagePanel image = new ImagePanel(model.EngineRenderTarget, systemProvider);
-            image.ImageFillOptions = AspectRatioFillOptions.Fit;
+            // The render target has the screen's pixel size and the game reads touches in screen
+            // pixels, so it fills the screen pixel for pixel and a touch lands where it is drawn.
+            image.ImageFillOptions = AspectRatioFillOptions.Stretch;
             AddChild(image);
 
             Button backButton = new Button(systemProvider);
