@@ -99,13 +99,14 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>"+" on the level editor, then "Create!" on the starter pack the screen selected.</summary>
-        private NewObjectSelectModel AddObject(LevelEditorVM editor)
+        private NewObjectSelectModel AddObject(LevelEditorVM editor, Action<NewObjectSelectModel> first = null)
         {
             var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
             var newTexture = app.Engine.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("lvlTool_newButton");
             Button plus = Descendants(editorScreen).OfType<Button>().Single(b => b.Children.Count > 0 && b.Children[0] is SpriteImagePanel p && p.SpriteImage?.Ref == newTexture.Ref);
             app.OnGameThread(() => editor.NewButton_ButtonClicked(plus, Tap()));
             var select = (NewObjectSelectModel)app.Shown().OfType<NewObjectSelectScreen>().Single().DataContext;
+            first?.Invoke(select);
             app.OnGameThread(() => select.UseObjectButton_ButtonClicked(new Button(app.Engine), Tap()));
             return select;
         }
@@ -124,7 +125,17 @@ namespace PocketGameDeveloper.Tests
             var filesBefore = Directory.GetFiles(prefabs);
             int objectsBefore = editor.AvailableEntities.Count;
 
-            NewObjectSelectModel select = AddObject(editor);
+            // "Increase Max" only offers 5 more objects for 10 coins; declined, the screen stays
+            string offer = null;
+            NewObjectSelectModel select = AddObject(editor, model =>
+            {
+                app.OnGameThread(() => model.IncreaseMaxButtonClicked(null, Tap()));
+                var dialog = app.Shown().Select(c => c.DataContext).OfType<ConfirmPurchaseActionVM>().Single();
+                offer = dialog.Question;
+                app.OnGameThread(() => dialog.DontPurchaseClicked(new Button(app.Engine), Tap()));
+                Assert.Single(app.Shown().OfType<NewObjectSelectScreen>());
+            });
+            Assert.Contains("10 coins to get 5 more objects", offer);
             Assert.Equal(new[] { HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer }, select.ObjectGroups[0].AvailableEntityTemplates.Where(t => !t.IsDummyForAdd).Select(t => t.Title));
             Assert.All(select.ObjectGroups.Skip(1), g => Assert.All(g.AvailableEntityTemplates, t => Assert.True(t.IsDummyForAdd)));
 

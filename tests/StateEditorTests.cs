@@ -113,7 +113,7 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// The Running Player given a state machine (V1, then V2 in another game), "go to overview"
         /// opens its state editor: "Add Action" adds an Idle and a Move action through the type
-        /// picker, the Idle action's "Add Transition" picks Duration, then Move as the target; Back
+        /// picker (in V2 a third one, deleted again), the Idle action's "Add Transition" picks Duration, then Move as the target; Back
         /// saves the graph, whose file holds both actions and the transition, and returns to the level
         /// editor.
         /// </summary>
@@ -150,11 +150,15 @@ namespace PocketGameDeveloper.Tests
                 if (v2)
                 {
                     var model = (StateEditorModelV2)app.Shown().OfType<StateEditorPanelV2>().Single().DataContext;
-                    foreach (string type in new[] { AvailableStateTypesV2.Idle, AvailableStateTypesV2.moveDirection })
+                    foreach (string type in new[] { AvailableStateTypesV2.Idle, AvailableStateTypesV2.moveDirection, AvailableStateTypesV2.Idle })
                     {
                         app.OnGameThread(() => model.AddButtonClicked(null, Tap()));
                         Pick(type);
                     }
+                    // the third action's Delete takes it out again, the editor staying open
+                    TapNode(model.GraphVM, model.graph.AllStates[2]);
+                    app.OnGameThread(() => ((StatePropertyVMV2)Descendants(model.WidgetAccess).OfType<StatePropertyPanelV2>().Single().DataContext).DeleteState(null, Tap()));
+                    Assert.Single(app.Shown().OfType<StateEditorPanelV2>());
                     TapNode(model.GraphVM, model.graph.AllStates[0]);
                     var props = (StatePropertyVMV2)Descendants(model.WidgetAccess).OfType<StatePropertyPanelV2>().Single().DataContext;
                     app.OnGameThread(() => props.Transitions.Last().AddTransition(null, Tap()));

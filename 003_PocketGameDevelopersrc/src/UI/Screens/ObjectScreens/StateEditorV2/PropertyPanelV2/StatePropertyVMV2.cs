@@ -138,14 +138,9 @@ public class StatePropertyVMV2 : BasePropertyChangeNotifier, ITransitionEventDat
 
     public void DeleteState(object sender, ScreenLocationClickedArgs e)
     {
-
-        // This wraps the intent this screen was opened with, so the receiver can tell which screen
-        // asked. It is null if TransitionedToWithIntent never ran.
-        TransitionIntent intent = new TransitionIntent((int)ScreenIntentCodes.DELETE_STATE, sourceIntent);
-        intent.IntentResult = TransitionIntentResult.BACK;
-        intent.ResultValue = CurrentState;
-
-        ScreenManager.TransitionBackReturningIntent(null, null, intent, true);
+        // The panel sits on the editor's own screen, so going back would leave the editor; the
+        // editor deletes the state itself.
+        ParentVM.DeleteState(CurrentState);
     }
 
     public void TransitionReturnedWithIntentResult(TransitionIntent intent)
