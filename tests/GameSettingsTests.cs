@@ -244,7 +244,8 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// A game whose manifest is broken fails to load and shows GameLoadFailedScreen: "Send an
         /// Email" zips it to &lt;name&gt;_crashed.PGD and sends the e-mail intent; "Restore from
-        /// Backup" puts the backup made when it was created back, and the game opens again.
+        /// Backup" puts the backup made when it was created back, and the game opens again. The backup
+        /// lies in the device's own files folder.
         /// </summary>
         [Fact]
         public void RecoverBrokenSave()
@@ -252,6 +253,7 @@ namespace PocketGameDeveloper.Tests
             int screensBefore = app.Screens.AllScreens.Count;
             string folder = OpenGame().LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
             LeaveEditor(screensBefore);
+            Assert.NotEmpty(Directory.GetFiles(Device.FilesFolder, Path.GetFileName(folder) + ".*.BAK", SearchOption.AllDirectories));
             File.WriteAllBytes(Path.Combine(folder, "AssetCache.asmnf"), new byte[] { 1, 2, 3 });
 
             OpenGame(folder);

@@ -1,7 +1,8 @@
 // Stand-in machinery for the Android device (not an Android API): the settings that play the
 // user and the device, the folder everything is kept in, and the record of intents sent.
 // Settings come from environment variables and may be set in code (tests) before use:
-//   ANDROID_STANDIN_ROOT           folder holding external storage, shared preferences, the intent log
+//   ANDROID_STANDIN_ROOT           folder holding external storage, the app's files folder, shared
+//                                  preferences, the intent log
 //                                  (default: <LocalApplicationData or temp>/android-standin)
 //   ANDROID_STANDIN_PICKER_FILE    file (or, for the folder picker, folder) the document pickers answer
 //                                  with; unset = user cancels
@@ -135,6 +136,12 @@ namespace AndroidStandIn
         public static string ExternalStorageFolder
         {
             get { return EnsureFolder(Path.Combine(RootFolder, "external")); }
+        }
+
+        /// <summary>The app's own files folder (the local application-data folder once attached).</summary>
+        public static string FilesFolder
+        {
+            get { return EnsureFolder(Path.Combine(RootFolder, "files")); }
         }
 
         /// <summary>The app's shared-preferences folder.</summary>

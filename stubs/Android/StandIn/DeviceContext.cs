@@ -128,9 +128,14 @@ namespace AndroidStandIn
     /// </summary>
     public static class ActivityHost
     {
-        /// <summary>Attaches the device's application context as the activity's base context.</summary>
+        /// <summary>
+        /// Attaches the device's application context as the activity's base context. As Android maps
+        /// the local application-data folder to the app's own files folder, .NET's (XDG_DATA_HOME on
+        /// Linux) becomes the device's files folder, before the app reads it.
+        /// </summary>
         public static void Attach(global::Android.App.Activity activity)
         {
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Device.FilesFolder);
             activity.AttachBaseContextFromHost(DeviceContext.Instance);
         }
 
