@@ -17,6 +17,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src;
+using PocketGameDeveloper.src.GameObjects;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
@@ -99,10 +100,16 @@ namespace PocketGameDeveloper.Tests
             float scale = app.Engine.ScreenWidth / app.Screens.Width;
             Vector2 corner = new Vector2(quad[1].Position.X, -quad[1].Position.Y), size = new Vector2(quad[2].Position.X, -quad[2].Position.Y) - corner;
             Vector2 drawn = (corner + size * new Vector2(target.ActualX + target.ActualWidth * across, target.ActualY + target.ActualHeight / 2) / new Vector2(overlay.Width, overlay.Height)) * scale;
-            var at = new Point((int)drawn.X, (int)drawn.Y);
+            Frames(game, new Point((int)drawn.X, (int)drawn.Y), ButtonState.Pressed, frames);
+        }
+
+        /// <summary>Runs frames of the playing game with the mouse (a touch) pressed or released at a pixel.</summary>
+        private void Frames(ISystemProvider game, Point at, ButtonState button, int frames)
+        {
+            var loaded = game.GetSystem<IEngineSystem>().Engine;
             var mouse = loaded.Input.RawMouse;
             mouse.PreviousState = new MouseState(at.X, at.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
-            mouse.CurrentState = new MouseState(at.X, at.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            mouse.CurrentState = new MouseState(at.X, at.Y, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
             var services = game.GetSystem<IServiceManagerSystem>();
             for (int i = 0; i < frames; i++)
             {
@@ -216,6 +223,80 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(LoadedGameEngineRenderStateManager.GameMode.EditMode, editor.GameEngineRenderStateManager.CurrentGameMode);
             Assert.Contains(editor.CurrentScene.Ref.Entities, e => e.Ref.Name == "Player");
             // save and quit: the scene played saves again and the editor closes
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && app.Screens.AllScreens.Count != screensBefore; i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        /// <summary>
+        /// An Endless Runner made from its template, a row of ground painted and its starter
+        /// Running Player (the object "Default Objects" adds) drawn in: Play runs it with the
+        /// pack's grey frame shown; the player lands and runs right, and each of three taps lifts
+        /// it off the ground again once it has landed, the game running on.
+        /// </summary>
+        [Fact]
+        public void PlayTheStarterRunningPlayer()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            var game = editor.LoadedGameEngine;
+            app.OnGameThread(() =>
+            {
+                EntityBase block = new EntityBase("Block", game);
+                block.AddComponent(new CTransform(game));
+                var blockTile = new CTileMapTile(game);
+                blockTile.CollisionLayers.Add("Ground");
+                block.AddComponent(blockTile);
+                block.AddComponent(new CSpriteAnimator(game));
+                Paint(editor, block, Enumerable.Range(-3, 60).Select(x => new Vector3(x, -2, 0)).ToArray());
+                editor.Behavior.setSelectedAvailableEntity(editor.AvailableEntities.Single(e => e.Name == HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer));
+                var loaded = game.GetSystem<IEngineSystem>().Engine;
+                Vector3 pixel = loaded.Input.RawMouse.ScreenPositionFromWorld(Vector3.Zero, loaded);
+                editor.Behavior.LevelInteractionClick(new Vector2(pixel.X, pixel.Y));
+            });
+
+            app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
+            WaitForPopups();
+            Assert.Single(app.Shown().OfType<PlayGameScreen>());
+            var (shown, heights, running) = app.OnGameThread(() =>
+            {
+                var player = (CRunningPlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CRunningPlayer)).Single().BaseRef;
+                SpriteImage frame = player.EntityHandle.Ref.GetComponent<CSpriteRender>().Ref.SpriteToDraw.Ref;
+                Color pixel = frame.SourceAtlas.Texture.Ref.GetColorArrayReference()[frame.SourceRectangle.Y * frame.SourceAtlas.Texture.Ref.Width + frame.SourceRectangle.X];
+                var at = player.EntityHandle.Ref.Transform.Ref;
+                var seen = new List<Vector3>();
+                Frames(game, new Point(400, 300), ButtonState.Released, 90);
+                seen.Add(at.Position);
+                for (int tap = 0; tap < 3; tap++)
+                {
+                    Frames(game, new Point(400, 300), ButtonState.Pressed, 1);
+                    Frames(game, new Point(400, 300), ButtonState.Released, 15);
+                    seen.Add(at.Position);
+                    Frames(game, new Point(400, 300), ButtonState.Released, 150);
+                    seen.Add(at.Position);
+                }
+                return (pixel, seen, player.gameRunning);
+            });
+            Assert.Equal(new Color(200, 200, 200), shown);
+            // the ground's top edge is at -1.5; the player's box reaches 0.5 below its centre
+            Assert.InRange(heights[0].Y, -1.05f, -0.95f);
+            for (int tap = 0; tap < 3; tap++)
+            {
+                Assert.True(heights[1 + tap * 2].Y > heights[0].Y + 1f, string.Join(" ", heights));
+                Assert.InRange(heights[2 + tap * 2].Y, -1.05f, -0.95f);
+            }
+            Assert.True(heights[6].X > heights[0].X + 2f, string.Join(" ", heights));
+            Assert.True(running);
+            var play = app.Shown().OfType<PlayGameScreen>().Single();
+
+            app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
+            WaitForPopups();
             var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
             app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
             var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();

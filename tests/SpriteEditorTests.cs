@@ -7,6 +7,7 @@ using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using Microsoft.Xna.Framework;
+using PocketGameDeveloper.src.GameObjects;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
@@ -241,9 +242,9 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// Sprite settings, Export: the atlas and preview PNGs and the .anims-j manifest land in
-        /// ExportedAssets/gameId_assetId, which "Use Saved Sprite" then lists; frame options'
-        /// share writes Icon.png and sends it; Lock, with the player logged in, locks the sprite to
-        /// that player, and a locked sprite is not exported again.
+        /// ExportedAssets/gameId_assetId, which "Use Saved Sprite" then lists; Lock, with the
+        /// player logged in, locks the sprite to that player, and a locked sprite is not exported
+        /// again.
         /// </summary>
         [Fact]
         public void ExportShareAndLock()
@@ -266,12 +267,6 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(new[] { key + "_Atlas_0.png", key + ".anims-j", "Preview.png" }.OrderBy(f => f), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Contains(saved.ImportableSprites, s => s.PathToDirectory == folder);
 
-            var frame = sprite.CurrentAnimation.AnimationFrames[0];
-            int sent = AndroidStandIn.Device.SentIntents.Count;
-            app.OnGameThread(() => new PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.FrameOptionsModel(frame, sprite.CurrentAnimation, app.Engine).sendToDiscord().Wait());
-            string icon = Path.Combine(app.Engine.GetSystem<IFileSystemAccessor>().DefaultGameLocation(FileDriveType.AppData), "Icon.png");
-            Assert.True(File.Exists(icon));
-            Assert.Equal(sent + 1, AndroidStandIn.Device.SentIntents.Count);
 
             var lockButton = Bound("LockSpriteClicked");
             int screens = app.Screens.AllScreens.Count;
@@ -293,10 +288,64 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// The Endless Runner's starter Running Player, not drawn yet: its object overview offers
+        /// "+", whose screen has the four new sizes and, under "Use Saved Sprite", a sprite
+        /// exported from another object; taking that one opens the sprite editor on it, and the
+        /// player's animations are the imported one.
+        /// </summary>
+        [Fact]
+        public void StarterObjectUsesASavedSprite()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            ClickableImagePanelModel hero = OpenSpriteEditor(editor);
+            Tap(hero, 3, 3);
+            var panel = app.Shown().OfType<SpriteEditorPanel>().Single();
+            var open = typeof(SpriteEditorPanel).GetMethod("SpriteSettingsButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            app.OnGameThread(() => open.Invoke(panel, new object[] { panel, Click() }));
+            var export = Bound("ExportSpritesClick");
+            app.OnGameThread(() => ((SpriteEditorSettingsModel)export.DataContext).ExportSpritesClick(export, Click()));
+            string key = editor.LoadedGameEngine.GetSystem<IGameMetadataSystem>().UniqueGameId + "_" + hero.SourceEntity.SerializedAssetId;
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            app.OnGameThread(() => hero.UI_BackButtonClicked(null, null));
+            var back = Bound("BackArrowButton_ButtonClicked");
+            app.OnGameThread(() => ((ObjectOverviewModel)back.DataContext).BackArrowButton_ButtonClicked(back, Click()));
+
+            app.OnGameThread(() =>
+            {
+                editor.setSelectedAvailableEntity(editor.AvailableEntities.Single(e => e.Name == HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer));
+                editor.goToObjectOverviewForSelected();
+            });
+            var plus = Bound("AddNewSprite_ButtonClicked");
+            Assert.True(plus.UIIsVisible);
+            app.OnGameThread(() => ((EntityTemplateModel)plus.DataContext).AddNewSprite_ButtonClicked(plus, Click()));
+            Assert.Equal(new[] { 8, 16, 32, 64 }, All().OfType<Button>().Select(b => b.DataContext).OfType<newSpriteButtonVM>().Select(b => b.size).OrderBy(n => n));
+            Button saved = null;
+            for (int i = 0; i < 50 && saved == null; i++)
+            {
+                Thread.Sleep(100);
+                saved = All().OfType<Button>().FirstOrDefault(b => b.DataContext is ImportableSpriteAnimationCollectionModel m && m.PathToDirectory.EndsWith(key));
+            }
+            Press(saved);
+            var player = (ClickableImagePanelModel)app.Shown().OfType<SpriteEditorPanel>().Single().DataContext;
+            Assert.Equal(Color.Black, Pixel(player, 3, 3));
+            var (idle, jump) = app.OnGameThread(() =>
+            {
+                EntityBase entity = player.SourceEntity;
+                return (entity.GetComponent<CSpriteAnimator>().Ref.DefaultAnimation.Ref, entity.GetComponent<CPropertyBag>().Ref.GetProperty<CaldaTra.Engine.Referencing.ObjectHandle<SpriteAnimation>>(CRunningPlayer.PropertyBagNameJumpingAnimation).Value.Ref);
+            });
+            Assert.Same(player.CurrentAnimation.AnimationToPlay.Ref, idle);
+            Assert.Same(idle, jump);
+            app.OnGameThread(() => player.UI_BackButtonClicked(null, null));
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
         /// Tools, frame options and animation options in the sprite editor: the eraser clears a
         /// brush dot; the palette's colour picker gives a colour that the square and the circle
         /// draw (on the canvas's texture too) and the eyedropper picks back; a second frame (0.1 s)
-        /// gets 0.2 s from its options, which its button shows, and the first is deleted; a new
+        /// gets 0.2 s from its options, which its button shows, and their share button sends it as
+        /// a PNG; the first frame is deleted; a new
         /// animation is renamed "Walk" and set to 11 fps in its options, and the list shows it;
         /// the game loaded again from disk keeps both animations.
         /// </summary>
@@ -350,6 +399,11 @@ namespace PocketGameDeveloper.Tests
             Press((Button)Bound("frameOptions"));
             var duration = All().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.GenericFloatEditorVM>().Distinct().Single();
             app.OnGameThread(() => duration.UpButton_ButtonClicked(null, Click()));
+            int sent = AndroidStandIn.Device.SentIntents.Count;
+            Press((Button)Bound("DuplicatedButton_ButtonClicked"));
+            string icon = Path.Combine(app.Engine.GetSystem<IFileSystemAccessor>().DefaultGameLocation(FileDriveType.AppData), "Icon.png");
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(icon).Take(4));
+            Assert.Equal(sent + 1, AndroidStandIn.Device.SentIntents.Count);
             Button Exit<T>() => app.Shown().OfType<T>().Cast<UIControl>().Single().Children[0].Children.OfType<PocketGameDeveloper.src.UI.Screens.Modules.ExitButton>().Single().exitButton;
             Press(Exit<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.FrameOptionsScreen>());
             Assert.Equal("0.2", FrameButton(1).Children.OfType<TextBlock>().Single().Text);

@@ -72,7 +72,9 @@ namespace PocketGameDeveloper.src.GameObjects
         /// to games of its type groupings. The object carries what the object editor reads: a
         /// property bag (filled by the Running Player's own component), a hitbox and a first
         /// animation, which travels in the pack beside the prefab. The animation is the animator's
-        /// default, and a sprite render draws its frame, so placed objects are drawn.
+        /// default and the value of every animation property of the bag, and a sprite render draws
+        /// its frame, a plain grey placeholder as the app's placeholder textures are, so placed
+        /// objects are drawn.
         /// </summary>
         public void ConstructObjectTemplates(ISystemProvider systemProvider)
         {
@@ -91,6 +93,8 @@ namespace PocketGameDeveloper.src.GameObjects
                 objectEntity.AddComponent(new CPropertyBag(systemProvider));
                 if (data.TemplateName == HorribleTemplateStaticClassOfDespair.ObjectTemplateName_RunningPlayer)
                 {
+                    // The runner falls under the scene's gravity and lands, so a tap jumps it again.
+                    objectEntity.GetComponent<CRigidBody>().Ref.Mass = 1;
                     objectEntity.AddComponent(new CRunningPlayer(systemProvider));
                 }
                 PrefabWrapper prefab = new PrefabWrapper(assetCache.RequestHandleForAsset(objectEntity), systemProvider);
@@ -98,8 +102,21 @@ namespace PocketGameDeveloper.src.GameObjects
                 SpriteAnimationTool animationTool = systemProvider.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(objectEntity);
                 CaldaTra.Engine.Animation.SpriteAnimation idleAnimation = animationTool.CreateAnimation("Idle");
                 CaldaTra.Engine.Animation.SpriteAnimationFrame idleFrame = animationTool.AddNewFrameToAnimation(idleAnimation.SerializedAssetId);
+                Rectangle frameArea = idleFrame.FrameImage.Ref.SourceRectangle;
+                Color[] placeholder = Enumerable.Repeat(new Color(200, 200, 200), frameArea.Width * frameArea.Height).ToArray();
+                systemProvider.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAtlasTool>(objectEntity).CopyToImage(idleFrame.FrameImage.Ref, placeholder, frameArea.Width, new Rectangle(0, 0, frameArea.Width, frameArea.Height), false);
+                // The frame is a placeholder the user has not drawn, so the object overview offers
+                // a new sprite or a saved one ("+") for it.
+                animationTool.SetAnimationsForEntityAreModified(false);
                 animationTool.DisposeTool();
                 animator.DefaultAnimation = assetCache.RequestHandleForAsset(idleAnimation);
+                foreach (CaldaTra.Engine.Properties.Property property in objectEntity.GetComponent<CPropertyBag>().Ref.AllProperties)
+                {
+                    if (property.ValueType.Equals(typeof(ObjectHandle<CaldaTra.Engine.Animation.SpriteAnimation>)))
+                    {
+                        property.BaseValue = assetCache.RequestHandleForAsset(idleAnimation);
+                    }
+                }
                 objectEntity.AddComponent(new CSpriteRender(idleFrame.FrameImage.Ref, DrawCommandBase.BlendState.AlphaBlend, DrawCommandBase.DepthBuffer.DepthRead, systemProvider));
 
                 AssetPackageItem assetPackage = new AssetPackageItem(assetCache.RequestHandleForAsset(prefab), systemProvider);

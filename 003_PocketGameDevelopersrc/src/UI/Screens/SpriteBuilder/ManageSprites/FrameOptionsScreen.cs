@@ -94,7 +94,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
             Button dupliButton = new(systemProvider);
             dupliButton.Width = 0.3f;
             dupliButton.Height = 0.3f;
-            dupliButton.Y = 0.45f;
+            dupliButton.Y = 0.65f;
             dupliButton.X = 0.1f;
             dupliButton.UIStyleVariant = 2;
             dupliButton.BackgroundSkinColor = new Color(230, 230, 230);
@@ -114,6 +114,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites
             dupeImagePanel.X = 0.05f;
             dupeImagePanel.Y = 0.05f;
             dupliButton.AddChild(dupeImagePanel);
+            control.AddChild(dupliButton);
 
             exitButton = new ExitButton(systemProvider);
             control.AddChild(exitButton);
