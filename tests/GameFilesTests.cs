@@ -1,3 +1,4 @@
+using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.UI;
@@ -7,6 +8,11 @@ using PocketGameDeveloper.src.LoadedGameModels;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using PocketGameDeveloper.src.UI.Screens.Modules;
+using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -142,14 +148,84 @@ namespace PocketGameDeveloper.Tests
             var listed = picker.GamesInDirectory.OfType<ExistingGameModel>().Select(g => Path.GetFileName(g.PathToGame)).ToList();
             var game = picker.GamesInDirectory.OfType<ExistingGameModel>().Single(g => g.PathToGame == folder);
             var tile = new Button(app.Engine) { DataContext = game };
-            app.OnGameThread(() => game.HandleClick(tile, null));
-            app.OnGameThread(() => game.HandleClick(tile, null));
+            for (int tap = 0; tap < 2; tap++)
+            {
+                app.OnGameThread(() => game.HandleClick(tile, new ScreenLocationPressedArgs(app.Engine.Input, 0, Vector2.Zero, Vector2.Zero, Vector2.Zero)));
+            }
             LevelEditorVM opened = WaitForEditor().LevelEditorModel;
 
             Assert.DoesNotContain("PocketGameDeveloper", listed);
             Assert.Equal(folder, GameFolder(opened));
             Assert.Equal(startingScene, opened.CurrentScene.SerializedReferenceId);
             LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// Presses and releases the mouse (a touch) over each control in turn, two frames each, as
+        /// the app's CUIManager reads them; the controls are found once the frames before are done.
+        /// </summary>
+        private void Taps(params Func<UIControl>[] targets)
+        {
+            var ui = App.Field<CUIManager>(app.Game, "uiManager");
+            app.OnGameThread(() =>
+            {
+                Viewport view = app.Engine.GetSystem<IGraphicsSystem>().Graphics.Viewport;
+                foreach (Func<UIControl> target in targets)
+                {
+                    UIControl c = target();
+                    int x = (int)(view.X + (c.ActualX + c.ActualWidth / 2) / app.Screens.Width * view.Width);
+                    int y = (int)(view.Y + (c.ActualY + c.ActualHeight / 2) / app.Screens.Height * view.Height);
+                    foreach (ButtonState state in new[] { ButtonState.Pressed, ButtonState.Released })
+                    {
+                        var mouse = app.Engine.Input.RawMouse;
+                        mouse.PreviousState = mouse.CurrentState;
+                        mouse.CurrentState = new MouseState(x, y, 0, state, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                        app.Engine.Input.Handled = false;
+                        ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Make games: the count reads the number of games; a tap on a game's tile shows its menu
+        /// and one tap on the menu's button, over the tile, opens that game's options. The profile
+        /// bar leaves "Missing Games?" clear, and a tap on it shows its popup.
+        /// </summary>
+        [Fact]
+        public void PickedGameOptions()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            CreateGame("Endless Runner", false);
+            LeaveEditor(screensBefore);
+            var picker = OpenPicker(true);
+            var screen = app.Shown().OfType<ExistingGamePickerScreen>().Last();
+            var game = picker.GamesInDirectory.OfType<ExistingGameModel>().First();
+            var menu = (ContextMenuPanel)picker.measurmentForContextMenu.Children[0];
+            var missing = screen.Children.OfType<Button>().First();
+            var bar = screen.Children.OfType<ProfileBarScreen>().Single();
+            Taps(() => All(screen).OfType<Button>().Single(b => b.DataContext == game), () => menu.upperRightButton);
+            var options = app.Shown().OfType<GameOptionsScreen>().SingleOrDefault();
+            if (options != null)
+            {
+                app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            }
+            Taps(() => missing);
+            var popup = app.Shown().OfType<GenericPopupWindow>().SingleOrDefault();
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
+            app.OnGameThread(() => picker.ExitButton_ButtonClicked(new Button(app.Engine), null));
+
+            Assert.Equal((picker.GamesInDirectory.Count - 1).ToString(), picker.GamesInDirectory.OfType<GamePickerOwnedGameContextModel>().Single().GameCountText);
+            Assert.NotNull(options);
+            Assert.Equal(game.PathToGame, App.Field<string>(options, "pathToLoadedGame"));
+            Assert.True(bar.ActualX + bar.ActualWidth <= missing.ActualX);
+            Assert.NotNull(popup);
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        private static IEnumerable<UIControl> All(UIControl control)
+        {
+            return new[] { control }.Concat(control.Children.Where(c => c != null).SelectMany(All));
         }
 
         /// <summary>Play games lists the games in the games folder's Downloads; leaving closes the picker.</summary>

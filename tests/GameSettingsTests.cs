@@ -104,8 +104,10 @@ namespace PocketGameDeveloper.Tests
             {
                 var game = picker.GamesInDirectory.OfType<ExistingGameModel>().Single(g => g.PathToGame == folder);
                 var tile = ShownTree().OfType<Button>().First(b => b.DataContext == game);
-                app.OnGameThread(() => game.HandleClick(tile, null));
-                app.OnGameThread(() => game.HandleClick(tile, null));
+                for (int tap = 0; tap < 2; tap++)
+                {
+                    app.OnGameThread(() => game.HandleClick(tile, new ScreenLocationPressedArgs(app.Engine.Input, 0, Vector2.Zero, Vector2.Zero, Vector2.Zero)));
+                }
             }
             WaitFor(() => !app.Shown().Any(c => c is NotifyingRecursiveProgressBarPopup));
             return app.Shown().OfType<GameEditorScreen>().Select(s => ((GameEditorModel)s.DataContext).LevelEditorModel).LastOrDefault();

@@ -821,11 +821,17 @@ namespace CaldaTra.UI
         /// Gives the presses to the children first, topmost (last added) first, each with the
         /// press location made relative to that child; then works out which presses are over this
         /// control. The first control found under a press claims it in directlyOverFound. When
-        /// the first press leaves the control, ResetInputState runs.
+        /// the first press leaves the control, ResetInputState runs before the children take the
+        /// presses, so a child lying outside this control keeps a press it takes there.
         /// </summary>
         public virtual void HandleInput(IInputSystem input, List<ScreenPressIdLocation> gatheredPresses, float deltaSeconds, RectangleFloat clippedInputRegion, ref Dictionary<int, bool> directlyOverFound)
         {
-            bool wasMouseOver = IsMouseOver;
+            bool visible = IsActuallyVisible;
+            Matrix toLocal = AbsoluteInvertedTransform;
+            if (IsMouseOver && gatheredPresses.Count > 0 && !IsPressOver(gatheredPresses[0], visible, toLocal, clippedInputRegion))
+            {
+                ResetInputState();
+            }
 
             if (SendInputToChildren)
             {
@@ -856,15 +862,10 @@ namespace CaldaTra.UI
             touchesOver.Clear();
             IsMouseOver = false;
             IsMouseDirectlyOver = false;
-            bool visible = IsActuallyVisible;
-            Matrix toLocal = AbsoluteInvertedTransform;
             for (int p = 0; p < gatheredPresses.Count; p++)
             {
                 ScreenPressIdLocation press = gatheredPresses[p];
-                Vector2 local = Vector2.Transform(press.RelativeToRootUIPressLocation, toLocal);
-                bool over = visible && local.X >= 0 && local.Y >= 0 && local.X <= ActualWidth && local.Y <= ActualHeight
-                    && clippedInputRegion.Contains(press.RelativeToRootUIPressLocation);
-                if (!over)
+                if (!IsPressOver(press, visible, toLocal, clippedInputRegion))
                 {
                     continue;
                 }
@@ -880,11 +881,13 @@ namespace CaldaTra.UI
                     IsMouseDirectlyOver = !alreadyFound;
                 }
             }
+        }
 
-            if (wasMouseOver && !IsMouseOver && gatheredPresses.Count > 0)
-            {
-                ResetInputState();
-            }
+        private bool IsPressOver(ScreenPressIdLocation press, bool visible, Matrix toLocal, RectangleFloat clippedInputRegion)
+        {
+            Vector2 local = Vector2.Transform(press.RelativeToRootUIPressLocation, toLocal);
+            return visible && local.X >= 0 && local.Y >= 0 && local.X <= ActualWidth && local.Y <= ActualHeight
+                && clippedInputRegion.Contains(press.RelativeToRootUIPressLocation);
         }
 
         /// <summary>

@@ -134,7 +134,9 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 
             if (context == PickerContext.OwnedGames)
             {
-                GamesInDirectory.Add(new GamePickerOwnedGameContextModel(gameFolders.Count, this, systemProvider));
+                GamePickerOwnedGameContextModel ownedGames = new GamePickerOwnedGameContextModel(gameFolders.Count, this, systemProvider);
+                ownedGames.refreshCurrentNumberofGames(gameFolders.Count);
+                GamesInDirectory.Add(ownedGames);
             }
             else
             {
@@ -169,7 +171,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             lastPushedGameButton = button;
 
             // The menu sits by the tile, in fractions of the scrolled content.
-            ContextMenuXPos = (float)(lastPushedGameButton.ActualX / measurmentForContextMenu.ActualWidth) - lastPushedGameButton.Width + .175f;
+            ContextMenuXPos = (float)((lastPushedGameButton.ActualX - measurmentForContextMenu.ActualX) / measurmentForContextMenu.ActualWidth) - lastPushedGameButton.Width + .175f;
             ContextMenuYPos = (float)(lastPushedGameButton.ActualY / measurmentForContextMenu.ActualHeight) - lastPushedGameButton.Height - .075f;
             EntitySelected = true;
         }

@@ -101,6 +101,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			missingButton.AddChild(missingText);
 
 			var profileBar = new ProfileBarScreen(systemProvider);
+			// Left of "Missing Games?" (X 0.39), in line with the game list.
+			profileBar.X = 0.075f;
 			profileBar.DataContext = new ProfileBarModel(systemProvider);
 			this.AddChild(profileBar);
 			// panelBackground is configured here but never added to the tree, so it is not drawn.

@@ -114,6 +114,11 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
         public void HandleClick(object sender, ScreenLocationPressedArgs e)
         {
+            // Skips a press the options menu over the tile has taken.
+            if (e.InputSystem.Handled)
+            {
+                return;
+            }
             if (GameClicked != null)
             {
                 GameClicked(sender, e);
