@@ -13,6 +13,7 @@ using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.LevelPlacementHelpers;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools;
 using PocketGameDeveloper.src.UI.Screens.Modules;
+using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
@@ -227,6 +228,27 @@ namespace PocketGameDeveloper.Tests
             app.OnGameThread(() => app.Screens.TransitionBack(null, null));
             LeaveEditor(screensBefore);
             Assert.False(editor.sceneDirty);
+        }
+
+        /// <summary>
+        /// The quick bar's top object tapped shows its context menu inside the bar, and the menu's
+        /// overview button opens the object overview.
+        /// </summary>
+        [Fact]
+        public void OpenOverviewFromQuickBar()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            var bar = Descendants(app.Shown().OfType<GameEditorScreen>().Last()).OfType<QuickAccessEntityScreen>().Single();
+            AvailableEntityVM player = editor.quickmodel.Entities.Single();
+            Button playerButton = Descendants(bar).OfType<Button>().First(b => b.DataContext == player);
+            app.OnGameThread(() => player.HandleClick(playerButton, Tap()));
+
+            var menu = Descendants(bar).OfType<ContextMenuPanel>().Single();
+            Assert.True(menu.upperLeftButton.ActualY >= bar.ActualY);
+            app.OnGameThread(() => typeof(Button).GetMethod("HandleClickTriggered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(menu.upperLeftButton, new object[] { Tap() }));
+            LeaveOverview((ObjectOverviewModel)app.Shown().OfType<ObjectOverviewScreen>().Single().DataContext);
+            LeaveEditor(screensBefore);
         }
 
         /// <summary>

@@ -5,6 +5,8 @@ using CaldaTra.Platform;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
+using CaldaTra.UI.Widgets.Containers;
+using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Cameras;
 using CaldaTra.TEMP_POCKET_STUFF;
 using Microsoft.Xna.Framework;
@@ -12,6 +14,7 @@ using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor;
+using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
@@ -163,6 +166,24 @@ namespace PocketGameDeveloper.Tests
             return All(app.Shown()).OfType<Button>().Single(b => b.DataContext == item);
         }
 
+        /// <summary>The current level's context menu in the scene picker, Edit UI: the UI editor over the level.</summary>
+        private UIEditorModel EditUI(ScenePickerModel picker)
+        {
+            var level = picker.Scenes.Single(s => s.SceneMetaData.SceneId == picker.currentSceneID);
+            app.OnGameThread(() => level.RootButton_ButtonPressed(ButtonFor(level), Press()));
+            Click(ButtonWithHandler(Shown<ScenePickerScreen>(), "EditUIForScene"));
+            WaitForPopups();
+            return (UIEditorModel)Shown<UIControl>("UIEditorScreen").DataContext;
+        }
+
+        /// <summary>Add UI's first button: a Button on the edited screen, selected.</summary>
+        private UIEditorComponentViewModel AddButton(UIEditorModel uiEditor)
+        {
+            Click(ButtonsWithHandler(Shown<UIControl>("UIComponentButtonPanel"), "AddControl")[0]);
+            Assert.Equal("Button", uiEditor.SelectedControl.ControlName);
+            return uiEditor.SelectedControl;
+        }
+
         /// <summary>
         /// Scene select: New Level of the game's type, New UI Level and New UI Screen add levels and a
         /// screen saved in the game; a level renamed and set as default is the game's StartingScene;
@@ -302,6 +323,84 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(6, saved.Count);
             Assert.Equal("Open UI Screen", saved[0].GetProperty<string>("PocketUIButton_ButtonAction").Value);
             Assert.Equal(level, saved[0].GetProperty<ulong>("PocketUIButton_ScreenToGoTo").Value);
+            SaveAndLeave();
+        }
+
+        /// <summary>
+        /// Edit UI on a level opens the UI editor on the screen the level shows; the properties
+        /// panel's width spinner widens a new Button, and the panel's stack holds the rows down to
+        /// "On Click:" for its scroller; back saves the screen and returns to the level editor, and
+        /// the game reopened holds the wider button.
+        /// </summary>
+        [Fact]
+        public void EditLevelUI()
+        {
+            LevelEditorVM editor = NewGame();
+            string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
+            editor.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataUlong("UIScreenID", out ulong overlay);
+            var uiEditor = EditUI(OpenScenePicker());
+            Assert.False(uiEditor.screenIsStandalone);
+            Assert.Equal(overlay, App.Field<ObjectHandle<UIScreen>>(uiEditor, "editedScreen").SerializedReferenceId);
+
+            var button = AddButton(uiEditor);
+            var properties = Shown<UIControl>("UIEditorPropertiesPanel");
+            var width = All(new[] { properties }).OfType<FloatPropertyEditorPanel>().Single(p => p.DataBindings.Any(b => b.SourceValuePath == "WidthPosition"));
+            Click(ButtonWithHandler(width, "UpButton_ButtonClicked"));
+            Assert.Equal(0.21f, button.WidthPosition, 3);
+            Assert.Equal(0.21f, button.InGameUIControl.Width, 3);
+
+            var scroll = All(new[] { properties }).OfType<ScrollPanel>().Single();
+            var stack = App.Field<StackPanel>(properties, "propertyStack");
+            var onClick = All(new[] { properties }).OfType<ButtonActionTypeEditorPanel>().Single();
+            Assert.True(stack.ActualHeight > scroll.ActualHeight);
+            Assert.True(onClick.ActualY + onClick.ActualHeight <= stack.ActualY + stack.ActualHeight);
+
+            Back();
+            for (int i = 0; i < 100 && All(app.Shown()).Any(c => c.GetType().Name == "UIEditorScreen"); i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.IsType<GameEditorScreen>(app.Shown().Last());
+            SaveAndLeave();
+
+            editor = OpenGame(folder);
+            var saved = editor.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UIScreen>(overlay).Ref.Children[0].Children.Last();
+            Assert.Equal(0.21f, saved.Width, 3);
+            SaveAndLeave();
+        }
+
+        /// <summary>
+        /// Choose Level in the UI editor's scene picker saves the edited screen and leaves the UI
+        /// editor; the level editor shows the picked level, and back leaves it.
+        /// </summary>
+        [Fact]
+        public void ChooseLevelFromUIEditor()
+        {
+            LevelEditorVM editor = NewGame();
+            string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
+            var picker = OpenScenePicker();
+            app.OnGameThread(() => picker.addScene(picker.LoadedGame.GameTemplateType));
+            var uiEditor = EditUI(picker);
+            var screen = App.Field<ObjectHandle<UIScreen>>(uiEditor, "editedScreen");
+            AddButton(uiEditor);
+            int controls = screen.Ref.Children[0].Children.Count;
+            ulong screenId = screen.SerializedReferenceId;
+
+            var targets = OpenScenePicker();
+            var level = targets.Scenes.Single(s => s.SceneMetaData.SceneId != targets.currentSceneID);
+            app.OnGameThread(() =>
+            {
+                level.RootButton_ButtonPressed(ButtonFor(level), Press());
+                targets.RootButton_ButtonClicked(ButtonFor(level), Tap());
+            });
+            WaitForPopups();
+            Assert.DoesNotContain(All(app.Shown()), c => c.GetType().Name == "UIEditorScreen");
+            Assert.IsType<GameEditorScreen>(app.Shown().Last());
+            Assert.Equal(level.SceneMetaData.SceneId, editor.CurrentScene.Ref.SerializedAssetId);
+            SaveAndLeave();
+
+            editor = OpenGame(folder);
+            Assert.Equal(controls, editor.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UIScreen>(screenId).Ref.Children[0].Children.Count);
             SaveAndLeave();
         }
     

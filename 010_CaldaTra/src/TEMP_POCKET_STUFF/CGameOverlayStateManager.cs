@@ -146,6 +146,26 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         currentPlayingAudio = audioSystem.PlayAudioClip(this.BackgroundAudio.ClipToPlay.ReferencedAsset, this.BackgroundAudio.Loop, false);
       }
 
+      LoadLevelUIScreen();
+
+      // ManagedScreenManager is dereferenced above without a null check, so this guard only
+      // protects the transition itself.
+      if (ManagedScreenManager != null)
+      {
+        ManagedScreenManager.Ref.TransitionTo(ManagedUIScreen, null, null);
+        ManagedScreenManager.Ref.RequestMeasure();
+      }
+
+      enableButtonInput();
+    }
+
+    /// <summary>
+    /// Sets ManagedUIScreen to the screen the level shows: the game's default screen for the
+    /// level's type, from the game metadata (a UI level keeps its own). The UI editor opened on a
+    /// level edits this screen.
+    /// </summary>
+    public void LoadLevelUIScreen()
+    {
       //determine if changing UIScreens par game 
       var sceneId = this.EntityHandle.Ref.ParentScene.SerializedReferenceId;
       var toolsSys = systemProvider.GetSystem<IEditorToolsSystem>();
@@ -196,17 +216,6 @@ namespace CaldaTra.TEMP_POCKET_STUFF
           }
         }
       }
-
-
-      // ManagedScreenManager is dereferenced above without a null check, so this guard only
-      // protects the transition itself.
-      if (ManagedScreenManager != null)
-      {
-        ManagedScreenManager.Ref.TransitionTo(ManagedUIScreen, null, null);
-        ManagedScreenManager.Ref.RequestMeasure();
-      }
-
-      enableButtonInput();
     }
 
     /// <summary>

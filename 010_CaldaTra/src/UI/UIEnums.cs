@@ -45,6 +45,9 @@ namespace CaldaTra.UI
         FromFixed = Auto,
         // The state editor's lists (their only callers) grow with their items.
         ABSOLUTE = Auto,
+        // Its callers are vertical stacks of rows sized in fractions of the space offered (the UI
+        // editor's properties and the object overview's property lists), which grow with their rows.
+        Percent = Auto,
         // A fixed size in UI units.
         AbsolutePixels = Absolute,
         Fixed = Absolute,
@@ -83,7 +86,6 @@ namespace CaldaTra.UI
         // A height as a fraction of the parent's height; the few width callers say RelativeToWidth.
         Relative = RelativeToHeight,
         RelativeParent = RelativeToHeight,
-        Percent = RelativeToHeight,
         Percentage = RelativeToHeight,
     }
 

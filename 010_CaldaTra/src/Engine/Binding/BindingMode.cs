@@ -11,9 +11,10 @@ public enum BindingMode
     TwoWay,
 
     // The other version's names. Its one-way names all name bindings whose model value is shown
-    // by the control (the flow SourceToTarget has here).
+    // by the control (the flow SourceToTarget has here), but OneWayToTarget: the UI editor's
+    // property editors, which show the model's value and carry the user's change to the model.
     OneWay = SourceToTarget,
-    OneWayToTarget = SourceToTarget,
+    OneWayToTarget = TwoWay,
     OneWayToSource = SourceToTarget,
     TargetToSourceOnly = SourceToTarget,
     OneTime = SourceToTarget,

@@ -69,7 +69,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             levelEditorVM.setSelectedAvailableEntity(entity);
 
             lastPressedEntityButton = entityButton;
-            ContextMenuYPos = (float)(lastPressedEntityButton.ActualY / measurmentForContextMenu.ActualHeight) - lastPressedEntityButton.Height;
+            // Kept inside the bar: for the top object the menu would start above it, off the screen.
+            ContextMenuYPos = Math.Max(0, (float)(lastPressedEntityButton.ActualY / measurmentForContextMenu.ActualHeight) - lastPressedEntityButton.Height);
             EntitySelected = true;
         }
 

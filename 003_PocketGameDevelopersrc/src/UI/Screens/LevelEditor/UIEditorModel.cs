@@ -44,6 +44,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         public event EventHandler selectionChangedEvent;
 
         ISystemProvider systemProvider;
+        ScreenManager screenManager;
         ObjectHandle<UIScreen> editedScreen;
         UIControl controlHolder;
 
@@ -84,11 +85,18 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         {
             this.levelEditorModel = levelEditorModel;
             this.systemProvider = systemProvider;
+            this.screenManager = screenManager;
 
             // The level editor loads a screen edited on its own into its scene named "UIEdit".
             screenIsStandalone = levelEditorModel.CurrentScene != null && levelEditorModel.CurrentScene.Ref.Name == "UIEdit";
 
-            editedScreen = levelEditorModel.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedUIScreen;
+            CGameOverlayStateManager overlay = levelEditorModel.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref;
+            // Over a level, the screen is the one the level shows when it starts.
+            if (!screenIsStandalone)
+            {
+                overlay.LoadLevelUIScreen();
+            }
+            editedScreen = overlay.ManagedUIScreen;
             controlHolder = editedScreen.Ref.Children[0];
 
             InGameEditableControls = new NotifyingList<UIEditorComponentViewModel>();
@@ -231,7 +239,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
         /// <summary>
         /// Applies the image (83, 39, 40, 38), connection (66 text, 59 visible, 58 image) and
-        /// colour (86) pickers to the selected control; the level editor handles the rest.
+        /// colour (86) pickers to the selected control; the level editor handles the rest, after
+        /// this editor has closed for a scene picked (74).
         /// </summary>
         public void TransitionReturnedWithIntentResult(TransitionIntent intent)
         {
@@ -265,6 +274,17 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                     break;
                 case 58:
                     connectSelected(intent, SpriteAnimationAnimatedImagePanel.PropertyNameSpriteAnimationToPlay, typeof(SpriteAnimationAnimatedImagePanel));
+                    break;
+                case 74:
+                    // A level or screen picked in the scene picker is loaded by the level editor:
+                    // this editor saves its screen and closes first.
+                    if (intent.IntentResult == TransitionIntentResult.Success)
+                    {
+                        PrepareToLeave();
+                        saveUIScreen();
+                        screenManager.TransitionBack();
+                    }
+                    levelEditorModel.TransitionReturnedWithIntentResult(intent);
                     break;
                 case 86:
                     if (intent.IntentResult == TransitionIntentResult.Success && SelectedControl != null)

@@ -148,8 +148,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             positionPanel.AddChild(positionLabel);
             FloatPropertyEditorPanel positionxProperty = new FloatPropertyEditorPanel(systemProvider);
             DataBinding floatTickBindx = new DataBinding("FloatPropertyEditorTickCount", "TickAmount", systemProvider);
-            // Same binding pattern as every editor row below: the value flows from the model to
-            // the editor, and the sync mode only applies if the binding ever becomes two-way.
+            // Same binding pattern as every editor row below: the editor first shows the model's
+            // value, and the user's change flows back to the model.
             floatTickBindx.BindMode = BindingMode.OneWayToTarget;
             floatTickBindx.TwoWaySyncMode = TwoWayBindingSyncMode.OnLoseFocus;
             positionxProperty.X = -0.05f;
