@@ -126,11 +126,13 @@ namespace PocketGameDeveloper.Tests
             var filesBefore = Directory.GetFiles(prefabs);
             int objectsBefore = editor.AvailableEntities.Count;
 
-            // "Increase Max" only offers 5 more objects for 10 coins; declined, the screen stays
+            // the screen's "Increase Max" only offers 5 more objects for 10 coins; declined, the screen stays
             string offer = null;
             NewObjectSelectModel select = AddObject(editor, model =>
             {
-                app.OnGameThread(() => model.IncreaseMaxButtonClicked(null, Tap()));
+                var bindings = typeof(CaldaTra.Engine.Referencing.BaseObject).GetProperty("EventDataBindings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Button increase = Descendants(app.Shown().OfType<NewObjectSelectScreen>().Single()).OfType<Button>().Single(b => ((List<CaldaTra.Engine.Binding.SimpleEventBinding>)bindings.GetValue(b)).Any(e => e.TargetMethodName == "IncreaseMaxButtonClicked"));
+                app.OnGameThread(() => typeof(Button).GetMethod("HandleClickTriggered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(increase, new object[] { Tap() }));
                 var dialog = app.Shown().Select(c => c.DataContext).OfType<ConfirmPurchaseActionVM>().Single();
                 offer = dialog.Question;
                 app.OnGameThread(() => dialog.DontPurchaseClicked(new Button(app.Engine), Tap()));

@@ -117,6 +117,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScr
             var horizontalPanel = new StackPanel(systemProvider);
             horizontalPanel.Width = .625f;
             horizontalPanel.Direction = StackPanelDirection.Vertical;
+            horizontalPanel.AddChild(createObjectCountText());
+            horizontalPanel.AddChild(createIncreasMaxButton());
             actionsPanel.AddChild(horizontalPanel);
 
             var useObjectPanel = new Button(systemProvider);
