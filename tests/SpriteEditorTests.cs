@@ -344,8 +344,8 @@ namespace PocketGameDeveloper.Tests
         /// Tools, frame options and animation options in the sprite editor: the eraser clears a
         /// brush dot; the palette's colour picker gives a colour that the square and the circle
         /// draw (on the canvas's texture too) and the eyedropper picks back; a second frame (0.1 s)
-        /// gets 0.2 s from its options, which its button shows, and their share button sends it as
-        /// a PNG; the first frame is deleted; a new
+        /// shows as the active one and gets 0.2 s from its options, which its button shows, and
+        /// their share button sends it as a PNG; the first frame is deleted; a new
         /// animation is renamed "Walk" and set to 11 fps in its options, and the list shows it;
         /// the game loaded again from disk keeps both animations.
         /// </summary>
@@ -395,6 +395,8 @@ namespace PocketGameDeveloper.Tests
             Press((Button)Bound("AddFrameAtEnd"));
             Assert.Equal(2, idle.AnimationFrames.Count);
             Button FrameButton(int i) => All().OfType<Button>().Single(b => b.DataContext == idle.AnimationFrames[i]);
+            app.OnGameThread(() => { });
+            Assert.Equal(new[] { Color.White, new Color(67, 76, 109) }, new[] { FrameButton(0).BackgroundSkinColor, FrameButton(1).BackgroundSkinColor });
             Press(FrameButton(1));
             Press((Button)Bound("frameOptions"));
             var duration = All().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors.GenericFloatEditorVM>().Distinct().Single();

@@ -150,6 +150,7 @@ namespace CaldaTra.UI.Widgets
         /// </summary>
         private bool hasCachedVisualDefaults = false;
         private Color cachedBaseBackgroundSkinColor;
+        private Color appliedBackgroundSkinColor;
         private Vector3 cachedBaseScale;
 
         public event EventHandler<ScreenLocationPressedArgs> ButtonPressed;
@@ -414,6 +415,12 @@ namespace CaldaTra.UI.Widgets
             }
 
             CacheVisualDefaultsIfNeeded();
+            // A color set from outside since the last pass (a binding or a handler) is the new
+            // baseline, so the next state does not put the old one back.
+            if (BackgroundSkinColor != appliedBackgroundSkinColor)
+            {
+                cachedBaseBackgroundSkinColor = BackgroundSkinColor;
+            }
 
             var visualState = ResolveVisualState();
             var targetBackgroundSkinColor = cachedBaseBackgroundSkinColor;
@@ -461,6 +468,7 @@ namespace CaldaTra.UI.Widgets
             {
                 BackgroundSkinColor = targetBackgroundSkinColor;
             }
+            appliedBackgroundSkinColor = targetBackgroundSkinColor;
 
             if (UIRenderTransform.Scale != targetScale)
             {
