@@ -18,6 +18,7 @@ using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
 using PocketGameDeveloper.src.UI.Screens.Modules;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
+using PocketGameDeveloper.src.UI.Screens.PlayScreen;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -401,6 +402,34 @@ namespace PocketGameDeveloper.Tests
 
             editor = OpenGame(folder);
             Assert.Equal(controls, editor.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UIScreen>(screenId).Ref.Children[0].Children.Count);
+            SaveAndLeave();
+        }
+
+        /// <summary>
+        /// Play in the UI editor plays the level; back from play shows one UI editor again, on the
+        /// reloaded level, and its back returns to the level editor.
+        /// </summary>
+        [Fact]
+        public void PlayFromUIEditor()
+        {
+            NewGame();
+            AddButton(EditUI(OpenScenePicker()));
+            var (nav, play) = NavButton(5);
+            app.OnGameThread(() => nav.PlayButton_ButtonClicked(play, Tap()));
+            WaitForPopups();
+            var playing = Shown<PlayGameScreen>();
+            app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(playing, new object[] { null, null }));
+            WaitForPopups();
+            Shown<UIControl>("UIEditorScreen");
+            Thread.Sleep(1000);
+            Assert.Single(All(app.Shown()), c => c.GetType().Name == "UIEditorScreen");
+
+            Back();
+            for (int i = 0; i < 100 && All(app.Shown()).Any(c => c.GetType().Name == "UIEditorScreen"); i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.IsType<GameEditorScreen>(app.Shown().Last());
             SaveAndLeave();
         }
     

@@ -240,7 +240,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         /// <summary>
         /// Applies the image (83, 39, 40, 38), connection (66 text, 59 visible, 58 image) and
         /// colour (86) pickers to the selected control; the level editor handles the rest, after
-        /// this editor has closed for a scene picked (74).
+        /// this editor has closed for a scene picked (74) or a play test ended (90).
         /// </summary>
         public void TransitionReturnedWithIntentResult(TransitionIntent intent)
         {
@@ -284,6 +284,13 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                         saveUIScreen();
                         screenManager.TransitionBack();
                     }
+                    levelEditorModel.TransitionReturnedWithIntentResult(intent);
+                    break;
+                case 90:
+                    // Play started here has ended and the level was reloaded, which unloads this
+                    // editor's screen; the level editor opens a new UI editor on the reloaded one,
+                    // so this editor closes first.
+                    screenManager.TransitionBack();
                     levelEditorModel.TransitionReturnedWithIntentResult(intent);
                     break;
                 case 86:
