@@ -83,12 +83,22 @@ namespace PocketGameDeveloper.Tests
             Assert.True(condition());
         }
 
-        /// <summary>Make games, then the picker's New Game tile or (with a folder) that game's tile twice.</summary>
-        private LevelEditorVM OpenGame(string folder = null)
+        /// <summary>Make games (or Play games), then the picker's New Game tile or (with a folder) that game's tile twice.</summary>
+        private LevelEditorVM OpenGame(string folder = null, bool playGames = false)
         {
             var opening = (OpeningScreenModel)app.ShownAtStart.OfType<OpeningScreen>().Single().DataContext;
             app.OnGameThread(() => app.Engine.GetSystem<IFileSystemAccessor>().RequestDirectoryPermissions(FileSystemLocationType.GlobalExternalDocuments));
-            app.OnGameThread(() => opening.CreateGame(new Button(app.Engine), null));
+            app.OnGameThread(() =>
+            {
+                if (playGames)
+                {
+                    opening.LoadArcade(new Button(app.Engine), null);
+                }
+                else
+                {
+                    opening.CreateGame(new Button(app.Engine), null);
+                }
+            });
             var picker = (ExistingGamePickerModel)app.Shown().OfType<ExistingGamePickerScreen>().Last().DataContext;
             if (folder == null)
             {
@@ -193,6 +203,42 @@ namespace PocketGameDeveloper.Tests
             Assert.True(File.Exists(Path.Combine(settings.existingGame.PathToGame, "Icon.png")));
             Assert.NotNull(settings.existingGame.GameIconTexture);
 
+            app.OnGameThread(() => app.Screens.TransitionBack());
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// A downloaded game opened under Play games and renamed keeps its place in Downloads,
+        /// and the loaded game points at the renamed folder.
+        /// </summary>
+        [Fact]
+        public void RenameDownloadedGame()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            var editor = OpenGame();
+            string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
+            LeaveEditor(screensBefore);
+            string downloads = Path.Combine(Path.GetDirectoryName(folder), "Downloads");
+            string downloaded = Path.Combine(downloads, "Fetched " + Path.GetFileName(folder));
+            Directory.CreateDirectory(downloads);
+            Directory.Move(folder, downloaded);
+            editor = OpenGame(downloaded, true);
+            OpenSettings();
+
+            try
+            {
+                Device.KeyboardText = "Renamed Download";
+                Tap(ButtonUnder("Game name"));
+                WaitFor(() => !Directory.Exists(downloaded));
+                app.OnGameThread(() => { });
+            }
+            finally
+            {
+                typeof(Device).GetField("keyboardTextSet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            }
+
+            Assert.True(Directory.Exists(Path.Combine(downloads, "Renamed Download")));
+            Assert.Equal(Path.Combine(downloads, "Renamed Download"), editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory());
             app.OnGameThread(() => app.Screens.TransitionBack());
             LeaveEditor(screensBefore);
         }

@@ -430,7 +430,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                 }
                 newNameRending = newNameRending.Replace(":", "");
 
-                var fpath = this.systemProvider.GetSystem<IFilePathSystem>();
+                var fpath = this.LevelModel.loadedGame.LoadedGameEngine.GetSystem<IFilePathSystem>();
                 var currentGamePath = fpath.GameDirectory();
                 var parent = Path.GetDirectoryName(currentGamePath);
 
@@ -561,10 +561,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
             //Update the game directory location in the other game (so when we come back, it has the right name!)
             var fsystem = this.LevelModel.loadedGame.LoadedGameEngine.GetSystem<IFilePathSystem>();
-            // The directory is rebuilt from the default location plus the new game name rather
-            // than from renameToPath. The two agree only while the game lives directly under the
-            // default location.
-            fsystem.SetGameDirectory(Path.Combine(fsystem.DefaultGameLocation(storageDriveType.DriveType), existingGame.GameName), storageDriveType);
+            fsystem.SetGameDirectory(renameToPath, storageDriveType);
 
             //Tag the game name used for the logger.
             this.LevelModel.loadedGame.LoadedGameEngine.GetSystem<ILogSystem>().GameName = existingGame.GameName;
