@@ -228,7 +228,10 @@ namespace PocketGameDeveloper.Tests
             return new[] { control }.Concat(control.Children.Where(c => c != null).SelectMany(All));
         }
 
-        /// <summary>Play games lists the games in the games folder's Downloads; leaving closes the picker.</summary>
+        /// <summary>
+        /// Play games lists the games in the games folder's Downloads; a listed game renamed from
+        /// its options stays in Downloads; leaving closes the picker.
+        /// </summary>
         [Fact]
         public void BrowseDownloadedGames()
         {
@@ -244,11 +247,30 @@ namespace PocketGameDeveloper.Tests
 
             var picker = OpenPicker(false);
             var listed = picker.GamesInDirectory.OfType<ExistingGameModel>().Select(g => g.PathToGame).ToList();
+            var screen = app.Shown().OfType<ExistingGamePickerScreen>().Last();
+            var game = picker.GamesInDirectory.OfType<ExistingGameModel>().Single(g => g.PathToGame == downloaded);
+            var menu = (ContextMenuPanel)picker.measurmentForContextMenu.Children[0];
+            Taps(() => All(screen).OfType<Button>().Single(b => b.DataContext == game), () => menu.upperRightButton);
+            var options = app.Shown().OfType<GameOptionsScreen>().Single();
+            try
+            {
+                AndroidStandIn.Device.KeyboardText = "Renamed Download";
+                Taps(() => All(options).OfType<Button>().Single(b => All(b).OfType<TextBlock>().Any(t => t.Text == "Rename")));
+                for (int i = 0; i < 50 && Directory.Exists(downloaded); i++)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            finally
+            {
+                typeof(AndroidStandIn.Device).GetField("keyboardTextSet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            }
             app.OnGameThread(() => picker.ExitButton_ButtonClicked(new Button(app.Engine), null));
 
             Assert.IsType<GamePickerImportedGameContextModel>(picker.GamesInDirectory[0]);
             Assert.Contains(downloaded, listed);
             Assert.All(listed, path => Assert.Equal(downloads, Path.GetDirectoryName(path)));
+            Assert.True(Directory.Exists(Path.Combine(downloads, "Renamed Download")));
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
 

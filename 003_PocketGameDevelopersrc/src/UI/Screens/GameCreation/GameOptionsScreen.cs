@@ -166,8 +166,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
                 // remove all colons.
                 newGameName = newGameName.Replace(":", "");
                 
-                IFilePathSystem filePaths = systemProvider.GetSystem<IFilePathSystem>();
-                string gamedirectory = filePaths.GameDirectory();
+                string gamedirectory = currentFolder;
                 // The new folder is placed beside the game directory itself, so clashes are
                 // checked among its siblings and the rename stays in the same parent.
                 string parentOfGameDirectory = Path.GetDirectoryName(gamedirectory);
