@@ -270,6 +270,34 @@ namespace PocketGameDeveloper.Tests
         }
     
         /// <summary>
+        /// In the scene picker, a level or screen tile left for another goes back to the style its
+        /// tile is made with (3), keeping its background.
+        /// </summary>
+        [Fact]
+        public void DeselectedTileKeepsItsStyle()
+        {
+            NewGame();
+            var picker = OpenScenePicker();
+            app.OnGameThread(() =>
+            {
+                picker.addScene(picker.LoadedGame.GameTemplateType);
+                picker.AddScreen();
+            });
+            Button level = ButtonFor(picker.Scenes[0]), screen = ButtonFor(picker.UIScreens[0]);
+            app.OnGameThread(() =>
+            {
+                picker.Scenes[0].RootButton_ButtonPressed(level, Press());
+                picker.Scenes[1].RootButton_ButtonPressed(ButtonFor(picker.Scenes[1]), Press());
+                picker.UIScreens[0].RootButton_ButtonPressed(screen, Press());
+                picker.UIScreens.Last().RootButton_ButtonPressed(ButtonFor(picker.UIScreens.Last()), Press());
+            });
+            Assert.Equal(3, level.UIStyleVariant);
+            Assert.Equal(3, screen.UIStyleVariant);
+            app.OnGameThread(() => app.Screens.TransitionBack(null, null));
+            SaveAndLeave();
+        }
+
+        /// <summary>
         /// A new UI screen chosen in the scene picker opens the UI editor on it; the component panel
         /// adds each kind of control; the button's action comes from the action picker and its
         /// "Transition To" level from the scene picker; back saves the screen, and the game reopened

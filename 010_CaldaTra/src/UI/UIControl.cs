@@ -130,9 +130,10 @@ namespace CaldaTra.UI
         /// <summary>
         /// Named UIStyleVariant values, numbered as the default theme's designs (DefaultThemeDesigns):
         /// 0 the empty design that leaves the control's own look, 1 pure white, 2 drop shadow,
+        /// 3 rounded white (Default: the tiles of the scene picker, which return to it when deselected),
         /// 4 grey, 5 inset grey, 7 grey transparent.
         /// </summary>
-        public enum StyleVariants { Default = 0, defaultStyle = 0, Custom = 0, Neon = 1, grassGreen = 2, Medium = 4, Dark = 5, DarkHighlighted = 7 }
+        public enum StyleVariants { Default = 3, defaultStyle = 0, Custom = 0, Neon = 1, grassGreen = 2, Medium = 4, Dark = 5, DarkHighlighted = 7 }
 
         public const string PropertyNameUIStyleVariant = "UIStyleVariant";
         private PropertyMetadata<int> UIStyleVariantMetadata;

@@ -282,8 +282,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             UIEditVisible = false;
         }
         /// <summary>
-        /// Returns the previously pressed screen button to the default style, then highlights the
-        /// new one and shows the screen edit menu.
+        /// Returns the previously pressed screen button to style 3, the style its tile is made
+        /// with, then highlights the new one and shows the screen edit menu.
         /// </summary>
         public void RespondToPressedEventForUI(UIScreenPickerSceneVM metadatamodel, Button button)
         {
