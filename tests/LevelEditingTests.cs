@@ -17,6 +17,7 @@ using PocketGameDeveloper.src.UI.Screens.Modules.ContextMenuModule;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScreens;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
+using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Screens;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Entities;
 using Xunit;
@@ -255,8 +256,8 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// "Create!" opens the object overview on the new Running Player: a property changed and
-        /// the hitbox corner dragged past the other one (the hitbox stays upright); Back re-saves
-        /// the prefab and returns to the level editor.
+        /// the hitbox corner dragged past the other one (the hitbox stays upright) and its handle
+        /// centred on that corner; Back re-saves the prefab and returns to the level editor.
         /// </summary>
         [Fact]
         public void EditObject()
@@ -277,6 +278,16 @@ namespace PocketGameDeveloper.Tests
                 jumpHeight.FloatValue = 20;
                 overview.CollisionModel.TopLeftColliderUIPoint = new Vector2(0.8f, 0.8f);
             });
+            // the handle's centre, in the preview's space and measured from its centre as a drag stores it
+            var hitboxEditor = Descendants(app.Shown().OfType<ObjectOverviewScreen>().Single()).OfType<CollisionPropertyEditorScreen>().Single();
+            UIControl handle = App.Field<UIControl>(hitboxEditor, "topLeftDragHandle");
+            Vector2 handleCentre = app.OnGameThread(() =>
+            {
+                var preview = (UIControl)handle.Parent.BaseRef;
+                Vector2 centre = Vector2.Transform(new Vector2(handle.ActualWidth, handle.ActualHeight) / 2, Matrix.Invert(handle.AbsoluteInvertedTransform));
+                return Vector2.Transform(centre, preview.AbsoluteInvertedTransform) / new Vector2(preview.ActualWidth, preview.ActualHeight) - new Vector2(0.5f);
+            });
+            Assert.True(Vector2.Distance(new Vector2(0.8f, 0.8f), handleCentre) < 0.01f, handleCentre.ToString());
             LeaveOverview(overview);
 
             Assert.Equal(20, jumpHeight.FloatValue);

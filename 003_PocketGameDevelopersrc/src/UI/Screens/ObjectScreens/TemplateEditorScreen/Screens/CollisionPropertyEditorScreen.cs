@@ -60,10 +60,10 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             topLeftDragHandle = new UIDragHandle(systemProvider);
             topLeftDragHandle.UIRenderTransform.PositionOffsetType = RenderTransformSizingTypes.Relative;
             topLeftDragHandle.Width = 0.15f;
-            // Both handles use Right/Bottom alignment so a handle's offset point is its
-            // bottom-right corner, not its centre.
-            topLeftDragHandle.HorizontalAlignment = HorizontalAlignment.Right;
-            topLeftDragHandle.VerticalAlignment = VerticalAlignment.Bottom;
+            // Both handles are centred, so the offset (from the preview's centre, as the handle
+            // stores it) puts the handle's centre on the hitbox corner.
+            topLeftDragHandle.HorizontalAlignment = HorizontalAlignment.Center;
+            topLeftDragHandle.VerticalAlignment = VerticalAlignment.Center;
             topLeftDragHandle.HeightType = DimensionType.Aspect;
             topLeftDragHandle.Height = 0.15f;
             topLeftDragHandle.UIStyleVariant = 1;
@@ -79,8 +79,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             bottomRightDragHandle = new UIDragHandle(systemProvider);
             bottomRightDragHandle.UIRenderTransform.PositionOffsetType = RenderTransformSizingTypes.Relative;
             bottomRightDragHandle.Width = 0.15f;
-            bottomRightDragHandle.HorizontalAlignment = HorizontalAlignment.Right;
-            bottomRightDragHandle.VerticalAlignment = VerticalAlignment.Bottom;
+            bottomRightDragHandle.HorizontalAlignment = HorizontalAlignment.Center;
+            bottomRightDragHandle.VerticalAlignment = VerticalAlignment.Center;
             bottomRightDragHandle.HeightType = DimensionType.Aspect;
             bottomRightDragHandle.Height = 0.15f;
             bottomRightDragHandle.UIStyleVariant = 1;
