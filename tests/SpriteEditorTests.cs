@@ -440,6 +440,13 @@ namespace PocketGameDeveloper.Tests
             Press(Exit<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsScreen>());
             Assert.Equal(new[] { "Idle", "Walk" }, sprite.CurrentAnimationsCollection.AllAnimations.Skip(1).Select(a => a.AnimationNameShort));
             Assert.Equal(11f, walk.CalculatedFPS, 3);
+            Press((Button)Bound("AnimationButton_ContextSettings"));
+            options = (PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsVM)app.Shown().OfType<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsScreen>().Single().DataContext;
+            app.OnGameThread(() => options.UpButton_ButtonClicked(null, Click()));
+            Press(Exit<PocketGameDeveloper.src.UI.Screens.SpriteBuilder.ManageSprites.AnimationOptionsScreen>());
+            app.OnGameThread(() => { });
+            Assert.Equal(12f, walk.CalculatedFPS, 3);
+            Assert.Equal((1f / 12f).ToString(), All().OfType<Button>().Single(b => b.DataContext == walk.AnimationFrames[0]).Children.OfType<TextBlock>().Single().Text);
 
             string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
             ulong heroId = sprite.SourceEntity.SerializedAssetId;
@@ -453,7 +460,7 @@ namespace PocketGameDeveloper.Tests
                 Assert.Equal(new[] { "Idle", "Walk" }, animations.Select(a => a.AnimationName));
                 Assert.Equal(new[] { 1, 1 }, animations.Select(a => a.AnimationFrames.Count));
                 Assert.Equal(0.2f, animations[0].AnimationFrames[0].Ref.FrameDuration, 3);
-                Assert.Equal(1f / 11f, animations[1].AnimationFrames[0].Ref.FrameDuration, 3);
+                Assert.Equal(1f / 12f, animations[1].AnimationFrames[0].Ref.FrameDuration, 3);
             });
             LeaveEditor(screensBefore);
         }

@@ -148,7 +148,8 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             // SetActiveAnimation must have run first.
             var animModel = (SpriteEditorAnimationModel)lastPushedAnimationButton.DataContext;
 
-            // The screen edits a copy, and only the name is applied back when the screen returns.
+            // The screen edits a copy; the name and the frame durations are applied back when the
+            // screen returns.
             var copyModel = animModel.MakeCopy();
             var vm = new AnimationOptionsVM(copyModel, systemProvider);
             var animOptions = new AnimationOptionsScreen(systemProvider);
@@ -202,14 +203,22 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             if (intent.IntCode == (int)EngineIntent.MODIFY_ANIMATION)
             {
                 var stringValue = (string)intent.ResultValue;
-                // A null or empty result keeps the current name. FPS is taken from the first
-                // frame, for example a duration of 0.1 gives 10. This throws if there are no
-                // frames and gives infinity if the duration is 0.
+                // A null or empty result keeps the current name.
                 if (stringValue != ""  && stringValue != null)
                 {
                     lastActiveAnimation.AnimationName = stringValue;
-                    lastActiveAnimation.CalculatedFPS = 1f / lastActiveAnimation.AnimationFrames[0].FrameDuration;
                 }
+
+                // The options screen set the durations on the raw frames through a copy of this
+                // model, so each frame assigns its duration to itself to tell the frame strip.
+                foreach (SpriteEditorAnimationFrameModel frame in lastActiveAnimation.AnimationFrames)
+                {
+                    frame.FrameDuration = frame.FrameDuration;
+                }
+
+                // FPS is taken from the first frame, for example a duration of 0.1 gives 10. This
+                // throws if there are no frames and gives infinity if the duration is 0.
+                lastActiveAnimation.CalculatedFPS = 1f / lastActiveAnimation.AnimationFrames[0].FrameDuration;
             }
         }
 
