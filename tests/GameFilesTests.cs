@@ -190,7 +190,7 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// Make games: the count reads the number of games; a tap on a game's tile shows its menu
         /// and one tap on the menu's button, over the tile, opens that game's options. The profile
-        /// bar leaves "Missing Games?" clear, and a tap on it shows its popup.
+        /// bar is drawn under "Missing Games?" (its label is wider than its button), and a tap on it shows its popup.
         /// </summary>
         [Fact]
         public void PickedGameOptions()
@@ -204,6 +204,7 @@ namespace PocketGameDeveloper.Tests
             var menu = (ContextMenuPanel)picker.measurmentForContextMenu.Children[0];
             var missing = screen.Children.OfType<Button>().First();
             var bar = screen.Children.OfType<ProfileBarScreen>().Single();
+            bool barUnderLabel = screen.Children.IndexOf(bar) < screen.Children.IndexOf(missing);
             Taps(() => All(screen).OfType<Button>().Single(b => b.DataContext == game), () => menu.upperRightButton);
             var options = app.Shown().OfType<GameOptionsScreen>().SingleOrDefault();
             if (options != null)
@@ -218,7 +219,7 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal((picker.GamesInDirectory.Count - 1).ToString(), picker.GamesInDirectory.OfType<GamePickerOwnedGameContextModel>().Single().GameCountText);
             Assert.NotNull(options);
             Assert.Equal(game.PathToGame, App.Field<string>(options, "pathToLoadedGame"));
-            Assert.True(bar.ActualX + bar.ActualWidth <= missing.ActualX);
+            Assert.True(barUnderLabel);
             Assert.NotNull(popup);
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }

@@ -82,6 +82,13 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             ratingScreen.DataContext = dataContext;
 			this.AddChild(ratingScreen);
 
+			var profileBar = new ProfileBarScreen(systemProvider);
+			// Left of "Missing Games?" (X 0.39), in line with the game list; added first, so the label
+			// (wider than its button) is drawn over it.
+			profileBar.X = 0.075f;
+			profileBar.DataContext = new ProfileBarModel(systemProvider);
+			this.AddChild(profileBar);
+
 			Button missingButton = new Button(systemProvider);
 			missingButton.Y = 0.01f;
 			missingButton.X = 0.39f;
@@ -100,11 +107,6 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			missingText.Height = 0.95f;
 			missingButton.AddChild(missingText);
 
-			var profileBar = new ProfileBarScreen(systemProvider);
-			// Left of "Missing Games?" (X 0.39), in line with the game list.
-			profileBar.X = 0.075f;
-			profileBar.DataContext = new ProfileBarModel(systemProvider);
-			this.AddChild(profileBar);
 			// panelBackground is configured here but never added to the tree, so it is not drawn.
 			var panelBackground = new UIControl(systemProvider);
 			panelBackground.UIStyleVariant = 2;
