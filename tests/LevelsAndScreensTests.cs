@@ -399,6 +399,34 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// The UI editor shows its screen on the overlay's screen manager, which its preview draws,
+        /// also after No to "save and quit?"; back takes it off, so the level editor draws none.
+        /// </summary>
+        [Fact]
+        public void UIEditorPreviewShowsTheScreen()
+        {
+            LevelEditorVM editor = NewGame();
+            var uiEditor = EditUI(OpenScenePicker());
+            var overlay = editor.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedScreenManager.Ref.AllScreens;
+            ulong screen = App.Field<ObjectHandle<UIScreen>>(uiEditor, "editedScreen").SerializedReferenceId;
+            Assert.Equal(screen, overlay.Single().SerializedReferenceId);
+
+            var (nav, back) = NavButton(0);
+            app.OnGameThread(() => nav.BackButton_ButtonClicked(back, Tap()));
+            var confirm = (ConfirmActionVM)Shown<ConfirmActionScreen>().DataContext;
+            app.OnGameThread(() => confirm.DontDeleteButton_ButtonClicked(null, null));
+            Assert.Equal(screen, overlay.Single().SerializedReferenceId);
+
+            Back();
+            for (int i = 0; i < 100 && All(app.Shown()).Any(c => c.GetType().Name == "UIEditorScreen"); i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.Empty(overlay);
+            SaveAndLeave();
+        }
+
+        /// <summary>
         /// Choose Level in the UI editor's scene picker saves the edited screen and leaves the UI
         /// editor; the level editor shows the picked level, and back leaves it.
         /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
@@ -11,6 +12,7 @@ using CaldaTra.Structures;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;
 using CaldaTra.UI;
+using CaldaTra.UI.UIRendering;
 using CaldaTra.UI.Widgets;
 
 namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
@@ -45,6 +47,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
         ISystemProvider systemProvider;
         ScreenManager screenManager;
+        ScreenManager overlayScreenManager;
         ObjectHandle<UIScreen> editedScreen;
         UIControl controlHolder;
 
@@ -98,6 +101,17 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             }
             editedScreen = overlay.ManagedUIScreen;
             controlHolder = editedScreen.Ref.Children[0];
+
+            // The preview draws the overlay's screen manager; it gets the game's theme as play
+            // mode gives it, and shows the edited screen while this editor is open.
+            overlayScreenManager = overlay.ManagedScreenManager.Ref;
+            if (overlayScreenManager.CurrentTheme == null)
+            {
+                string themeId;
+                levelEditorModel.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out themeId);
+                overlayScreenManager.CurrentTheme = levelEditorModel.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(ulong.Parse(themeId));
+            }
+            showEditedScreen();
 
             InGameEditableControls = new NotifyingList<UIEditorComponentViewModel>();
             foreach (UIControl control in controlHolder.Children)
@@ -192,12 +206,30 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             InGameEditableControls.Add(toMove);
         }
 
+        private bool editedScreenIsShown()
+        {
+            return overlayScreenManager.AllScreens.Count != 0 && overlayScreenManager.AllScreens.Last().SerializedReferenceId == editedScreen.SerializedReferenceId;
+        }
+
+        private void showEditedScreen()
+        {
+            if (!editedScreenIsShown())
+            {
+                overlayScreenManager.TransitionTo(editedScreen);
+            }
+        }
+
         /// <summary>
-        /// Clears the selection before the editor is left for play mode or the level editor.
+        /// Clears the selection and takes the edited screen off the overlay before the editor is
+        /// left for play mode or the level editor.
         /// </summary>
         public void PrepareToLeave()
         {
             setSelected(null);
+            if (editedScreenIsShown())
+            {
+                overlayScreenManager.TransitionBack();
+            }
         }
 
         public void saveUIScreen()
@@ -244,8 +276,12 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
         /// </summary>
         public void TransitionReturnedWithIntentResult(TransitionIntent intent)
         {
+            // No to "save and quit?" returns without an intent: the editor stays, with its screen.
             if (intent == null)
+            {
+                showEditedScreen();
                 return;
+            }
 
             switch (intent.IntCode)
             {
