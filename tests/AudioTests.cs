@@ -21,8 +21,9 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// In a newly made game, the sound editor's generator makes and plays two SFXR sounds; the
-        /// music editor takes them as two tracks, places a note on each, plays the song and
-        /// exports it as a WAV file as long as its tempo and notes make it.
+        /// music editor takes them as two tracks, places a note on each, plays the song, places
+        /// one more and exports it, with that note, as a WAV file as long as its tempo and notes
+        /// make it.
         /// </summary>
         [Fact]
         public async Task SoundsAndTwoTrackSongPlayAndExportWav()
@@ -60,6 +61,8 @@ namespace PocketGameDeveloper.Tests
                 Assert.True(musicEditor.Playing);
                 Assert.Equal(PlayingAudioClip.ClipStatus.Playing, App.Field<PlayingAudioClip>(musicEditor, "playingAudioClip").Status);
                 musicEditor.TogglePlaySong();
+                // A quarter note of C6 placed after playing, at beat 8.
+                tracks[0].AddNote(tracks[0].InstrumentID, 8, 84, 0, 4, false);
 
                 AndroidStandIn.Device.PickerFile = wav;
                 musicEditor.HandleExportWavButton(null, EventArgs.Empty);
@@ -77,8 +80,8 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal((int)Math.Ceiling(coin.parms.TotalDuration * 44100) * 2, coin.Buffer.Length);
             Assert.Contains(coin.Buffer, b => b != 0);
 
-            // 120 beats a minute: the quarter note at beat 6 ends at 3.5 s, and its sound decays after.
-            double seconds = Math.Max(7 * 60.0 / 120, 3.5 + jump.parms.EnvDecay);
+            // 120 beats a minute: the quarter notes at beats 6 and 8 end at 3.5 s and 4.5 s, and their sounds decay after.
+            double seconds = Math.Max(3.5 + jump.parms.EnvDecay, 4.5 + coin.parms.EnvDecay);
             var reader = new BinaryReader(new MemoryStream(file));
             Assert.Equal("RIFF", new string(reader.ReadChars(4)));
             Assert.Equal(file.Length - 8, reader.ReadInt32());
@@ -99,6 +102,7 @@ namespace PocketGameDeveloper.Tests
             Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(1.0 + k / 44100.0) != 0);
             Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(3.2 + k / 44100.0) != 0);
             Assert.All(Enumerable.Range(0, 200), k => Assert.Equal(0, SampleAt(2.5 + k / 44100.0)));
+            Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(4.2 + k / 44100.0) != 0);
         }
     }
 }

@@ -461,7 +461,8 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             {
                 try
                 {
-                    //Export wav file to the saveFile
+                    //Export wav file to the saveFile, rebuilt from the current notes as play and back do
+                    composedSong.RecalculateBuffer();
                     var fileData = composedSong.ExportAsWAV();
                     pickerResult.FileStream.Write(fileData, 0, fileData.Length);
                 }
