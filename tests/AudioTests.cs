@@ -3,6 +3,7 @@ using CaldaTra.Engine.Audio;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
 using CaldaTra.UI;
+using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src.UI.Screens.AudioEditor;
 using PocketGameDeveloper.src.UI.Screens.MusicEditor;
 using Xunit;
@@ -103,6 +104,37 @@ namespace PocketGameDeveloper.Tests
             Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(3.2 + k / 44100.0) != 0);
             Assert.All(Enumerable.Range(0, 200), k => Assert.Equal(0, SampleAt(2.5 + k / 44100.0)));
             Assert.Contains(Enumerable.Range(0, 200), k => SampleAt(4.2 + k / 44100.0) != 0);
+        }
+
+        /// <summary>A new game's song with one track of a coin sound, added as the music editor's picker adds it.</summary>
+        private MusicTrackVM NewTrack()
+        {
+            EngineInstance game = app.Engine.CreateNewInstance();
+            game.GetSystem<IAssetCacheSystem>().LoadGame("AudioGame " + Guid.NewGuid().ToString("N"), true, new FileDriveTypeDefinition(FileDriveType.Base));
+            var soundEditor = new AudioEditorModel(game, app.Engine, null);
+            soundEditor.GenerateNewSound(SFXRParamsGenerator.SoundType.PickupCoin);
+            var musicEditor = new MusicEditorModel(game, app.Engine);
+            musicEditor.TransitionReturnedWithIntentResult(new TransitionIntent(48, "") { IntentResult = TransitionIntentResult.OK, ResultValue = App.Field<AudioClip>(soundEditor, "clip") });
+            return musicEditor.MusicTracks.Single(t => !t.IsDummyForAdd);
+        }
+
+        /// <summary>
+        /// A new track's rows show C B A G F E D C from the top; a tap on the fourth row places
+        /// G (67), the note that row shows.
+        /// </summary>
+        [Fact]
+        public void TapOnATrackRowPlacesThatRowsNote()
+        {
+            int placed = app.OnGameThread(() =>
+            {
+                MusicTrackVM track = NewTrack();
+                var rows = new UIControl(app.Engine) { ActualWidth = 800, ActualHeight = 80 };
+                IInputSystem input = app.Engine.GetSystem<IInputSystem>();
+                input.Handled = false;
+                track.NotifyingListOfJustOneSectionCauseRaisins[0].AddNoteByLocation(rows, new ScreenLocationClickedArgs(input, Vector2.Zero, new Vector2(10, 35)));
+                return track.ParentClip.GetNotesForInstrument(track.InstrumentID).Single().MidiNoteNumber;
+            });
+            Assert.Equal(67, placed);
         }
     }
 }

@@ -159,16 +159,15 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             int beatId = (int)(relativeX * beatCount) + sectionBeatIdStart;
             float subBeatId = (relativeX * beatCount) % 1;
 
-            // The list must not be empty. Row 0 is MidiNoteIds[0], and each row below it is one
-            // note id lower.
-            int startNoteIdCorner = InstrumentVM.MidiNoteIds[0];
+            // The list must not be empty. Row 0 is MidiNoteIds[0], and each row below it is the
+            // next note of the track's scale, as the note names beside the rows show.
             int maxNotes = InstrumentVM.MidiNoteIds.Count;
 
             int noteIdOff = (int)(relativeY * maxNotes);
 
-            // Computed by subtraction, not read from the list. Example: with 10 notes, relativeY
-            // 0.35 gives row 3, so the id is MidiNoteIds[0] - 3.
-            int midiNoteId = startNoteIdCorner - noteIdOff;
+            // Read from the list, since a scale's rows are not always one note id apart (C, B, A
+            // of a major scale are 72, 71, 69). Example: relativeY 0.35 of 8 rows gives row 2.
+            int midiNoteId = InstrumentVM.MidiNoteIds[Math.Min(noteIdOff, maxNotes - 1)];
 
             //figure out what step it is on.
             int stepsInBeat = parentClip.GetNumberOfStepsInABeat();
