@@ -136,5 +136,28 @@ namespace PocketGameDeveloper.Tests
             });
             Assert.Equal(67, placed);
         }
+
+        /// <summary>
+        /// A new track is a scale of notes, so its options ("...") show Drum Track unchecked; the
+        /// change confirmed there checks it and asks for a drum track.
+        /// </summary>
+        [Fact]
+        public void NewTrackOptionsShowNoDrumTrack()
+        {
+            var (drumAtFirst, drumConfirmed, asked) = app.OnGameThread(() =>
+            {
+                MusicTrackVM track = NewTrack();
+                track.OpenTrackOptions(new CaldaTra.UI.Widgets.Button(app.Engine) { ScreenManager = app.Screens.AllScreens[0].Ref.ScreenManager }, null);
+                var options = (TrackOptionsModel)app.Screens.AllScreens.Last().Ref.Children[0].DataContext;
+                bool atFirst = options.IsDrumTrack;
+                options.TransitionReturnedWithIntentResult(new TransitionIntent((int)MainIntLoaderCodes.CHANGE_TO_DRUMTRACK, options) { IntentResult = TransitionIntentResult.Success });
+                var result = (TrackOptionsReturnIntentData)App.Field<TransitionIntent>(options, "SourceIntent").ResultValue;
+                app.Screens.TransitionBack(null, null, true);
+                return (atFirst, options.IsDrumTrack, result.NewAvailableNoteScaleType);
+            });
+            Assert.False(drumAtFirst);
+            Assert.True(drumConfirmed);
+            Assert.Equal(CaldaTra.Engine.EditorTools.ComposedMusicAudioClipToolAvailableNotesScaleType.Drum, asked);
+        }
     }
 }

@@ -10,8 +10,9 @@ public enum ComposedMusicAudioClipToolAvailableNotesScaleType
     Drum,
     AllNotes,
 
-    // The other version's names: the white-key (diatonic) scale is the major one.
-    Diatonic = Major,
+    // The other version's names: the white-key scale is the major one; its track options call
+    // the one-note drum track Diatonic (the Drum Track check box and the 0 octaves it is given).
+    Diatonic = Drum,
     WhiteScale = Major,
     DrumTrack = Drum,
     Full = AllNotes,
