@@ -138,6 +138,29 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// A song plays its track's sound as the sound editor last left it: the sound's Decay made
+        /// a second longer after the song was played makes the song's one note ring a second longer.
+        /// </summary>
+        [Fact]
+        public void SongPlaysItsSoundAsLastEdited()
+        {
+            var (before, after) = app.OnGameThread(() =>
+            {
+                MusicTrackVM track = NewTrack();
+                var musicEditor = App.Field<MusicEditorModel>(track, "RootVM");
+                track.AddNote(track.InstrumentID, 0, 72, 0, 4, false);
+                musicEditor.TogglePlaySong();
+                musicEditor.TogglePlaySong();
+                int length = track.ParentClip.Buffer.Length;
+                new AudioEditorModel(track.LoadedGameEngine, app.Engine, track.rawInstrument.InstrumentAsset).EnvDecay += 1;
+                musicEditor.TogglePlaySong();
+                musicEditor.TogglePlaySong();
+                return (length, track.ParentClip.Buffer.Length);
+            });
+            Assert.InRange(after - before, 88200 - 4, 88200 + 4);
+        }
+
+        /// <summary>
         /// A new track is a scale of notes, so its options ("...") show Drum Track unchecked; the
         /// change confirmed there checks it and asks for a drum track.
         /// </summary>

@@ -63,7 +63,8 @@ namespace CaldaTra.Engine.Audio
 
         /// <summary>
         /// Clips of single notes, by instrument, pitch, length and volume, so that replaying a note
-        /// reuses the clip (and the audio manager's sound effect made from it).
+        /// reuses the clip (and the audio manager's sound effect made from it) until the song is
+        /// mixed again, which makes them anew from the instruments' sounds as they are then.
         /// </summary>
         private Dictionary<(int, int, int, float, float), AudioClip> notedClipCache = new Dictionary<(int, int, int, float, float), AudioClip>();
 
@@ -304,6 +305,7 @@ namespace CaldaTra.Engine.Audio
         /// </summary>
         public void RecalculateBuffer()
         {
+            notedClipCache.Clear();
             float secondsPerStep = GetSecondsDurationOfStep();
             int channels = AudioChannel == AudioChannels.Stereo ? 2 : 1;
             int frameCount = (int)Math.Ceiling(Math.Max(1, GetLongestLengthInBeats()) * StepsInABeat * secondsPerStep * SampleRate);
