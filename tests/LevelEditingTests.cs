@@ -288,6 +288,20 @@ namespace PocketGameDeveloper.Tests
                 return Vector2.Transform(centre, preview.AbsoluteInvertedTransform) / new Vector2(preview.ActualWidth, preview.ActualHeight) - new Vector2(0.5f);
             });
             Assert.True(Vector2.Distance(new Vector2(0.8f, 0.8f), handleCentre) < 0.01f, handleCentre.ToString());
+            // a tap on an int or a bool property's name shows its tooltip, as it does for a float
+            var tooltips = new List<string>();
+            foreach (UIControl row in Descendants(app.Shown().OfType<ObjectOverviewScreen>().Single()).Where(c => c is IntPropertyEditorPanel || c is BoolPropertyEditorPanel).ToList())
+            {
+                Button name = Descendants(row).OfType<Button>().First();
+                app.OnGameThread(() => typeof(Button).GetMethod("HandleClickTriggered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(name, new object[] { Tap() }));
+                tooltips.AddRange(app.Shown().OfType<GenericPopupWindow>().SelectMany(p => Descendants(p).OfType<TextBlock>().Select(t => t.Text)));
+                if (app.Shown().Any(c => c is GenericPopupWindow))
+                {
+                    app.OnGameThread(() => app.Screens.TransitionBack(null, null));
+                }
+            }
+            Assert.Contains(tooltips, t => t != null && t.Contains("jump in the air"));
+            Assert.Contains(tooltips, t => t != null && t.Contains("last frame of the jump"));
             LeaveOverview(overview);
 
             Assert.Equal(20, jumpHeight.FloatValue);

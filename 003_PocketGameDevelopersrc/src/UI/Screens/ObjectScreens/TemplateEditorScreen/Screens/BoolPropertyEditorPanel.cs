@@ -100,9 +100,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         {
             Button theButton = (Button)sender;
 
-            // The exact type is compared, so a subclass of EditablePropertyModel does not open a
-            // tooltip.
-            if (theButton.DataContext.GetType() == typeof(Models.EditablePropertyModel))
+            if (theButton.DataContext.GetType() == typeof(Models.EditableBoolPropertyModel))
             {
                 Models.EditablePropertyModel model = (Models.EditablePropertyModel)theButton.DataContext;
                 GenericPopupWindow genericPopup = new GenericPopupWindow(model.PropertyToolTip, "morgan", systemProvider);

@@ -140,9 +140,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         {
             Button toolTipBtn = (Button)sender;
 
-            // This checks for EditableFloatPropertyModel, so the popup appears only when that
-            // exact type is the DataContext.
-            if (toolTipBtn.DataContext.GetType() == typeof(EditableFloatPropertyModel))
+            if (toolTipBtn.DataContext.GetType() == typeof(EditableIntPropertyModel))
             {
                 EditablePropertyModel fprop = (EditablePropertyModel)toolTipBtn.DataContext;
 
