@@ -181,8 +181,9 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// From the object overview to the sprite editor on a new 32 px sprite: an undo with
         /// nothing to undo changes nothing; a brush dot in black, a red fill around it (undone and
-        /// redone); a second frame with a blue line; zoom 2 shows a quarter of the frame; back
-        /// saves the animation, and the game loaded again from disk shows the object's two frames.
+        /// redone); a second frame with a blue line; zoom 2 shows a quarter of the frame; the line
+        /// moved down, the move still pending, then back saves the animation, and the game loaded
+        /// again from disk shows the object's two frames.
         /// </summary>
         [Fact]
         public void DrawAnimateAndSave()
@@ -220,6 +221,13 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(new[] { Color.Blue, Color.Blue, Color.Transparent }, new[] { Pixel(sprite, 0, 16), Pixel(sprite, 31, 16), Pixel(sprite, 0, 0) });
             app.OnGameThread(() => sprite.SetZoomLevel(2, new Vector2(0.5f, 0.5f)));
             Assert.Equal(16, sprite.CurrentAnimationFrameSourceRectangle.Width);
+            // a Move of the frame two pixels down, still pending when the editor is left, is saved too
+            app.OnGameThread(() =>
+            {
+                sprite.SetZoomLevel(1, new Vector2(0.5f, 0.5f));
+                sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Move);
+            });
+            Tap(sprite, 5, 16, 5, 18);
 
             string folder = editor.LoadedGameEngine.GetSystem<IFilePathSystem>().GameDirectory();
             ulong heroId = sprite.SourceEntity.SerializedAssetId;
@@ -235,7 +243,7 @@ namespace PocketGameDeveloper.Tests
                 Assert.Equal(2, idle.AnimationFrames.Count);
                 SpriteImage second = idle.AnimationFrames[1].Ref.FrameImage.Ref;
                 Color[] pixels = second.SourceAtlas.Texture.Ref.GetColorArrayReference();
-                Assert.Equal(Color.Blue, pixels[(second.SourceRectangle.Y + 16) * second.SourceAtlas.Texture.Ref.Width + second.SourceRectangle.X + 5]);
+                Assert.Equal(Color.Blue, pixels[(second.SourceRectangle.Y + 18) * second.SourceAtlas.Texture.Ref.Width + second.SourceRectangle.X + 5]);
             });
             LeaveEditor(screensBefore);
         }

@@ -241,7 +241,8 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
             IFilePathSystem pathSystem = loadedGame.GetSystem<IFilePathSystem>();
             IFileSystemAccessor fileReader = loadedGame.GetSystem<IFileSystemAccessor>();
             // Everything is saved before leaving the screen, so edits are written even though the
-            // back transition gives no prompt.
+            // back transition gives no prompt; a move not yet committed is committed first.
+            Toolbox.CleanUp();
             SaveAllAnimations();
             ScreenManager.TransitionBack(null, null, true);
         }
