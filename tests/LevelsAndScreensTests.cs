@@ -241,8 +241,9 @@ namespace PocketGameDeveloper.Tests
                 templates.HandleSelectionConfirmed(null, null);
             });
             Assert.Contains(picker.Scenes, s => s.SceneMetaData.SceneType == "TowerDefenseGameType");
-            // Adding rebuilds the list's entries.
+            // Adding rebuilds the list's entries, the default level first again.
             level = picker.Scenes.Single(s => s.SceneMetaData.SceneId == level.SceneMetaData.SceneId);
+            Assert.Same(level, picker.Scenes[0]);
             uiLevel = picker.Scenes.Single(s => s.SceneMetaData.SceneId == uiLevel.SceneMetaData.SceneId);
 
             // Deleting the default level is refused with a popup; the UI level goes, from the game's assets too.

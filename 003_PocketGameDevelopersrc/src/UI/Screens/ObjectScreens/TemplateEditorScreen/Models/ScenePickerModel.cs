@@ -147,6 +147,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             {
                 sceneId = Convert.ToUInt64(startingscene);
             }
+            startingSceneID = sceneId;
             foreach (var sceneBL in loadedGameBusinessLayer.AllScenesInGame)
             {
                 var vm = new ScenePickerSceneVM(sceneBL, this, systemProvider);
@@ -178,17 +179,18 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         }
 
         /// <summary>
-        /// Only writes metadata and leaves the list order to the caller. levelEditorModel must be
-        /// set before this is called.
+        /// Writes the metadata and remembers the starting level for later rebuilds; the current
+        /// list order is left to the caller. levelEditorModel must be set before this is called.
         /// </summary>
         public void setSceneAsDefault(ulong sceneID)
         {
             var gms = levelEditorModel.loadedGame.LoadedGameEngine.GetSystem<IGameMetadataSystem>();
             gms.SetMetadataValue("StartingScene", sceneID.ToString());
+            startingSceneID = sceneID;
         }
         /// <summary>
-        /// Rebuilds the list from the business layer so the new level shows up. The rebuilt list is
-        /// not reordered, so the starting level may no longer be first.
+        /// Rebuilds the list from the business layer so the new level shows up, with the starting
+        /// level first again.
         /// </summary>
         public void addScene(string metadatatype)
         {
@@ -200,11 +202,14 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             {
                 var vm = new ScenePickerSceneVM(sceneBL, this, systemProvider);
                 Scenes.Add(vm);
-                // startingSceneID is never assigned here, so this compares against 0.
                 if (sceneBL.SceneId == startingSceneID)
                 {
                     startingSceneMetaData = vm;
                 }
+            }
+            if (startingSceneMetaData != null && Scenes.Remove(startingSceneMetaData))
+            {
+                Scenes.Insert(0, startingSceneMetaData);
             }
         }
         public void AddScreen()
