@@ -157,7 +157,8 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// Rename: an empty name becomes "missing name", then a typed name moves the folder, its
         /// backups and the loaded game there and is kept in the metadata; the developer name is
-        /// taken from the profile; "Use as Icon" writes the level picture as the game's Icon.png.
+        /// taken from the profile; "Use as Icon" writes the level picture as the game's Icon.png, and
+        /// the game's tile in the picker shows it square.
         /// </summary>
         [Fact]
         public void RenameDeveloperNameAndIcon()
@@ -205,6 +206,13 @@ namespace PocketGameDeveloper.Tests
 
             app.OnGameThread(() => app.Screens.TransitionBack());
             LeaveEditor(screensBefore);
+
+            // Make games: the game's tile shows the icon square.
+            var opening = (OpeningScreenModel)app.ShownAtStart.OfType<OpeningScreen>().Single().DataContext;
+            app.OnGameThread(() => opening.CreateGame(new Button(app.Engine), null));
+            var icon = ShownTree().OfType<ImagePanel>().Single(i => i.DataContext is ExistingGameModel g && g.PathToGame == settings.existingGame.PathToGame);
+            app.OnGameThread(() => ((ExistingGamePickerModel)app.Shown().OfType<ExistingGamePickerScreen>().Last().DataContext).ExitButton_ButtonClicked(new Button(app.Engine), null));
+            Assert.Equal(icon.ActualHeight, icon.ActualWidth, 3);
         }
 
         /// <summary>

@@ -49,7 +49,6 @@ namespace CaldaTra.UI
         // editor's properties and the object overview's property lists), which grow with their rows.
         Percent = Auto,
         // A fixed size in UI units.
-        AbsolutePixels = Absolute,
         Fixed = Absolute,
         // A height set against the parent's width, so the same number as the width keeps the
         // control's shape (square icons and tiles).
@@ -83,6 +82,8 @@ namespace CaldaTra.UI
         ReverseAspectratio = RelativeToHeight,
         ScaledToHeight = RelativeToHeight,
         SquarePeg = RelativeToHeight,
+        // Its caller, the game picker's icon, gives the same fraction as its height: a square icon.
+        AbsolutePixels = RelativeToHeight,
         // A height as a fraction of the parent's height; the few width callers say RelativeToWidth.
         Relative = RelativeToHeight,
         RelativeParent = RelativeToHeight,

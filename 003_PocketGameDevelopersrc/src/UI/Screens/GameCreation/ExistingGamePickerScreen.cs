@@ -274,7 +274,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 			var dataGroupImage = new ImagePanel(systemProvider);
 			dataGroupImage.AddBinding(new DataBinding("UIImagePanelImage", "GameIconTexture", systemProvider));
 			dataGroupImage.AddBinding(new DataBinding("UIImageSource", "GameIconSource", systemProvider));
-			// Width is set in absolute pixels while Height stays a fraction.
+			// Width is the same fraction of the panel's height as Height, so the icon is square.
 			dataGroupImage.WidthType = DimensionType.AbsolutePixels;
 			dataGroupImage.X = 0.2f;
 			dataGroupImage.Y = 0.05f;
