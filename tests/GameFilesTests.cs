@@ -231,7 +231,7 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// Play games lists the games in the games folder's Downloads; a listed game renamed from
-        /// its options stays in Downloads; leaving closes the picker.
+        /// its options stays in Downloads and is listed under its new name; leaving closes the picker.
         /// </summary>
         [Fact]
         public void BrowseDownloadedGames()
@@ -266,12 +266,14 @@ namespace PocketGameDeveloper.Tests
             {
                 typeof(AndroidStandIn.Device).GetField("keyboardTextSet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             }
+            var shownNames = app.OnGameThread(() => picker.GamesInDirectory.OfType<ExistingGameModel>().Select(g => g.FriendlyGameName).ToList());
             app.OnGameThread(() => picker.ExitButton_ButtonClicked(new Button(app.Engine), null));
 
             Assert.IsType<GamePickerImportedGameContextModel>(picker.GamesInDirectory[0]);
             Assert.Contains(downloaded, listed);
             Assert.All(listed, path => Assert.Equal(downloads, Path.GetDirectoryName(path)));
             Assert.True(Directory.Exists(Path.Combine(downloads, "Renamed Download")));
+            Assert.Contains("Renamed Download", shownNames);
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
 

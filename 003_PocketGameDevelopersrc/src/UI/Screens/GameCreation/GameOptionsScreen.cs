@@ -198,6 +198,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             // The folder is renamed before the backups, and the backup system is given both the
             // old and the new path.
             fIO.RenameDirectory(this.pathToLoadedGame, renameToPath);
+            // The game list shows the metadata's name, so it takes the new folder name too.
+            new GameMetadataReader(systemProvider, renameToPath).SetKeyAndSave(renameToPath, GameMetadataSystem.MetadataNameGameFriendlyName, Path.GetFileName(renameToPath));
 
             // Rename the backup files.
             IBackupSystem backupSystem = systemProvider.GetSystem<IBackupSystem>();
