@@ -8,8 +8,10 @@ using CaldaTra.UI.Widgets.Complex;
 using CaldaTra.UI.Widgets.Containers;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Cameras;
+using CaldaTra.Graphics;
 using CaldaTra.TEMP_POCKET_STUFF;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
@@ -411,6 +413,12 @@ namespace PocketGameDeveloper.Tests
             var overlay = editor.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedScreenManager.Ref.AllScreens;
             ulong screen = App.Field<ObjectHandle<UIScreen>>(uiEditor, "editedScreen").SerializedReferenceId;
             Assert.Equal(screen, overlay.Single().SerializedReferenceId);
+            // The level's picture covers the holder of the tappable controls, so each is drawn where it is tapped.
+            var preview = All(app.Shown()).OfType<ImagePanel>().Single(i => i.Image?.SerializedReferenceId == editor.RenderTargetTexture.SerializedReferenceId && i.Parent.BaseRef.GetType().Name == "UIEditorScreen");
+            var corners = new VertexPositionColorTexture[4];
+            app.OnGameThread(() => App.Field<DrawCommandIndexedPrimitives>(preview, "imageDraw").SetupVertexBuffer.GetData(corners));
+            Assert.Equal(0f, corners[0].Position.X, 3);
+            Assert.Equal(preview.Children.Single().ActualWidth, corners[2].Position.X, 3);
 
             var (nav, back) = NavButton(0);
             app.OnGameThread(() => nav.BackButton_ButtonClicked(back, Tap()));

@@ -48,7 +48,9 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             backpanel.X = 0.01f;
             backpanel.Height = 0.7f;
             backpanel.Y = 0.1275f;
-            backpanel.ImageFillOptions = AspectRatioFillOptions.AspectScaledToFit;
+            // Stretched over the whole panel, as the holder of the tappable controls below is, so
+            // each control is drawn where it is tapped and shown selected.
+            backpanel.ImageFillOptions = AspectRatioFillOptions.Stretch;
             AddChild(backpanel);
 
 
