@@ -380,6 +380,9 @@ namespace PocketGameDeveloper.Tests
             Click(ButtonWithHandler(width, "UpButton_ButtonClicked"));
             Assert.Equal(0.21f, button.WidthPosition, 3);
             Assert.Equal(0.21f, button.InGameUIControl.Width, 3);
+            var visible = All(new[] { properties }).OfType<BoolPropertyEditorPanel>().Single(p => p.DataBindings.Any(b => b.SourceValuePath == "IsVisbleProperty"));
+            Click(ButtonWithHandler(visible, "ChangeButton_ButtonClicked"));
+            Assert.False(button.InGameUIControl.IsVisible);
 
             var scroll = All(new[] { properties }).OfType<ScrollPanel>().Single();
             var stack = App.Field<StackPanel>(properties, "propertyStack");
@@ -398,6 +401,7 @@ namespace PocketGameDeveloper.Tests
             editor = OpenGame(folder);
             var saved = editor.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UIScreen>(overlay).Ref.Children[0].Children.Last();
             Assert.Equal(0.21f, saved.Width, 3);
+            Assert.False(saved.IsVisible);
             SaveAndLeave();
         }
 

@@ -354,7 +354,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             visibleEdit.X = 0.3f;
             visibleEdit.AddBinding(visibleBind);
             visibleEdit.Padding = new Vector4(0.02f, 0.02f, 0.02f, 0.02f);
-   
+            visiblePropertyBox.AddChild(visibleEdit);
 
 
 
