@@ -360,9 +360,10 @@ namespace PocketGameDeveloper.Tests
 
         /// <summary>
         /// Edit UI on a level opens the UI editor on the screen the level shows; the properties
-        /// panel's width spinner widens a new Button, and the panel's stack holds the rows down to
+        /// panel's width spinner widens a new Button and its Is Visible box hides it, a Game Input
+        /// Button's Shape row reads its style, and the panel's stack holds the rows down to
         /// "On Click:" for its scroller; back saves the screen and returns to the level editor, and
-        /// the game reopened holds the wider button.
+        /// the game reopened holds the wider, hidden button.
         /// </summary>
         [Fact]
         public void EditLevelUI()
@@ -383,6 +384,9 @@ namespace PocketGameDeveloper.Tests
             var visible = All(new[] { properties }).OfType<BoolPropertyEditorPanel>().Single(p => p.DataBindings.Any(b => b.SourceValuePath == "IsVisbleProperty"));
             Click(ButtonWithHandler(visible, "ChangeButton_ButtonClicked"));
             Assert.False(button.InGameUIControl.IsVisible);
+            var inputButton = uiEditor.InGameEditableControls.First(c => c.ControlName == "Game Input Button");
+            app.OnGameThread(() => inputButton.selectMe(null, null));
+            Assert.Equal("Rounded", All(new[] { properties }).OfType<UIStyleVariantOptionsPanel>().Single().ActionValue);
 
             var scroll = All(new[] { properties }).OfType<ScrollPanel>().Single();
             var stack = App.Field<StackPanel>(properties, "propertyStack");

@@ -634,7 +634,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             uistylePanel.Height = (0.275f);
             uistylePanel.UIStyleVariant = 5;
             uistylePanel.Padding = new Vector4(0.02f, 0.05f, 0.02f, 0.05f);
-            DataBinding styleVariantBinding = new DataBinding("ActionEditorPanel_FillType", "StyleVariant", systemProvider);
+            DataBinding styleVariantBinding = new DataBinding(UIStyleVariantOptionsPanel.PropertyNameActionValue, "StyleVariant", systemProvider);
             styleVariantBinding.BindMode = BindingMode.OneWayToTarget;
             styleVariantBinding.TwoWaySyncMode = TwoWayBindingSyncMode.OnLoseFocus;
             uistylePanel.AddBinding(styleVariantBinding);
