@@ -1,4 +1,6 @@
 using System.Reflection;
+using CaldaTra.Engine.Animation;
+using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Platform;
@@ -393,6 +395,18 @@ namespace PocketGameDeveloper.Tests
             var onClick = All(new[] { properties }).OfType<ButtonActionTypeEditorPanel>().Single();
             Assert.True(stack.ActualHeight > scroll.ActualHeight);
             Assert.True(onClick.ActualY + onClick.ActualHeight <= stack.ActualY + stack.ActualHeight);
+            var joystick = uiEditor.InGameEditableControls.First(c => c.ControlName == "Joystick");
+            app.OnGameThread(() => joystick.selectMe(null, null));
+            var background = All(new[] { properties }).OfType<SpriteAnimationPropertyEditorPanel>().Single(p => p.DataBindings.Any(b => b.SourceValuePath == "BackJoyStickPropertyValue"));
+            app.OnGameThread(() =>
+            {
+                var factories = editor.LoadedGameEngine.GetSystem<IAssetFactorySystem>();
+                var texture = factories.AssetFactory<TextureFactory>().CreateTexture(8, 8, new TextureSamplerKey(), Color.Red);
+                var stick = new SpriteAnimation("Stick", editor.LoadedGameEngine);
+                stick.AddFrame(new SpriteAnimationFrame(factories.AssetFactory<SpriteAtlasFactory>().CreateSprite(texture, new Vector2(4, 4), new Rectangle(0, 0, 8, 8)).Ref.SpriteImages[0], .25f, editor.LoadedGameEngine));
+                joystick.setBackStickImageProperty(editor.LoadedGameEngine.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(stick));
+            });
+            Assert.Equal(joystick.BackJoyStickPropertyValue.SerializedReferenceId, background.SpriteAnimationToPlay?.SerializedReferenceId);
 
             Back();
             for (int i = 0; i < 100 && All(app.Shown()).Any(c => c.GetType().Name == "UIEditorScreen"); i++)

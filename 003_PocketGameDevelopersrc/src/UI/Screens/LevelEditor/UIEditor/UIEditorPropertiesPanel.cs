@@ -475,7 +475,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             propertyStack.AddChild(backgroundjoyStickPropertyImagesBox);
 
             SpriteAnimationPropertyEditorPanel backgroundJoyStickPicker = new SpriteAnimationPropertyEditorPanel(systemProvider);
-            backgroundJoyStickPicker.AddBinding(new DataBinding("SpriteAnimationEditorPanel_Animation", "ImagePropertyValue", systemProvider));
+            backgroundJoyStickPicker.AddBinding(new DataBinding("SpriteAnimationEditorPanel_Animation", "BackJoyStickPropertyValue", systemProvider));
             backgroundJoyStickPicker.AddEventBinding(new SimpleEventBinding("backgroundStickClick", "AnimationPropertyClicked", systemProvider));
 
             backgroundjoyStickPropertyImagesBox.AddChild(backgroundJoyStickPicker);
@@ -499,7 +499,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             propertyStack.AddChild(routingImageBox);
 
             SpriteAnimationPropertyEditorPanel routingInputButtonPicker = new SpriteAnimationPropertyEditorPanel(systemProvider);
-            routingInputButtonPicker.AddBinding(new DataBinding("SpriteAnimationEditorPanel_Animation", "ImagePropertyValue", systemProvider));
+            routingInputButtonPicker.AddBinding(new DataBinding("SpriteAnimationEditorPanel_Animation", "RoutingButtonImage", systemProvider));
             routingInputButtonPicker.AddEventBinding(new SimpleEventBinding("routingButtonImageClick", "AnimationPropertyClicked", systemProvider));
 
             routingImageBox.AddChild(routingInputButtonPicker);
