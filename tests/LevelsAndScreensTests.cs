@@ -544,7 +544,7 @@ namespace PocketGameDeveloper.Tests
             });
             Assert.Equal(2f, following.EntityHandle.Ref.GetComponent<Camera2D>().Ref.zoomLevelProperty.Value);
             Assert.Equal(camera.EnableCameraFollowing, following.EnableCameraFollowing);
-            Assert.Equal(3f, following.XYDif.Y);
+            Assert.Equal(3f, following.YDif.Y);
 
             var music = (GenericAudioPropertyEditorModel)Shown<ComposedMusicPropEditorPanel>().DataContext;
             Assert.Same(engine.FindComponent<CGameOverlayStateManager>().Ref.BackgroundAudioProperty.Value, music.ScriptedAudioToPlay);

@@ -21,6 +21,7 @@ using PocketGameDeveloper.src.GameObjects;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
 using PocketGameDeveloper.src.UI.Screens.LevelEditor;
+using PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor;
 using PocketGameDeveloper.src.UI.Screens.PlayScreen;
 using Xunit;
 
@@ -259,12 +260,14 @@ namespace PocketGameDeveloper.Tests
                 var loaded = game.GetSystem<IEngineSystem>().Engine;
                 Vector3 pixel = loaded.Input.RawMouse.ScreenPositionFromWorld(Vector3.Zero, loaded);
                 editor.Behavior.LevelInteractionClick(new Vector2(pixel.X, pixel.Y));
+                // the camera tab's Y Distance
+                new CameraEditorModel(false, editor, app.Engine).CamearaYProperty = 0.1f;
             });
 
             app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
             WaitForPopups();
             Assert.Single(app.Shown().OfType<PlayGameScreen>());
-            var (shown, heights, running) = app.OnGameThread(() =>
+            var (shown, heights, running, lift) = app.OnGameThread(() =>
             {
                 var player = (CRunningPlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CRunningPlayer)).Single().BaseRef;
                 SpriteImage frame = player.EntityHandle.Ref.GetComponent<CSpriteRender>().Ref.SpriteToDraw.Ref;
@@ -273,6 +276,7 @@ namespace PocketGameDeveloper.Tests
                 var seen = new List<Vector3>();
                 Frames(game, new Point(400, 300), ButtonState.Released, 90);
                 seen.Add(at.Position);
+                float above = game.GetSystem<IEngineSystem>().Engine.FindComponent<C2DFollowingCamera>().Ref.EntityHandle.Ref.Transform.Ref.Position.Y - at.Position.Y;
                 for (int tap = 0; tap < 3; tap++)
                 {
                     Frames(game, new Point(400, 300), ButtonState.Pressed, 1);
@@ -281,9 +285,11 @@ namespace PocketGameDeveloper.Tests
                     Frames(game, new Point(400, 300), ButtonState.Released, 150);
                     seen.Add(at.Position);
                 }
-                return (pixel, seen, player.gameRunning);
+                return (pixel, seen, player.gameRunning, above);
             });
             Assert.Equal(new Color(200, 200, 200), shown);
+            // the camera keeps above the runner it follows
+            Assert.True(lift > 1f, lift.ToString());
             // the ground's top edge is at -1.5; the player's box reaches 0.5 below its centre
             Assert.InRange(heights[0].Y, -1.05f, -0.95f);
             for (int tap = 0; tap < 3; tap++)

@@ -53,15 +53,16 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor
         }
 
         /// <summary>
-        /// Vertical distance the camera keeps from the player it follows.
+        /// Vertical distance the camera keeps from the player it follows: the following camera's
+        /// YDif, which its side-scrolling follow adds each frame.
         /// </summary>
         public float CamearaYProperty
         {
-            get { return followingCamera == null ? 0f : followingCamera.Ref.XYDif.Y; }
+            get { return followingCamera == null ? 0f : followingCamera.Ref.YDif.Y; }
             set
             {
                 if (followingCamera == null) return;
-                followingCamera.Ref.XYDif = new Vector2(followingCamera.Ref.XYDif.X, value);
+                followingCamera.Ref.YDif = new Vector2(followingCamera.Ref.YDif.X, value);
                 NotifyPropertyChange(nameof(CamearaYProperty));
             }
         }
