@@ -54,7 +54,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor
 
         /// <summary>
         /// Vertical distance the camera keeps from the player it follows: the following camera's
-        /// YDif, which its side-scrolling follow adds each frame.
+        /// YDif, which its side-scrolling follow adds each frame, and XYDif, which its plain
+        /// follow keeps.
         /// </summary>
         public float CamearaYProperty
         {
@@ -62,6 +63,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor
             set
             {
                 if (followingCamera == null) return;
+                followingCamera.Ref.XYDif = new Vector2(followingCamera.Ref.XYDif.X, value);
                 followingCamera.Ref.YDif = new Vector2(followingCamera.Ref.YDif.X, value);
                 NotifyPropertyChange(nameof(CamearaYProperty));
             }
