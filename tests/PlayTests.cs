@@ -247,6 +247,7 @@ namespace PocketGameDeveloper.Tests
             int screensBefore = app.Screens.AllScreens.Count;
             LevelEditorVM editor = CreateGame("Endless Runner");
             var game = editor.LoadedGameEngine;
+            SpriteImage middleIcon = null;
             app.OnGameThread(() =>
             {
                 EntityBase block = new EntityBase("Block", game);
@@ -262,6 +263,8 @@ namespace PocketGameDeveloper.Tests
                 editor.Behavior.LevelInteractionClick(new Vector2(pixel.X, pixel.Y));
                 // the camera tab's Y Distance
                 new CameraEditorModel(false, editor, app.Engine).CamearaYProperty = 0.1f;
+                middleIcon = editor.CurrentLayerImage.Ref;
+                editor.LayerButton_ButtonClicked(null, new ScreenLocationClickedArgs(app.Engine.GetSystem<IInputSystem>(), Vector2.Zero, Vector2.Zero));
             });
 
             app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
@@ -303,6 +306,9 @@ namespace PocketGameDeveloper.Tests
 
             app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
             WaitForPopups();
+            // the layer picked before Play: back in the editor, the layer button shows the layer painted on
+            Assert.Equal("Middle Layer", ((PocketGameDeveloper.src.LevelPlacementHelpers.ILevelLayerProvider)editor.PlacementHelper).CurrentLayerName);
+            Assert.Same(middleIcon, editor.CurrentLayerImage.Ref);
             var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
             app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
             var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();

@@ -592,6 +592,8 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 			{
 				if (intent.IntentResult == TransitionIntentResult.Success)
 				{
+					// The reload rebuilds the placement helper on the middle layer; the icon follows.
+					CurrentLayerImage = layerTexture2;
 					NotifyingRecursiveProgressBarPopup.ConstructAndTransitionToAsyncTaskReportingPopup(1007,
 						behavior.ReloadCurrentSceneOnReturnFromPlayAsync, screenManager, systemProvider);
 				}
