@@ -215,6 +215,9 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(new[] { true, true, true }, dirty);
             Assert.Equal(new[] { "Back Layer", "Front Layer", "Middle Layer" }.OrderBy(n => n), layers.OrderBy(n => n));
             Assert.Equal(3, icons.Count);
+            // the layers' depths: the front layer is nearest the editor camera (at positive z), so drawn over the others
+            var map = editor.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CTileMap>().Ref;
+            Assert.Equal(new[] { "Back Layer", "Middle Layer", "Front Layer" }, map.LayerMap.Values.OrderBy(l => l.Ref.EntityHandle.Ref.Transform.Ref.Position.Z).Select(l => l.Ref.LayerName));
             Assert.Equal(new[] { true, true }, drawn.Skip(1));
 
             // The placement that brings the level to 100 entities warns of memory limits.
