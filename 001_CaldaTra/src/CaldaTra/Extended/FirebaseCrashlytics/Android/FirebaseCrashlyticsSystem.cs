@@ -164,10 +164,10 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 // Custom attributes are written after the fixed keys, so a custom key with the
                 // same name, such as "Currency", overwrites the fixed value. A null attribute
-                // value throws on ToString.
+                // value is stored as a null string.
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -182,7 +182,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -196,7 +196,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             var bundle = new Bundle();
             foreach (KeyValuePair<string, object> attribute in customAttributes)
             {
-                bundle.PutString(attribute.Key, attribute.Value.ToString());
+                bundle.PutString(attribute.Key, attribute.Value?.ToString());
             }
         }
 
@@ -208,7 +208,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -223,7 +223,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -250,7 +250,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -262,7 +262,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -275,7 +275,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -311,7 +311,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -324,7 +324,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -340,7 +340,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
@@ -371,7 +371,7 @@ namespace CaldaTra.Extended.FirebaseCrashlytics.Android
             {
                 foreach (KeyValuePair<string, object> attribute in customAttributes)
                 {
-                    bundle.PutString(attribute.Key, attribute.Value.ToString());
+                    bundle.PutString(attribute.Key, attribute.Value?.ToString());
                 }
             }
         }
