@@ -292,6 +292,8 @@ namespace PocketGameDeveloper
         protected override void OnDestroy()
         {
             TryLogLifecycleChange(nameof(OnDestroy));
+            AppDomain.CurrentDomain.UnhandledException -= CurAppDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
             base.OnDestroy();
         }
 
