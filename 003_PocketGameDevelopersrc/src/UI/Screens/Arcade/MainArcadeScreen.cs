@@ -115,7 +115,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Arcade
                     var newscreen = base.ScreenManager.Ref.ActivateNewScreen();
                     newscreen.Ref.AddChild(fileBrowser);
 
-                    TransitionIntent t = new TransitionIntent(22, "Pick a game to import");
+                    TransitionIntent t = new TransitionIntent(IntentCodeImportGames, "Pick a game to import");
                     ((UIControl)sender).ScreenManager.Ref.TransitionToWithIntent(newscreen, null, null, t);
                 }
                 else
