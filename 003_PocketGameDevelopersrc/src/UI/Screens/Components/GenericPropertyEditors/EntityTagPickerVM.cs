@@ -84,7 +84,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 		/// </summary>
 		public void RootButton_ButtonClicked(EntityTagVM vm)
 		{
-            sourceIntent.IntentResult = TransitionIntentResult.ResolvedIntent;
+            sourceIntent.IntentResult = TransitionIntentResult.Success;
             // The result is the EntityTagVM itself, not the bare tag, so callers must read its
             // Tag.
             sourceIntent.ResultValue = vm;
