@@ -1060,10 +1060,13 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                     loadedGame.LoadedGameEngine
                 ));
                 CUIManager cUIManager = new CUIManager(uiWidth, uiHeight, null, loadedGame.LoadedGameEngine);
-                loadedGame.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out string uiThemeId);
-                // The UIThemeID metadata must exist and parse as ulong. Otherwise ulong.Parse
-                // throws and the scene is not built.
-                cUIManager.ScreenManager.Ref.CurrentTheme = assetCache.LoadObject<CaldaTra.UI.UIRendering.UITheme>(ulong.Parse(uiThemeId));
+                // The theme is set only when the UIThemeID metadata exists and parses as ulong.
+                // Otherwise no theme is set here and the scene is still built.
+                if (loadedGame.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out string uiThemeId) &&
+                    ulong.TryParse(uiThemeId, out ulong uiThemeAssetId))
+                {
+                    cUIManager.ScreenManager.Ref.CurrentTheme = assetCache.LoadObject<CaldaTra.UI.UIRendering.UITheme>(uiThemeAssetId);
+                }
                 uiManagementEntity.AddComponent(cUIManager);
 
                 uiManagementEntity.AddComponent(new CaldaTra.TEMP_POCKET_STUFF.CGameOverlayStateManager(cUIManager.ScreenManager.Ref, null, loadedGame.LoadedGameEngine));
