@@ -653,9 +653,11 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 			if (renderState != null && renderState.Ref.ManagedScreenManager.Ref.CurrentTheme == null)
 			{
 				string metadataID;
-				LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out metadataID);
-				var newTheme = LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(ulong.Parse(metadataID));
-				renderState.Ref.ManagedScreenManager.Ref.CurrentTheme = newTheme;
+				if (LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out metadataID))
+				{
+					var newTheme = LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(ulong.Parse(metadataID));
+					renderState.Ref.ManagedScreenManager.Ref.CurrentTheme = newTheme;
+				}
 			}
 			// The scene is saved first, and the popup carries the given code. 1006 and 88 returns
 			// start play mode.
