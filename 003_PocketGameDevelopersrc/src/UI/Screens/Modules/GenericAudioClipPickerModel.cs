@@ -194,10 +194,10 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
                 }
             }
 
-            // ListIsEmpty stays true unless a list holds more than three entries. Three clips
-            // leave it true and a fourth sets it false. Music models are added to AllAudioClips,
+            // ListIsEmpty stays true unless a list holds at least one entry. A single clip sets
+            // it false. Music models are added to AllAudioClips,
             // so AllMusicClips still has a count of 0 here.
-            if (AllAudioClips.Count > 3 || AllMusicClips.Count > 3)
+            if (AllAudioClips.Count > 0 || AllMusicClips.Count > 0)
             {
                 ListIsEmpty = false;
             }
@@ -526,8 +526,8 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
                     model.OnClicked += ClipModel_OnClicked;
                     allAudioClips.Add(model);
 
-                    // Here a single clip is enough to set ListIsEmpty to false, unlike the
-                    // three-entry threshold in the constructor. Nothing sets it back to true on a
+                    // Here a single clip is enough to set ListIsEmpty to false, as in the
+                    // constructor. Nothing sets it back to true on a
                     // refresh.
                     if(ListIsEmpty)
                     {
