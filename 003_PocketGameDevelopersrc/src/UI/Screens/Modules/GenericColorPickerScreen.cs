@@ -61,7 +61,7 @@ class GenericColorPickerScreen : UIControl
 		mainScrollPanel.AddChild(colorList);
 
 		TextBlock titleText = new TextBlock(systemProvider);
-		AddBinding(new DataBinding("UITextBlockText", nameof(GenericColorPickerModel.TitleBarText), systemProvider));
+		titleText.AddBinding(new DataBinding("UITextBlockText", nameof(GenericColorPickerModel.TitleBarText), systemProvider));
 		// This fixed text is what shows unless a binding on the block replaces it.
 		titleText.Text = "Select Color";
 		titleText.TextHorizontalJustification = HorizontalAlignment.Center;
