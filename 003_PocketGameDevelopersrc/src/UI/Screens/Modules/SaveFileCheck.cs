@@ -100,7 +100,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
 
             yesLbl.TextHorizontalJustification = HorizontalAlignment.Center;
 
-            yesLbl.TextVerticalJustfication = VerticalAlignment.Center;
+            yesLbl.TextVerticalJustfication = VerticalAlignment.middle;
 
 
             yesLbl.TextColor = new Color(102, 102, 102);
