@@ -88,10 +88,6 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             checkMark.AddBinding(new DataBinding("UIIsVisible", "IsDrumTrack", systemProvider));
             dragHandle.AddChild(checkMark);
 
-            // Adds the same panel to the button a second time. The button's Children[0] is still
-            // this panel, as the handler expects.
-            drumTrackToggleButton.AddChild(dragHandle);
-
             UIControl startingNoteHolder = new UIControl(systemProvider);
             startingNoteHolder.Height = 0.2f;
             startingNoteHolder.Width = 0.3f;
