@@ -20,6 +20,7 @@ namespace PocketGameDeveloper.src.UI.Screens
             // because this control is its own template.
             collectionOfLooks.AddBinding(new DataBinding("ItemsSource", "Beats", systemProvider));
             collectionOfLooks.ItemsSourceTemplate = this;
+            this.AddChild(collectionOfLooks);
             
 			Button buttonOverBottomTrack = new Button(systemProvider);
             buttonOverBottomTrack.AddEventBinding(new SimpleEventBinding("AddNoteByLocation", "ButtonClicked", systemProvider));
