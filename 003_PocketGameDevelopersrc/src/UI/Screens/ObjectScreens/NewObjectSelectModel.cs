@@ -84,11 +84,15 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens
                             // Only kept handles stay undisposed; the list owns them from here on.
                             AvailableEntityTemplates.Add(objHandle);
                         }
+                        else
+                        {
+                            objHandle.DisposeHandle();
+                        }
                     }
                     else
                     {
                         // Packs that are not entity templates are released at once. Entity
-                        // templates that fail the type test are neither added nor disposed here.
+                        // templates that fail the type test are released above.
                         objHandle.DisposeHandle();
                     }
                 } catch (Exception e)

@@ -265,11 +265,15 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScr
                                 }
                             }
                         }
+                        else
+                        {
+                            currentItem.DisposeHandle();
+                        }
                     }
                     else
                     {
-                        // Only packages that are not starter packs are disposed. Starter packs
-                        // that fail the game filter keep their loaded handle.
+                        // Packages that are not starter packs are disposed here. Starter packs
+                        // that fail the game filter are released above.
                         currentItem.DisposeHandle();
                     }
                 }
