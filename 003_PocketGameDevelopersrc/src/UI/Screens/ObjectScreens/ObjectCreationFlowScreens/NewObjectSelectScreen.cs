@@ -224,7 +224,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.ObjectCreationFlowScr
             // fixed fraction.
             dataTemplate.HeightType = DimensionType.Stars;
             dataTemplate.Direction = StackPanelDirection.Vertical;
-            dataTemplate.DataContext = DataContext;
+            dataTemplate.DataContext = dataContext;
 
 
             return dataTemplate;
