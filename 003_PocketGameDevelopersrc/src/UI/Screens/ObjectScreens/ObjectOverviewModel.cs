@@ -16,6 +16,7 @@ using CaldaTra.Structures;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using System;
+using System.Linq;
 
 namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens
 {
@@ -135,11 +136,15 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens
             }
 
             //default is always the first one
-            SpriteAnimation NewDefaultSpriteAnimation = LoadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(entityTemplateModel.TemplateEntity).AllAnimationsForThisEntity()[0].Ref;
-            if(CollisionModel != null)
-                CollisionModel.DefaultSpriteAnimation = NewDefaultSpriteAnimation;
-            if(entityTemplateModel != null)
-                entityTemplateModel.DefaultSpriteAnimation = NewDefaultSpriteAnimation;
+            var allAnimations = LoadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(entityTemplateModel.TemplateEntity).AllAnimationsForThisEntity();
+            if (allAnimations.Any())
+            {
+                SpriteAnimation NewDefaultSpriteAnimation = allAnimations[0].Ref;
+                if(CollisionModel != null)
+                    CollisionModel.DefaultSpriteAnimation = NewDefaultSpriteAnimation;
+                if(entityTemplateModel != null)
+                    entityTemplateModel.DefaultSpriteAnimation = NewDefaultSpriteAnimation;
+            }
 
             if (intent != null)
             {

@@ -31,7 +31,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         /// The old handle is disposed before a new one is requested, so the cache is never holding
         /// two for this model.
         /// </summary>
-        public SpriteAnimation DefaultSpriteAnimation { get { return defaultSpriteAnimation.Ref; } set { if (defaultSpriteAnimation != null) defaultSpriteAnimation.DisposeHandle(); if (value != null) { defaultSpriteAnimation = LoadedGameEngine.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<SpriteAnimation>(value); } else defaultSpriteAnimation = null; NotifyPropertyChange(nameof(DefaultSpriteAnimation)); } }
+        public SpriteAnimation DefaultSpriteAnimation { get { return defaultSpriteAnimation?.Ref; } set { if (defaultSpriteAnimation != null) defaultSpriteAnimation.DisposeHandle(); if (value != null) { defaultSpriteAnimation = LoadedGameEngine.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<SpriteAnimation>(value); } else defaultSpriteAnimation = null; NotifyPropertyChange(nameof(DefaultSpriteAnimation)); } }
 
         Vector2 topLeftColliderWorldPoint;
 
@@ -127,9 +127,12 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         public CollisionPropertyEditorModel(ISystemProvider systemProvider, EntityBase entity, ISystemProvider loadedGameEngine)
         {
             LoadedGameEngine = loadedGameEngine;
-            // Current just grab the first one
-            SpriteAnimation anim = loadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(entity).AllAnimationsForThisEntity()[0].Ref;
-            DefaultSpriteAnimation = anim;
+            // Current just grab the first one; an object without animations has none to show
+            var allAnimations = loadedGameEngine.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<SpriteAnimationTool>(entity).AllAnimationsForThisEntity();
+            if (allAnimations.Count > 0)
+            {
+                DefaultSpriteAnimation = allAnimations[0].Ref;
+            }
 
             sourceRectangleCollider = entity.GetComponent<CRectangleCollider>().Ref;
             // The setters run the UI sync, so the UI points and outline box are ready after these
