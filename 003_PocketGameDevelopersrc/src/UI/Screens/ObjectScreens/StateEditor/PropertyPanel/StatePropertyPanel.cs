@@ -180,6 +180,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyP
                 txt.TextVerticalJustfication = VerticalAlignment.TOP;
                 txt.X = 0.25f;
                 txt.AddBinding(new DataBinding("UITextBlockText", "TransitionName", systemProvider));
+                button.AddChild(txt);
                 
                 // This label is added to the button and sits to the left of the coloured box at X
                 // 0.55.
