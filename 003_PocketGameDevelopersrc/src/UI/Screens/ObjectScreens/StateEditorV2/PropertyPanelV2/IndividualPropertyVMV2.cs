@@ -209,15 +209,15 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2.Propert
                 stateName = "New Action";
             }
 
-            // transType is reused for the target state's type. If the state has no stored type, it
-            // still holds the transition type, and that string is then looked up in the state icon
-            // table.
-            if (editor.CheckForStateType(transition.ToState))
+            // A target state with no stored type, or one no longer a key of TypesToIcons, shows
+            // the Idle icon, as the state graph shows it.
+            string stateType = AvailableStateTypesV2.Idle;
+            if (editor.CheckForStateType(transition.ToState) && AvailableStateTypesV2.TypesToIcons.ContainsKey(editor.GetStateType(transition.ToState)))
             {
-                transType = editor.GetStateType(transition.ToState);
+                stateType = editor.GetStateType(transition.ToState);
             }
 
-            StateIcon = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>(AvailableStateTypesV2.TypesToIcons[transType]);
+            StateIcon = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>(AvailableStateTypesV2.TypesToIcons[stateType]);
 
             StateName = stateName;
         }
