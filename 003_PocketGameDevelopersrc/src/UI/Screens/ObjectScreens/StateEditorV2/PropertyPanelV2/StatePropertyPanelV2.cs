@@ -168,6 +168,7 @@ public class StatePropertyPanelV2 : UIControl, IUITemplateSelector
             // terms.
             TransitionText.X = .25f;
             TransitionText.AddBinding(new DataBinding("UITextBlockText", "TransitionName", systemProvider));
+            TransitionButton.AddChild(TransitionText);
 
             TextBlock toStateTextBlock = new TextBlock(systemProvider);
             toStateTextBlock.Text = "To: ";
