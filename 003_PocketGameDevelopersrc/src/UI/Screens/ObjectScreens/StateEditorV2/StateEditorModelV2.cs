@@ -190,6 +190,9 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
                         1.0f, LoadedGameEngine, out JumpStateV2 jump);
                     AddNewState(jump, friendlyName, stateNameKey, AvailableStateTypesV2.TypesToIcons[stateNameKey], animationTool);
                     break;
+                default:
+                    animationTool.UnPauseAssetSaving(true);
+                    break;
             }
             editorToolsSystem.FinishToolTransaction();
 
