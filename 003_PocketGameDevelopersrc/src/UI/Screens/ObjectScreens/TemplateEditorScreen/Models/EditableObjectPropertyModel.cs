@@ -85,6 +85,14 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
 
                 // Assumes a linked prefab wraps an EntityBase with a CSpriteAnimator; its default
                 // animation becomes the preview.
+                if (wrappedProperty.Value.ReferenceIsValid)
+                {
+                    internalNoCopyHandle = wrappedProperty.Value.Ref.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestNewInstanceOfHandleForAsset<PrefabWrapper>(wrappedProperty.Value);
+                }
+                else
+                {
+                    internalNoCopyHandle = loadedGameEngine.GetSystem<IAssetCacheSystem>().RequestNewInstanceOfHandleForAsset<PrefabWrapper>(wrappedProperty.Value);
+                }
                 EntityBase entity = wrappedProperty.Value.Ref.WrappedObject.BaseRef as EntityBase;
                 spriteAnimationValue = loadedGameEngine.GetSystem<IAssetCacheSystem>().RequestNewInstanceOfHandleForAsset<SpriteAnimation>(entity.GetComponent<CSpriteAnimator>().Ref.DefaultAnimation);
                 HasValue = true;
