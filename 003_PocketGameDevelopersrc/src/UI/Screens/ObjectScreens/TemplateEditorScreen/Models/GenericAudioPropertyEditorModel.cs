@@ -123,7 +123,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
                     ClipName = soundData.GetName();
                 else
                 {
-                    IAudioClip audioClipRef = (IAudioClip)scriptedAudioToPlay.Value.ClipToPlay;
+                    IAudioClip audioClipRef = scriptedAudioToPlay.Value.ClipToPlay.ReferencedAsset;
                     ClipName = audioClipRef.Name;
                     // A clip name found in the fallback is written back to the tool, so later
                     // lookups use the stored name.
