@@ -108,8 +108,11 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             if (overlayScreenManager.CurrentTheme == null)
             {
                 string themeId;
-                levelEditorModel.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out themeId);
-                overlayScreenManager.CurrentTheme = levelEditorModel.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(ulong.Parse(themeId));
+                ulong themeNumber;
+                if (levelEditorModel.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out themeId) && ulong.TryParse(themeId, out themeNumber))
+                {
+                    overlayScreenManager.CurrentTheme = levelEditorModel.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(themeNumber);
+                }
             }
             showEditedScreen();
 

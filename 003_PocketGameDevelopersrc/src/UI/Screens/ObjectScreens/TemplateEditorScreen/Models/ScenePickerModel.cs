@@ -218,13 +218,16 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             {
                 var handle = LoadedGame.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>();
                 // A theme is loaded only when none is set, so a new screen picks up the game's
-                // UIThemeID theme. The ID must be present and numeric for UInt64.Parse to succeed.
+                // UIThemeID theme. When the ID is missing or not numeric, no theme is loaded.
                 if (handle != null && handle.Ref.ManagedScreenManager.Ref.CurrentTheme == null)
                 {
                     string themeid = string.Empty;
-                    levelEditorModel.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out themeid);
-                    var theme = levelEditorModel.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(UInt64.Parse(themeid));
-                    handle.Ref.ManagedScreenManager.Ref.CurrentTheme = theme;
+                    ulong themeNumber;
+                    if (levelEditorModel.LoadedGameEngine.GetSystem<IGameMetadataSystem>().TryGetMetadataValue("UIThemeID", out themeid) && UInt64.TryParse(themeid, out themeNumber))
+                    {
+                        var theme = levelEditorModel.LoadedGameEngine.GetSystem<IAssetCacheSystem>().LoadObject<UITheme>(themeNumber);
+                        handle.Ref.ManagedScreenManager.Ref.CurrentTheme = theme;
+                    }
                 }
                 var newScreen = new UIScreen(LoadedGame.LoadedGameEngine);
                 // New screens start at a fixed size of 32 by 18.
