@@ -189,6 +189,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         public void SetAnimation(SpriteEditorAnimationModel animModel)
         {
             animationModel = animModel;
+            animationModel.measurmentForContextMenu = measurmentForContextMenu;
+            animationModel.contextMenu = contextMenu;
             DataContext = animationModel;
 
             animationModel.SetActiveFrame(animationModel.AnimationFrames[0]);
