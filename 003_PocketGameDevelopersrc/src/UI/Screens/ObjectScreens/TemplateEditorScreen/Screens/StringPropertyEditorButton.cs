@@ -78,16 +78,16 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             labelBinding = new DataBinding(tbElt2, "UITextBlockText", this, PropertyNameStringTextValue, systemProvider);
             labelBinding.BindMode = BindingMode.TwoWay;
             labelBinding.TwoWaySyncMode = TwoWayBindingSyncMode.TargetToSourceOnDetach;
-            labelBinding.DataConverter = new SourceIntTargetStringConverter();
+            labelBinding.DataConverter = null;
             labelBinding.Bind();
         }
 
         private void ToopTipButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             Button btn = (Button)sender;
-            // An exact type check, so subclasses of EditablePropertyModel get no popup; a null
-            // DataContext throws NullReferenceException here.
-            if (btn.DataContext.GetType() == typeof(EditablePropertyModel))
+            // Any EditablePropertyModel, including subclasses, opens the popup; a null
+            // DataContext opens nothing.
+            if (btn.DataContext is EditablePropertyModel)
             {
                 EditablePropertyModel editVm = (EditablePropertyModel)btn.DataContext;
 
