@@ -202,13 +202,14 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             var screen = new ScenePickerScreen(viewModel, systemProvider);
             screen.DataContext = viewModel;
 
+            List<ulong> scenes = loadedGame.getAllSceneIdsForGame();
+            // Takes the first scene id of the game; a game with no scenes opens no picker.
+            if (scenes.Count == 0)
+                return;
+            ulong someOtherId = scenes[0];
+
             var handle = ((UIControl)sender).ScreenManager.Ref.ActivateNewScreen();
             handle.Ref.AddChild(screen);
-
-            List<ulong> scenes = loadedGame.getAllSceneIdsForGame();
-            // Takes the first scene id of the game, so the game must have at least one scene or
-            // this indexing throws.
-            ulong someOtherId = scenes[0];
 
             ScenePickerScreen.ScenePickerTransitionObject transferObject = new ScenePickerScreen.ScenePickerTransitionObject(someOtherId, loadedGame);
 
