@@ -204,7 +204,7 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
             base.Update(time);
 
             // Nothing runs while paused, including after a crash transition, because a failed
-            // Update does not push onto the monitor.
+            // Update pushes onto the monitor.
             if(updatePauseMonitor.Count == 0)
             {
                 try
@@ -218,6 +218,7 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
                     // Set so the draw pass skips the engine for the rest of this screen's life,
                     // since its state after a failed update is not to be drawn.
                     crashHappenedInUpdate = true;
+                    updatePauseMonitor.Push(true);
 
                     systemProvider.GetSystem<IAnalyticsSystem>().CrashRecordException(ex);
 
@@ -262,6 +263,7 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
 
                         sourceIntent.IntentResult = TransitionIntentResult.Fail;
                         sourceIntent.ResultValue = new GameCrashedInfo(model.LoadedGameEngine, ex, GameCrashedInfo.CrashableGameState.Play_Draw);
+                        updatePauseMonitor.Push(true);
 
                         ScreenManager.Ref.TransitionBackReturningIntent(null, null, sourceIntent, true);
                     }
