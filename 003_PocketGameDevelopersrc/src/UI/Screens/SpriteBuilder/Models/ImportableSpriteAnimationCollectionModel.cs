@@ -158,7 +158,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             // The directory listing is kept so that a FileExists miss can be checked against it
             // and sent along with any logged failure.
             var toLog = fileSystem.EnumerateDirectory(PathToDirectory, FileEnumerationType.FilesAbsolute);
-            if(!fileSystem.FileExists(PreviewImagePath, new FileDriveTypeDefinition(FileDriveType.Internal)))
+            if(!string.IsNullOrEmpty(previewImageName) && !fileSystem.FileExists(PreviewImagePath, new FileDriveTypeDefinition(FileDriveType.Internal)))
             {
                 // FileExists can report false while the enumeration still shows a file ending in
                 // the same name. In that case validation logs the mismatch and carries on instead
