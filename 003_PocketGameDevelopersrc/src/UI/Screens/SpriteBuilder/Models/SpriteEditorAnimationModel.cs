@@ -340,6 +340,10 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             // can be selected afterwards.
             int animationIndex = AnimationFrames.IndexOf(modelToRemove);
 
+            //An animation keeps at least one frame
+            if (AnimationFrames.Count <= 1)
+                return;
+
             //Remove from the animation
             animationToPlay.Ref.RemoveFrame(modelToRemove.RawSpriteAnimationFrame);
 
