@@ -275,7 +275,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
             Button thisButton = (Button)src;
 
             // The lock is tied to the account, so a logged-out user can neither lock nor unlock.
-            if (this.UserID == ":)")
+            if (this.UserID == null || this.UserID == ":)")
             {
                 string lockMessage = "You aren't logged in so we can't verify who you are. You have to be logged in so we can hook the sprite to your account.";
 
