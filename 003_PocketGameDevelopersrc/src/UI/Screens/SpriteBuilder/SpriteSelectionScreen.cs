@@ -390,7 +390,8 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
                 ObjectHandle<SpriteAnimation> defaultHandle = assetCache.RequestHandleForAsset(allSpriteAnimations[0]);
                 // Keep the old default so it can be evicted from the animator cache once the new
                 // one is playing.
-                SpriteAnimation oldDefault = compAnimator.Ref.DefaultAnimation.Ref;
+                ObjectHandle<SpriteAnimation>? oldDefaultHandle = compAnimator.Ref.DefaultAnimation;
+                SpriteAnimation oldDefault = (oldDefaultHandle != null && oldDefaultHandle.ReferenceIsValid) ? oldDefaultHandle.Ref : null;
                 compAnimator.Ref.DefaultAnimation = defaultHandle;
                 // Restart the animator on the new default so it stops playing the animation that
                 // was just replaced.
