@@ -71,12 +71,12 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteViewingScreen
             var children = fileAccess.EnumerateDirectory(directory + "\\Textures", FileEnumerationType.File);
             foreach (var child in children)
             {
-                // Splitting on the first '.' drops the extension and anything after it, e.g.
-                // "...\Textures\hero.png" gives "...\Textures\hero", then the last path segment
-                // "hero".
-                var onlyName = child.Split('.')[0];
-                var splitForPath = onlyName.Split('\\');
-                onlyName = splitForPath[splitForPath.Length - 1];
+                // The last path segment is taken first, then the text from its last '.' is dropped,
+                // e.g. "...\Textures\hero.png" gives "hero.png", then "hero".
+                var splitForPath = child.Split('\\');
+                var onlyName = splitForPath[splitForPath.Length - 1];
+                var extensionStart = onlyName.LastIndexOf('.');
+                if (extensionStart >= 0) onlyName = onlyName.Substring(0, extensionStart);
                 // Each texture is loaded as the asset at offset 0 of its file.
                 var textureHandle = assetCache.LoadObject<STexture>(assetCache.AssetIdForFileAndOffset(assetCache.FileIdForFileLocation(fileSystem.CreateAssetFileLocation<STexture>(onlyName)), 0));
                 AllTextures.Add(textureHandle);
