@@ -72,8 +72,7 @@ namespace PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens
         }
 
         /// <summary>
-        /// dataContext is never read, so each option button is the same plain button with no text
-        /// from its action string.
+        /// Each option button shows the text of its action string.
         /// </summary>
         public UIControl ConstructForData(object dataContext, UIControl parent)
         {
@@ -82,6 +81,9 @@ namespace PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens
             DialogueOption.Width = 0.2f;
             DialogueOption.UIStyleVariant = 2;
             DialogueOption.BackgroundSkinColor = Microsoft.Xna.Framework.Color.DarkGray;
+            TextBlock DialogueOptionTextBlock = new TextBlock(systemProvider);
+            DialogueOptionTextBlock.Text = dataContext?.ToString();
+            DialogueOption.AddChild(DialogueOptionTextBlock);
             return DialogueOption;
             
         }
