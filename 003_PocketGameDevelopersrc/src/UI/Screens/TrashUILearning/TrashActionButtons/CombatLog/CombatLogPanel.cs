@@ -35,7 +35,7 @@ namespace PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.
             StackPanel stackPanel;
 
             stackPanel = new StackPanel(systemProvider);
-            stackPanel.Direction = StackPanelDirection.HORIZONTAL;
+            stackPanel.Direction = StackPanelDirection.VERTICAL;
             stackPanel.X = 0.0f;
             stackPanel.Padding = new Microsoft.Xna.Framework.Vector4(0, 0.05f, 0, 0);
             stackPanel.StackSpacing = 0.05f;
