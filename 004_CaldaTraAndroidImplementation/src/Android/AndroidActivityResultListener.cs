@@ -43,9 +43,7 @@ namespace CaldaTra.AndroidImplementation.Android
 
 		private void OnActivityResult(object source, OnActivityResultEventArgs args)
 		{
-			// Unsubscribes on the first event whatever its code, so later results never reach this
-			// listener.
-			callbacks.OnActivityResultReceived -= OnActivityResult;
+			// Unsubscribes only once a result completes the task, so non-matching results are skipped.
 
 			if (args != null)
 			{
@@ -57,12 +55,14 @@ namespace CaldaTra.AndroidImplementation.Android
 			{
 				if (args.ReqeustCode.Equals(filterCode))
 				{
+					callbacks.OnActivityResultReceived -= OnActivityResult;
 					// TrySetResult never throws if the task already has a result.
 					Complete.TrySetResult(new AndroidActivityResultListenerResult(args.Data, args.ReqeustCode, args.ResultCode));
 				}
 			}
 			else
 			{
+				callbacks.OnActivityResultReceived -= OnActivityResult;
 				Complete.TrySetResult(new AndroidActivityResultListenerResult(args.Data, args.ReqeustCode, args.ResultCode));
 			}
 		}
