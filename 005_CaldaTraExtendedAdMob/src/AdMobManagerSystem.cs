@@ -137,10 +137,15 @@ namespace CaldaTra.Extended.AdMob
                 rewardedAdLock.Release();
                 return;
             }
-            ad = new RewardedAdWrapper(admobAppId, nameToRegister, adPlacementId, isIAPRewarded, iapRewardedAdId, context, IsTestDevice, systemProvider);
-            registeredRewardedAds[nameToRegister] = ad;
-
-            rewardedAdLock.Release();
+            try
+            {
+                ad = new RewardedAdWrapper(admobAppId, nameToRegister, adPlacementId, isIAPRewarded, iapRewardedAdId, context, IsTestDevice, systemProvider);
+                registeredRewardedAds[nameToRegister] = ad;
+            }
+            finally
+            {
+                rewardedAdLock.Release();
+            }
         }
 
         /// <summary>
@@ -159,9 +164,15 @@ namespace CaldaTra.Extended.AdMob
                 throw new NotSupportedException("Can't show an unregistered ad with name " + adName);
             }
 
-            RewardedAdViewResult result = await ad.ViewRewardedAd(requestedReward);
-
-            rewardedAdLock.Release();
+            RewardedAdViewResult result;
+            try
+            {
+                result = await ad.ViewRewardedAd(requestedReward);
+            }
+            finally
+            {
+                rewardedAdLock.Release();
+            }
 
             return result;
         }
@@ -180,9 +191,15 @@ namespace CaldaTra.Extended.AdMob
                 throw new NotSupportedException("Can't show an unregistered ad with name " + adName);
             }
 
-            RewardedAdPossibleReward[] result = await ad.RequestAdWithReward();
-
-            rewardedAdLock.Release();
+            RewardedAdPossibleReward[] result;
+            try
+            {
+                result = await ad.RequestAdWithReward();
+            }
+            finally
+            {
+                rewardedAdLock.Release();
+            }
 
             return result;
         }
