@@ -874,6 +874,8 @@ namespace CaldaTra.Extended.Cloud.Common
 				Version = toUseVersion
 			};
 
+			try
+			{
 			foreach (var entry in catalog.IAPItemsById)
 			{
 				IAPCatalogItem catalogItem = entry.Value;
@@ -905,6 +907,14 @@ namespace CaldaTra.Extended.Cloud.Common
 
 					newAssetCatalog.AllAssetPacks.Add(newAssetPack);
 				}
+			}
+			}
+			catch (Exception e)
+			{
+				string failureReason = "Failed to build the asset pack catalog from the IAP catalog";
+				analytics.CrashLog(failureReason);
+				analytics.CrashRecordException(e);
+				return new CloudOperationResult<AssetPackCatalogMetadata>(null, CacheLocation.Cloud, false, failureReason);
 			}
 
 			return new CloudOperationResult<AssetPackCatalogMetadata>(newAssetCatalog, CacheLocation.Cloud, true, "");
