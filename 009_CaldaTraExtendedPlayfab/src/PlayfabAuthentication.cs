@@ -182,9 +182,9 @@ namespace CaldaTra.Extended.Playfab
             var lastResponse = await this.GetCurrentUserWithLock(false, loginBehavior, reporting);
             // With a failed login there is no session to send, so nothing is requested from the
             // service.
-            if (lastResponse.WasSuccess == false)
+            if (lastResponse == null || lastResponse.WasSuccess == false)
             {
-                string message = "Can't update user display name since login failed with " + lastResponse.Error;
+                string message = "Can't update user display name since login failed with " + (lastResponse == null ? "no cached login" : lastResponse.Error);
                 this.analytics.CrashLog(message);
                 this.lockLoginObject.Release();
                 return new CloudOperationResult<string>(string.Empty, CacheLocation.Error, false, message);
@@ -249,9 +249,9 @@ namespace CaldaTra.Extended.Playfab
             await this.lockLoginObject.WaitAsync();
 
             var lastResponse = await this.GetCurrentUserWithLock(false, loginBehavior, reporting);
-            if (lastResponse.WasSuccess == false)
+            if (lastResponse == null || lastResponse.WasSuccess == false)
             {
-                string message = "Can't update user icon url since login failed with " + lastResponse.Error;
+                string message = "Can't update user icon url since login failed with " + (lastResponse == null ? "no cached login" : lastResponse.Error);
                 this.analytics.CrashLog(message);
                 this.lockLoginObject.Release();
                 return new CloudOperationResult<string>(string.Empty, CacheLocation.Error, false, message);
@@ -893,15 +893,18 @@ namespace CaldaTra.Extended.Playfab
                 iapUserInventory = new IAPUserInventory(payload.PlayerProfile.PlayerId);
             }
 
-            // Currency is copied only when the payload also has an inventory list. None of the
-            // login requests in this class ask for the inventory.
+            // Items and currency are copied independently, whenever each is present in the
+            // payload.
             if (payload.UserInventory != null)
             {
                 foreach (var item in payload.UserInventory)
                 {
                     iapUserInventory.Items.Add(new IAPUserInventoryItem(item.CatalogVersion, item.DisplayName, item.ItemClass, item.ItemId, item.ItemInstanceId, item.RemainingUses));
                 }
+            }
 
+            if (payload.UserVirtualCurrency != null)
+            {
                 foreach (var currency in payload.UserVirtualCurrency)
                 {
                     iapUserInventory.Currency.Add(new IAPCurrencyValue(currency.Key, currency.Value, true));

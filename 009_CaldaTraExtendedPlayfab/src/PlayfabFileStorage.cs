@@ -246,9 +246,9 @@ namespace CaldaTra.Extended.Playfab
 		private async Task<CloudOperationResult<T>> CheckUserLogin<T>(LoginBehavior loginBehavior, ITaskReportingContext taskReporting, string sourceMethod)
 		{
 			var loginResult = await auth.GetCurrentUser(loginBehavior, taskReporting);
-			if(loginResult.WasSuccess == false)
+			if(loginResult == null || loginResult.WasSuccess == false)
 			{
-				string error = sourceMethod + " will fail due to failure to login. Login failure message was: " + loginResult.Error;
+				string error = sourceMethod + " will fail due to failure to login. Login failure message was: " + loginResult?.Error;
 
 				analytics.CrashLog(error);
 				return new CloudOperationResult<T>(default(T), CacheLocation.Cloud, false, error);
