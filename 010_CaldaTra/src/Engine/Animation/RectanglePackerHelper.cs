@@ -88,7 +88,7 @@ namespace CaldaTra.Engine.Animation {
             if (placedRectangle == false) {
                 // Growth is recursive. Each Grow doubles CurrentDimensions, so the retry repeats
                 // until the content fits or the limit test fails.
-                if (CurrentDimensions * 2 < MaxDimensios) {
+                if (CurrentDimensions * 2 <= MaxDimensios) {
                     Grow();
                     return PlaceRectangle(width, height, out dest);
                 }
