@@ -301,13 +301,17 @@ namespace CaldaTra.Engine.Audio
                 int sampleRate = clipToPlay.SampleRate;
                 AudioChannels channelSetup = clipToPlay.AudioChannel;
                 // These are byte offsets for the crop window. For example, 1 second at 44100 Hz
-                // stereo 16-bit gives 176400 bytes. The whole buffer is still passed to
-                // SoundEffect below.
-                int audioCropStartPosition = SoundEffect.GetSampleSizeInBytes(clipToPlay.RawAudioStartTime, sampleRate, channelSetup);
-                int audioCropEndPosition = SoundEffect.GetSampleSizeInBytes(clipToPlay.RawAudioEndTime, sampleRate, channelSetup);
+                // stereo 16-bit gives 176400 bytes. They are rounded to whole samples and kept
+                // inside the buffer, since the time to bytes round trip can land one byte short
+                // and SoundEffect refuses a part sample. Only the bytes inside this window are
+                // passed to SoundEffect below.
+                int blockAlign = (int)channelSetup * 2;
+                int audioCropStartPosition = Math.Min(audioBuffer.Length, (SoundEffect.GetSampleSizeInBytes(clipToPlay.RawAudioStartTime, sampleRate, channelSetup) + blockAlign / 2) / blockAlign * blockAlign);
+                int audioCropEndPosition = Math.Min(audioBuffer.Length, (SoundEffect.GetSampleSizeInBytes(clipToPlay.RawAudioEndTime, sampleRate, channelSetup) + blockAlign / 2) / blockAlign * blockAlign);
                 int cropSize = audioCropEndPosition - audioCropStartPosition;
 
-                byte[] rawPlayingBuffer = audioBuffer;
+                byte[] rawPlayingBuffer = new byte[cropSize];
+                Array.Copy(audioBuffer, audioCropStartPosition, rawPlayingBuffer, 0, cropSize);
 
                 if (soundEffect != null)
                 {
@@ -322,6 +326,7 @@ namespace CaldaTra.Engine.Audio
                 if (fireAsOneOff)
                 {
                     updatedSoundEffectsToDispose.Add(soundEffect);
+                    soundEffectCache.Remove(clipToPlay);
                 }
                 else
                 {
