@@ -36,7 +36,7 @@ namespace CaldaTra.Engine.Audio
         }
 
         /// <summary>
-        /// systemProvider stays unset until OnBeforeSerialize copies it from the context. TryLoad
+        /// systemProvider stays unset until OnBeforeSerialize or OnAfterDeserialize copies it from the context. TryLoad
         /// needs it to reach the asset cache.
         /// </summary>
         public IAudioClipReferenceWrapper()
@@ -104,6 +104,7 @@ namespace CaldaTra.Engine.Audio
 
         public void OnAfterDeserialize(StraySerializationContext context)
         {
+            this.systemProvider = context.SystemProvider;
         }
     }
 }
