@@ -21,10 +21,9 @@ namespace CaldaTra.Engine.Binding.Converters
 
         public object ConvertFromTargetBackToSource(object target)
         {
-            // Throws unless the target is a boxed float, so the null fallback below is never
-            // reached.
-            var newfloat = (float)target;
-            return target?.ToString() ?? "";
+            // Null or text that does not parse as a float becomes 0.
+            float.TryParse(target?.ToString(), out var newfloat);
+            return newfloat;
         }
     }
 }
