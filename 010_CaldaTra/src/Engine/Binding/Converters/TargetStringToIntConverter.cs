@@ -22,10 +22,9 @@ namespace CaldaTra.Engine.Binding.Converters
 
         public object ConvertFromTargetBackToSource(object target)
         {
-            // Throws unless the target is a boxed int, so a null target throws before the null
-            // check below.
-            var newint = (int)target;
-            return target?.ToString() ?? "";
+            // Null or text that does not parse as an int becomes 0.
+            int.TryParse(target?.ToString(), out var newint);
+            return newint;
         }
     }
 }
