@@ -277,6 +277,7 @@ namespace CaldaTra.Engine.Binding
             }
 
             sourceResolver.Unbind();
+            targetResolver.Unbind();
         }
 
         private void SetSourceToValueOfTarget()
