@@ -71,16 +71,20 @@ namespace CaldaTra.Engine.Binding
         }
 
         /// <summary>
-        /// The flag is set before the lookup; a missing property makes the GetMethod access throw
-        /// with the resolver already marked bound.
+        /// The flag is set only after the property is found; a missing property is logged and
+        /// leaves the resolver unbound.
         /// </summary>
         public void Bind()
         {
-            isBound = true;
             Type objectType = sourceObject.GetType();
-            // GetDeclaredProperty sees only properties declared on the runtime type itself, not
-            // inherited ones.
-            PropertyInfo foundProperty = objectType.GetTypeInfo().GetDeclaredProperty(propertyName);
+            // GetRuntimeProperty sees properties declared on the runtime type and inherited ones.
+            PropertyInfo foundProperty = objectType.GetRuntimeProperty(propertyName);
+            if (foundProperty == null)
+            {
+                log.LogErrorSource("Can't Bind a SourceObjectResolver for Object {0} and Property {1} because the property wasn't found!", LogDomainType.CaldaTra, sourceObject, propertyName);
+                return;
+            }
+            isBound = true;
             propertyGetMethod = foundProperty.GetMethod;
             propertySetMethod = foundProperty.SetMethod;
             propertyBound = foundProperty;
