@@ -87,8 +87,9 @@ namespace CaldaTra.Engine.Binding
             propertyBound = foundProperty;
 
             isBound = true;
-            // Each Bind adds another subscription, and Unbind does not remove it, so repeated
-            // binds raise SourceValueChanged several times per change.
+            // Any earlier subscription is removed first, so repeated binds raise
+            // SourceValueChanged once per change.
+            sourceObject.SimplePropertyChanged -= SourceObject_SimplePropertyChanged;
             sourceObject.SimplePropertyChanged += SourceObject_SimplePropertyChanged;
         }
 
@@ -107,6 +108,7 @@ namespace CaldaTra.Engine.Binding
 
         public void Unbind()
         {
+            sourceObject.SimplePropertyChanged -= SourceObject_SimplePropertyChanged;
             isBound = false;
         }
     }
