@@ -75,6 +75,8 @@ namespace CaldaTra.Engine.Cameras
             {
                 desiredWidthProperty.Value = Width;
                 desiredHeightProperty.Value = Height;
+                baseDesiredWidthProperty.Value = Width;
+                baseDesiredHeightProperty.Value = Height;
             }
             PerspectiveValuesChanged();
         }
