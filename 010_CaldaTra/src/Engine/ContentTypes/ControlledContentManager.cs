@@ -13,6 +13,7 @@ public class ControlledContentManager : ContentManager
 {
     private Dictionary<string, object> _cachedItems;
     private Dictionary<string, IDisposable> _cachedDisposables;
+    private Dictionary<string, List<IDisposable>> _nestedDisposables;
 
     private Microsoft.Xna.Framework.Graphics.GraphicsDevice Graphics;
     private ILogSystem Log;
@@ -23,6 +24,7 @@ public class ControlledContentManager : ContentManager
         Log = log;
         _cachedItems = new Dictionary<string, object>();
         _cachedDisposables = new Dictionary<string, IDisposable>();
+        _nestedDisposables = new Dictionary<string, List<IDisposable>>();
         RootDirectory = "Content";
         this.Graphics = Graphics;
     }
@@ -37,9 +39,11 @@ public class ControlledContentManager : ContentManager
         if (!_cachedItems.TryGetValue(assetName, out object asset))
         {
             // ReadAsset creates a fresh instance and does not use the base cache; the callback
-            // does nothing.
-            asset = ReadAsset<T>(assetName, recordDisposable);
+            // collects the nested disposables of this asset.
+            var nested = new List<IDisposable>();
+            asset = ReadAsset<T>(assetName, nested.Add);
             _cachedItems.Add(assetName, asset);
+            _nestedDisposables.Add(assetName, nested);
             if (asset is IDisposable)
             {
                 _cachedDisposables.Add(assetName, (IDisposable)asset);
@@ -63,6 +67,15 @@ public class ControlledContentManager : ContentManager
         }
 
         _cachedDisposables.Clear();
+        foreach (var nestedList in _nestedDisposables.Values)
+        {
+            foreach (var nested in nestedList)
+            {
+                nested.Dispose();
+            }
+        }
+
+        _nestedDisposables.Clear();
     }
 
 
@@ -81,6 +94,16 @@ public class ControlledContentManager : ContentManager
         else
         {
             Log.LogVerbose("Unloaded nondisposable managed content {0}", assetName);
+        }
+
+        if (_nestedDisposables.TryGetValue(assetName, out List<IDisposable> nestedList))
+        {
+            foreach (var nested in nestedList)
+            {
+                nested.Dispose();
+            }
+
+            _nestedDisposables.Remove(assetName);
         }
 
         _cachedItems.Remove(assetName);
