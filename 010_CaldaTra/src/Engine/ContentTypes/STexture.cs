@@ -127,6 +127,7 @@ namespace CaldaTra.Engine.ContentTypes
             // The texture is released through the asset factory by its Texture.Name, not by this
             // object.
             systemProvider.GetSystem<IAssetFactorySystem>().AssetFactory<NativeAssetFactory>().Unload(this.Texture.Name);
+            HasLoaded = false;
 
             ObjectUnloaded?.Invoke(this, new EventArgs());
         }
@@ -193,7 +194,7 @@ namespace CaldaTra.Engine.ContentTypes
 
                 // Only the one element at colorPosition is sent, so the GPU copy is updated
                 // without resending the whole array.
-                Texture.SetData(new Color[1] { col }, colorPosition, 1);
+                Texture.SetData(0, new Rectangle(pos.X, pos.Y, 1, 1), new Color[1] { col }, 0, 1);
             }
         }
 
