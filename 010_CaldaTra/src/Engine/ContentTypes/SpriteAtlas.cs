@@ -161,13 +161,13 @@ namespace CaldaTra.Engine.ContentTypes
 			int atlasHeight = Texture.Ref.Height;
 
 			//try to fit it on the current row first
-			if (TopRightOfLastSprite.X + width < atlasWidth)
+			if (TopRightOfLastSprite.X + width < atlasWidth && TopRightOfLastSprite.Y + height <= atlasHeight)
 			{
 				return true;
 			}
-			// Uses Y without adding MaxCurrentRowSize, unlike the new-row test in
-			// RequestNewSpriteImage, so the two methods can disagree.
-			if (TopRightOfLastSprite.Y + height < atlasHeight && width < atlasWidth)
+			// Uses the same new-row test as RequestNewSpriteImage, starting below the current
+			// row's tallest sprite.
+			if (TopRightOfLastSprite.Y + MaxCurrentRowSize + height < atlasHeight && width < atlasWidth)
 			{
 				return true;
 			}
@@ -184,7 +184,7 @@ namespace CaldaTra.Engine.ContentTypes
 			int atlasHeight = Texture.Ref.Height;
 			Rectangle rectangle = Rectangle.Empty;
 			//try to fit it on the current row first
-			if (TopRightOfLastSprite.X + width < atlasWidth)
+			if (TopRightOfLastSprite.X + width < atlasWidth && TopRightOfLastSprite.Y + height <= atlasHeight)
 			{
 				rectangle = new Rectangle(TopRightOfLastSprite.X, TopRightOfLastSprite.Y, width, height);
 				TopRightOfLastSprite = new Point(TopRightOfLastSprite.X + width, TopRightOfLastSprite.Y);
