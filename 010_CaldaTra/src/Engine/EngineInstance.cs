@@ -519,6 +519,10 @@ namespace CaldaTra.Engine
             _allEntities.AddRange(_entitiesToAdd);
             for (int i = 0; i < _entitiesToAdd.Count; i++)
             {
+                if (!_allEntities.Contains(_entitiesToAdd[i]))
+                {
+                    _allEntities.Add(_entitiesToAdd[i]);
+                }
                 _entitiesToAdd[i].HandleDisposed += Entity_HandleDisposed;
                 _entitiesToAdd[i].Ref.OnEntityAdded();
                 serviceManagerSystem.RegisterEntity(_entitiesToAdd[i].Ref);
