@@ -206,8 +206,13 @@ namespace CaldaTra.Engine.Entities
                 }
                 else
                 {
-                    // Falls back to the default with the overshoot carried over. DefaultAnimation
-                    // must be set here, or this dereferences null.
+                    // Falls back to the default with the overshoot carried over. Without a valid
+                    // default there is nothing to fall back to, so the animator sleeps.
+                    if (DefaultAnimation == null || !DefaultAnimation.ReferenceIsValid)
+                    {
+                        IsSleeping = true;
+                        return;
+                    }
                     SetCurrentAnimation(DefaultAnimation.Ref, extraTime, false, false, false, false);
                 }
             }
@@ -262,7 +267,7 @@ namespace CaldaTra.Engine.Entities
 
             // IsDefault is based on equality with the default's referenced asset. It drives the
             // forced loop or hold below, which overrides the caller's loop and hold arguments.
-            if (curAnimation.Equals(DefaultAnimation.Ref))
+            if (DefaultAnimation != null && curAnimation.Equals(DefaultAnimation.Ref))
             {
                 IsDefault = true;
             }
