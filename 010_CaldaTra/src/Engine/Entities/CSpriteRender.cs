@@ -341,8 +341,10 @@ namespace CaldaTra.Engine.Entities
 
 			cb.LogSuperVerboseSource("CSpriteRender {0} is initializing draw commands", "Components", SerializedAssetId);
 
+			bool drawCommandIsNew = false;
 			if(drawCommand == null)
 			{
+				drawCommandIsNew = true;
 				// Draw commands come from a shared pool; OnEntityRemoved clears this one and hands
 				// it back.
 				drawCommand = systemProvider.GetSystem<IGraphicsSystem>().GetDrawCommandPool().GetDrawCommandFromPool<DrawCommandIndexedPrimitives>();
@@ -364,8 +366,8 @@ namespace CaldaTra.Engine.Entities
 				this.SerializedAssetId
 			);
 
-			// The property block is created and attached only once, and later calls only swap its
-			// texture, so repeated initialisation never attaches a second block.
+			// The property block is created only once and attached to each newly fetched command,
+			// and later calls only swap its texture, so repeated initialisation never attaches a second block.
 			if (materialPropertyBlock == null)
 			{
 				materialPropertyBlock = new MaterialPropertyBlock(systemProvider);
@@ -374,6 +376,10 @@ namespace CaldaTra.Engine.Entities
 				materialPropertyBlock.AddMaterialProperty(new ContentTypes.MaterialPropertyVector4("DiffuseColor", Vector4.One));
 				materialPropertyBlock.AddMaterialProperty(new ContentTypes.MaterialPropertyVector4("UVFlip", ContentTypes.Shader.UV_FLIP_DEFAULT));
 
+				drawCommandIsNew = true;
+			}
+			if (drawCommandIsNew)
+			{
 				drawCommand.AddMaterialPropertyBlock(new ObjectHandle<MaterialPropertyBlock>(materialPropertyBlock));
 			}
 			materialPropertyBlock.SetTexture(spriteToDrawProperty.Value.Ref.SourceAtlas.Texture, 0);
