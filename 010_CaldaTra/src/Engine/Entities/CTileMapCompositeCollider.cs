@@ -26,6 +26,7 @@ namespace CaldaTra.Engine.Entities
 
         //Local Data
         bool parentLayerInitialized = false;
+        CTileMapLayer subscribedLayer;
         TilemapCompositeColliderGenerator compositeColliderGenerator;
 
         // Properties
@@ -214,13 +215,20 @@ namespace CaldaTra.Engine.Entities
         }
 
         /// <summary>
-        /// Subscribes to the layer's tile events once its handle is valid. There is no matching
-        /// unsubscribe here, so each call adds another pair of handlers.
+        /// Subscribes to the layer's tile events once its handle is valid. Handlers on the
+        /// previously subscribed layer are removed first, so only one pair is ever attached.
         /// </summary>
         private void updateLayer(ISystemProvider systemProvider)
         {
+            if (subscribedLayer != null)
+            {
+                subscribedLayer.OnTileAdded -= Ref_OnTileAdded;
+                subscribedLayer.OnTileRemoved -= Ref_OnTileRemoved;
+                subscribedLayer = null;
+            }
             if (this.LayerForColliders != null && this.LayerForColliders.ReferenceIsValid)
             {
+                subscribedLayer = this.LayerForColliders.Ref;
                 this.LayerForColliders.Ref.OnTileAdded += Ref_OnTileAdded;
                 this.LayerForColliders.Ref.OnTileRemoved += Ref_OnTileRemoved;
             }
