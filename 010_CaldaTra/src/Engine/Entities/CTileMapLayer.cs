@@ -120,8 +120,8 @@ namespace CaldaTra.Engine.Entities
             //Set tile's local transform to a tilemap space 
             Vector2 tileCenter = GetWorldPositionForTileIndex(key);
             // LocalPosition is relative to the layer after SetParent. The X and Y come from the
-            // cell, while Z copies the layer's world Z.
-            tile.EntityHandle.Ref.Transform.Ref.LocalPosition = new Vector3(tileCenter.X, tileCenter.Y, this.EntityHandle.Ref.Transform.Ref.Position.Z);
+            // cell, while Z is zero so the tile shares the layer's world Z.
+            tile.EntityHandle.Ref.Transform.Ref.LocalPosition = new Vector3(tileCenter.X, tileCenter.Y, 0f);
 
             tile.ParentLayer = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(this);
 
