@@ -111,9 +111,9 @@ namespace CaldaTra.Engine.Entities
             this.spriteFrameProperty = this.GetProperty(this.CreateProperty("SpriteFrame", "TileMapTile", "", true, "Template", 0));
             this.tileSpriteProperty = this.GetProperty(this.CreateProperty("TileSprite", "TileMapTile", "", true, "Template", (ObjectHandle<SpriteAtlas>)null));
             this.isEmptyProperty = this.GetProperty(this.CreateProperty(CTileMapTile.EmptyProperty, "TileMapTile", "", true, "Template", false));
-            // Registered with a null default, so a tile built with the single-argument constructor
-            // has no dictionary until one is assigned. TryGetProperty and PropertyNames read it
-            // directly.
+            // Registered with a null default, then given an empty dictionary below, so a tile built
+            // with the single-argument constructor reports no properties. TryGetProperty and
+            // PropertyNames read it directly.
             this.tileProperties = this.GetProperty(this.CreateProperty("TileProperties", "TileMapTile", "", true, "Template", (Dictionary<string, string>)null));
 
             CollisionLayersMetadata = this.CreateProperty(PropertyNameCollisionLayers, "category", "description", true, string.Empty, (HashSet<string>)null);
@@ -122,6 +122,7 @@ namespace CaldaTra.Engine.Entities
             ParentLayerMetadata = this.CreateProperty(PropertyNameParentLayer, "category", "description", true, string.Empty, (ObjectHandle<CTileMapLayer>)null);
             ParentLayerProperty = this.GetProperty(ParentLayerMetadata);
             CollisionLayers = new HashSet<string>();
+            this.tileProperties.Value = new Dictionary<string, string>();
         }
 
         #region Map Properties
