@@ -337,10 +337,9 @@ namespace CaldaTra.Engine.Entities
     {
       base.OnEntityRemoved();
       SetParent(null);
-      // SetParent(null) on a child removes that child from this list, so a forward index skips
-      // every other child; with children A, B and C, A is removed, B shifts to index 0 and the
-      // loop moves on to C.
-      for (int i = 0; i < _children.Value.Count; i++)
+      // SetParent(null) on a child removes that child from this list, so the list is walked from
+      // the end to keep the remaining indices valid.
+      for (int i = _children.Value.Count - 1; i >= 0; i--)
       {
         _children.Value[i].Ref.SetParent(null);
       }
@@ -348,23 +347,23 @@ namespace CaldaTra.Engine.Entities
 
     #region Translation
     /// <summary>
-    /// Forward is a world-space direction but the shift is added to LocalPosition, so under a
-    /// rotated or scaled parent the move is not along this object's world forward.
+    /// Forward, Right and Up are world-space directions, so each shift is added to the world
+    /// Position and the move follows this object's own axes under any parent.
     /// </summary>
     public void MoveForward(float amount)
     {
       Vector3 worldSpaceShift = Forward * amount;
-      LocalPosition += worldSpaceShift;
+      Position += worldSpaceShift;
     }
     public void MoveRight(float amount)
     {
       Vector3 worldSpaceShift = Right * amount;
-      LocalPosition += worldSpaceShift;
+      Position += worldSpaceShift;
     }
     public void MoveUp(float amount)
     {
       Vector3 worldSpaceShift = Up * amount;
-      LocalPosition += worldSpaceShift;
+      Position += worldSpaceShift;
     }
     public void MoveTo(Vector3 position)
     {
@@ -439,11 +438,11 @@ namespace CaldaTra.Engine.Entities
         // one added in an earlier call.
         this._parent.Value.Ref.Children.Remove(systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<CTransform>(this));
       }
-      // Clearing the field before the early return means SetParent(null) also skips the matrix
-      // rebuild, so world and local values stay as they were.
+      // Clearing the field before the early return means SetParent(null) keeps the world values
+      // and copies them into the local ones.
       this._parent.Value = null;
 
-      if (Parent == null) return;
+      if (Parent == null) { CalculateFromGlobalChange(); return; }
 
       var entityHandle = Parent.Ref.EntityHandle;
       if (entityHandle != null)
@@ -526,13 +525,12 @@ namespace CaldaTra.Engine.Entities
 
       worldInverseTransformationProperty.Value = _inverseWorldTransformation;
 
-      // Here the direction vectors come from the inverse world matrix, while
-      // CalculateFromGlobalChange takes them from the world matrix itself, so the two paths can
-      // leave different Forward, Right and Up values.
-      this.forwardProperty.Value = _inverseWorldTransformation.Forward;
-      this.rightProperty.Value = _inverseWorldTransformation.Right;
-      this.upProperty.Value = _inverseWorldTransformation.Up;
+      // The direction vectors come from the world matrix, the same as in CalculateFromGlobalChange.
+      this.forwardProperty.Value = this.WorldTransformation.Forward;
+      this.rightProperty.Value = this.WorldTransformation.Right;
+      this.upProperty.Value = this.WorldTransformation.Up;
       #endregion
+      foreach (var child in _children.Value) child.Ref.CalculateFromLocalChange(false);
     }
 
     /// <summary>
@@ -593,7 +591,7 @@ namespace CaldaTra.Engine.Entities
         this.worldInverseTransformationProperty.Value = Matrix.Invert(this.worldTransformationProperty.Value);
 
         //Now, using the new world-matrix (and it's inverse) to calculate this objects local transform
-        this.localTransformationProperty.Value = this._parent.Value.Ref.WorldInverseTransformation * this.worldTransformationProperty.Value;
+        this.localTransformationProperty.Value = this.worldTransformationProperty.Value * this._parent.Value.Ref.WorldInverseTransformation;
         this.localInverseTransformationProperty.Value = Matrix.Invert(this.localTransformationProperty.Value);
 
         Vector3 newLocalPosition;
@@ -615,6 +613,7 @@ namespace CaldaTra.Engine.Entities
       rightProperty.Value = _inverseWorldTransformation.Right;
       upProperty.Value = _inverseWorldTransformation.Up;
       #endregion
+      foreach (var child in _children.Value) child.Ref.CalculateFromLocalChange(false);
     }
 
     /// <summary>
