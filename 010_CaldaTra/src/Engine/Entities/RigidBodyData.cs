@@ -117,6 +117,7 @@ namespace CaldaTra.Engine.Entities
             this.AccumulatedForce = accumulatedForce;
             this.DragCoefficient = dragCoefficient;
             FixedRotation = true;
+            IsAwake = true;
             ForceCategoryScaling = new Dictionary<ForceCategories, float>();
             ForcesThatAffectThis = ForceCategories.ForceCategory0;
         }
