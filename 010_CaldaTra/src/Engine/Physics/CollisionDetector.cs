@@ -271,9 +271,9 @@ namespace CaldaTra.Engine.Physics
 
             CollisionContact m = new CollisionContact();
             m.ContactNormal = normDirVec;
-            // dirVec points from B to A, so this point is not between the two centres; it lies
-            // half a distance beyond A.
-            m.ContactPoint = posA + dirVec * 0.5f;
+            // dirVec points from B to A, so stepping back half of it from A gives the midpoint
+            // between the two centres.
+            m.ContactPoint = posA - dirVec * 0.5f;
             m.Penetration = (float)(colA.Radius + colB.Radius) - distance;
             m.PrimA = primA;
             m.PrimB = primB;
