@@ -36,6 +36,9 @@ namespace CaldaTra.Engine.Properties
         /// </summary>
         public void ResetToDefault() {
             T oldValue = Value;
+            if (Owner.TryGetPropertyData(Metadata.PropertyId, out PropertyData<T> ownerData)) {
+                ownerData.HasLocalValue = false;
+            }
             cachedPropertyValues = null;
             T newValue = Value;
 
