@@ -275,8 +275,8 @@ namespace CaldaTra.Engine.Properties
         }
 
         /// <summary>
-        /// Two instances count as equal when they have the same T and the same cached hash.
-        /// Distinct metadata whose hashes collide are therefore reported equal.
+        /// Two instances count as equal when they have the same T and the same fields that the
+        /// hash combines; a hash collision alone does not make them equal.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -285,7 +285,10 @@ namespace CaldaTra.Engine.Properties
             // returns false without calling back into this override.
             if (!Equals(other, null))
             {
-                return GetHashCode().Equals(other.GetHashCode());
+                return GetHashCode().Equals(other.GetHashCode()) && PropertyId == other.PropertyId && Name == other.Name
+                    && Category == other.Category && Description == other.Description && IsSerialized == other.IsSerialized
+                    && InheritancePropertyName == other.InheritancePropertyName && IsTransient == other.IsTransient
+                    && Equals(DefaultValue, other.DefaultValue);
             }
             return false;
         }

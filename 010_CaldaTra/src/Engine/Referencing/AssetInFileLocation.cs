@@ -37,12 +37,11 @@ namespace CaldaTra.Engine.Referencing
         }
 
         /// <summary>
-        /// Equality compares hash codes only, so two different locations with colliding hashes
-        /// count as equal; passing null throws.
+        /// Equality compares the file id and the offset; null is never equal.
         /// </summary>
         public bool Equals(AssetInFileLocation other)
         {
-            return GetHashCode().Equals(other.GetHashCode());
+            return other != null && FileId == other.FileId && OffsetInFile == other.OffsetInFile;
         }
 
         public override bool Equals(object obj)
