@@ -223,8 +223,8 @@ namespace CaldaTra.Engine.Referencing
         }
 
         /// <summary>
-        /// Indexer assignment lets an asset be moved or re-registered without an exception, but its
-        /// previous offset entry is not cleared from the old file map.
+        /// Indexer assignment lets an asset be moved or re-registered without an exception, and its
+        /// previous offset entry is cleared from the old file map.
         /// </summary>
         public void RegisterAssetLocation(ulong assetId, ulong fileId, int offsetInFile, Type assetType)
         {
@@ -233,6 +233,14 @@ namespace CaldaTra.Engine.Referencing
             {
                 assetIdsForFile = new Dictionary<int, ulong>();
                 fileToContainedAssetIdsMapping.Add(fileId, assetIdsForFile);
+            }
+
+            if (assetToFileLocationMapping.TryGetValue(assetId, out AssetInFileLocation oldLocation)
+                && fileToContainedAssetIdsMapping.TryGetValue(oldLocation.FileId, out Dictionary<int, ulong> oldAssetIds)
+                && oldAssetIds.TryGetValue(oldLocation.OffsetInFile, out ulong oldAssetId)
+                && oldAssetId == assetId)
+            {
+                oldAssetIds.Remove(oldLocation.OffsetInFile);
             }
 
             assetIdsForFile[offsetInFile] = assetId;
@@ -345,8 +353,8 @@ namespace CaldaTra.Engine.Referencing
         }
 
         /// <summary>
-        /// Mutates paths inside existing keys of fileLocationsToId, which changes their hash codes
-        /// without rehashing the dictionary.
+        /// Mutates paths inside existing keys of fileLocationsToId, which changes their hash codes,
+        /// then rebuilds that dictionary so the keys are rehashed.
         /// </summary>
         public void RemoveInstancesOfInvalidCharacter(string oldChar, string newChar)
         {
@@ -358,6 +366,7 @@ namespace CaldaTra.Engine.Referencing
             {
                 pair.Key.PlatformIndependentPath = pair.Key.PlatformIndependentPath.Replace(oldChar, newChar);
             }
+            fileLocationsToId = fileLocationsToId.ToDictionary(pair => pair.Key, pair => pair.Value);
         }
 
 
@@ -426,7 +435,10 @@ namespace CaldaTra.Engine.Referencing
             {
                 var id = fileLocationsToId[location];
 
-                var assetIdsInFiles = fileToContainedAssetIdsMapping[id];
+                if (!fileToContainedAssetIdsMapping.TryGetValue(id, out Dictionary<int, ulong> assetIdsInFiles))
+                {
+                    assetIdsInFiles = new Dictionary<int, ulong>();
+                }
                 var orderedList = new List<ulong>();
                 var keyList = assetIdsInFiles.Keys.ToList();
                 // Sorting offsets ascending gives the assets in their on-file order, for example
