@@ -241,7 +241,18 @@ namespace CaldaTra.Engine.Referencing
             // bind against.
             if (DataContext != null)
             {
-                DoBindings();
+                List<SimpleEventBinding> oldEventBindings = e.BaseOldValue as List<SimpleEventBinding>;
+                if (oldEventBindings != null)
+                {
+                    foreach (SimpleEventBinding binding in oldEventBindings)
+                    {
+                        binding.Unbind();
+                    }
+                }
+                foreach (SimpleEventBinding binding in EventDataBindings)
+                {
+                    binding.Bind(this, DataContext);
+                }
             }
         }
 
