@@ -50,10 +50,7 @@ namespace CaldaTra.Engine.Referencing
                 }
             }
 
-            if (tryRunInitially)
-            {
-                CheckIfAllPropertiesAreValid();
-            }
+            CheckIfAllPropertiesAreValid();
         }
 
         private void Property_BasePropertyChanged(object sender, PropertyChangedEventArgs e)
