@@ -42,7 +42,7 @@ namespace CaldaTra.Engine.Referencing
 
         protected ILoadable asLoadable;
 
-        public bool IsLoadable { get; private set; }
+        public bool IsLoadable { get { return asLoadable != null; } }
         public bool ReferenceIsValid { get; protected set; }
 
         public event EventHandler ObjectLoaded;
@@ -108,11 +108,10 @@ namespace CaldaTra.Engine.Referencing
             }
 
             asLoadable = baseRef as ILoadable;
-            // IsLoadable is never reset here, so after one loadable reference it stays true even
-            // when a later reference is not loadable.
+            // IsLoadable follows asLoadable, so it is false whenever the current reference is not
+            // loadable.
             if (asLoadable != null)
             {
-                IsLoadable = true;
                 asLoadable.ObjectLoaded += AsLoadable_ObjectLoaded;
                 asLoadable.ObjectUnloaded += AsLoadable_ObjectUnloaded;
             }
