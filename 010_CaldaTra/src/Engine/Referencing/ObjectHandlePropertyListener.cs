@@ -48,9 +48,9 @@ namespace CaldaTra.Engine.Referencing
         {
             propertyListeningTo = propertyToListenTo;
             propertyListeningTo.BasePropertyChanged += PropertyToListenTo_PropertyChanged;
-            // Handle events are only hooked when the handle already has a reference, so a handle
-            // present without one is not followed until the property changes.
-            if (HandleReferenceIsValid)
+            // Handle events are hooked whenever a handle is present, even one without a reference
+            // yet, so a reference assigned later is followed.
+            if (ObjectHandleIsValid)
             {
                 propertyValueAsHandle.BaseReferenceChanged += HandleValue_ReferenceChanged;
                 propertyValueAsHandle.ObjectLoaded += HandleValue_Loaded;
