@@ -56,7 +56,7 @@ namespace CaldaTra.Engine.Referencing
 			base.SetLoadedAsset(loadedHandle);
 			// The double cast through object is required because BaseRef is not statically a T; a
 			// handle holding another type throws InvalidCastException here.
-			referencedAsset = (T)(object)loadedHandle.BaseRef;
+			referencedAsset = loadedHandle != null ? (T)(object)loadedHandle.BaseRef : default(T);
 		}
 
 	}
