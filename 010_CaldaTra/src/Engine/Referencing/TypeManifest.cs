@@ -504,12 +504,21 @@ namespace CaldaTra.Engine.Referencing
         }
 
         /// <summary>
-        /// Merges the current type manifest data with a source. This does not override any entries already present.
+        /// Merges the current type manifest data with a source. The source's IDs win, since data
+        /// written with them is read next; a local entry they displace is removed from both maps,
+        /// and its surrogate follows its type to the ID it gets next.
         /// </summary>
         /// <param name="other">The source to merge from.</param>
         public void MergeManifest(TypeManifest other)
         {
             this.Log.LogVerboseSource("Merging manifest file", "TypeManifest");
+
+            Dictionary<Type, Type> surrogatesByType = new Dictionary<Type, Type>();
+            foreach (int key in additionalSurrogates.Keys.Where(additionalTypesByID.ContainsKey).ToList())
+            {
+                surrogatesByType[additionalTypesByID[key]] = additionalSurrogates[key];
+                additionalSurrogates.Remove(key);
+            }
 
             foreach (int key in other.predefinedTypesByID.Keys)
             {
@@ -517,10 +526,23 @@ namespace CaldaTra.Engine.Referencing
             }
             foreach (int key in other.additionalTypesByID.Keys)
             {
-                AddAdditionalType(other.additionalTypesByID[key], key);
+                Type otherType = other.additionalTypesByID[key];
+                if (additionalTypesByID.TryGetValue(key, out Type displacedType) && displacedType != otherType)
+                {
+                    additionalTypesByType.Remove(displacedType);
+                }
+                if (additionalTypesByType.TryGetValue(otherType, out int oldId) && oldId != key)
+                {
+                    additionalTypesByID.Remove(oldId);
+                }
+                AddAdditionalType(otherType, key);
                 // For example, merging ID 1005 into a manifest whose nextTypeId is 1002 moves it
                 // to 1006.
                 nextTypeId = Math.Max(nextTypeId, key + 1);
+            }
+            foreach (KeyValuePair<Type, Type> pair in surrogatesByType)
+            {
+                additionalSurrogates[RetrieveOrRegisterType(pair.Key)] = pair.Value;
             }
 
             // Origin IDs are resolved against this manifest after the types are merged, so they
