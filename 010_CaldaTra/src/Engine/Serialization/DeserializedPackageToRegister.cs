@@ -23,8 +23,11 @@ namespace CaldaTra.Engine.Serialization
         public List<ISerializableReferenceAsset> AllAssets { get; private set; }
         public List<ulong> AllAssetIds { get; private set; }
 
+        private readonly int originalObjectOffset;
+
         public DeserializedPackageToRegister(Dictionary<ulong, List<ulong>> assetIdsForGroupMembersByGroup, Dictionary<ulong, List<ISerializableReferenceAsset>> assetsPerGroup, List<ObjectHandle> handlesToRectify, List<SafeLoadAssetReference> safeHandlesToRectify, int originalObjectOffset)
         {
+            this.originalObjectOffset = originalObjectOffset;
             AllObjectHandlesToRectify = handlesToRectify;
             AllSafeReferencesToRectify = safeHandlesToRectify;
             AssetIdsForGroupMembersByGroup = assetIdsForGroupMembersByGroup;
@@ -92,9 +95,14 @@ namespace CaldaTra.Engine.Serialization
                     ulong newProxyId = assetCache.RequestAssetId();
                     OldToNewAssetIdRemapping[oldProxyId] = newProxyId;
                     // The ID list and asset list are edited in place, so any other holder of these
-                    // lists sees the new IDs too. Both lists must be the same length.
+                    // lists sees the new IDs too. The asset for an ID sits originalObjectOffset
+                    // entries earlier in the asset list.
                     idsForGroup[i] = newProxyId;
-                    assetsForGroup[i].SerializedAssetId = newProxyId;
+                    int assetIdx = i - originalObjectOffset;
+                    if (assetIdx >= 0 && assetIdx < assetsForGroup.Count)
+                    {
+                        assetsForGroup[assetIdx].SerializedAssetId = newProxyId;
+                    }
                 }
 
                 remappedIds[OldToNewGroupIdRemapping[originalGroupId]] = idsForGroup;
