@@ -507,6 +507,7 @@ namespace CaldaTra.Engine.Serialization
     public class SerializableEntityReference
     {
         [ProtoMember(1)]
+        [System.ComponentModel.DefaultValue(-1L)]
         public long EntityId { get; set; }
 
         public SerializableEntityReference()
