@@ -1,6 +1,7 @@
 using CaldaTra.Engine.Systems;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 
@@ -69,7 +70,7 @@ namespace CaldaTra.Engine.Serialization
 			// The serializer is built with every registered type as an extra type, so objects of
 			// those types can be written into the object-typed package list; any other runtime
 			// type in the package makes Serialize throw.
-			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeManifestSystem.AllRegisteredTypes());
+			XmlSerializer serializer = GetWrapperSerializer(typeManifestSystem.AllRegisteredTypes());
 			serializer.Serialize(outputStream, inProgressPackage);
 			// The flag is cleared only after a successful write, so if Serialize throws the
 			// package stays open and a new Begin call will throw.
@@ -86,7 +87,7 @@ namespace CaldaTra.Engine.Serialization
 		{
 			// The whole package is deserialized on every call, so reading N entries parses the
 			// stream N times; the stream must be positioned at the start of the package.
-			XmlSerializer serializer = new XmlSerializer(typeof(StrayXmlWrapper), typeManifestSystem.AllRegisteredTypes());
+			XmlSerializer serializer = GetWrapperSerializer(typeManifestSystem.AllRegisteredTypes());
 			StrayXmlWrapper packageToRead = (StrayXmlWrapper)serializer.Deserialize(inputStream);
 
 			// The index must be in the range 0 to PackageContents.Count - 1, or the list indexer
@@ -182,6 +183,23 @@ namespace CaldaTra.Engine.Serialization
 			// without sharing inProgressPackage; the logger is not carried over.
 			return new StrayXmlSerializer(typeManifestSystem);
 		}
+
+		private static XmlSerializer GetWrapperSerializer(Type[] extraTypes)
+		{
+			lock(wrapperSerializerLock)
+			{
+				if(cachedWrapperSerializer == null || !cachedWrapperTypes.SequenceEqual(extraTypes))
+				{
+					cachedWrapperSerializer = new XmlSerializer(typeof(StrayXmlWrapper), extraTypes);
+					cachedWrapperTypes = (Type[])extraTypes.Clone();
+				}
+				return cachedWrapperSerializer;
+			}
+		}
+
+		private static readonly object wrapperSerializerLock = new object();
+		private static XmlSerializer cachedWrapperSerializer;
+		private static Type[] cachedWrapperTypes;
 
 		private bool packageInProgress;
 		private StrayXmlWrapper inProgressPackage;
