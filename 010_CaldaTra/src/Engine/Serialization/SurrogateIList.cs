@@ -26,11 +26,15 @@ namespace CaldaTra.Engine.Serialization
 
         private List<object> temporaryList;
 
+        static SurrogateIList()
+        {
+            // This registers a protobuf surrogate for HashSet<ulong> on the default model once,
+            // before the first instance is constructed.
+            ProtoBuf.Meta.RuntimeTypeModel.Default.Add(typeof(HashSet<ulong>), false).SetSurrogate(typeof(HashSetUlongSurrogate));
+        }
+
         public SurrogateIList()
         {
-            // This registers a protobuf surrogate for HashSet<ulong> on the default model every
-            // time an instance is constructed.
-            ProtoBuf.Meta.RuntimeTypeModel.Default.Add(typeof(HashSet<ulong>), false).SetSurrogate(typeof(HashSetUlongSurrogate));
             
         }
 		public void PopulateWithSource(object source, StraySerializationContext serializationContext)
