@@ -37,6 +37,7 @@ namespace CaldaTra.Engine.Serialization
 		{
 			shaderToUse = source.ShaderToUse;
 			propertyBlock = source.PropertyBlock;
+			BlendState = source.Transparency;
 		}
 
 		public object ReconstructSource(StraySerializationContext serializationContext)
