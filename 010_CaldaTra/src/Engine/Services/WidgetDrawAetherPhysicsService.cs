@@ -89,6 +89,8 @@ public class WidgetDrawAetherPhysicsService : BaseService
                 physicsService = null;
             }
         }
+
+        _pointCount = 0;
     }
 
     /// <summary>
