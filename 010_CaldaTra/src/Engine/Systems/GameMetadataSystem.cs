@@ -110,8 +110,8 @@ namespace CaldaTra.Engine.Systems
             this.gamePath = gamePath;
             this.gameLoaded = true;
 
-            // This is set optimistically. LoadMetadata turns it off only when the file can be
-            // neither read nor created.
+            // This is set optimistically. LoadMetadata turns it off when the file can be
+            // neither read nor created, or when an existing file cannot be parsed.
             this.actuallyHasMetadata = true;
 
             this.LoadMetadata();
@@ -183,12 +183,14 @@ namespace CaldaTra.Engine.Systems
             string metadataFileName = GameMetadataSystem.MetadataFileName;
             string metadataPath = Path.Combine(gamePath, metadataFileName);
             IFileSystemAccessor fileAccess = systemProvider.GetSystem<IFileSystemAccessor>();
+            bool fileOpened = false;
             try
             {
-                // Both the read and the write go through the Packaged drive type. Any failure in
-                // the read path falls through to creating an empty file.
+                // Both the read and the write go through the Packaged drive type. A failure to
+                // open the file falls through to creating an empty file.
                 using (var stream = fileAccess.FileReadStream(metadataPath, new FileDriveTypeDefinition(FileDriveType.Packaged)))
                 {
+                    fileOpened = true;
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(System.Collections.Generic.Dictionary<string, string>));
                     object entityGraphObj = ser.ReadObject(stream);
                     // If the JSON holds something other than a string dictionary, "as" leaves the
@@ -198,11 +200,18 @@ namespace CaldaTra.Engine.Systems
             }
             catch (System.Exception)
             {
+                if (fileOpened)
+                {
+                    // The file exists but could not be parsed; keep it on disk untouched and
+                    // work in memory for this session.
+                    actuallyHasMetadata = false;
+                    gameMetadata = new System.Collections.Generic.Dictionary<string, string>();
+                    return;
+                }
                 //default metadata and persist
                 try
                 {
-                    // An unreadable or corrupt file is replaced with an empty one, and its
-                    // previous contents are lost.
+                    // A file that could not be opened is replaced with an empty one.
                     gameMetadata = new System.Collections.Generic.Dictionary<string, string>();
                     using (var stream = fileAccess.FileWriteStream(metadataPath, new FileDriveTypeDefinition(FileDriveType.Packaged)))
                     {
