@@ -271,7 +271,7 @@ namespace CaldaTra.Engine.Systems
                                                 }
                                                 else if (ohAnim != null)
                                                 {
-                                                    logSystem.LogCritical("SCENE COULDnT FIND NEW ANIM FOR OLD PROPBAG {0} OLDREF: {1}", prop.BaseMetadata.Name, ohAnim.Ref.SerializedAssetId);
+                                                    logSystem.LogCritical("SCENE COULDnT FIND NEW ANIM FOR OLD PROPBAG {0} OLDREF: {1}", prop.BaseMetadata.Name, ohAnim.SerializedReferenceId);
                                                 }
                                             }
                                         }
