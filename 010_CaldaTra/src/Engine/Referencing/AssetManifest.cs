@@ -687,10 +687,10 @@ namespace CaldaTra.Engine.Referencing
                 assetGroupIdsToContainedAssets[assetGroupId] = new List<ulong>(toMerge.assetGroupIdsToContainedAssets[assetGroupId]);
             }
 
-            //Resync IDs
-            nextFileId = toMerge.nextFileId;
-            nextAssetId = toMerge.nextAssetId;
-            nextAssetGroupId = toMerge.nextAssetGroupId;
+            //Resync IDs; each counter keeps the higher value, so later ids repeat none used in either
+            nextFileId = Math.Max(nextFileId, toMerge.nextFileId);
+            nextAssetId = Math.Max(nextAssetId, toMerge.nextAssetId);
+            nextAssetGroupId = Math.Max(nextAssetGroupId, toMerge.nextAssetGroupId);
 
             if (toMerge.gameMetadata != null)
             {

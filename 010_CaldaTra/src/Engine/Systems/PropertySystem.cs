@@ -147,9 +147,9 @@ namespace CaldaTra.Engine.Systems
                 AllPropertyMetadata[existingKv.Name] = existingKv;
             }
 
-            // The counter is taken from mergeWith even if this registry's counter was higher, so
-            // later ids can repeat ones already used here.
-            NextPropertyId = mergeWith.NextPropertyId;
+            // The counter keeps the higher of the two registries' counters, so later ids do not
+            // repeat ones already used in either.
+            NextPropertyId = Math.Max(NextPropertyId, mergeWith.NextPropertyId);
         }
 
         public ISerializableTransformTarget TransformToSerializable(StraySerializationContext serializationContext)
