@@ -197,6 +197,7 @@ namespace CaldaTra.Engine.Systems
 			Stream stream = streamToUse;
 			if (stream == null)
 				stream = OpenWriteStreamForFile(targetFileId);
+			Stream tempStream = null;
 
 			try
 			{
@@ -207,7 +208,7 @@ namespace CaldaTra.Engine.Systems
 				//
 				// Thus, the package is begun on a temp stream and only
 				// finished on the stream provided.
-				Stream tempStream = fileAccessor.FileWriteStream(Path.Combine(fileAccessor.DefaultGameLocation(FileDriveType.Packaged), 
+				tempStream = fileAccessor.FileWriteStream(Path.Combine(fileAccessor.DefaultGameLocation(FileDriveType.Packaged), 
 					"temp.temp"), new FileDriveTypeDefinition(FileDriveType.Packaged));
 				// The package is begun on a scratch stream because the serializer writes root data
 				// when it starts; the real stream only receives the finished package.
@@ -232,6 +233,7 @@ namespace CaldaTra.Engine.Systems
 			}
 			finally 
 			{
+				tempStream?.Dispose();
 				// Never dispose a stream we didn't open.
 				if (streamToUse == null)
 					stream.Dispose();
