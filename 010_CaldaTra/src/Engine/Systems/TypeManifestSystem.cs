@@ -6,8 +6,8 @@ using System.Collections.Generic;
 namespace CaldaTra.Engine.Systems
 {
 	/// <summary>
-	/// Wraps a TypeManifest and caches per-type lookups; the caches are never cleared, including
-	/// when the manifest is cleared or merged.
+	/// Wraps a TypeManifest and caches per-type lookups; the caches are cleared whenever the
+	/// manifest is changed through this system.
 	/// </summary>
 	public class TypeManifestSystem : ITypeManifestSystem, IMergeableSystem<TypeManifest>
 	{
@@ -33,6 +33,7 @@ namespace CaldaTra.Engine.Systems
 
 		public int RegisterType(Type type)
 		{
+			runtimeIdByTypeCache.Clear();
 			return manifest.RegisterType(type);
 		}
 
@@ -44,8 +45,8 @@ namespace CaldaTra.Engine.Systems
 		public int RetrieveIdByType(Type type)
 		{
 			int id = -1;
-			// The manifest's answer is cached on first lookup, so later changes to that type's id
-			// are not seen here.
+			// The manifest's answer is cached on first lookup; the cache is dropped whenever
+			// types are registered, cleared or merged.
 			if (!runtimeIdByTypeCache.TryGetValue(type, out id))
 			{
 				id = manifest.RetrieveIdByType(type);
@@ -57,11 +58,15 @@ namespace CaldaTra.Engine.Systems
 		public void ClearManifest()
 		{
 			manifest.Clear();
+			runtimeIdByTypeCache.Clear();
+			runtimeSurrogateCache.Clear();
 		}
 
 		public void MergeManifest(TypeManifest manifest)
 		{
 			this.manifest.MergeManifest(manifest);
+			runtimeIdByTypeCache.Clear();
+			runtimeSurrogateCache.Clear();
 		}
 
 		public Type[] AllRegisteredTypes()
@@ -72,10 +77,12 @@ namespace CaldaTra.Engine.Systems
 		public void RegisterSurrogate(Type originType, Type surrogateType)
 		{
 			manifest.RegisterSurrogate(originType, surrogateType);
+			runtimeSurrogateCache.Clear();
 		}
 
 		public bool TryRegisterSurrogate(Type originType, Type surrogateType)
 		{
+			runtimeSurrogateCache.Clear();
 			return manifest.TryRegisterSurrogate(originType, surrogateType);
 		}
 
@@ -100,7 +107,7 @@ namespace CaldaTra.Engine.Systems
 			{
 				manifest.TryGetSurrogateType(type, tryInheritance, out returnedSurrogate);
 				// A null result is cached too, so a type without a surrogate is not searched
-				// again, and a surrogate registered later for that type is not found.
+				// again until surrogates are registered, cleared or merged.
 				runtimeSurrogateCache.Add(type, returnedSurrogate);
 			}
 			if (returnedSurrogate != null)
@@ -121,6 +128,8 @@ namespace CaldaTra.Engine.Systems
 		public void Merge(TypeManifest mergeWith)
 		{
 			manifest.MergeManifest(mergeWith);
+			runtimeIdByTypeCache.Clear();
+			runtimeSurrogateCache.Clear();
 		}
 	}
 }
