@@ -54,7 +54,7 @@ namespace CaldaTra.Engine.TilemapSystem.TileTypes {
         /// on the order of recalculation.
         /// </summary>
         public bool DoesMatch(Vector2Int centerTile, AutoTileMapLayer layer, HashSet<uint> tileIdsToMatch) {
-            if (Requirement == RuleRequirement.Free) { return true; }
+            if (Requirement == RuleRequirement.Ignore) { return true; }
 
             // An empty cell fails Match and passes NotMatch.
             TileMapTileData tileToCheck = layer[centerTile + Offset];
@@ -71,7 +71,7 @@ namespace CaldaTra.Engine.TilemapSystem.TileTypes {
                 return !tileIdsToMatch.Contains(tileToCheck.PlacedTileId);
             }
 
-            // Reached only for a RuleRequirement value other than Free, Match or NotMatch.
+            // Reached only for a RuleRequirement value other than Ignore, Match or NotMatch.
             throw new System.NotSupportedException(); //this is just to catch if someone adds a new member to the RuleRequirement enum
         }
     }
