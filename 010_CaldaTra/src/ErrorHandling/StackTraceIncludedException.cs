@@ -3,8 +3,8 @@ using System;
 namespace CaldaTra.ErrorHandling
 {
     /// <summary>
-    /// The supplied stack trace is stored separately; the base StackTrace property is not
-    /// overridden.
+    /// The supplied stack trace is stored separately and returned by the overridden
+    /// StackTrace property.
     /// </summary>
     public class StackTraceIncludedException : Exception
     {
@@ -13,6 +13,11 @@ namespace CaldaTra.ErrorHandling
             : base(message)
         {
             this.actualStackTrace = stackTrace;
+        }
+
+        public override string StackTrace
+        {
+            get { return this.actualStackTrace; }
         }
     }
 }
