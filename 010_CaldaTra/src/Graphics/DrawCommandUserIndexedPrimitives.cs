@@ -47,7 +47,7 @@ namespace CaldaTra.Graphics
             _vertexCount = VertexCount;
             _primitiveType = PrimitiveType;
 
-            // PointList and any other type leave _primitiveCount at its previous value.
+            // PointList and any other type draw one primitive per vertex.
             switch (_primitiveType)
             {
                 case PrimitiveType.LineList:
@@ -70,6 +70,11 @@ namespace CaldaTra.Graphics
                 case PrimitiveType.TriangleStrip:
                     {
                         _primitiveCount = VertexCount - 2;
+                        break;
+                    }
+                default:
+                    {
+                        _primitiveCount = VertexCount;
                         break;
                     }
             }
