@@ -72,6 +72,7 @@ namespace CaldaTra.Graphics
         private string fontSpecialName;
         private ObjectHandle<TextureFontContainer> fontToUse;
         private SGraphics sGraphics;
+        private Vector2 cachedViewportSize;
 
         public ScreenTextRenderer(SGraphics Graphics, EngineInstance Engine, ObjectHandle<Shader> shader, string fontSpecialName)
         {
@@ -110,6 +111,14 @@ namespace CaldaTra.Graphics
             {
                 Log.LogCritical("FARTING ON SCREEN TEXT WUHT");
                 return;
+            }
+
+            Vector2 currentViewportSize = new Vector2(sGraphics.Graphics.Viewport.Width, sGraphics.Graphics.Viewport.Height);
+            if (currentViewportSize != cachedViewportSize)
+            {
+                cachedCommands.Clear();
+                lastUsedFrequencyCache.Clear();
+                cachedViewportSize = currentViewportSize;
             }
 
             TextDrawKey key = new TextDrawKey(text, pos, dims, anchor);
