@@ -185,9 +185,9 @@ namespace CaldaTra.Performance
             {
                 if (obj is EntryKey other)
                 {
-                    // A and B are compared with ==, which for object means reference equality, so
-                    // two boxed values that are equal still count as different keys.
-                    return EntryId.Equals(other.EntryId) && A == other.A && B == other.B;
+                    // A and B are compared with object.Equals, so two boxed values that are equal
+                    // count as the same key.
+                    return EntryId.Equals(other.EntryId) && object.Equals(A, other.A) && object.Equals(B, other.B);
                 }
 
                 return false;
