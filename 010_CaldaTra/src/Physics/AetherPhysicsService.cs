@@ -341,6 +341,7 @@ namespace CaldaTra.Physics
                 {
                     if (prim.ComponentCollider is CRectangleCollider)
                     {
+                        curTransform.localScaleProperty.PropertyChanged -= LocalScaleProperty_PropertyChanged;
                         curTransform.localScaleProperty.PropertyChanged += LocalScaleProperty_PropertyChanged;
                         CRectangleCollider currentCollider = prim.ComponentCollider as CRectangleCollider;
                         Vector2 topLeft = currentCollider.TopLeft;
