@@ -180,6 +180,10 @@ namespace CaldaTra.Physics
 			this.RemoveLeaf(proxyId);
 
 			// Add the proxy back in with the updated data
+			var inc = new Vector3(BOUNDING_INCREASE);
+			this._nodes[proxyId].aabb = new BoundingVolume(
+				(aabb.LowerBounds - inc),
+				(aabb.UpperBounds + inc));
 			if (displacement.X < 0.0f)
 			{
 				// The stored box only grows, on the side the displacement points to. For example,
