@@ -22,7 +22,7 @@ namespace CaldaTra.Platform
         public static HashSet<char> InvalidFileChars = new HashSet<char>()
         {
             '*', '|', ':', '<', '>', '?', '"', '+'
-            , '[', ']', ';', '/',
+            , '[', ']', ';', '/', '\\',
         };
 
         /// <summary>
