@@ -57,9 +57,9 @@ namespace CaldaTra.Scripting.Evaluators.CollectionEvaluators
 		{
 			ICollection<T> collection = Collection.Evaluate(context);
 
-			// Unlike IsEmpty and Contains, there is no null check here, so a null collection is
+			// As with IsEmpty and Contains, a null collection is checked before it is
 			// dereferenced.
-			if(collection.Count > 0)
+			if(collection != null && collection.Count > 0)
 				return true;
 
 			return false;

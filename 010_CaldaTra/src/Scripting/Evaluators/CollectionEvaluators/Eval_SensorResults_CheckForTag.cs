@@ -71,8 +71,10 @@ namespace CaldaTra.Scripting.Evaluators.CollectionEvaluators
 			ICollection<SensorResult> sensorResults = Collection.Evaluate(context);
 			EntityTags tags = TagToCheck.Evaluate(context);
 
-			// Stops at the first match; an empty collection returns false, and a null collection
-			// is not guarded against here.
+			// Stops at the first match; an empty or null collection returns false.
+			if(sensorResults == null)
+				return false;
+
 			foreach(SensorResult sensorResult in sensorResults)
 			{
 				// HasAllTags requires all requested flags, so asking for two tags matches only an
