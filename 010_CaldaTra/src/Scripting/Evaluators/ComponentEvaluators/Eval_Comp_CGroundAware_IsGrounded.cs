@@ -8,7 +8,7 @@ namespace CaldaTra.Scripting.Evaluators.ComponentEvaluators;
 
 public class Eval_Comp_CGroundAware_IsGrounded : IEvaluator<bool>, ISerializableAtom
 {
-    public Type META_OutputType => typeof(float);
+    public Type META_OutputType => typeof(bool);
     public Type[] META_InputTypes => new[] { typeof(CGroundAware) };
     
     public IEvaluator this[int index]

@@ -10,7 +10,7 @@ namespace CaldaTra.Scripting.Evaluators.ComponentEvaluators;
 [ProtoContract]
 public class Eval_Comp_Get_C2DTransformExtras : IEvaluator<C2DTransformExtras>, ISerializableAtom 
 {
-    public Type META_OutputType => typeof(CTransform);
+    public Type META_OutputType => typeof(C2DTransformExtras);
     public Type[] META_InputTypes => new[] { typeof(EntityBase) };
     
     public IEvaluator this[int index]
