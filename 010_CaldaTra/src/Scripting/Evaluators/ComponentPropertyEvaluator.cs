@@ -133,10 +133,11 @@ namespace CaldaTra.Scripting.Evaluators
                 ComponentBase cb = oh.BaseRef as ComponentBase;
                 string propName = PropertyName.Evaluate(context);
 
-                // This call runs on every evaluation, whatever CreateWhenMissing is set to. A
+                // This call runs only when CreateWhenMissing is set. A
                 // missing property is created with DefaultValueWhenCreated, which is default(T)
                 // unless the three-argument constructor set it.
-                cb.CreateProperty<T>(propName, "", "", true, false, false, DefaultValueWhenCreated); //Create the property if it doesn't exist.
+                if (CreateWhenMissing)
+                    cb.CreateProperty<T>(propName, "", "", true, false, false, DefaultValueWhenCreated); //Create the property if it doesn't exist.
                 Property<T> prop = cb.GetProperty<T>(propName, false);  //Get that property.
 
                 // The null check covers the case where a property with this name exists under a
