@@ -119,12 +119,15 @@ namespace CaldaTra.Scripting.Evaluators
             {
                 string propName = PropertyName.Evaluate(context);
             
-                // Runs on every evaluation regardless of CreateWhenMissing. A missing property is
+                // Runs only when CreateWhenMissing is set. A missing property is
                 // created with DefaultValueWhenCreated.
-                oh.Ref.CreateProperty<T>(propName, "", "", true, false, false, DefaultValueWhenCreated); //Create the property if it doesn't exist.
-                // The friendly-name mapping is overwritten on each evaluation, including with null
-                // when no friendly name was given.
-                oh.Ref.FriendlyNameMapping[propName] = FriendlyNameWhenCreated;
+                if (CreateWhenMissing)
+                {
+                    oh.Ref.CreateProperty<T>(propName, "", "", true, false, false, DefaultValueWhenCreated); //Create the property if it doesn't exist.
+                    // The friendly-name mapping is overwritten on each evaluation by an evaluator
+                    // that is allowed to create the property.
+                    oh.Ref.FriendlyNameMapping[propName] = FriendlyNameWhenCreated;
+                }
                 Property<T> prop = oh.Ref.GetProperty<T>(propName, false);  //Get that property.
 
                 // A property with this name but a different value type yields null here, and the
