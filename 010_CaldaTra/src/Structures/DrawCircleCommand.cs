@@ -111,7 +111,7 @@ namespace CaldaTra.Structures {
 				// Integer division maps a pixel to its frame, so spans stop at the frame edge
 				// instead of spilling into neighbouring frames.
 				if (pixelToChange.X / FrameWidth == FrameX && pixelToChange.Y / FrameHeight == FrameY) {
-					if (pixelToChange.X < ImageWidth && pixelToChange.X >= 0 && pixelToChange.Y < ImageWidth && pixelToChange.Y >= 0) {
+					if (pixelToChange.X < ImageWidth && pixelToChange.X >= 0 && pixelToChange.Y < ColorArray.Length / ImageWidth && pixelToChange.Y >= 0) {
 						int colorArrayPosition = startRow + i;
 						Tuple<Point[], Color[]> initialPixel = new(new Point[] { pixelToChange }, new Color[] { ColorArray[colorArrayPosition] });
 						NewPixels.Add(initialPixel);
