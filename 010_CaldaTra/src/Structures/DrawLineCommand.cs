@@ -31,7 +31,8 @@ namespace CaldaTra.Structures {
 		}
 
 		public void Excecute() {
-			// If either end lies outside the image nothing is drawn and PixelsChanged stays unset.
+			// If either end lies outside the image nothing is drawn and PixelsChanged stays empty.
+			PixelsChanged = new List<Tuple<Point[], Color[]>>();
 			if (LineStartPoint.Item1 < 0 || LineStartPoint.Item1 >= ImageWidth || LineStartPoint.Item2 < 0 || LineStartPoint.Item2 >= ImageHeight)
 				return;
 
