@@ -98,11 +98,13 @@ namespace CaldaTra.Structures {
 		private void CraftShape(Point currentPoint) {
 			foreach (Tuple<int, int> shapePoint in Shape) {
 				// Brush offsets that would leave the image are dropped, so stamps near an edge are
-				// clipped instead of wrapping or going out of range.
-				int frameAbsoluteX = currentPoint.X % ImageWidth;
+				// clipped instead of wrapping or going out of range. ImageHeight is the frame's
+				// height, so Y is clipped within the frame, and the painted row must lie in the image.
+				int frameAbsoluteX = currentPoint.X;
 				int frameAbsoluteY = currentPoint.Y % ImageHeight;
 				if (frameAbsoluteX + shapePoint.Item1 >= 0 && frameAbsoluteX + shapePoint.Item1 < ImageWidth
-					&& frameAbsoluteY + shapePoint.Item2 >= 0 && frameAbsoluteY + shapePoint.Item2 < ImageHeight) {
+					&& frameAbsoluteY + shapePoint.Item2 >= 0 && frameAbsoluteY + shapePoint.Item2 < ImageHeight
+					&& currentPoint.Y + shapePoint.Item2 >= 0 && currentPoint.Y + shapePoint.Item2 < ColorArray.Length / ImageWidth) {
 					AddPoint(new Point(currentPoint.X + shapePoint.Item1, currentPoint.Y + shapePoint.Item2));
 				}
 			}
