@@ -18,7 +18,7 @@ namespace CaldaTra.Structures {
 		private ObjectHandle<STexture> CurrentTexture;
 		private int ImageWidth;
 		private int ImageHeight;
-		private List<Tuple<Point[], Color[]>> PixelsChanged;
+		private List<Tuple<Point[], Color[]>> PixelsChanged = new List<Tuple<Point[], Color[]>>();
 
 		public DrawSquareCommand(Tuple<int, int> squareStartPoint, Tuple<int, int> squareEndPoint, int imageWidth, int imageHeight, Color currentColor, ref Color[] colorArray, ObjectHandle<STexture> currentTexture) {
 			this.SquareStartPoint = squareStartPoint;
