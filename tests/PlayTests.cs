@@ -291,8 +291,8 @@ namespace PocketGameDeveloper.Tests
                 return (pixel, seen, player.gameRunning, above);
             });
             Assert.Equal(new Color(200, 200, 200), shown);
-            // the camera keeps above the runner it follows
-            Assert.True(lift > 1f, lift.ToString());
+            // the camera keeps the Y Distance above the runner it follows
+            Assert.InRange(lift, 0.09f, 0.11f);
             // the ground's top edge is at -1.5; the player's box reaches 0.5 below its centre
             Assert.InRange(heights[0].Y, -1.05f, -0.95f);
             for (int tap = 0; tap < 3; tap++)

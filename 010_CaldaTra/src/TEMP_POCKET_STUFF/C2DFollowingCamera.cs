@@ -155,7 +155,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 					{
 						if (sideScrollingCamera)
                         {
-							var difference = ObjectToFollow.Ref.Position.Y - transform.Position.Y;
+							var difference = ObjectToFollow.Ref.Position.Y - -YDif.Y - transform.Position.Y;
 							var absDif = Math.Abs(difference);
 
 							float maxCameraSpeed = 20;
@@ -186,7 +186,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 							// on every frame.
 							transform.Position = new Vector3(
 							ObjectToFollow.Ref.Position.X - -(XYDif.X),
-							transform.Position.Y - -YDif.Y + pixelMoveThisFrame,
+							transform.Position.Y + pixelMoveThisFrame,
 							ObjectToFollow.Ref.Position.Z - toFollowZ);
 						}
 						else if (!sideScrollingCamera && !enableCameraVelocityMovement)

@@ -54,7 +54,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.CameraEditor
 
         /// <summary>
         /// Vertical distance the camera keeps from the player it follows: the following camera's
-        /// YDif, which its side-scrolling follow adds each frame, and XYDif, which its plain
+        /// YDif, which its side-scrolling follow keeps, and XYDif, which its plain
         /// follow keeps.
         /// </summary>
         public float CamearaYProperty
