@@ -226,9 +226,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
       if (followingCamera == null)
       {
         // Checked once, on first Update; a side-scrolling camera locks the character's Y. A scene
-        // with no following camera throws when Ref is read.
+        // with no following camera leaves Y free.
         followingCamera = EntityHandle.Ref.Engine.FindComponent<C2DFollowingCamera>();
-        if (followingCamera.Ref.sideScrollingCamera)
+        if (followingCamera != null && followingCamera.ReferenceIsValid && followingCamera.Ref.sideScrollingCamera)
         {
           noYmovement = true;
         }
@@ -266,7 +266,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (waitCycle)
             {
               waitCycleCounter += (float)time.ElapsedGameTime.TotalMilliseconds;
-              this.animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false);
+              if (idleAnimationProperty.Value != null)
+                this.animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false);
               rigidBody.Ref.Velocity = new Vector3(direction.X, direction.Y, 0) * currentVelocity.Value * 0;
               if (waitCycleCounter > 2000)
               {
@@ -321,7 +322,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
           if (touchingPlayer)
           {
             rigidBody.Ref.Velocity = new Vector3(0, 0, 0);
-            this.animator.StartAnimation(touchingAnimationProperty.Value.Ref, false, true, false);
+            if (touchingAnimationProperty.Value != null)
+              this.animator.StartAnimation(touchingAnimationProperty.Value.Ref, false, true, false);
           }
 
         }
@@ -329,12 +331,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
           rigidBody.Ref.Velocity = new Vector3(0, 0, 0);
 
-          if (touchingPlayer)
+          if (touchingPlayer && touchingAnimationProperty.Value != null)
           {
             this.animator.StartAnimation(touchingAnimationProperty.Value.Ref, false, true, false);
           }
 
-          if (!touchingPlayer)
+          if (!touchingPlayer && idleAnimationProperty.Value != null)
           {
             this.animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false);
           }
@@ -343,12 +345,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
       }
       else
       {
-        if (touchingPlayer)
+        if (touchingPlayer && touchingAnimationProperty.Value != null)
         {
           this.animator.StartAnimation(touchingAnimationProperty.Value.Ref, false, true, false);
         }
 
-        if (!touchingPlayer)
+        if (!touchingPlayer && idleAnimationProperty.Value != null)
         {
           this.animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false);
         }

@@ -284,9 +284,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 if (followingCamera == null)
                 {
                     followingCamera = EntityHandle.Ref.Engine.FindComponent<C2DFollowingCamera>();
-                    // This assumes a C2DFollowingCamera exists in the engine. followingCamera.Ref
-                    // is read without a null check.
-                    if (followingCamera.Ref.sideScrollingCamera == true)
+                    // A scene with no following camera leaves Y free.
+                    if (followingCamera != null && followingCamera.Ref.sideScrollingCamera == true)
                     {
                         noYmovement = true;
                         // At this point npcPosition has not been refreshed this frame, so the
