@@ -98,7 +98,10 @@ public class CAudioTrigger : CScriptable, IGameStateMessageHandler
 
 		if(gameRunning)
 		{
-			animator.StartAnimation(this.inGameAnimationProperty.Value.Ref, false, false, true, false, false);
+			if(animator != null && this.inGameAnimationProperty.Value != null && this.inGameAnimationProperty.Value.ReferenceIsValid)
+			{
+				animator.StartAnimation(this.inGameAnimationProperty.Value.Ref, false, false, true, false, false);
+			}
 
 			// The dead check keeps removal and ForceUnload to a single run even if Update is
 			// called again in that frame or later.
@@ -144,7 +147,10 @@ public class CAudioTrigger : CScriptable, IGameStateMessageHandler
 		}
 		else
 		{
-			animator.StartAnimation(this.editorAnimationProperty.Value.Ref, false, true, false, false, false);
+			if(animator != null && this.editorAnimationProperty.Value != null && this.editorAnimationProperty.Value.ReferenceIsValid)
+			{
+				animator.StartAnimation(this.editorAnimationProperty.Value.Ref, false, true, false, false, false);
+			}
 		}
 	}
 
@@ -208,6 +214,11 @@ public class CAudioTrigger : CScriptable, IGameStateMessageHandler
 		{
 			//INIT  PROP BAG AND PROPERTIES
 			this.propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+			if(this.propBag == null || !this.propBag.ReferenceIsValid)
+			{
+				this.propBag = null;
+				return;
+			}
 
 			this.propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(CAudioTrigger.PropBagNameEditorAnim, "", "", true, false, false, null);
 			this.propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(CAudioTrigger.PropBagNameInGameAnim, "", "", true, false, false, null);
@@ -225,7 +236,8 @@ public class CAudioTrigger : CScriptable, IGameStateMessageHandler
         // Set outside the guard, so it becomes true even on a call that created nothing.
         this.propertyBagInitialized = true;
 
-		animator = this.EntityHandle.Ref.GetComponent<CSpriteAnimator>().Ref;
+		ObjectHandle<CSpriteAnimator> animatorHandle = this.EntityHandle.Ref.GetComponent<CSpriteAnimator>();
+		animator = (animatorHandle != null && animatorHandle.ReferenceIsValid) ? animatorHandle.Ref : null;
 		if(animator != null)
 		{
 			ObjectHandle<SpriteAnimation> h = this.editorAnimationProperty.Value;
