@@ -324,11 +324,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
 
             // null check prop bag
-            if (propBag == null)
+            if (propBag == null || !gravityEstablish)
             {
-                InitializePropertyBag();
-                // Zero gravity is detected once, only on the pass where the property bag is still
-                // unset. It is true when the scene's acceleration is exactly the zero vector.
+                if (propBag == null) { InitializePropertyBag(); }
+                // Zero gravity is detected once, on the first update. It is true when the scene's
+                // acceleration is exactly the zero vector.
+                gravityEstablish = true;
                 ObjectHandle<CForceAccumulatorAcceleration> fa = (ObjectHandle<CForceAccumulatorAcceleration>)EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CForceAccumulatorAcceleration>();
                 if (fa != null)
                 {
@@ -429,7 +430,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     {
                         // An exact comparison works because CurrentDirection.X is only ever set to
                         // -1 or 1, here and by the collision flips.
-                        if (CurrentDirection.X == -1)
+                        if (CurrentDirection.X == -1 && AttackLeftAnimationProperty != null && AttackLeftAnimationProperty.Value != null && AttackLeftAnimationProperty.Value.Ref != null)
                         {
                             animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, true, false, false, false);
                         }
@@ -476,7 +477,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             {
                                 attackAnimationTimePassed += (float)time.ElapsedGameTime.TotalMilliseconds;
 
-                                if (CurrentDirection.X == -1)
+                                if (CurrentDirection.X == -1 && AttackLeftAnimationProperty != null && AttackLeftAnimationProperty.Value != null && AttackLeftAnimationProperty.Value.Ref != null)
                                 {
                                     animator.StartAnimation(AttackLeftAnimationProperty.Value.Ref, false, true, false, false, false);
                                 }
@@ -557,10 +558,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 // Setting speed to 0 writes to the property itself, so the value stays 0 from then
                 // on.
                 velocity.Value = 0;
-                // Without a death animation, the loot, removal and unload steps below never run.
-                if (deathAnimationProperty != null && deathAnimationProperty.Value != null && deathAnimationProperty.Value.Ref != null)
+                // Without a death animation, the loot, removal and unload steps below run at once.
+                bool hasDeathAnimation = deathAnimationProperty != null && deathAnimationProperty.Value != null && deathAnimationProperty.Value.Ref != null;
                 {
-                	animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false, false);
+                	if (hasDeathAnimation)
+                	{
+                		animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false, false);
+                	}
                 	dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
 					if (deathSound != null && deathSound.Value != null && deathSound.Value.ReferenceIsValid && !deathSoundStarted)
 					{
@@ -569,7 +573,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 					}
 					// The dead flag makes sure loot is dropped and the entity is removed only
 					// once.
-					if (dyingtimepassed > animator.CurrentAnimation.Ref.MaxDuration * 1000 && !dead)
+					if ((!hasDeathAnimation || dyingtimepassed > animator.CurrentAnimation.Ref.MaxDuration * 1000) && !dead)
 					{
 						
 						if (lootToDrop != null && lootToDrop.Value != null && lootToDrop.Value.Ref != null)
