@@ -170,8 +170,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
 
                 // This restarts the runtime animation every frame while the level runs, and it
-                // needs the runtime property to hold a handle.
-                animator.StartAnimation(runtimeAnimationProperty.Value.Ref, false, true, false, false, false);
+                // is skipped when the runtime property holds no valid handle.
+                if (animator != null && runtimeAnimationProperty.Value != null && runtimeAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(runtimeAnimationProperty.Value.Ref, false, true, false, false, false);
+                }
 
                 // Zoom stuff
 
@@ -253,11 +256,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     //Finds the UI manager in the active scene.
                     cuimanager = systemProvider.GetSystem<IEngineSystem>().Engine.SceneManager.ActiveScene.Ref.FindComponentOfBaseType<CUIManager>();
 
-                    // This cast assumes the scene contains a CUIManager, and the next line also
-                    // needs that manager's entity to carry a C2DFollowingCamera.
-                    castedCUIManager = (ObjectHandle<CUIManager>)cuimanager;
+                    // The following camera is only looked up when the scene contains a valid
+                    // CUIManager.
+                    castedCUIManager = cuimanager as ObjectHandle<CUIManager>;
 
-                    theUIFollowCameraComponent = castedCUIManager.Ref.EntityHandle.Ref.GetComponent<C2DFollowingCamera>().Ref;
+                    if (castedCUIManager != null && castedCUIManager.ReferenceIsValid)
+                    {
+                        theUIFollowCameraComponent = castedCUIManager.Ref.EntityHandle.Ref.GetComponent<C2DFollowingCamera>().Ref;
+                    }
 
                     timetozoom = true;
 
