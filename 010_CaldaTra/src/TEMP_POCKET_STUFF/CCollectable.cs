@@ -141,7 +141,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             
 
             // Dying is set by startDeathAnimation. Until then the idle animation is restarted
-            // every frame, which needs the idle property to be set.
+            // every frame when the idle property is set.
             if (dying)
             {
                 if (!dead)
@@ -194,7 +194,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
             else
             {
-                animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                if (idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                }
             }
 
 
