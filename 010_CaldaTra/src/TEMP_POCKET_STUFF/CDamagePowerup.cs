@@ -141,7 +141,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     dead = true;
                 }
             }
-            else
+            else if (animator != null && idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
             {
                 animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
             }
