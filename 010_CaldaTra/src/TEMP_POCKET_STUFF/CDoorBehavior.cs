@@ -143,9 +143,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 			//Immediately set what the animations do.
 			if (!this.open)
 			{
-				// Assumes the closed animation property has a value; an unset handle would throw
-				// here.
-				animator.StartAnimation(this.closedAnimationProperty.Value.Ref, false, true, false, false, false);
+				// The closed animation is only started when the property holds a valid handle.
+				if (this.closedAnimationProperty.Value != null && this.closedAnimationProperty.Value.ReferenceIsValid)
+					animator.StartAnimation(this.closedAnimationProperty.Value.Ref, false, true, false, false, false);
 				// Then we can wait for collisions
 			}
 			else
