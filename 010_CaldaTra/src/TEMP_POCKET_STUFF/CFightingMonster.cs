@@ -654,12 +654,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     {
                         if (CurrentDirection.X == -1)
                         {
-                            animator.StartAnimation(chargeLeftAnimationProperty.Value.Ref, false, true, false, false);
+                            if (chargeLeftAnimationProperty != null && chargeLeftAnimationProperty.Value != null && chargeLeftAnimationProperty.Value.Ref != null)
+                                animator.StartAnimation(chargeLeftAnimationProperty.Value.Ref, false, true, false, false);
                         }
                         else if (CurrentDirection.X == 1)
                         {
 
-                            animator.StartAnimation(chargeRightAnimationProperty.Value.Ref, false, true, false, false);
+                            if (chargeRightAnimationProperty != null && chargeRightAnimationProperty.Value != null && chargeRightAnimationProperty.Value.Ref != null)
+                                animator.StartAnimation(chargeRightAnimationProperty.Value.Ref, false, true, false, false);
                         }
                     }
                 }
@@ -708,7 +710,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     // stop the monster so that it bounces when it collides with a wall
                     rigidBody.Ref.Velocity = new Vector3(0, rigidBody.Ref.Velocity.Y, rigidBody.Ref.Velocity.Z);
                 }
-                animator.StartAnimation(stunAnimationProperty.Value.Ref, false, true, false, false);
+                if (stunAnimationProperty != null && stunAnimationProperty.Value != null && stunAnimationProperty.Value.Ref != null)
+                    animator.StartAnimation(stunAnimationProperty.Value.Ref, false, true, false, false);
 
                 charging = false;
                 // Both flags are forced every frame of the stun, so no wind-up or new charge can
@@ -755,12 +758,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                        
                     animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false);
 
-                    // The death timer advances only while a death animation is assigned. Without
-                    // one, dyingtimepassed stays at 0, and the removal below waits on whatever
-                    // animation is current having a MaxDuration below zero.
-                    dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
-
                 }
+
+                // The death timer advances every frame while dying, whether or not a death
+                // animation is assigned.
+                dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
 
                 if (deathSound != null &&
                    deathSound.Value != null &&
