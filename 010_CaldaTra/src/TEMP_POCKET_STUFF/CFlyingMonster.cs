@@ -522,10 +522,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     // timePassed passes start + 1000.
                     if (timePassed < diveStartTimeStamp + (diveDuration.Value * 1000))
                     {    
-                        // Speed is applied twice, once per component and once on the whole vector,
-                        // so the magnitude is speed squared. For example, speed 2 with direction
-                        // (0.6, -0.8) gives (2.4, -3.2), a length of 4.
-                        rigidBody.Ref.Velocity = new Vector3(velocity.Value * diveDirection.X, (velocity.Value * diveDirection.Y), rigidBody.Ref.Velocity.Z) * velocity.Value;
+                        // Speed is applied once per component, so the magnitude is speed. For
+                        // example, speed 2 with direction (0.6, -0.8) gives (1.2, -1.6), a
+                        // length of 2.
+                        rigidBody.Ref.Velocity = new Vector3(velocity.Value * diveDirection.X, (velocity.Value * diveDirection.Y), rigidBody.Ref.Velocity.Z);
                         if (diveDirection.X < 0)
                         {
                             if (!takeDamage)
@@ -574,13 +574,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         rigidBody.Ref.Velocity = new Vector3(0, 0, rigidBody.Ref.Velocity.Z);
                     }
                     // The exact comparisons with -1 and 1 rely on CurrentDirection only ever being
-                    // assigned unit X values in this class. Unlike the other animation calls,
-                    // these two do not null-check the idle animation handles.
+                    // assigned unit X values in this class. Like the other animation calls,
+                    // these two null-check the idle animation handles.
                     if (CurrentDirection.X == -1 && !stunned && !takeDamage && !dying)
                     {
-                        spriteAnimator.StartAnimation(moveLeftAnimationProperty.Value.Ref, false, true, false, false, false);
+                        if (moveLeftAnimationProperty != null && moveLeftAnimationProperty.Value != null && moveLeftAnimationProperty.Value.Ref != null)
+                            spriteAnimator.StartAnimation(moveLeftAnimationProperty.Value.Ref, false, true, false, false, false);
                     }
-                    else if (CurrentDirection.X == 1 && !stunned && !takeDamage && !dying)
+                    else if (CurrentDirection.X == 1 && !stunned && !takeDamage && !dying && moveRightAnimationProperty != null && moveRightAnimationProperty.Value != null && moveRightAnimationProperty.Value.Ref != null)
                     {
                         spriteAnimator.StartAnimation(moveRightAnimationProperty.Value.Ref, false, true, false, false, false);
                     }
