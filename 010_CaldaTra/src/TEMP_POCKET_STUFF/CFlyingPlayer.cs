@@ -122,7 +122,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         private float direction = 1.0f;
 
         /// <summary>
-        /// Health read from the property bag the first time Update sees a null bag.
+        /// Health read from the property bag when the level starts, or the first time Update sees
+        /// a null bag.
         /// </summary>
         private int playerStartingHealth;
 
@@ -453,12 +454,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (tapInWorldSpace.Y < trans.Position.Y)
                         {
                             rigid.Velocity = new Vector3(rigid.Velocity.X, -currentVolcity, rigid.Velocity.Z);
-                            animator.StartAnimation(flydownAnimationProperty.Value.Ref, false, false, loopJumpingAnimation.Value, false, false);
+                            if (flydownAnimationProperty.Value != null)
+                                animator.StartAnimation(flydownAnimationProperty.Value.Ref, false, false, loopJumpingAnimation.Value, false, false);
                         }
                         if (tapInWorldSpace.Y > trans.Position.Y)
                         {
                             rigid.Velocity = new Vector3(rigid.Velocity.X, currentVolcity, rigid.Velocity.Z);
-                            animator.StartAnimation(flyUpAnimationProperty.Value.Ref, false, false, loopJumpingAnimation.Value, false, false);
+                            if (flyUpAnimationProperty.Value != null)
+                                animator.StartAnimation(flyUpAnimationProperty.Value.Ref, false, false, loopJumpingAnimation.Value, false, false);
                         }
                     }
                     else
@@ -473,7 +476,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     // On release, vertical motion stops, forward drift continues and the idle
                     // animation plays again.
                     rigid.Velocity = new Vector3(currentVolcity, 0.0f, rigid.Velocity.Z);
-                    animator.StartAnimation(defaultAnimationProperty.Value.Ref, false, true, false, false, false);
+                    if (defaultAnimationProperty.Value != null)
+                        animator.StartAnimation(defaultAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 else
                 {
@@ -585,6 +589,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                     // The early return skips the rest of the frame after moving
                                     // the player back.
                                     dying = false;
+                                    healthProperty.Value = playerStartingHealth;
                                     trans.Position = CurrentCheckPoint.getPosition();
                                     dyingtimepassed = 0;
                                     return;
@@ -826,7 +831,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                  as ObjectHandle<GenericGameLifeCycle>;
                             if (genericGameLifecycle != null)
                             {
-                                genericGameLifecycle.Ref.GameOver("", allCollectables, collectablesCollected);
+                                genericGameLifecycle.Ref.GameOver(text, allCollectables, collectablesCollected);
                             }
 
                         }
@@ -913,6 +918,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public void LevelStart()
         {
             gameRunning = true;
+            if (healthProperty != null)
+                playerStartingHealth = healthProperty.Value;
         }
 
         /// <summary>
