@@ -65,6 +65,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         private Property<float> slamTimer;
 
         private Vector2 monsterStartPosition;
+        private bool hasCapturedStartPosition;
         private CTransform transform;
         private ObjectHandle<CPropertyBag> propBag;
 
@@ -223,11 +224,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             // The start position is captured only here, on the first Update after OnAdded. Both
             // the aggro distance check and the return target use this point, not the monster's
             // current position.
-            if (propBag == null )
+            if (propBag == null || !hasCapturedStartPosition)
             {
                 InitializePropertyBag();
 
                 monsterStartPosition = new Vector2(EntityHandle.Ref.GetComponent<CTransform>().Ref.Position.X, EntityHandle.Ref.GetComponent<CTransform>().Ref.Position.Y);
+                hasCapturedStartPosition = true;
 
                 // If the bag still cannot be fetched, the rest of the frame is skipped.
                 if (propBag == null)
