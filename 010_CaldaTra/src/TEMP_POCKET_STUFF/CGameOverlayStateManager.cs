@@ -133,7 +133,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
     /// </summary>
     public void LevelStart()
     {
-      if (ManagedScreenManager.Ref.AllScreens.Count != 0 && ManagedScreenManager.Ref.AllScreens.Last().SerializedReferenceId == ManagedUIScreen.SerializedReferenceId)
+      if (ManagedUIScreen != null && ManagedScreenManager.Ref.AllScreens.Count != 0 && ManagedScreenManager.Ref.AllScreens.Last().SerializedReferenceId == ManagedUIScreen.SerializedReferenceId)
       {
         enableButtonInput();
         return;
