@@ -158,9 +158,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     dead = true;
                 }
             }
-            else
+            else if (idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
             {
-                // This assumes an idle animation is assigned; there is no null check here.
+                // Only runs when an idle animation is assigned.
                 cSpriteAnimatorBase.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
             }
         }
