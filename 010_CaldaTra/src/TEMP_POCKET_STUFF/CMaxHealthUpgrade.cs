@@ -138,7 +138,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     systemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(this);
                 }
             }
-            else
+            else if (idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
             {
                 cSpriteAnimatorBase.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
             }
