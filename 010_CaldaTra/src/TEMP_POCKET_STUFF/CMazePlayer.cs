@@ -380,8 +380,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         return;
                     }
 
-                    // This is the only place the starting health is captured, and checkpoint
-                    // respawns restore to it.
+                    // Captures the starting health, which checkpoint respawns restore to.
                     playerStartingHealth = playerHealth.Value;
                 }
 
@@ -398,6 +397,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         return;
                     }
 
+                    playerStartingHealth = playerHealth.Value;
                     UIModel.setPlayerHealth((int)playerHealth.Value);
                 }
 
@@ -514,8 +514,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                 dying = false;
                                 transform.Ref.Position = CurrentCheckPoint.getPosition();
                                 // Restores the health stored in playerStartingHealth rather than
-                                // the current property value. That value is only set on the path
-                                // where the property bag was initialised from Update.
+                                // the current property value. That value is captured when the UI
+                                // model is first set up in Update.
                                 playerHealth.Value = playerStartingHealth;
 
                                 if (UIModel != null)
