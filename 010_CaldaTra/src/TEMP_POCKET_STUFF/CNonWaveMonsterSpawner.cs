@@ -85,6 +85,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(PropertyBagDefaultAnimation, "", "", true, false, false, null);
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(PropertyBagNameCreateMonsterAnimation, "", "", true, false, false, null);
                 propBag.Ref.CreateProperty<ObjectHandle<PrefabWrapper>>(PropertyNameMonsterToSpawn, "", "", true, false, false, null);
@@ -213,7 +217,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         // ms in range.
                         if (timeSinceLastMonster > (waitBetweenSpawnTime.Value * 1000) || !firstSpawn)
                         {
-                            animator.StartAnimation(CreateMonsterAnimationProperty.Value.Ref, false, false, true, false, false);
+                            if (CreateMonsterAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(CreateMonsterAnimationProperty.Value.Ref, false, false, true, false, false);
+                            }
 
                             numberMonstersSpawned++;
                             // The timer restarts at spawn, and it is also what times the spawn
@@ -226,7 +233,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         // fall back to the default animation; this check runs only while spawns
                         // remain, so after the last spawn the spawn animation is never swapped
                         // back here.
-                        if (animator.CurrentAnimation != null && timeSinceLastMonster > (animator.CurrentAnimation.Ref.MaxDuration * 1000))
+                        if (animator.CurrentAnimation != null && DefaultAnimationProperty.Value != null && timeSinceLastMonster > (animator.CurrentAnimation.Ref.MaxDuration * 1000))
                         {
                             animator.StartAnimation(DefaultAnimationProperty.Value.Ref, false, false, false, false, false);
                         }
