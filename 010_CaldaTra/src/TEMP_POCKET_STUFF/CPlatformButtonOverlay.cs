@@ -38,7 +38,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public bool ShowNPCPanel { get { return showNPCPanelProperty.Value; } set { showNPCPanelProperty.Value = value; } }
 
 
-        public const string PropertyNameCShooterBarNumber= "PlatformButtonOverlayModel_CShooterBarNumber";
+        public const string PropertyNameCShooterBarNumber= "TopDownButtonOverlayModel_TopDownHealthBarNumber";
         private PropertyMetadata<float> CShooterhBarNumberMetadata;
         private Property<float> CShooterBarNumberProperty;
         public float CShooterHealthBarNumber { get { return CShooterBarNumberProperty.Value; } set { CShooterBarNumberProperty.Value = value; } }
