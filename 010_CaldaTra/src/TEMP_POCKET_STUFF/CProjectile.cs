@@ -62,6 +62,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 		private Property<float> lifetime;
 		private float timeAlive = 0f;
         private bool hitSoundStarted = false;
+        private bool shootSoundStarted = false;
 
         private const string PropertyNameShootSound = "CProjectileShootSoundProperty";
         private const string PropertyNameHitSound = "CProjectileHitSoundProperty";
@@ -210,8 +211,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 			}
 
 			// propBag is only null when OnAdded has not initialised it. The shoot sound is played
-			// inside this check, so it plays only on that lazy first initialisation and not when
-			// OnAdded already set up the bag.
+			// once after this check, whichever path set up the bag.
 			if (this.propBag == null)
 			{
 				InitializePropertyBag();
@@ -220,12 +220,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 				{
 					return;
 				}
-
-                if (this.shootSound != null && this.shootSound.Value != null && this.shootSound.Value.ReferenceIsValid)
-                {
-                    this.systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(this.shootSound.Value.Ref);
-                }
 			}
+
+            if (!this.shootSoundStarted && this.shootSound != null && this.shootSound.Value != null && this.shootSound.Value.ReferenceIsValid)
+            {
+                this.shootSoundStarted = true;
+                this.systemProvider.GetSystem<IAudioManagerSystem>().PlayAudioClip(this.shootSound.Value.Ref);
+            }
 
 
 			if (animator == null)
