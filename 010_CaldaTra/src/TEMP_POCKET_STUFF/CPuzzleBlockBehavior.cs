@@ -37,6 +37,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
         bool collisionRegistered;
         bool propertyBagInitialized;
+        bool gravityChecked;
 
         public bool gravity { get; private set; }
 
@@ -112,11 +113,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
 
 
-            if (propBag == null) 
+            if (propBag == null || !gravityChecked) 
             { 
                 InitializePropertyBag();
+                gravityChecked = true;
 
-                // Gravity is checked once, during the first Update that finds no bag, by looking
+                // Gravity is checked once, during the first Update, by looking
                 // for any acceleration force in the scene.
                 var gravityComponent = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CForceAccumulatorAcceleration>();
 
@@ -139,12 +141,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             // each frame.
             if (touchingPlayer)
             {
-            
-                animator.StartAnimation(MoveAnimationProperty.Value.Ref, false, true, false, false, false);
+                if (MoveAnimationProperty.Value != null)
+                    animator.StartAnimation(MoveAnimationProperty.Value.Ref, false, true, false, false, false);
             }
             else
             {
-                animator.StartAnimation(DefaultAnimationProperty.Value.Ref, false, true, false, false, false);
+                if (DefaultAnimationProperty.Value != null)
+                    animator.StartAnimation(DefaultAnimationProperty.Value.Ref, false, true, false, false, false);
 
             }
 
