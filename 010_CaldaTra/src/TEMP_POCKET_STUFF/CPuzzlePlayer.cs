@@ -138,6 +138,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         }
 
 
+        private static bool IsAnimationSet(Property<ObjectHandle<SpriteAnimation>> animationProperty)
+        {
+            return animationProperty.Value != null && animationProperty.Value.ReferenceIsValid;
+        }
+
         public override void Update(GameTime time)
         {
             base.Update(time);
@@ -181,9 +186,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
             float fSpeed = 1;
 
-            // The idle animation is started every frame before input is read. A direction button
+            // When set, the idle animation is started every frame before input is read. A direction button
             // pressed in the same frame replaces it with that direction's animation.
-            spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+            if (IsAnimationSet(idleAnimationProperty))
+                spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
 
             IInputSystem inputSystem = systemProvider.GetSystem<IInputSystem>();
 
@@ -196,22 +202,26 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 if (inputSystem.Mapping.GetButton("PGDLeft").Status() == true)
                 {
                     direction = new Vector3(-1, 0f, 0);
-                    spriteAnimator.StartAnimation(moveLeftAnimationProperty.Value.Ref, false, true, false, false, false);
+                    if (IsAnimationSet(moveLeftAnimationProperty))
+                        spriteAnimator.StartAnimation(moveLeftAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 if (inputSystem.Mapping.GetButton("PGDRight").Status() == true)
                 {
                     direction = new Vector3(1, 0f, 0);
-                    spriteAnimator.StartAnimation(moveRightAnimationProperty.Value.Ref, false, true, false, false, false);
+                    if (IsAnimationSet(moveRightAnimationProperty))
+                        spriteAnimator.StartAnimation(moveRightAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 if (inputSystem.Mapping.GetButton("PGDUp").Status() == true)
                 {
                     direction = new Vector3(0, 1, 0);
-                    spriteAnimator.StartAnimation(moveUpAnimationProperty.Value.Ref, false, true, false, false, false);
+                    if (IsAnimationSet(moveUpAnimationProperty))
+                        spriteAnimator.StartAnimation(moveUpAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 if (inputSystem.Mapping.GetButton("PGDDown").Status() == true)
                 {
                     direction = new Vector3(0, -1, 0);
-                    spriteAnimator.StartAnimation(moveDownAnimationProperty.Value.Ref, false, true, false, false, false);
+                    if (IsAnimationSet(moveDownAnimationProperty))
+                        spriteAnimator.StartAnimation(moveDownAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 if (inputSystem.Mapping.GetButton("PGDA").Pressed() == true)
                 {
@@ -234,7 +244,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 // velocity that came from input.
                 Vector3 knockbackForce = new Vector3(monster.Ref.getKnockback() * collisionDirectionForKnockback.X, monster.Ref.getKnockback() * collisionDirectionForKnockback.Y, 0);
                 EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity = knockbackForce;
-                spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, false, true, false, false);
+                if (IsAnimationSet(idleAnimationProperty))
+                    spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, false, true, false, false);
 
                 // Knockback lasts just over 200 ms of accumulated game time. At 60 frames per
                 // second, with about 16.7 ms per frame, it ends on the 13th frame.
@@ -282,7 +293,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     {
                         if (cTileMapCompositeCollider != null && cTileMapCompositeCollider.ReferenceIsValid)
                         {
-                            spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                            if (IsAnimationSet(idleAnimationProperty))
+                                spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
                             canChangeDirection = true;
                         }
                     }
