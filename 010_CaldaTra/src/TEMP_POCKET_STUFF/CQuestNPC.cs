@@ -249,13 +249,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
                 // After completion the finished animation is restarted each frame, whether or not
                 // a player is touching.
-                if (questFinished)
+                if (questFinished && questFinishedAnimationProperty.Value != null)
                 {
                     animator.StartAnimation(questFinishedAnimationProperty.Value.Ref, false, true, false, false, false);
                 }
                 if (touchingPlayer && currentPlayer != null)
                 {
-                    if (!questFinished)
+                    if (!questFinished && touchingAnimationProperty.Value != null)
                     {
                         animator.StartAnimation(touchingAnimationProperty.Value.Ref, false, true, false, false, false);
                     }
@@ -267,7 +267,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (!turnOnNPCUI)
                         {
                             UIModel.setNPCInfo(getQuestNPCIcon(), getQuestNPCIconSourceRect(), getQuestStartNPCText());
-                            ObjectHandle<SpriteAnimation> anim = systemProvider.GetSystem<IAssetCacheSystem>()
+                            ObjectHandle<SpriteAnimation> anim = portraitAnimationProperty.Value == null ? null : systemProvider.GetSystem<IAssetCacheSystem>()
                                 .RequestHandleForAsset<SpriteAnimation>(portraitAnimationProperty.Value.Ref);
                             if (anim != null)
                             {
@@ -304,7 +304,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (!turnOnNPCUI)
                         {
                             UIModel.setNPCInfo(getQuestNPCIcon(), getQuestNPCIconSourceRect(), getQuestEndNPCText());
-                            ObjectHandle<SpriteAnimation> anim = systemProvider.GetSystem<IAssetCacheSystem>()
+                            ObjectHandle<SpriteAnimation> anim = portraitAnimationProperty.Value == null ? null : systemProvider.GetSystem<IAssetCacheSystem>()
                                 .RequestHandleForAsset<SpriteAnimation>(portraitAnimationProperty.Value.Ref);
                             if (anim != null)
                             {
@@ -388,7 +388,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 currentPlayer = e.CollidedEntity;
                 // Items are checked only after the quest has started and an item prefab is
                 // assigned.
-                if (questStarted && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
+                if (questStarted && !questFinished && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
                 {
                     ObjectHandle<PrefabWrapper> objTemplate = questItem.Value;
                     // A temporary instance of the item prefab is made only to reach its
@@ -441,7 +441,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 touchingPlayer = true;
                 currentPlayer = e.CollidedEntity;
-                if (questStarted && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
+                if (questStarted && !questFinished && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
                 {
                     ObjectHandle<PrefabWrapper> objTemplate = questItem.Value;
                     PrefabWrapper assetObject = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(objTemplate.Ref);
@@ -482,7 +482,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 touchingPlayer = true;
                 currentPlayer = e.CollidedEntity;
-                if (questStarted && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
+                if (questStarted && !questFinished && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
                 {
                     ObjectHandle<PrefabWrapper> objTemplate = questItem.Value;
                     PrefabWrapper assetObject = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(objTemplate.Ref);
@@ -523,7 +523,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 touchingPlayer = true;
                 currentPlayer = e.CollidedEntity;
-                if (questStarted && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
+                if (questStarted && !questFinished && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
                 {
                     ObjectHandle<PrefabWrapper> objTemplate = questItem.Value;
                     PrefabWrapper assetObject = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(objTemplate.Ref);
@@ -564,7 +564,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 touchingPlayer = true;
                 currentPlayer = e.CollidedEntity;
-                if (questStarted && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
+                if (questStarted && !questFinished && questItem != null && questItem.Value != null && questItem.Value.Ref != null)
                 {
                     ObjectHandle<PrefabWrapper> objTemplate = questItem.Value;
                     PrefabWrapper assetObject = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(objTemplate.Ref);
