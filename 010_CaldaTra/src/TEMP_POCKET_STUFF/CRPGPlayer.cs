@@ -145,6 +145,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public bool dying;
         private double dyingtimepassed;
         private float playerStartingHealth;
+        private bool startingHealthCaptured;
 
         private ObjectHandle<CTileMapLayer> layerReference;
 
@@ -305,10 +306,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
                     if (propBag == null)
                         return;
+                }
 
+                if (!startingHealthCaptured)
+                {
                     // Starting health is captured after the bag is read; respawn restores the
                     // player to this value.
                     playerStartingHealth = playerHealth.Value;
+                    startingHealthCaptured = true;
                 }
 
                 // Nothing below runs until the UI model exists, because later code calls UIModel
@@ -1133,8 +1138,8 @@ e.CollidedEntity.GetComponent<CDamagePowerup>();
     e.CollidedEntity.GetComponent<CSpike>() as ObjectHandle<CSpike>;
 
                     // Spikes end the game only when no checkpoint has been reached. With a
-                    // checkpoint set, this branch is skipped entirely.
-                    if (spikeCast != null && spikeCast.ReferenceIsValid && CurrentCheckPoint == null)
+                    // checkpoint set, they zero health so the respawn path runs.
+                    if (spikeCast != null && spikeCast.ReferenceIsValid)
                     {
                         ObjectHandle<CTopDownGameLifeCycle> gameLifeCycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CTopDownGameLifeCycle>() as ObjectHandle<CTopDownGameLifeCycle>;
 
