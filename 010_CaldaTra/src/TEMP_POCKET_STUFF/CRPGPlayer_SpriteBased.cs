@@ -311,6 +311,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     this.playerStartingHealth = this.playerHealth.Value;
                 }
 
+                if (this.playerStartingHealth == 0)
+                {
+                    this.playerStartingHealth = this.playerHealth.Value;
+                }
+
                 // Nothing below runs until the overlay model is available. Health, input and death
                 // are all frozen on the frames where it is missing.
                 if (this.UIModel == null)
@@ -1191,7 +1196,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     if (DamageBoostIsTouched != null && DamageBoostIsTouched.ReferenceIsValid && DamageBoostIsTouched.Ref.dying == false)
                     {
 
-                        this.meleeAttackDamage.Value += DamageBoostIsTouched.Ref.getDamageUpgradeValue();
+                        this.bulletDamageBoost += DamageBoostIsTouched.Ref.getDamageUpgradeValue();
 
                         DamageBoostIsTouched.Ref.startDeathAnimation();
                     }
