@@ -293,8 +293,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
             else
             {
-                // This assumes an idle animation is assigned; there is no null check on this path.
-                cSpriteAnimatorBase.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                // The idle animation loops only when one is assigned and a sprite animator is present.
+                if (cSpriteAnimatorBase != null && idleAnimationProperty != null && idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
+                {
+                    cSpriteAnimatorBase.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                }
 			}
 		}
 
