@@ -269,10 +269,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                     {
                                     animator.StartAnimation(airJumpAnimationProperty.Value.Ref, true, false, loopJumpingAnimation.Value);
                                     }
-                                    else
+                                    else if (jumpAnimationProperty.Value != null)
                                     {
                                     animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, loopJumpingAnimation.Value);
                                     }
+                                }
+                                else if (jumpAnimationProperty.Value == null)
+                                {
                                 }
                                 else if (numberOfJumpsSinceLastGround > 1)
                                 {
@@ -335,7 +338,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             }
                             else
                             {
-                            animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            if (jumpAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            }
                             }
                             
                             dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
@@ -413,7 +419,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             Vector3 vel = e.ContactInformation.PrimA.RigidBody.Velocity;
                             vel = new Vector3(vel.X, monsterBoostHeight.Value, vel.Z);
                             EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity = vel;
-                            animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            if (jumpAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            }
                         }
                         else if(CurrentCheckPoint == null)
                         {
@@ -445,7 +454,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             Vector3 vel = e.ContactInformation.PrimA.RigidBody.Velocity;
                             vel = new Vector3(vel.X, monsterBoostHeight.Value, vel.Z);
                             EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity = vel;
-                            animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            if (jumpAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            }
                         }
                         else if (CurrentCheckPoint == null)
                         {
@@ -479,7 +491,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 {
                     if (possibleLevel != null && possibleLevel.ReferenceIsValid)
                     {
-                        animator.StartAnimation(runAnimationProperty.Value.Ref, false, true);
+                        if (runAnimationProperty.Value != null)
+                        {
+                            animator.StartAnimation(runAnimationProperty.Value.Ref, false, true);
+                        }
                         numberOfJumpsSinceLastGround = 0;
                     }
 
@@ -497,7 +512,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (e.ContactInformation.ContactNormal.Y == 1)
                         {
                             puzzleBlock.Ref.touchingPlayer = true;
-                            animator.StartAnimation(runAnimationProperty.Value.Ref, false, true);
+                            if (runAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(runAnimationProperty.Value.Ref, false, true);
+                            }
                             numberOfJumpsSinceLastGround = 0;
                         }
                         else
@@ -566,7 +584,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     {
                         if(CurrentCheckPoint == null)
                         {
-                            animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            if (jumpAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(jumpAnimationProperty.Value.Ref, false, false, true);
+                            }
                             ObjectHandle<GenericGameLifeCycle> lifecycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<GenericGameLifeCycle>() as ObjectHandle<GenericGameLifeCycle>;
                             if (lifecycle != null)
                             {
@@ -632,7 +653,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                             ObjectHandle<GenericGameLifeCycle> lifecycle = EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<GenericGameLifeCycle>() as ObjectHandle<GenericGameLifeCycle>;
                             if (lifecycle != null)
                             {
-                                lifecycle.Ref.GameOver("", allCollectables, collectablesCollected);
+                                lifecycle.Ref.GameOver(text, allCollectables, collectablesCollected);
                             }
                         }
 
