@@ -110,6 +110,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 			if (propertyBagInitialized == false)
 			{
 				propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+				if (propBag == null)
+				{
+					return;
+				}
 				propBag.Ref.CreateProperty<float>(PropertyBagNameMoveSpeed, "", "", true, false, false, 1f);
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(PropertyBagNameRunningAnimation, "", "", true, false, false, null);
 				propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(PropertyBagNameRunningLeftAnimation, "", "", true, false, false, null);
