@@ -93,6 +93,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         bool RightInputPressed = false;
         bool collisionConfigured = false;
         bool propertyBagInitialized = false;
+        bool startSetupDone = false;
         int numberOfJumpsSinceLastGround = 0;
         bool moving = false;
         bool attacking = false;
@@ -335,7 +336,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (gameRunning)
             {
                 //Initialize Property Bag
-                if (propBag == null)
+                if (!startSetupDone)
                 {
                     InitializePropertyBag();
                     ObjectHandle<CForceAccumulatorAcceleration> constantForceComp =
@@ -354,6 +355,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     // The health recorded here is what respawns restore; health upgrades picked up
                     // later raise current health but not this value.
                     playerStartingHealth = playerHealth.Value;
+                    startSetupDone = true;
                 }
                 // Subscribes to the collider once. Until a collider component exists this is
                 // retried every frame and no collision rules apply.
