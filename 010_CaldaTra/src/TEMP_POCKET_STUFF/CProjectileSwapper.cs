@@ -126,9 +126,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (dying) 
             {
                 // Called every dying frame with force false, so it starts the collected animation
-                // without restarting it each frame. The collected animation must be set, because
-                // its Ref is read without a null check.
-                animator.StartAnimation(collectedAnimationProperty.Value.Ref, false, false, true, false, false);
+                // without restarting it each frame; skipped when no valid collected animation is set.
+                if (collectedAnimationProperty.Value != null && collectedAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(collectedAnimationProperty.Value.Ref, false, false, true, false, false);
+                }
 
                 // Elapsed time is kept in milliseconds, so it is compared against MaxDuration
                 // multiplied by 1000.
@@ -143,8 +145,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
 
                 // Removal waits for the current animation's full length. For example, a
-                // MaxDuration of 0.5 removes the pickup after more than 500 ms of dying.
-                if (dyingtimepassed > (animator.CurrentAnimation.Ref.MaxDuration * 1000))
+                // MaxDuration of 0.5 removes the pickup after more than 500 ms of dying. With no
+                // animation playing it goes at once.
+                if (animator.CurrentAnimation == null || dyingtimepassed > (animator.CurrentAnimation.Ref.MaxDuration * 1000))
                 {
                     if(dead == false)
                     {
@@ -158,9 +161,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
             }
             else {
-                // Re-requested each idle frame without force, so a running loop keeps playing. The
-                // idle animation must be set, because its Ref is read without a null check.
-                animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                // Re-requested each idle frame without force, so a running loop keeps playing;
+                // skipped when no valid idle animation is set.
+                if (idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                }
 
             }
         }

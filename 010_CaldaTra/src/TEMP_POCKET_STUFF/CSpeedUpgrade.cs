@@ -146,15 +146,17 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
             if (this.dying)
             {
-                // Called every frame while dying; the collected animation is expected to be set,
-                // as its Ref is read without a check.
-                animator.StartAnimation(this.collectedAnimationProperty.Value.Ref, false, false, true, false, false);
+                // Called every frame while dying; skipped when no valid collected animation is set.
+                if (this.collectedAnimationProperty.Value != null && this.collectedAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(this.collectedAnimationProperty.Value.Ref, false, false, true, false, false);
+                }
                 this.dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
 
                 // MaxDuration is multiplied by 1000 to compare with elapsed milliseconds, e.g. a
                 // 0.5 duration removes the entity once more than 500 ms have passed. The dead flag
-                // keeps removal and unload to a single time.
-                if (this.dyingtimepassed > animator.CurrentAnimation.Ref.MaxDuration * 1000 && !this.dead)
+                // keeps removal and unload to a single time. With no animation playing it goes at once.
+                if ((animator.CurrentAnimation == null || this.dyingtimepassed > animator.CurrentAnimation.Ref.MaxDuration * 1000) && !this.dead)
                 {
                     this.EntityHandle.Ref.ParentScene.Ref.RemoveEntity(this.EntityHandle);
                     this.systemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(this);
@@ -163,9 +165,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
             else
             {
-                // Assumes the idle animation has been set; unlike InitializePropertyBag, its Ref
-                // is read here without a validity check.
-                animator.StartAnimation(this.idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                // Skipped when no valid idle animation is set, as in InitializePropertyBag.
+                if (this.idleAnimationProperty.Value != null && this.idleAnimationProperty.Value.ReferenceIsValid)
+                {
+                    animator.StartAnimation(this.idleAnimationProperty.Value.Ref, false, true, false, false, false);
+                }
             }
         }
 
