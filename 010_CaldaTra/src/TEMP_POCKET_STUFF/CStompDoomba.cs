@@ -127,6 +127,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (propertyBagInitialized == false)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 //---- EVERY PROPERTY BAG MUST HAVE A DISTINCT NAME
                 propBag.Ref.CreateProperty<float>(PropertyNameVelocity, "", "", true, false, false, 1);
                 propBag.Ref.CreateProperty<int>(PropertyNameMonsterHealth, "", "", true, false, false, 1);
