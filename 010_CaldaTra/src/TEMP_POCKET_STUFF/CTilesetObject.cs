@@ -52,6 +52,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
 
+                if (this.propBag == null)
+                {
+                    return; // retried from Update until a bag exists
+                }
+
                 // The default animation starts as null, so nothing plays until one is assigned in
                 // the editor.
                 this.propBag.Ref.CreateProperty(CTilesetObject.PropertyBagNameDecorationDefaultAnimation, "", "", true, false, false, (ObjectHandle<SpriteAnimation>)null);
@@ -63,7 +68,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
             this.propertyBagInitialized = true;
 
-            CSpriteAnimator animator = this.EntityHandle.Ref.GetComponent<CSpriteAnimator>().Ref;
+            ObjectHandle<CSpriteAnimator> animatorHandle = this.EntityHandle.Ref.GetComponent<CSpriteAnimator>();
+            CSpriteAnimator animator = animatorHandle != null ? animatorHandle.Ref : null;
 
             // Skipped when there is no animator or no valid animation, so an unset decoration
             // simply stays still.
