@@ -522,6 +522,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF {
                 if (deathAnimationProperty != null && deathAnimationProperty.Value != null && deathAnimationProperty.Value.Ref != null)
                     animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false, false);
                 dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
+                if (rigidBody != null && rigidBody.ReferenceIsValid)
+                    rigidBody.Ref.Velocity = Vector3.Zero;
                 if (deathSound != null && deathSound.Value != null && deathSound.Value.ReferenceIsValid && !deathSoundStarted)
                 {
                     deathSoundStarted = true;
