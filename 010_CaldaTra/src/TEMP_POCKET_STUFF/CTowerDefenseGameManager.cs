@@ -291,8 +291,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         cameraTransform = camera.EntityHandle.Ref.GetComponent<CTransform>().Ref;
                     }
                     // Restarted every running frame with the runtime animation. The editor labels
-                    // that property "Leave Blank", but an unset value is still dereferenced here.
-                    animator.StartAnimation(runtimeAnimationProperty.Value.Ref, false, true);
+                    // that property "Leave Blank", and an unset value is skipped here.
+                    if (runtimeAnimationProperty.Value != null && runtimeAnimationProperty.Value.ReferenceIsValid)
+                    {
+                        animator.StartAnimation(runtimeAnimationProperty.Value.Ref, false, true);
+                    }
                     IInputSystem inputSystem = systemProvider.GetSystem<IInputSystem>();
                     InputMapping mapping = inputSystem.Mapping;
                     ScreenInputMap map = mapping.DefaultAllScreen;
@@ -579,7 +582,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                                     systemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(tempHandle.Ref);
 
                                                     tempUpgradeTower.Ref.GetComponent<CTransform>().Ref.Position = clickedPosition3D;
-                                                    layer1.Ref.SetTile(tileTest1.Ref);
+                                                    ObjectHandle<CTileMapTile> upgradeTile = tempUpgradeTower.Ref.GetComponent<CTileMapTile>();
+                                                    upgradeTile.Ref.TileX = tileIndex.X;
+                                                    upgradeTile.Ref.TileY = tileIndex.Y;
+                                                    layer1.Ref.SetTile(upgradeTile.Ref);
                                                     EntityHandle.Ref.ParentScene.Ref.AddEntity(tempUpgradeTower);
                                                     money.Value -= upgradeCost;
                                                     UIModel.TDPlayerMoneyNumber = money.Value;
