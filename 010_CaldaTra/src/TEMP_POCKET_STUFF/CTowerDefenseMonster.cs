@@ -417,6 +417,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 // distance seen so far.
                 nextWaypoint = getClosestWaypoint();//these things need to be recalculated then
             }
+            if (dying && rigidBody != null && rigidBody.ReferenceIsValid)
+                rigidBody.Ref.Velocity = Vector3.Zero;
             if (nextWaypoint!=null)
             {
                 nextWaypointPosition = nextWaypoint.Ref.getPosition();
@@ -436,7 +438,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     smallestWaypointDistance = 0;
                 }
 
-                if (rigidBody != null && rigidBody.ReferenceIsValid)
+                if (rigidBody != null && rigidBody.ReferenceIsValid && !dying)
                 {
                     direction = nextWaypointPosition - monsterPosition;
                     // If the monster sits exactly on the target, the direction is zero and
