@@ -78,6 +78,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         private Vector2 targetPosition;
 
         private bool startShootAnimation = false;
+        private float shootStartTime = 0;
         private bool builtSoundPlayed = false;
 
         public Vector2 CurrentDirection
@@ -323,6 +324,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                                 nextFire = timePassed + fireRate.Value * 1000;
                                                 shootProjectile(direction);
                                                 startShootAnimation = true;
+                                                shootStartTime = timePassed;
                                             }
 
                                         }
@@ -391,7 +393,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
                 // Once built, the tower returns to its default animation on frames when it is not
                 // shooting.
-                if (builtDone && !startShootAnimation)
+                if (builtDone && !startShootAnimation && DefaultAnimationProperty != null && DefaultAnimationProperty.Value != null && DefaultAnimationProperty.Value.Ref != null)
                 {
                     CAnimator.StartAnimation(DefaultAnimationProperty.Value.Ref, false, true);
                 }
@@ -399,11 +401,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 if (startShootAnimation)
                 {
                     // wheeee this is shoot(y)
-                    CAnimator.StartAnimation(ShootAnimationProperty.Value.Ref, false);
+                    if (ShootAnimationProperty != null && ShootAnimationProperty.Value != null && ShootAnimationProperty.Value.Ref != null)
+                    {
+                        CAnimator.StartAnimation(ShootAnimationProperty.Value.Ref, false);
+                    }
 
                     // Returning here skips the else branch for this frame, so the build flag is
                     // not set again on the frame the shoot animation ends.
-                    if (timePassed > CAnimator.CurrentAnimation.Ref.MaxDuration * 1000)
+                    if (timePassed - shootStartTime > CAnimator.CurrentAnimation.Ref.MaxDuration * 1000)
                     {
                         startShootAnimation = false;
                         return;
