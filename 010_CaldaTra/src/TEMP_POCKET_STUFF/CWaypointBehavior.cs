@@ -72,6 +72,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         /// whether the game is running
         /// </summary>
         bool gameRunning;
+        /// <summary>
+        /// whether the runtime animation was started for the current level run
+        /// </summary>
+        bool runtimeAnimationStarted = false;
         
         /// <summary>
         /// The waypoint registers with the manager only while the level is running, which is set by
@@ -161,9 +165,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     addedMyselfAlready = manager.Ref.addWaypoint(waypointComponent);
                 }
 
-                 // The runtime animation is restarted every running frame; its label tells editors
-                 // to leave it blank.
-                 spriteAnimComponent.StartAnimation(runtimeAnimationProperty.Value.Ref);
+                 // The runtime animation is started once per level run, when one is set; its label
+                 // tells editors to leave it blank.
+                 if (runtimeAnimationStarted == false && spriteAnimComponent != null && runtimeAnimationProperty != null && runtimeAnimationProperty.Value != null && runtimeAnimationProperty.Value.ReferenceIsValid)
+                 {
+                     spriteAnimComponent.StartAnimation(runtimeAnimationProperty.Value.Ref);
+                     runtimeAnimationStarted = true;
+                 }
             }
 
 
@@ -193,6 +201,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
             // LevelStart and LevelEnd only switch the flag that Update checks.
             gameRunning = true;
+            runtimeAnimationStarted = false;
 
         }
         /// <summary>
