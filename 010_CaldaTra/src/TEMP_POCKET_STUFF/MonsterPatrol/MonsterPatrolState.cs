@@ -172,6 +172,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.MonsterPatrol
             if (!hasCheckedStartingDirection)
             {
                 hasCheckedStartingDirectionFunction(directionFlipped, CurrentDirection);
+                CurrentDirection = direction;
             }
 
             if (!hasStartPosition)
