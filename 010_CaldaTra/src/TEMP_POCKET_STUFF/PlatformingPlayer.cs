@@ -606,7 +606,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         currentVolcity += accelProperty.Value * (float)time.ElapsedGameTime.TotalSeconds;
                     }
                     //Cap at moveSpeedProperty
-                    if (currentVolcity >= moveSpeedProperty.Value && grounded)
+                    if (currentVolcity >= moveSpeedProperty.Value)
                     {
                         currentVolcity = moveSpeedProperty.Value;
                     }
@@ -1771,6 +1771,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public void LevelStart()
         {
             gameRunning = true;
+            if (playerHealth != null)
+            {
+                playerStartingHealth = playerHealth.Value;
+            }
         }
 
         public void LevelEnd()
