@@ -95,6 +95,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    // Update will try again next time.
+                    return;
+                }
 
                 // Create a animation property to use when defaulting.
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>("Coin Default Animation", "", "", true, false, false, null);
@@ -186,7 +191,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (dying && !dead)
             {
                 // Initialize the dying animation
-                spriteAnimator.StartAnimation(collectedAnimationProperty.Value.Ref, false, false, true);
+                bool hasCollectedAnimation = collectedAnimationProperty.Value != null && collectedAnimationProperty.Value.ReferenceIsValid;
+                if (hasCollectedAnimation)
+                {
+                    spriteAnimator.StartAnimation(collectedAnimationProperty.Value.Ref, false, false, true);
+                }
                 // StartAnimation is called every frame while dying. The elapsed-time counter is
                 // what ends the sequence.
                 dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
@@ -203,7 +212,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
                 // When the animation is done playing, remove the entity
                 // friendly reminder: "dyingtimepassed" is in milliseconds, we have to convert animation stuffs from seconds to milliseconds
-                if (dyingtimepassed > spriteAnimator.CurrentAnimation.Ref.MaxDuration * 1000)
+                if (!hasCollectedAnimation || dyingtimepassed > spriteAnimator.CurrentAnimation.Ref.MaxDuration * 1000)
                 {
 
                     // Set just before removal so code that reads it can tell the item is finished.
@@ -221,9 +230,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             }
             else
             {
-                // Requests the idle animation every frame that is not dying. Its Value is assumed
-                // to be non-null at this point.
-                spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true);
+                // Requests the idle animation every frame that is not dying, when one is assigned.
+                if (idleAnimationProperty.Value != null && idleAnimationProperty.Value.ReferenceIsValid)
+                {
+                    spriteAnimator.StartAnimation(idleAnimationProperty.Value.Ref, false, true);
+                }
             }
         }
         private void RealCol_EntityCollisionEvent(object sender, EntityCollisionEventArgs e)
