@@ -178,8 +178,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.RunnerObjects
             exitButton.Height = 0.075f;
             exitButton.Width = 0.075f;
             exitButton.ButtonClicked += ExitButton_ButtonClicked;
-            // This image panel is never added as a child of the button or the screen.
+            // This image panel is shown on the button, and the button is added to the screen.
             ImagePanel panel = new ImagePanel(systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(xButtonTexture), systemProvider);
+            exitButton.AddChild(panel);
+            controlMain.AddChild(exitButton);
             
             //TITLE
             TextBlock title = new TextBlock(systemProvider);

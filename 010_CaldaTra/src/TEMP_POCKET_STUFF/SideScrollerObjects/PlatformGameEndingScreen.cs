@@ -66,6 +66,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             exitButton.Width = .075f;
             exitButton.ButtonClicked += ExitButton_ButtonClicked;
             ImagePanel closeButton = new ImagePanel(systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<STexture>(xButtonTexture), systemProvider);
+            exitButton.AddChild(closeButton);
+            control.AddChild(exitButton);
 
             TextBlock gameOverText = new TextBlock(systemProvider);
             gameOverText.X = .4f;

@@ -60,6 +60,8 @@ public class TopDownGameEndingScreen : UIControl
         exitButton.ButtonClicked += ExitButton_ButtonClicked;
         
         var image = new ImagePanel(systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<STexture>(xButtonTexture), systemProvider);
+        exitButton.AddChild(image);
+        backPanel.AddChild(exitButton);
 
         var gameOverTextBlock = new TextBlock(systemProvider);
         gameOverTextBlock.X = 0.4f;

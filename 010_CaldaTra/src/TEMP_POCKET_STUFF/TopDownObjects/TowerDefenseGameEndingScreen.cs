@@ -58,6 +58,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
 
 
             ImagePanel panel = new ImagePanel(systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset<STexture>(xButtonTexture), systemProvider);
+            exitGameButton.AddChild(panel);
+            backgroundPanel.AddChild(exitGameButton);
 
             TextBlock goText = new TextBlock(systemProvider);
 
