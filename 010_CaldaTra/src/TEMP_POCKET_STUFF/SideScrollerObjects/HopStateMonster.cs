@@ -277,7 +277,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             }
 
             //go through state machine
-            this.StateMachine.Update(time);
+            this.StateMachine?.Update(time);
         }
 
         /// <summary>
