@@ -48,8 +48,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods
 
 			float jumpVelocity = getJumpVelocity(jumpHeight);
 
-			// For height 1.0 the velocity is about 4.43, giving about 0.226 seconds.
-			time = jumpVelocity / 19.6f;
+			// For height 1.0 the velocity is about 4.43, giving about 0.452 seconds.
+			time = jumpVelocity / 9.8f;
 
 			return time;
 		}
