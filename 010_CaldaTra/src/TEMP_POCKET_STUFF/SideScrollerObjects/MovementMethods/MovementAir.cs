@@ -24,9 +24,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods
 			float jumpVelocity = JumpMethods.getJumpVelocity(maxJumpHeight);
 
 			velocity.Y = jumpVelocity;
-			// The jump velocity is added on top of velocity.Y, which was already set to it, so the
-			// applied upward speed is twice jumpVelocity.
-			EntityHandle.GetComponent<CRigidBody>().Ref.Velocity = new Vector3(velocity.X, velocity.Y + jumpVelocity, velocity.Z);
+			// velocity.Y was set to the jump velocity, so the applied upward speed is jumpVelocity.
+			EntityHandle.GetComponent<CRigidBody>().Ref.Velocity = new Vector3(velocity.X, velocity.Y, velocity.Z);
 		}
 
 		/// <summary>
@@ -58,13 +57,13 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods
 			}
 
 			//Checks if the direction ins in the valid limit of air movement
-			//right limit is the negative maxAirControlSpeed for direction X
-			if (velocity.X >= maxAirControlSpeed * -1.0f && direction.X > 0)
+			//right limit is the positive maxAirControlSpeed for direction X
+			if (velocity.X <= maxAirControlSpeed && direction.X > 0)
 			{
 				velocity.X += Acceleration;
 			}
-			//left limit is the positive maxAirControlSpeed for direction X
-			else if (velocity.X <= maxAirControlSpeed && direction.X < 0)
+			//left limit is the negative maxAirControlSpeed for direction X
+			else if (velocity.X >= maxAirControlSpeed * -1.0f && direction.X < 0)
 			{
 				velocity.X += Acceleration;
 			}
