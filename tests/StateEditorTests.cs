@@ -165,6 +165,18 @@ namespace PocketGameDeveloper.Tests
                     Pick(AvailableTransitionTypesV2.Duration);
                     var target = (StatePickerVMV2)app.Shown().OfType<StatePickerScreenV2>().Single().DataContext;
                     TapNode(target.GraphVM, model.graph.AllStates[1]);
+                    // the target action without a stored type (as an older game has it): the Idle
+                    // action's panel opens again, its transition showing the Idle icon
+                    app.OnGameThread(() =>
+                    {
+                        var tool = game.GetSystem<IEditorToolsSystem>().GetToolWithAssetState<CaldaTra.Engine.EditorTools.StateEditorTool>(model.graph);
+                        tool.RemoveStateInfo(model.graph.AllStates[1].StateId);
+                        tool.DisposeTool();
+                    });
+                    TapNode(model.GraphVM, model.graph.AllStates[1]);
+                    TapNode(model.GraphVM, model.graph.AllStates[0]);
+                    props = (StatePropertyVMV2)Descendants(model.WidgetAccess).OfType<StatePropertyPanelV2>().Single().DataContext;
+                    Assert.Same(app.Engine.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<CaldaTra.Engine.ContentTypes.SpriteImage>(AvailableStateTypesV2.TypesToIcons[AvailableStateTypesV2.Idle]).Ref, props.Transitions.First().StateIcon.Ref);
                     app.OnGameThread(() => model.BackButton_ButtonClicked(null, Tap()));
                     StateGraphV2 saved = Saved<StateGraphV2>(game, graph);
                     Assert.Equal(2, saved.AllStates.Count);
