@@ -326,7 +326,8 @@ namespace PocketGameDeveloper.Tests
         /// game's button overlay with the player's health; a touch held on the overlay joystick's
         /// right side (the joystick set to one axis at a time, as the UI editor can) walks the
         /// player right through the pickup, which raises the health shown, until the wall stops
-        /// it. Back returns to the editor, which then saves and quits.
+        /// it; a pickup with no idle animation set stands by without stopping the game. Back
+        /// returns to the editor, which then saves and quits.
         /// </summary>
         [Fact]
         public void PlayATopDownGame()
@@ -369,6 +370,10 @@ namespace PocketGameDeveloper.Tests
                 Paint(editor, wall, Enumerable.Range(-3, 7).Select(y => new Vector3(3, y, 0)).ToArray());
                 var pickupBox = new CRectangleCollider(new Vector2(-.4f, .4f), new Vector2(.4f, -.4f), game) { IsTrigger = true };
                 Paint(editor, Thing("Heart", Color.Green, new CRigidBody(0, 0, game), pickupBox, new CMaxHealthUpgrade(game)), new Vector3(1, 0, 0));
+                // a second pickup, off the path, whose idle animation is left unset
+                EntityBase bare = Thing("Bare Heart", Color.Pink, new CRigidBody(0, 0, game), new CRectangleCollider(new Vector2(-.4f, .4f), new Vector2(.4f, -.4f), game) { IsTrigger = true }, new CMaxHealthUpgrade(game));
+                bare.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(CMaxHealthUpgrade.PropertyBagNameDefaultAnimation).Value = null;
+                Paint(editor, bare, new Vector3(-2, 2, 0));
                 Paint(editor, Thing("Hero", Color.Red, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new CMazePlayer(game)), Vector3.Zero);
             });
 
