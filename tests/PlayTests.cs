@@ -321,6 +321,69 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// An Endless Runner with a row of ground and a Running Player drawn in whose animations are
+        /// all left empty: it lands on the ground and runs, and a tap lifts it, the game running on.
+        /// </summary>
+        [Fact]
+        public void PlayARunningPlayerWithoutAnimations()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            var game = editor.LoadedGameEngine;
+            app.OnGameThread(() =>
+            {
+                EntityBase block = new EntityBase("Block", game);
+                block.AddComponent(new CTransform(game));
+                var blockTile = new CTileMapTile(game);
+                blockTile.CollisionLayers.Add("Ground");
+                block.AddComponent(blockTile);
+                block.AddComponent(new CSpriteAnimator(game));
+                Paint(editor, block, Enumerable.Range(-3, 60).Select(x => new Vector3(x, -2, 0)).ToArray());
+
+                EntityBase runner = new EntityBase("Runner", game);
+                runner.AddComponent(new CTransform(game));
+                runner.AddComponent(new CTileMapTile(game));
+                runner.AddComponent(new CSpriteAnimator(game));
+                runner.AddComponent(new CPropertyBag(game));
+                runner.AddComponent(new CRigidBody(1, 0, game));
+                runner.AddComponent(new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game));
+                runner.AddComponent(new CRunningPlayer(game));
+                Paint(editor, runner, Vector3.Zero);
+            });
+
+            app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
+            WaitForPopups();
+            var play = app.Shown().OfType<PlayGameScreen>().Single();
+            var (landed, lifted, running) = app.OnGameThread(() =>
+            {
+                var player = (CRunningPlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CRunningPlayer)).Single().BaseRef;
+                var at = player.EntityHandle.Ref.Transform.Ref;
+                Frames(game, new Point(400, 300), ButtonState.Released, 90);
+                Vector3 ground = at.Position;
+                Frames(game, new Point(400, 300), ButtonState.Pressed, 1);
+                Frames(game, new Point(400, 300), ButtonState.Released, 15);
+                return (ground, at.Position, player.gameRunning);
+            });
+            // the ground's top edge is at -1.5; the player's box reaches 0.45 below its centre
+            Assert.InRange(landed.Y, -1.1f, -1.0f);
+            Assert.True(landed.X > 0.5f, landed.ToString());
+            Assert.True(lifted.Y > landed.Y + 1f, landed + " -> " + lifted);
+            Assert.True(running);
+
+            app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
+            WaitForPopups();
+            var editorScreen = app.Shown().OfType<GameEditorScreen>().Last();
+            app.OnGameThread(() => editor.UIResponse_BackClicked(editorScreen, null));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<PocketGameDeveloper.src.UI.Screens.Modules.ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && app.Screens.AllScreens.Count != screensBefore; i++)
+            {
+                Thread.Sleep(300);
+            }
+            Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        /// <summary>
         /// A Top Down Game made from its template, with a wall, a health pickup and a player with
         /// the top-down player component painted in: Play runs it without gravity and shows the
         /// game's button overlay with the player's health; a touch held on the overlay joystick's
