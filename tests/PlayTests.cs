@@ -321,8 +321,10 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
-        /// An Endless Runner with a row of ground and a Running Player drawn in whose animations are
-        /// all left empty: it lands on the ground and runs, and a tap lifts it, the game running on.
+        /// An Endless Runner with a row of ground, a Running Player and a speed pickup in its way
+        /// drawn in, their animations all left empty: the player lands on the ground and runs through
+        /// the pickup, which raises its top speed and leaves the scene, and a tap lifts it, the game
+        /// running on.
         /// </summary>
         [Fact]
         public void PlayARunningPlayerWithoutAnimations()
@@ -349,12 +351,22 @@ namespace PocketGameDeveloper.Tests
                 runner.AddComponent(new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game));
                 runner.AddComponent(new CRunningPlayer(game));
                 Paint(editor, runner, Vector3.Zero);
+
+                EntityBase speed = new EntityBase("Speed", game);
+                speed.AddComponent(new CTransform(game));
+                speed.AddComponent(new CTileMapTile(game));
+                speed.AddComponent(new CSpriteAnimator(game));
+                speed.AddComponent(new CPropertyBag(game));
+                speed.AddComponent(new CRigidBody(0, 0, game));
+                speed.AddComponent(new CRectangleCollider(new Vector2(-.4f, .4f), new Vector2(.4f, -.4f), game) { IsTrigger = true });
+                speed.AddComponent(new CSpeedUpgrade(game));
+                Paint(editor, speed, new Vector3(1, -1, 0));
             });
 
             app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
             WaitForPopups();
             var play = app.Shown().OfType<PlayGameScreen>().Single();
-            var (landed, lifted, running) = app.OnGameThread(() =>
+            var (landed, lifted, running, topSpeed, pickupLeft) = app.OnGameThread(() =>
             {
                 var player = (CRunningPlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CRunningPlayer)).Single().BaseRef;
                 var at = player.EntityHandle.Ref.Transform.Ref;
@@ -362,13 +374,17 @@ namespace PocketGameDeveloper.Tests
                 Vector3 ground = at.Position;
                 Frames(game, new Point(400, 300), ButtonState.Pressed, 1);
                 Frames(game, new Point(400, 300), ButtonState.Released, 15);
-                return (ground, at.Position, player.gameRunning);
+                float top = player.EntityHandle.Ref.GetComponent<CPropertyBag>().Ref.GetProperty<float>(CRunningPlayer.PropertyBagNameAcceleration).Value;
+                return (ground, at.Position, player.gameRunning, top, editor.CurrentScene.Ref.Entities.Any(e => e.Ref.Name == "Speed"));
             });
             // the ground's top edge is at -1.5; the player's box reaches 0.45 below its centre
             Assert.InRange(landed.Y, -1.1f, -1.0f);
             Assert.True(landed.X > 0.5f, landed.ToString());
             Assert.True(lifted.Y > landed.Y + 1f, landed + " -> " + lifted);
             Assert.True(running);
+            // the pickup's Speed Increase of 1 on the runner's Move Speed of 2
+            Assert.Equal(3f, topSpeed);
+            Assert.False(pickupLeft);
 
             app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
             WaitForPopups();
