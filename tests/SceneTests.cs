@@ -94,5 +94,48 @@ namespace PocketGameDeveloper.Tests
                 reloaded.UnloadScene("Level 1");
             });
         }
+
+        /// <summary>
+        /// An animator given no default animation plays a two-frame jump once and then rests.
+        /// </summary>
+        [Fact]
+        public void OneShotAnimationWithoutADefaultPlaysToItsEnd()
+        {
+            app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                var factories = game.GetSystem<IAssetFactorySystem>();
+                var texture = factories.AssetFactory<TextureFactory>().CreateTexture(8, 8, new TextureSamplerKey(), Color.Red);
+                var atlas = factories.AssetFactory<SpriteAtlasFactory>().CreateSprite(texture, new Vector2(4, 4), new Rectangle(0, 0, 8, 8));
+                var jump = new SpriteAnimation("Jump", game);
+                jump.AddFrame(new SpriteAnimationFrame(atlas.Ref.SpriteImages[0], .25f, game));
+                jump.AddFrame(new SpriteAnimationFrame(atlas.Ref.SpriteImages[0], .25f, game));
+                var animator = new CSpriteAnimator(game);
+                animator.StartAnimation(jump, true, false);
+                animator.Update(.6f);
+                Assert.True(animator.IsSleeping);
+            });
+        }
+
+        /// <summary>
+        /// A tile placed under a layer moves with the layer when the layer is moved.
+        /// </summary>
+        [Fact]
+        public void MovedLayerCarriesItsTile()
+        {
+            app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                var layer = new EntityBase("Layer", game);
+                layer.AddComponent(new CTransform(game));
+                var tile = new EntityBase("Tile", game);
+                tile.AddComponent(new CTransform(game));
+                CTransform at = tile.GetComponent<CTransform>().Ref;
+                at.SetParent(layer.GetComponent<CTransform>());
+                at.LocalPosition = new Vector3(2, 1, 0);
+                layer.GetComponent<CTransform>().Ref.Position = new Vector3(5, 0, 0);
+                Assert.Equal(new Vector3(7, 1, 0), at.Position);
+            });
+        }
     }
 }
