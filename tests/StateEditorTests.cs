@@ -196,6 +196,12 @@ namespace PocketGameDeveloper.Tests
                     Pick(AvailableTransitionTypes.Duration);
                     var target = (StatePickerVM)app.Shown().OfType<StatePickerScreen>().Single().DataContext;
                     TapNode(target.GraphVM, model.graph.AllStates[1]);
+                    // the Idle action's panel shows the new transition's name on its row
+                    TapNode(model.GraphVM, model.graph.AllStates[0]);
+                    var panel = app.Shown().OfType<StatePropertyPanel>().Single();
+                    string transitionName = ((StatePropertyVM)panel.DataContext).Transitions.Single(t => !t.IsDummyForAdd).TransitionName;
+                    Assert.Contains(Descendants(panel).OfType<TextBlock>(), t => t.Text == transitionName);
+                    app.OnGameThread(() => app.Screens.TransitionBack(null, null, true));
                     app.OnGameThread(() => model.BackButton_ButtonClicked(null, Tap()));
                     StateGraph saved = Saved<StateGraph>(game, graph);
                     Assert.Equal(2, saved.AllStates.Count);
