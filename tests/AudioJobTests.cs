@@ -201,11 +201,13 @@ namespace PocketGameDeveloper.Tests
             Tap(exit.exitButton);
             LeaveEditor(screensBefore);
 
+            bool reopenedListIsEmpty = true;
             var kept = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 game.GetSystem<IAssetCacheSystem>().LoadGame(folder, false, new FileDriveTypeDefinition(FileDriveType.Base));
                 var reopened = new GenericAudioClipPickerModel("", app.Screens, game, app.Engine);
+                reopenedListIsEmpty = reopened.ListIsEmpty;
                 return reopened.AllAudioClips.ToDictionary(c => c.ClipName, c => c.AvailableClip.BaseRef);
             });
 
@@ -214,6 +216,8 @@ namespace PocketGameDeveloper.Tests
             Assert.False(playingAfterEnd);
             Assert.Equal(new[] { "Coin Chime", "New Sound", "Two Tracks" }, listed.OrderBy(n => n));
             Assert.Equal(new[] { "Coin Chime", "New Sound", "Two Tracks" }, kept.Keys.OrderBy(n => n));
+            // the picker opened on the three clips does not report an empty list
+            Assert.False(reopenedListIsEmpty);
             Assert.Equal(0, ((AudioClip)kept["Coin Chime"]).parms.EnvDecay);
             Assert.Equal(laserFreq + 100, ((AudioClip)kept["New Sound"]).parms.BaseFreq, 1);
             Assert.Equal(2, ((ComposedMusicAudioClip)kept["Two Tracks"]).GetAllInstruments().Count);
