@@ -65,7 +65,11 @@ namespace PocketGameDeveloper.Tests
                 cache.SaveGame();
 
                 EngineInstance reloaded = app.Engine.CreateNewInstance();
+                // a type met before the load takes an id that the saved game gives another type
+                var types = reloaded.GetSystem<ITypeManifestSystem>();
+                types.RetrieveIdByType(typeof(System.Text.StringBuilder));
                 reloaded.GetSystem<IAssetCacheSystem>().LoadGame(gameName, false, drive);
+                Assert.Equal(typeof(System.Text.StringBuilder), types.RetrieveTypeById(types.RetrieveIdByType(typeof(System.Text.StringBuilder))));
                 Scene loaded = reloaded.GetSystem<IAssetCacheSystem>().LoadObject<Scene>(scene.SerializedReferenceId).Ref;
                 Assert.NotSame(scene.Ref, loaded);
                 Assert.Equal("Level 1", loaded.Name);
