@@ -96,6 +96,11 @@ namespace PocketGameDeveloper.Tests
                 Assert.Equal(Color.Black, pixels[0]);
                 Assert.Equal(Color.Red, pixels[pixels.Length / 2 + device.PresentationParameters.BackBufferWidth / 2]);
                 reloaded.UnloadScene("Level 1");
+
+                // a copy of the player, not the first asset of the scene's group, gets a new id
+                Assert.True(reloaded.GetSystem<IAssetCacheSystem>().TryLoadCopyOfObject(loadedPlayer.SerializedAssetId, out ObjectHandle copy));
+                Assert.Equal("Player", ((EntityBase)copy.BaseRef).Name);
+                Assert.NotEqual(loadedPlayer.SerializedAssetId, copy.SerializedReferenceId);
             });
         }
 
