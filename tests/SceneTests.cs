@@ -101,6 +101,12 @@ namespace PocketGameDeveloper.Tests
                 Assert.True(reloaded.GetSystem<IAssetCacheSystem>().TryLoadCopyOfObject(loadedPlayer.SerializedAssetId, out ObjectHandle copy));
                 Assert.Equal("Player", ((EntityBase)copy.BaseRef).Name);
                 Assert.NotEqual(loadedPlayer.SerializedAssetId, copy.SerializedReferenceId);
+
+                // a metadata file that cannot be read is kept as it is, not replaced by an empty one
+                string metadata = System.IO.Path.Combine(files.GameDirectory(), "GameMetadata.json");
+                System.IO.File.WriteAllText(metadata, "{ broken");
+                app.Engine.CreateNewInstance().GetSystem<IGameMetadataSystem>().SetLoadedGame(files.GameDirectory());
+                Assert.Equal("{ broken", System.IO.File.ReadAllText(metadata));
             });
         }
 
