@@ -219,6 +219,14 @@ namespace PocketGameDeveloper.Tests
             Assert.Same(sprite.CurrentAnimation.AnimationFrames[1], sprite.CurrentAnimationFrame);
             Tap(sprite, 0, 16, 31, 16);
             Assert.Equal(new[] { Color.Blue, Color.Blue, Color.Transparent }, new[] { Pixel(sprite, 0, 16), Pixel(sprite, 31, 16), Pixel(sprite, 0, 0) });
+            // a line, then a square, dragged just above the canvas draw nothing, and undoing them changes nothing
+            foreach (var tool in new[] { ClickableImagePanelModel.BrushType.Line, ClickableImagePanelModel.BrushType.Square })
+            {
+                app.OnGameThread(() => sprite.ToolButtonClicked(tool));
+                Tap(sprite, 3, 3, 3, -1);
+                app.OnGameThread(() => sprite.ToolButtonClicked(ClickableImagePanelModel.BrushType.Undo));
+            }
+            Assert.Equal(new[] { Color.Blue, Color.Transparent }, new[] { Pixel(sprite, 0, 16), Pixel(sprite, 3, 3) });
             app.OnGameThread(() => sprite.SetZoomLevel(2, new Vector2(0.5f, 0.5f)));
             Assert.Equal(16, sprite.CurrentAnimationFrameSourceRectangle.Width);
             // a Move of the frame two pixels down, still pending when the editor is left, is saved too
