@@ -257,6 +257,34 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// A brush stroke on the sixteenth frame, the last in the atlas's top row, dragged past the
+        /// canvas's right edge leaves the first frame as it was; on the seventeenth frame, the
+        /// first of the next row, the brush paints.
+        /// </summary>
+        [Fact]
+        public void BrushAtTheAtlasEdges()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Platformer");
+            ClickableImagePanelModel sprite = OpenSpriteEditor(editor);
+            app.OnGameThread(() =>
+            {
+                for (int i = 1; i < 16; i++)
+                {
+                    sprite.CurrentAnimation.InsertFrame(i, 0.1f);
+                }
+            });
+            Tap(sprite, 28, 3, 35, 3);
+            STexture atlas = sprite.CurrentAnimationFrameSourceTexture.Ref;
+            Assert.All(Enumerable.Range(0, 32 * 32), i => Assert.Equal(Color.Transparent, atlas.GetColorArrayReference()[i / 32 * atlas.Width + i % 32]));
+            app.OnGameThread(() => sprite.CurrentAnimation.InsertFrame(16, 0.1f));
+            Tap(sprite, 3, 3);
+            Assert.Equal(Color.Black, Pixel(sprite, 3, 3));
+            app.OnGameThread(() => sprite.UI_BackButtonClicked(null, null));
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
         /// Sprite settings, Export: the atlas and preview PNGs and the .anims-j manifest land in
         /// ExportedAssets/gameId_assetId, which "Use Saved Sprite" then lists; Lock, with the
         /// player logged in, locks the sprite to that player, and a locked sprite is not exported
