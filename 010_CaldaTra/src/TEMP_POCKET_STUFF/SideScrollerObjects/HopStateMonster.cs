@@ -147,6 +147,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if(!propertyBagInitialized)
             {
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (this.propBag == null)
+                {
+                    return;
+                }
 
                 //setup property for idleRightAnimation
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(HopStateMonster.PropertyBagNameIdleRightAnimation, "", "", true, false, false, default);

@@ -112,6 +112,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if (!this.propertyBagInitialized)
             {
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (this.propBag == null)
+                {
+                    return;
+                }
 
                 ObjectHandle<CPropertyBag> bag = this.propBag;
 

@@ -184,6 +184,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
 
                 #region creating properties for prefab
                 //idleRight

@@ -211,6 +211,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if (!this.propertyBagInitialized)
             {
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (this.propBag == null)
+                {
+                    return;
+                }
 
                 #region Properties - Property Bag - Move Animations
                 #region Properties - Property Bag - Move Idle Animation

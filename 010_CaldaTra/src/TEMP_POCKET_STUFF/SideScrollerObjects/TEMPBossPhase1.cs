@@ -95,6 +95,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
                 // propBag is only assigned here. Update calls this method again while propBag is
                 // still null.
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 string defaultAnimationCategory = "";
                 string defaultAnimationDescription = "";
                 

@@ -90,6 +90,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             {
                 // propBag is assigned only here. Update retries this method while propBag is null.
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 string phase2ObjectCategory = "";
                 string phase2ObjectDescription = "";
                 propBag.Ref.CreateProperty<ObjectHandle<PrefabWrapper>>(PropertyBagNameTEMPBossPhase2Object1, phase2ObjectCategory, phase2ObjectDescription, true, false, false, null);

@@ -135,6 +135,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 			{
 				// find the property bag, if it's there.
 				this.propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+				if (this.propBag == null)
+				{
+					return;
+				}
 
 				// === Finish =================================
 				this.propBag.Ref.CreateProperty<ObjectHandle<PrefabWrapper>>(PropertyBagNameFinish, "", "", true, false, false, null);

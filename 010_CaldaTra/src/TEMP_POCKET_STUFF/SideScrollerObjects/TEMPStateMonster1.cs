@@ -225,6 +225,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if (!propertyBagInitialized)
             {
                 propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 // Each entry follows the same three steps: create it with a null default, give it
                 // an editor name, then keep the live property so later reads see edited values.
                 propBag.Ref.CreateProperty<ObjectHandle<SpriteAnimation>>(TEMPStateMonster1.PropertyBagNameWanderRightAnimation1, "", "", true, false, false, null);

@@ -107,6 +107,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             {
                 //AGGRO RIGHT
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
                 propBag.Ref.CreateProperty<CaldaTra.Engine.Referencing.ObjectHandle<CaldaTra.Engine.Animation.SpriteAnimation>>(TEMPStateMonster2.PropertyBagNameAggroRightAnimation2);
                 propBag.Ref.FriendlyNameMapping[TEMPStateMonster2.PropertyBagNameAggroRightAnimation2] = "Move Right";
                 aggroRightAnimationProperty = propBag.Ref.GetProperty<CaldaTra.Engine.Referencing.ObjectHandle<CaldaTra.Engine.Animation.SpriteAnimation>>(TEMPStateMonster2.PropertyBagNameAggroRightAnimation2);

@@ -145,6 +145,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 			{
 				// Safe to assume component has a parent entity at this time?
 				propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+				if (propBag == null)
+				{
+					return;
+				}
 
 				// Each setting is created with a null handle as its default, so later reads must
 				// check Value for null before use.
