@@ -86,6 +86,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 
         bool propertyBagInitialized = false;
         bool statesInitialized = false;
+        bool gravityInitialized = false;
 
         private ObjectHandle<CPropertyBag> propBag;
         private ObjectHandle<C2DFollowingCamera> followingCamera;
@@ -284,8 +285,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             base.Update(time);
             #region first couple of entities to be updated
 
-            // This path runs only while no property bag has been stored.
-            if (propBag == null)
+            // This path runs until it completes once, so gravity is set on the first frame the
+            // bag exists.
+            if (!gravityInitialized)
             {
                 InitializePropertyBag();
 
@@ -307,6 +309,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
                     // After InitializePropertyBag, playerHealth already equals
                     // playerStartingHealth, so this keeps the two in step.
                     playerStartingHealth = playerHealth;
+                    gravityInitialized = true;
                 }
             }
 

@@ -27,6 +27,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 
         bool propertyBagInitialized = false;
         bool statesInitialized = false;
+        bool gravityInitialized = false;
         ObjectHandle<CPropertyBag> propBag;
 
         ObjectHandle<C2DFollowingCamera> followingCamera;
@@ -325,9 +326,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 
 
 
-            // This block runs only while propBag is null, so gravity is normally set once, on the
+            // This block runs until it completes once, so gravity is normally set once, on the
             // first frame the bag exists.
-            if (this.propBag == null)
+            if (!this.gravityInitialized)
             {
                 this.InitializePropertyBag();
 
@@ -347,6 +348,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
                 // This is reached only after the bag exists, so it captures the initial health of
                 // 5.
                 playerStartingHealth = playerHealth;
+                this.gravityInitialized = true;
             }
 
             // Until the UI model is found, the rest of Update is skipped every frame. The health
