@@ -160,9 +160,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             {
                 objectsForDeath.Add(nextPhaseObject);
             }
-            // This reads MaxDuration through staggerAnimationProperty.Value.Ref, so a stagger
-            // animation must be assigned before this runs.
-            DurationCondition durCon = new DurationCondition(DurationCondition.DurationToCheck.TimeInState, staggerState, staggerAnimationProperty.Value.Ref.MaxDuration);
+            // This reads MaxDuration through staggerAnimationProperty.Value.Ref, so the condition
+            // is only built when a stagger animation is assigned.
+            if (staggerAnimationProperty.Value != null && staggerAnimationProperty.Value.Ref != null)
+            {
+                DurationCondition durCon = new DurationCondition(DurationCondition.DurationToCheck.TimeInState, staggerState, staggerAnimationProperty.Value.Ref.MaxDuration);
+            }
         }
         public override void Update(GameTime time)
         {
