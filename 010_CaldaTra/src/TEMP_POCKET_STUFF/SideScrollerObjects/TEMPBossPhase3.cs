@@ -341,7 +341,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
 						// A hit counts only while the vulnerable state is current. In any other
 						// state the projectile is still marked dying, so it is absorbed without
 						// effect.
-						if (StateMachine.CurrentState == vulnState)
+						if (StateMachine != null && StateMachine.CurrentState == vulnState)
 						{
 							var projTransform = projectile.Ref.EntityHandle.Ref.GetComponent<CTransform>().Ref.Position;
 							// This is the direction from the boss centre to the projectile, for
