@@ -307,7 +307,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
         {
             // A hit that lands while the enemy is already in the stagger state is ignored. No
             // damage is taken and the contact direction is not updated.
-            if (StateMachine.CurrentState != staggerState)
+            if (StateMachine != null && StateMachine.CurrentState != staggerState)
             {
                 this.staggerState.knockBack = knockback;
                 this.staggerState.ContactDirection = contactDirection;

@@ -162,6 +162,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
 
                 // Each slot is created with a null animation handle and stays null until one is
                 // assigned in the bag. The friendly name on the next line is the label shown for
@@ -395,7 +399,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects
                 {
                     // Damage and knockback only apply while the enemy is in its recovery state. In
                     // any other state the projectile is consumed with no effect on the enemy.
-                    if (StateMachine.CurrentState == recoveryState)
+                    if (StateMachine != null && StateMachine.CurrentState == recoveryState)
                     {
                         Vector3 pos = proj.Ref.EntityHandle.Ref.GetComponent<CTransform>().Ref.Position;
 
