@@ -38,8 +38,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
         public virtual void Action(float deltaTime, Vector2 FacingDirection)
         {
             this.ActionFinished = true;
-            // Update compares later deltaTime values against this sum, not against accumulated
-            // elapsed time.
+            // Update subtracts each later deltaTime from this sum until it runs out.
             CoolDownTimer = (deltaTime) + CoolDown;
             InCoolDown = true;
 
@@ -58,7 +57,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
 
         /// <summary>
         /// The first call starts the action. Later calls mark Finished once the action has run and
-        /// deltaTime is greater than the cooldown timer.
+        /// the elapsed time has used up the cooldown timer.
         /// </summary>
         public virtual void Update(float deltaTime , Vector2 FacingDirection)
         {
@@ -69,7 +68,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
             }
             else
             {
-                if (this.ActionFinished && deltaTime > CoolDownTimer)
+                CoolDownTimer -= deltaTime;
+                if (this.ActionFinished && CoolDownTimer < 0)
                 {
                     this.Finished = true;
                 }
