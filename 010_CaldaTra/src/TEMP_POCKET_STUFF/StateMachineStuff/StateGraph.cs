@@ -241,7 +241,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
             TransitionsById.Add(newTransition.TransitionId, newTransition);
 
             List<ConditionToTransitionState> transitionList = null;
-            if(!TransitionsByFromState.TryGetValue(fromStateId, out transitionList))
+            if(!TransitionsByFromState.TryGetValue(fromStateId, out transitionList) || transitionList == null)
             {
                 transitionList = new List<ConditionToTransitionState>();
                 TransitionsByFromState[fromStateId] = transitionList;

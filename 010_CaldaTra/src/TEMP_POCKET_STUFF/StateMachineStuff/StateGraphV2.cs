@@ -271,7 +271,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff
                 List<ConditionToTransitionStateV2> existingTransitionsFromState = null;
 
 
-                if (!TransitionsByFromState.TryGetValue(fromStateId, out existingTransitionsFromState))
+                if (!TransitionsByFromState.TryGetValue(fromStateId, out existingTransitionsFromState) || existingTransitionsFromState == null)
                 {
                     existingTransitionsFromState = new List<ConditionToTransitionStateV2>();
                     TransitionsByFromState[fromStateId] = existingTransitionsFromState;
