@@ -38,8 +38,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates
             : base(stateId, properties)
         {
             // Cache references to the properties for fast access.
-            maxSpeedMoveAwayFromObjectStateWrapper = Properties[2];
-            accelerationMoveAwayFromObjectStateWrapper = Properties[3];
+            maxSpeedMoveAwayFromObjectStateWrapper = Properties[1];
+            accelerationMoveAwayFromObjectStateWrapper = Properties[2];
         }
 
         protected override void InitializeProperties()
