@@ -37,8 +37,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States.GenericStates
             : base(stateId, properties)
         {
             // Cache references to the properties for fast access.
-            moveTowardsObjectSpeedWrapper = Properties[2];
-            moveTowardsObjectAccelerationWrapper = Properties[3];
+            moveTowardsObjectSpeedWrapper = Properties[1];
+            moveTowardsObjectAccelerationWrapper = Properties[2];
         }
 
         protected override void InitializeProperties()
