@@ -28,12 +28,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
             if(index > 0)
             {
                 // When the pick equals the current state, the neighbour below it is taken. With a
-                // single-entry list that is the current state, this step falls through to index +
-                // 1 and reads past the end.
+                // single-entry list that is the current state, this step falls through and the
+                // current state is kept.
                 return States[index - 1];
             }
             // in any other circumstance return the next state
-            return States[index + 1];
+            return index + 1 < States.Count ? States[index + 1] : state;
         }
 
         public static State SpecificStates(params State[] list)
