@@ -641,10 +641,21 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
+                // Without a death animation, the loot, removal and unload steps run at once.
+                if (!dead && (deathAnimationProperty == null || deathAnimationProperty.Value == null || deathAnimationProperty.Value.Ref == null))
+                {
+                    if (lootToDrop != null && lootToDrop.Value != null && lootToDrop.Value.Ref != null)
+                    {
+                        dropLoot();
+                    }
+                    dead = true;
+                    EntityHandle.Ref.ParentScene.Ref.RemoveEntity(EntityHandle);
+                    systemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(this);
+                    return;
+                }
+
                 // While dying, Update never reaches movement, attacks or damage reactions, whether
-                // or not a death animation is set. With no death animation assigned, the monster
-                // stops moving but is never removed, because the removal sits inside the animation
-                // checks.
+                // or not a death animation is set.
                 return;
             }
 

@@ -407,6 +407,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     // This clears charge, wind-up and stun flags, so a hit cancels any attack in
                     // progress. The monster has to pick a direction again.
                     resetStates();
+                    charging = false;
+                    isWindingUp = false;
+                    startWindUpTimer = false;
                     // With chargeDirection still at its default of (0,0), the knockback is zero.
                     Vector3 velocity = new Vector3(speed * -chargeDirection.X, speed * -chargeDirection.Y, 0.0f);
                     EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity = velocity;
@@ -874,13 +877,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     {
                         if(deathAnimationProperty.Value.Ref != null)
                         {
-                            // The animator is told to start the death animation every frame. The
-                            // elapsed time only accumulates when a death animation exists.
+                            // The animator is told to start the death animation every frame.
                             animator.StartAnimation(deathAnimationProperty.Value.Ref, false, false, true, false);
-                            dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
                         }
                     }
                 }
+                dyingtimepassed += time.ElapsedGameTime.TotalMilliseconds;
 
                 if(deathSound != null && deathSound.Value != null)
                 {
@@ -892,7 +894,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                 }
 
                 // This reads the animator's current animation. Without a death animation,
-                // dyingtimepassed stays 0, so removal depends on whatever animation is playing.
+                // removal depends on the length of whatever animation is playing.
                 // The dead flag stops loot and removal from repeating.
                 if (dyingtimepassed > animator.CurrentAnimation.Ref.MaxDuration * 1000 && !dead)
                 {
