@@ -558,10 +558,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     // cooldown.
                     if (timePassed < (diveStartTimeStamp + (diveDuration.Value * 1000)))
                     {
-                        // The velocity property is applied twice, so the dive speed is velocity
-                        // squared times the unit direction. With velocity 2 and diveDirection
-                        // (1,0), the result is (4,0); with velocity 3, it is (9,0).
-                        this.rigidBody.Ref.Velocity = new Vector3((velocity.Value * diveDirection.X), (velocity.Value * diveDirection.Y), this.rigidBody.Ref.Velocity.Z) * this.velocity.Value;
+                        // The dive speed is the velocity property times the unit direction. With
+                        // velocity 2 and diveDirection (1,0), the result is (2,0); with velocity 3,
+                        // it is (3,0).
+                        this.rigidBody.Ref.Velocity = new Vector3((velocity.Value * diveDirection.X), (velocity.Value * diveDirection.Y), this.rigidBody.Ref.Velocity.Z);
                         if (diveDirection.X < 0 && takeDamage == false)
                         {
                             if (diveLeftAnimationProperty != null && diveLeftAnimationProperty.Value != null && diveLeftAnimationProperty.Value.Ref != null)
