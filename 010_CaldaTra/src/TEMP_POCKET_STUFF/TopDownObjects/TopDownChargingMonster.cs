@@ -221,7 +221,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
-
+                if (propBag == null)
+                {
+                    return;
+                }
 
                 #region animations
                 propBag.Ref.CreateProperty(PropertyBagIdleRightAnimation, "", "", true, false, false, default(ObjectHandle<SpriteAnimation>));

@@ -201,6 +201,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                 // Needs a CPropertyBag on the same entity. Every property field below is bound to
                 // it and is read by reference each frame.
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (this.propBag == null)
+                {
+                    return;
+                }
 
 
                 // Creates a property if it doesn't already exist

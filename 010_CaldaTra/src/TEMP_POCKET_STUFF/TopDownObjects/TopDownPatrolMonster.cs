@@ -102,6 +102,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
             if (!propertyBagInitialized)
             {
                 propBag = EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (propBag == null)
+                {
+                    return;
+                }
 
                 propBag.Ref.CreateProperty<float>(PropertyNameVelocity, "", "", true, false, false, 1f);
                 propBag.Ref.CreateProperty<int>(PropertyNameMonsterHealth, "", "", true, false, false, 1);
@@ -327,7 +331,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     {
                         spriteAnimator.StartAnimation(MoveRightUpAnimationProperty.Value.Ref, false, true, false, false, false);
                     }
-                    else if ((MoveLeftDownAnimationProperty != null & MoveLeftDownAnimationProperty.Value != null && MoveLeftDownAnimationProperty.Value.Ref != null && CurrentDirection.X == -1) || CurrentDirection.Y == -1)
+                    else if (MoveLeftDownAnimationProperty != null && MoveLeftDownAnimationProperty.Value != null && MoveLeftDownAnimationProperty.Value.Ref != null && (CurrentDirection.X == -1 || CurrentDirection.Y == -1))
                     {
                         spriteAnimator.StartAnimation(MoveLeftDownAnimationProperty.Value.Ref, false, true, false, false, false);
                     }
@@ -381,8 +385,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     }
                 }
             }
-            // When two monsters touch, the direction is flipped only on its Y component, even when
-            // the contact is horizontal.
+            // When two monsters touch, the direction is flipped on the axis of the contact, as
+            // with walls.
             if (doomba != null && doomba.ReferenceIsValid == true)
             {
                 if (e.ContactInformation.ContactNormal.X == 1.0f || e.ContactInformation.ContactNormal.X == -1.0f)
@@ -390,7 +394,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                     var testDirection = (CurrentDirection) * -1;
                     if (e.ContactInformation.ContactNormal.X == testDirection.X && e.ContactInformation.ContactNormal.Y == testDirection.Y)
                     {
-                        CurrentDirection = new Vector2(CurrentDirection.X, CurrentDirection.Y * -1);
+                        CurrentDirection = new Vector2(CurrentDirection.X * -1, CurrentDirection.Y);
                         monsterPatrol.patrolHasHitAWall();
                     }
                 }

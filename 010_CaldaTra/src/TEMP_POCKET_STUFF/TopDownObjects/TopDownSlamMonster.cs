@@ -151,6 +151,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
             if (!this.propertyBagInitialized)
             {
                 this.propBag = this.EntityHandle.Ref.GetComponent<CPropertyBag>();
+                if (this.propBag == null)
+                {
+                    return;
+                }
 
                 this.propBag.Ref.CreateProperty<float>(PropertyNameMonsterDamage, "", "", true, false, false, 1.0f);
                 this.propBag.Ref.FriendlyNameMapping[PropertyNameMonsterDamage] = "Damage      ";
