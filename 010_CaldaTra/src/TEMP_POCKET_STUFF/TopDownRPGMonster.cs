@@ -188,6 +188,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 this.takingDamage = true;
                 this.startKnockback = true;
+                this.collisionDirectionForKnockback = new Vector3(-direction.X, -direction.Y, 0);
                 if (health != null)
                 {
 
@@ -459,7 +460,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 if (!dying && !preAttackPhase)
                 {
                     // The move animation loops. The attack, damage and death animations play once.
-                    animator.StartAnimation(MoveAnimationProperty.Value.Ref, false,true,false);
+                    if (MoveAnimationProperty != null && MoveAnimationProperty.Value != null && MoveAnimationProperty.Value.Ref != null)
+                    {
+                        animator.StartAnimation(MoveAnimationProperty.Value.Ref, false,true,false);
+                    }
                 }
                 else if (dying)
                 {
