@@ -145,9 +145,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF.UIModules
             {
                 IAssetCacheSystem assetCacheSystem = systemProvider.GetSystem<IAssetCacheSystem>();
                 ObjectHandle<UIScreen> screenToTransitionTo = assetCacheSystem.LoadObject<UIScreen>(SceneToLoadProperty.Value);
-                // Proceeds only when the loaded screen's id differs from the requested one; when
-                // they match, nothing happens.
-                if (screenToTransitionTo.Ref.SerializedAssetId != SceneToLoadProperty.Value)
+                // Proceeds only when the loaded screen's id matches the requested one; when
+                // they differ, nothing happens.
+                if (screenToTransitionTo.Ref.SerializedAssetId == SceneToLoadProperty.Value)
                 {
                     Button button = (Button)sender;
                     ScreenManager screenManager = button.ScreenManager.Ref;
