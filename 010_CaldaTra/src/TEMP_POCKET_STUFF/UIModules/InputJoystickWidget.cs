@@ -148,6 +148,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.UIModules
             Width = .1f; Height = .15f;
             X = .1f; Y = .8f;
             pressedIds = new HashSet<int>();
+            XAxisName = xaxisname;
+            YAxisName = yaxisname;
             
             // We're going to hard code this for now but in the future it would be good to allow it to be constructed from a template
             //  and only have it be a constructing function.
@@ -433,10 +435,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF.UIModules
 
                         float ratio = distanceAfterDeadzoneCut / maximumPossibleDistanceAfterBeingScaled;
 
-                        // Length is at least the deadzone here, so normalizing does not hit a zero
-                        // vector unless the deadzone is 0 and the input is zero.
+                        // Length is at least the deadzone here; with a deadzone of 0 and no input,
+                        // the zero vector is left as it is.
                         Vector2 normal = rawInput;
-                        normal.Normalize();
+                        if (inputDistance > 0f) normal.Normalize();
 
                         modifiedInput = normal * ratio;
                         return true;
