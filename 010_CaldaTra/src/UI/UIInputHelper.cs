@@ -205,6 +205,7 @@ namespace CaldaTra.UI
                     if (lastPressWasInControl && clippedInputRegion.Contains(touchRelativeLocationToRootControl))
                     {
                         e = new ScreenLocationClickedArgs(input, primary.Position, touchRelativeLocationToControl);
+                        lastPressWasInControl = false;
                         return true;
                     }
                     else
@@ -418,6 +419,7 @@ namespace CaldaTra.UI
                                     PreviousPosition = prevToUse,
                                     CurrentPosition = current
                                 });
+                                previousMoveLocations[curInput.PressId] = current;
                             }
                         }
                     }
