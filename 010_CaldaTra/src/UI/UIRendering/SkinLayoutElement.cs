@@ -258,13 +258,13 @@ public class SkinLayoutElement : ISerializableReferenceAsset, ISerializableAtom
         // The overall Destination is the sum of both corners and the centre, so at that size the
         // growth is zero and every piece is drawn at its designed target size.
         SkinLayoutElement completeLayout = ConstructNineSpliceLayout(new SkinLayoutElement(topLeft, new Vector4(0, 0, cornerTargetSize.X, cornerTargetSize.Y)),
-                                                                     new SkinLayoutElement(topCenter, new Vector4(cornerTargetSize.X, 0, centerTargetSize.X, centerTargetSize.Y)),
+                                                                     new SkinLayoutElement(topCenter, new Vector4(cornerTargetSize.X, 0, centerTargetSize.X, cornerTargetSize.Y)),
                                                                      new SkinLayoutElement(topRight, new Vector4(cornerTargetSize.X + centerTargetSize.X, 0, cornerTargetSize.X, cornerTargetSize.Y)),
-                                                                     new SkinLayoutElement(middle, new Vector4(0, cornerTargetSize.Y, cornerTargetSize.X, cornerTargetSize.Y)),
+                                                                     new SkinLayoutElement(middle, new Vector4(0, cornerTargetSize.Y, cornerTargetSize.X, centerTargetSize.Y)),
                                                                      new SkinLayoutElement(middleCenter, new Vector4(cornerTargetSize.X, cornerTargetSize.Y, centerTargetSize.X, centerTargetSize.Y)),
-                                                                     new SkinLayoutElement(middleRight, new Vector4(cornerTargetSize.X + centerTargetSize.X, cornerTargetSize.Y, cornerTargetSize.X, cornerTargetSize.Y)),
+                                                                     new SkinLayoutElement(middleRight, new Vector4(cornerTargetSize.X + centerTargetSize.X, cornerTargetSize.Y, cornerTargetSize.X, centerTargetSize.Y)),
                                                                      new SkinLayoutElement(bottomLeft, new Vector4(0, cornerTargetSize.Y + centerTargetSize.Y, cornerTargetSize.X, cornerTargetSize.Y)),
-                                                                     new SkinLayoutElement(bottomCenter, new Vector4(cornerTargetSize.X, cornerTargetSize.Y + centerTargetSize.Y, centerTargetSize.X, centerTargetSize.Y)),
+                                                                     new SkinLayoutElement(bottomCenter, new Vector4(cornerTargetSize.X, cornerTargetSize.Y + centerTargetSize.Y, centerTargetSize.X, cornerTargetSize.Y)),
                                                                      new SkinLayoutElement(bottomRight, new Vector4(cornerTargetSize.X + centerTargetSize.X, cornerTargetSize.Y + centerTargetSize.Y, cornerTargetSize.X, cornerTargetSize.Y)),
                                                                      new Vector4(0, 0, cornerTargetSize.X * 2 + centerTargetSize.X, cornerTargetSize.Y * 2 + centerTargetSize.Y));
 
