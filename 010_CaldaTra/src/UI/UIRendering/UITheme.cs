@@ -101,6 +101,7 @@ namespace CaldaTra.UI.UIRendering {
 
         public UITheme(ISystemProvider systemProvider) {
             this.Log = systemProvider.GetSystem<ILogSystem>();
+            this.systemProvider = systemProvider;
 
             Textures = new List<ObjectHandle<TextureRegion>>();
             stylesByType = new Dictionary<int, Dictionary<int, ObjectHandle<UIControlStyle>>>();
