@@ -611,9 +611,10 @@ namespace CaldaTra.UI.Widgets
                 }
             }
 
-            // Leaving the control cancels any deferred click and resets click tracking, so a press
-            // that leaves and comes back is not completed as a click.
-            ClearTransientInteractionState(true);
+            // Leaving the control clears the pressed look and resets click tracking, so a press
+            // that leaves and comes back is not completed as a click; an already completed click
+            // still finishes its pulse and dispatches.
+            isPointerPressed = false;
             lastPressWasInControl = false;
             ApplyVisualState();
         }
