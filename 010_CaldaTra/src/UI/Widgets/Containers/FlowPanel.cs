@@ -193,9 +193,9 @@ namespace CaldaTra.UI.Widgets.Containers
                 switch (Direction)
                 {
                     case StackPanelDirection.Vertical:
-                        // The wrap test compares against designatedHeight, which still includes
-                        // margin and padding. This differs from the space given to the children.
-                        if (maxChild.Y + desiredSize.Y > designatedHeight)
+                        // The wrap test compares against the height available to the children,
+                        // which excludes margin and padding.
+                        if (maxChild.Y + desiredSize.Y > sizeAvailableForChildren.Y)
                         {
                             measuredSize.Y = Math.Max(measuredSize.Y, maxChild.Y);
                             maxChild.X += maxColumnWidth;
@@ -213,10 +213,10 @@ namespace CaldaTra.UI.Widgets.Containers
                         }
                         break;
                     case StackPanelDirection.Horizontal:
-                        // For example, with designatedWidth 100 and children 40 wide with spacing
+                        // For example, with an available width of 100 and children 40 wide with spacing
                         // included, two fit at 80. The third would reach 120, so it moves to a new
                         // row and maxChild.X becomes 40.
-                        if (maxChild.X + desiredSize.X > designatedWidth)
+                        if (maxChild.X + desiredSize.X > sizeAvailableForChildren.X)
                         {
                             measuredSize.X = Math.Max(measuredSize.X, maxChild.X);
                             maxChild.Y += maxRowHeight;
@@ -306,16 +306,16 @@ namespace CaldaTra.UI.Widgets.Containers
                                 newX += DesiredFlowSpacing.Y;
                             }
 
-                            // The limit is the panel's DesiredHeight measured from the padded
-                            // origin. A single child taller than that still wraps once and is then
-                            // placed anyway.
-                            if (newX > (elementBasePosition.Y + DesiredHeight))
+                            // The limit is the height left for the children once margin and
+                            // padding are taken off, measured from the padded origin. A single child
+                            // taller than that still wraps once and is then placed anyway.
+                            if (newX > (elementBasePosition.Y + DesiredHeight - DesiredMargin.Y - DesiredMargin.W - decreasePerSize.Y))
                             {
                                 currentRenderPosition.Y = elementBasePosition.Y;
-                                // allChildrenMaxSize is never reset between columns. Each new
-                                // column is offset by the widest child seen so far, not by the
-                                // widest child in the previous column.
+                                // Each new column is offset by the widest child in the previous
+                                // column, and the running width is reset for the new column.
                                 currentRenderPosition.X = currentRenderPosition.X + allChildrenMaxSize.X + DesiredFlowSpacing.X;
+                                allChildrenMaxSize.X = 0f;
                             }
 
                             allChildrenMaxSize.X = Math.Max(allChildrenMaxSize.X, child.DesiredWidth);
@@ -341,14 +341,14 @@ namespace CaldaTra.UI.Widgets.Containers
                                 newX += DesiredFlowSpacing.X;
                             }
 
-                            // A wrap occurs only when the child would extend beyond the panel's
-                            // DesiredWidth from the padded origin.
-                            if (newX > (elementBasePosition.X + DesiredWidth))
+                            // A wrap occurs only when the child would extend beyond the width left
+                            // for the children, without margin and padding, from the padded origin.
+                            if (newX > (elementBasePosition.X + DesiredWidth - DesiredMargin.X - DesiredMargin.Z - decreasePerSize.X))
                             {
                                 currentRenderPosition.X = elementBasePosition.X;
-                                // Rows advance by the tallest child so far across all earlier
-                                // rows, not only the previous row.
+                                // Rows advance by the tallest child of the previous row only.
                                 currentRenderPosition.Y = currentRenderPosition.Y + allChildrenMaxSize.Y + DesiredFlowSpacing.Y;
+                                allChildrenMaxSize.Y = 0f;
                             }
 
                             allChildrenMaxSize.Y = Math.Max(allChildrenMaxSize.Y, child.DesiredHeight);
