@@ -214,8 +214,12 @@ namespace CaldaTra.UI.Widgets.Containers
         {
             GraphPanelEdgeVM<T, U> edgevm = edgeValueToVM[edge];
             GraphPanelNodeVM<T, U> newTargetVm = nodeValueToVM[newTarget];
-            // Only the VM's To changes; the MSAGL edge still joins the old nodes, so the layout
-            // keeps routing it there.
+            // The MSAGL edge is taken out, given the new target and added again, so the layout
+            // routes it to the new node.
+            Edge geoEdge = edgeValueToGeoEdge[edge];
+            GeoGraph.Edges.Remove(geoEdge);
+            geoEdge.Target = nodeValueToGeoNode[newTarget];
+            GeoGraph.Edges.Add(geoEdge);
             edgevm.To = newTargetVm;
 
             UpdateVMSToGraphResize();
@@ -233,11 +237,9 @@ namespace CaldaTra.UI.Widgets.Containers
             GeoGraph.Nodes.Remove(vm.GeoGraphNode);
 
             nodeValueToVM.Remove(vm.NodeValue);
-            // Picks the first node before the removal, which can be the very node being removed,
-            // and throws if the list is empty.
-            CurrentSelectedNode = allNodes[0];
-
             allNodes.Remove(vm);
+            // Picks the first remaining node, or none when no node is left.
+            CurrentSelectedNode = allNodes.Count > 0 ? allNodes[0] : null;
 
             // Every listed edge must exist in both edge maps, or the lookups throw.
             foreach (U a in ownedEdges)
