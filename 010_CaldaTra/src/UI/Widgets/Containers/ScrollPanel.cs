@@ -91,6 +91,9 @@ namespace CaldaTra.UI.Widgets.Containers
 
         // private binding for Rendering
         private int preDrawCommandCount = 0;
+        // The commands that scroll panels inside this one clipped in the current pass. A kept
+        // command still holds the scissor of the pass before, so only these are intersected.
+        private readonly HashSet<DrawCommandBase> clippedByInnerPanels = new HashSet<DrawCommandBase>();
 
         private ScrollPanel.CurrentScrollState currentState = ScrollPanel.CurrentScrollState.Still;
         private ScrollPanel.CurrentChildInputState currentChildInputState = ScrollPanel.CurrentChildInputState.Allow;
@@ -329,6 +332,7 @@ namespace CaldaTra.UI.Widgets.Containers
         protected override void HandleCalculateTextureRenderQuads(Matrix world, GameTime gameTime, bool forceRecalculation, ref List<DrawCommandBase> drawCommands, ref int currentControlDepth)
         {
             preDrawCommandCount = drawCommands.Count;
+            clippedByInnerPanels.Clear();
             base.HandleCalculateTextureRenderQuads(world, gameTime, forceRecalculation, ref drawCommands, ref currentControlDepth);
         }
 
@@ -339,8 +343,6 @@ namespace CaldaTra.UI.Widgets.Containers
             // get the scissor, so earlier siblings are left unclipped.
             for (int i = drawCommands.Count, j = preDrawCommandCount; j < i; j++)
             {
-                drawCommands[j].UseScissor = true;
-
                 // Y is negated to turn downward UI coordinates into upward world space before the
                 // world transform is applied.
                 Vector4 topLeft = new Vector4(this.ActualX, -this.ActualY, 0.0f, 1.0f);
@@ -349,8 +351,33 @@ namespace CaldaTra.UI.Widgets.Containers
                 topLeft = Vector4.Transform(topLeft, world);
                 bottomRight = Vector4.Transform(bottomRight, world);
 
+                // A command an inner scroll panel clipped keeps the overlap of both rectangles,
+                // which is empty where they do not meet.
+                if (clippedByInnerPanels.Contains(drawCommands[j]))
+                {
+                    Vector4 innerTopLeft = drawCommands[j].ScissorRectangleWorldTopLeft;
+                    Vector4 innerBottomRight = drawCommands[j].ScissorRectangleWorldBottomRight;
+                    topLeft.X = Math.Max(topLeft.X, innerTopLeft.X);
+                    topLeft.Y = Math.Min(topLeft.Y, innerTopLeft.Y);
+                    bottomRight.X = Math.Max(topLeft.X, Math.Min(bottomRight.X, innerBottomRight.X));
+                    bottomRight.Y = Math.Min(topLeft.Y, Math.Max(bottomRight.Y, innerBottomRight.Y));
+                }
+
+                drawCommands[j].UseScissor = true;
                 drawCommands[j].ScissorRectangleWorldTopLeft = topLeft;
                 drawCommands[j].ScissorRectangleWorldBottomRight = bottomRight;
+            }
+
+            // The nearest scroll panel around this one clips these commands again.
+            UIControl outer = this;
+            do
+            {
+                outer = outer.Parent != null && outer.Parent.ReferenceIsValid ? outer.Parent.BaseRef as UIControl : null;
+            }
+            while (outer != null && !(outer is ScrollPanel));
+            for (int j = preDrawCommandCount; outer != null && j < drawCommands.Count; j++)
+            {
+                ((ScrollPanel)outer).clippedByInnerPanels.Add(drawCommands[j]);
             }
         }
         /// <summary>
