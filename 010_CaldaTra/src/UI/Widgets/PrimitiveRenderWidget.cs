@@ -28,7 +28,16 @@ namespace CaldaTra.UI.Widgets
             }
             set
             {
+                if (LineStripsToDrawProperty.Value != null)
+                {
+                    LineStripsToDrawProperty.Value.OnCollectionModified -= LineStripsToDraw_OnCollectionModified;
+                }
                 LineStripsToDrawProperty.Value = value;
+                if (value != null)
+                {
+                    value.OnCollectionModified += LineStripsToDraw_OnCollectionModified;
+                }
+                recalculateDraw = true;
             }
         }
         
@@ -68,26 +77,24 @@ namespace CaldaTra.UI.Widgets
 
             LineStripsToDrawProperty = GetProperty(LineStripsToDrawMetadata, false);
             LineSegmentsToDraw = new NotifyingList<PrimitiveRenderWidgetLineSegment>();
-            // Only edits to the list raise this event. Replacing the list through the setter
-            // leaves the new list unsubscribed, so it is redrawn only on a forced recalculation.
-            LineSegmentsToDraw.OnCollectionModified += LineStripsToDraw_OnCollectionModified;
+            // Only edits to the list raise this event. The setter attaches the handler to each
+            // list it is given.
         }
 
         public override void HandleAssetUnloaded()
         {
             base.HandleAssetUnloaded();
 
-            // Unsubscribes from the current list, which is the one hooked in InitializeProperties
-            // only if the property was never replaced.
+            // Unsubscribes from the current list, which the setter hooked when it was assigned.
             LineSegmentsToDraw.OnCollectionModified -= LineStripsToDraw_OnCollectionModified;
 
             if (primitiveCommand != null)
             {
                 DrawCommandPool drawPool = systemProvider.GetSystem<IGraphicsSystem>().GetDrawCommandPool();
-                // The pooled command is returned, but the field keeps its reference, so calling
-                // the calculate method again would reuse the returned command instead of fetching
-                // a new one.
+                // The pooled command is returned and the field cleared, so calling the calculate
+                // method again fetches a new one.
                 drawPool.ReturnDrawCommandToPool(primitiveCommand);
+                primitiveCommand = null;
             }
         }
 

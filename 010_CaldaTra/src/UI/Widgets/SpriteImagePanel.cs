@@ -164,6 +164,7 @@ namespace CaldaTra.UI.Widgets
             {
                 DrawCommandPool pool = systemProvider.GetSystem<IGraphicsSystem>().GetDrawCommandPool();
                 pool.ReturnDrawCommandToPool(imageDraw);
+                imageDraw = null;
             }
         }
 
