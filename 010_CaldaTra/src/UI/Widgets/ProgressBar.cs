@@ -279,13 +279,6 @@ namespace CaldaTra.UI.Widgets
         public override void Update(GameTime time)
         {
             base.Update(time);
-
-            // Overwrites the bound values every frame. The progress steps by 1 per update up to
-            // 1000 and then wraps to 0, and Direction is forced to Right.
-            MaxProgress = 1000;
-            CurrentProgress += 1;
-            if (CurrentProgress > MaxProgress) CurrentProgress = 0;
-            Direction = ProgressBarDirection.Right;
         }
 
         #endregion Overrides
