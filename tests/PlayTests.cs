@@ -9,6 +9,7 @@ using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.Platform;
 using CaldaTra.TEMP_POCKET_STUFF;
+using CaldaTra.TEMP_POCKET_STUFF.TopDownObjects;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
@@ -405,8 +406,10 @@ namespace PocketGameDeveloper.Tests
         /// game's button overlay with the player's health; a touch held on the overlay joystick's
         /// right side (the joystick set to one axis at a time, as the UI editor can) walks the
         /// player right through the pickup, which raises the health shown, until the wall stops
-        /// it; a pickup with no idle animation set stands by without stopping the game. Back
-        /// returns to the editor, which then saves and quits.
+        /// it; a pickup with no idle animation set stands by without stopping the game; a monster
+        /// patrolling up and down with no left/down animation set walks down; a charging monster
+        /// with no death animation set, hit down, leaves the scene. Back returns to the editor,
+        /// which then saves and quits.
         /// </summary>
         [Fact]
         public void PlayATopDownGame()
@@ -453,13 +456,22 @@ namespace PocketGameDeveloper.Tests
                 EntityBase bare = Thing("Bare Heart", Color.Pink, new CRigidBody(0, 0, game), new CRectangleCollider(new Vector2(-.4f, .4f), new Vector2(.4f, -.4f), game) { IsTrigger = true }, new CMaxHealthUpgrade(game));
                 bare.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(CMaxHealthUpgrade.PropertyBagNameDefaultAnimation).Value = null;
                 Paint(editor, bare, new Vector3(-2, 2, 0));
+                EntityBase patroller = Thing("Patroller", Color.Blue, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new TopDownPatrolMonster(game));
+                var patrolBag = patroller.GetComponent<CPropertyBag>().Ref;
+                patrolBag.GetProperty<bool>(TopDownPatrolMonster.PropertyBagNameUpDownToggle).Value = true;
+                patrolBag.GetProperty<bool>(TopDownPatrolMonster.PropertyBagNameDirectionFlipped).Value = true;
+                patrolBag.GetProperty<ObjectHandle<SpriteAnimation>>(TopDownPatrolMonster.PropertyBagNameMoveLeftDownAnimation).Value = null;
+                Paint(editor, patroller, new Vector3(-3, 3, 0));
+                EntityBase charger = Thing("Charger", Color.Orange, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new TopDownChargingMonster(game));
+                charger.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(TopDownChargingMonster.PropertyBagNameDeathAnimation).Value = null;
+                Paint(editor, charger, new Vector3(-3, -3, 0));
                 Paint(editor, Thing("Hero", Color.Red, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new CMazePlayer(game)), Vector3.Zero);
             });
 
             app.OnGameThread(() => editor.HandleGoToPlayMode((int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID));
             WaitForPopups();
             var play = app.Shown().OfType<PlayGameScreen>().Single();
-            var (start, moved, health, shown) = app.OnGameThread(() =>
+            var (start, moved, health, shown, patrolY, chargerLeft) = app.OnGameThread(() =>
             {
                 var hero = (CMazePlayer)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(CMazePlayer)).Single().BaseRef;
                 var at = hero.EntityHandle.Ref.Transform.Ref;
@@ -467,7 +479,12 @@ namespace PocketGameDeveloper.Tests
                 var overlay = game.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>().Ref.ManagedUIScreen.Ref.Children[0];
                 overlay.Children.OfType<InputJoystickWidget>().Single().SnapToSingleAxis = true;
                 Hold(game, play, c => c is InputJoystickWidget, 0.9f, 240);
-                return (from, at.Position, hero.getHealth(), ((GenericUIButtonOverlayModel)overlay.DataContext).CShooterHealthBarNumber);
+                Vector3 walked = at.Position;
+                ((TopDownChargingMonster)editor.CurrentScene.Ref.FindComponentsOfBaseType(typeof(TopDownChargingMonster)).Single().BaseRef).getHit(1);
+                Frames(game, new Point(400, 300), ButtonState.Released, 30);
+                float patrolAt = editor.CurrentScene.Ref.Entities.Single(e => e.Ref.Name == "Patroller").Ref.Transform.Ref.Position.Y;
+                return (from, walked, hero.getHealth(), ((GenericUIButtonOverlayModel)overlay.DataContext).CShooterHealthBarNumber,
+                    patrolAt, editor.CurrentScene.Ref.Entities.Any(e => e.Ref.Name == "Charger"));
             });
             Assert.Equal(0f, start.X, 1);
             // the wall's left edge is at 2.5; the player's box reaches 0.45 right of its centre
@@ -475,6 +492,8 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(start.Y, moved.Y, 1);
             Assert.Equal(2f, health);
             Assert.Equal(2f, shown);
+            Assert.True(patrolY < 2.5f, patrolY.ToString());
+            Assert.False(chargerLeft);
 
             app.OnGameThread(() => typeof(PlayGameScreen).GetMethod("BackButton_ButtonClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(play, new object[] { null, null }));
             WaitForPopups();
