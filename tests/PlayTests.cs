@@ -406,10 +406,10 @@ namespace PocketGameDeveloper.Tests
         /// game's button overlay with the player's health; a touch held on the overlay joystick's
         /// right side (the joystick set to one axis at a time, as the UI editor can) walks the
         /// player right through the pickup, which raises the health shown, until the wall stops
-        /// it; a pickup with no idle animation set stands by without stopping the game; a monster
-        /// patrolling up and down with no left/down animation set walks down; a charging monster
-        /// with no death animation set, hit down, leaves the scene. Back returns to the editor,
-        /// which then saves and quits.
+        /// it; a pickup with no idle animation set and a monster with no move animation set stand
+        /// by without stopping the game; a monster patrolling up and down with no left/down
+        /// animation set walks down; a charging monster with no death animation set, hit down,
+        /// leaves the scene. Back returns to the editor, which then saves and quits.
         /// </summary>
         [Fact]
         public void PlayATopDownGame()
@@ -465,6 +465,11 @@ namespace PocketGameDeveloper.Tests
                 EntityBase charger = Thing("Charger", Color.Orange, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new TopDownChargingMonster(game));
                 charger.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(TopDownChargingMonster.PropertyBagNameDeathAnimation).Value = null;
                 Paint(editor, charger, new Vector3(-3, -3, 0));
+                // a monster, off the path, whose move animation is left unset and which never chases
+                EntityBase idle = Thing("Idle Monster", Color.Purple, new TopDownRPGMonster(game));
+                idle.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>(TopDownRPGMonster.PropertyBagMoveAnimation).Value = null;
+                idle.GetComponent<CPropertyBag>().Ref.GetProperty<float>(TopDownRPGMonster.PropertyNameMonsterAggroRadius).Value = 0;
+                Paint(editor, idle, new Vector3(-2, -2, 0));
                 Paint(editor, Thing("Hero", Color.Red, new CRigidBody(1, 0, game), new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game), new CMazePlayer(game)), Vector3.Zero);
             });
 
