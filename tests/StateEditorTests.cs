@@ -237,5 +237,25 @@ namespace PocketGameDeveloper.Tests
             LeaveEditor(screensBefore);
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
         }
+
+        /// <summary>
+        /// An edge of the state graph moved to another node is laid out to that node.
+        /// </summary>
+        [Fact]
+        public void RetargetedEdgeIsRoutedToTheNewNode()
+        {
+            app.OnGameThread(() =>
+            {
+                var graph = new GraphPanelVM<string, string>(1f, app.Engine);
+                foreach (string node in new[] { "a", "b", "c" })
+                {
+                    graph.AddNode(node, "block", node);
+                }
+                graph.AddEdge("e", "a", "b");
+                graph.retargetEdge("e", "c");
+                var c = graph.NodesAndEdges.OfType<GraphPanelNodeVM<string, string>>().Single(n => n.NodeValue == "c");
+                Assert.Same(c.GeoGraphNode, graph.GeoGraph.Edges.Single().Target);
+            });
+        }
     }
 }

@@ -129,5 +129,55 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(1, opener.Returned.ResultValue);
             Assert.DoesNotContain(app.Screens.AllScreens, s => ReferenceEquals(s, screen));
         }
+
+        /// <summary>
+        /// A flow panel whose first row holds a tall child puts each later row right under the row
+        /// before it, not under the tallest child so far.
+        /// </summary>
+        [Fact]
+        public void FlowPanelRowsFollowThePreviousRow()
+        {
+            var flow = app.OnGameThread(() =>
+            {
+                var panel = new FlowPanel(app.Engine);
+                foreach (float height in new[] { 0.5f, 0.1f, 0.1f })
+                {
+                    panel.AddChild(new UIControl(app.Engine) { Width = 0.6f, Height = height });
+                }
+                panel.Measure(new Vector2(100, 100));
+                panel.Layout(Vector2.Zero, new Vector2(100, 100));
+                return panel;
+            });
+
+            Assert.Equal(flow.Children[1].ActualY + flow.Children[1].ActualHeight, flow.Children[2].ActualY, 3);
+        }
+
+        /// <summary>
+        /// A scroll panel inside another clips what it holds to its own rectangle, also when drawn
+        /// again after the panels moved.
+        /// </summary>
+        [Fact]
+        public void NestedScrollPanelClipsToItsOwnRectangle()
+        {
+            app.OnGameThread(() =>
+            {
+                var outer = new ScrollPanel(app.Engine);
+                var inner = new ScrollPanel(app.Engine) { Width = 0.5f, Height = 0.5f };
+                var lines = new PrimitiveRenderWidget(app.Engine);
+                lines.LineSegmentsToDraw.Add(new PrimitiveRenderWidgetLineSegment(Vector2.Zero, Vector2.One, Color.White, Color.White));
+                inner.AddChild(lines);
+                outer.AddChild(inner);
+                outer.Measure(new Vector2(100, 100));
+                foreach (float x in new[] { 0f, 10f })
+                {
+                    var draws = new List<DrawCommandBase>();
+                    int depth = 0;
+                    outer.Layout(new Vector2(x, 0), new Vector2(100, 100));
+                    outer.CalculateTextureRenderQuads(Matrix.Identity, new GameTime(), false, ref draws, ref depth);
+                    Assert.Equal(new Vector4(x, 0, 0, 1), draws.Single().ScissorRectangleWorldTopLeft);
+                    Assert.Equal(new Vector4(x + 50, -50, 0, 1), draws.Single().ScissorRectangleWorldBottomRight);
+                }
+            });
+        }
     }
 }
