@@ -6,6 +6,8 @@ using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src.GameObjects;
 using PocketGameDeveloper.src.UI.Screens.GameCreation;
 using PocketGameDeveloper.src.UI.Screens.GameEditor;
@@ -219,6 +221,30 @@ namespace PocketGameDeveloper.Tests
             var map = editor.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CTileMap>().Ref;
             Assert.Equal(new[] { "Back Layer", "Middle Layer", "Front Layer" }, map.LayerMap.Values.OrderBy(l => l.Ref.EntityHandle.Ref.Transform.Ref.Position.Z).Select(l => l.Ref.LayerName));
             Assert.Equal(new[] { true, true }, drawn.Skip(1));
+
+            // By mouse, as the app's CUIManager reads it: a tap on the level places one, and a
+            // press on the side bar slid onto the level and released there places none.
+            int placedByMouse = 0;
+            app.OnGameThread(() =>
+            {
+                editor.setSelectedBrush(LevelEditorBrushType.Draw);
+                int before = editor.CurrentScene.Ref.Entities.Count;
+                Viewport view = app.Engine.GetSystem<IGraphicsSystem>().Graphics.Viewport;
+                MouseState At(float x, float y, ButtonState left) => new MouseState((int)(view.X + x * view.Width), (int)(view.Y + y * view.Height), 0, left, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                var frames = new[] { At(0.4f, 0.5f, ButtonState.Released), At(0.4f, 0.5f, ButtonState.Pressed), At(0.4f, 0.5f, ButtonState.Released),
+                    At(0.9f, 0.5f, ButtonState.Released), At(0.9f, 0.5f, ButtonState.Pressed), At(0.3f, 0.7f, ButtonState.Pressed), At(0.3f, 0.7f, ButtonState.Released) };
+                var ui = App.Field<CUIManager>(app.Game, "uiManager");
+                for (int i = 1; i < frames.Length; i++)
+                {
+                    app.Engine.Input.RawMouse.PreviousState = frames[i - 1];
+                    app.Engine.Input.RawMouse.CurrentState = frames[i];
+                    app.Engine.Input.Handled = false;
+                    ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+                }
+                app.Engine.Input.RawMouse.PreviousState = frames[frames.Length - 1];
+                placedByMouse = editor.CurrentScene.Ref.Entities.Count - before;
+            });
+            Assert.Equal(1, placedByMouse);
 
             // The placement that brings the level to 100 entities warns of memory limits.
             app.OnGameThread(() =>
