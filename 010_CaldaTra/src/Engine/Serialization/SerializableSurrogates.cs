@@ -384,15 +384,15 @@ namespace CaldaTra.Engine.Serialization
             // The out values arrive in this order: predefined by type, predefined by id,
             // additional by type, additional by id, predefined surrogates, additional surrogates,
             // next id. The fields below follow that order.
-            source.GetSerializableRequirements(out var ptypesbytype, out var ptypesbyid, out var ataypesbytype,
-                out var atypesbyid, out var psurs, out var asurs, out var nextid);
+            source.GetSerializableRequirements(out var predefinedTypesByType, out var predefinedTypesByID, out var additionalTypesByType,
+                out var additionalTypesByID, out var predefinedSurrogates, out var additionalSurrogates, out var nextid);
 
-            PredefinedTypesByTypeSerializable = new(ptypesbytype, serializationContext);
-            PredefinedTypesByIDSerializable = new(ptypesbyid, serializationContext);
-            AdditionalTypesByTypeSerializable = new(ataypesbytype, serializationContext);
-            AdditionalTypesByIDSerializable = new(atypesbyid, serializationContext);
-            PredefinedSurrogatesSerializable = new(psurs, serializationContext);
-            AdditionalSurrogatesSerializable = new(asurs, serializationContext);
+            PredefinedTypesByTypeSerializable = new(predefinedTypesByType, serializationContext);
+            PredefinedTypesByIDSerializable = new(predefinedTypesByID, serializationContext);
+            AdditionalTypesByTypeSerializable = new(additionalTypesByType, serializationContext);
+            AdditionalTypesByIDSerializable = new(additionalTypesByID, serializationContext);
+            PredefinedSurrogatesSerializable = new(predefinedSurrogates, serializationContext);
+            AdditionalSurrogatesSerializable = new(additionalSurrogates, serializationContext);
             NextTypeIdSerializable = nextid;
         }
 
