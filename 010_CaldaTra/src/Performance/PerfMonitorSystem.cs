@@ -35,7 +35,7 @@ namespace CaldaTra.Performance
         /// Each item is a start or end marker in call order: false marks a start and true marks an
         /// end, and PrintScenario indents by nesting depth from this.
         /// </summary>
-        private Dictionary<uint, List<Tuple<bool, TimedEventEntry>>> fullNestedMethodTreePerScemarop = new Dictionary<uint, List<Tuple<bool, TimedEventEntry>>>();
+        private Dictionary<uint, List<Tuple<bool, TimedEventEntry>>> fullNestedMethodTreePerScenario = new Dictionary<uint, List<Tuple<bool, TimedEventEntry>>>();
 
         private List<uint> activeScenarios = new List<uint>();
 
@@ -114,9 +114,9 @@ namespace CaldaTra.Performance
                 methodCallRecordPerScenario.Add(newId, new List<TimedEventEntry>());
             }
 
-            if (fullNestedMethodTreePerScemarop.ContainsKey(newId) == false)
+            if (fullNestedMethodTreePerScenario.ContainsKey(newId) == false)
             {
-                fullNestedMethodTreePerScemarop.Add(newId, new List<Tuple<bool, TimedEventEntry>>());
+                fullNestedMethodTreePerScenario.Add(newId, new List<Tuple<bool, TimedEventEntry>>());
             }
             return newId;
         }
@@ -235,14 +235,14 @@ namespace CaldaTra.Performance
 
                 builder.AppendLine("Perf For Scenario " + scenarioIdsToName[scenarioId]);
 
-                Dictionary<uint, List<TimedEventEntry>> dictionanry4aggration = new Dictionary<uint, List<TimedEventEntry>>();
+                Dictionary<uint, List<TimedEventEntry>> entriesByEventId = new Dictionary<uint, List<TimedEventEntry>>();
 
                 foreach (TimedEventEntry entry in scenarioRecord)
                 {
-                    if (dictionanry4aggration.TryGetValue(entry.EventId, out List<TimedEventEntry> list) == false)
+                    if (entriesByEventId.TryGetValue(entry.EventId, out List<TimedEventEntry> list) == false)
                     {
                         list = new List<TimedEventEntry>();
-                        dictionanry4aggration[entry.EventId] = list;
+                        entriesByEventId[entry.EventId] = list;
                     }
 
                     list.Add(entry);
@@ -263,15 +263,15 @@ namespace CaldaTra.Performance
                 // aggregation for method
                 builder.AppendLine("Aggregation: ");
 
-                foreach (uint key in dictionanry4aggration.Keys)
+                foreach (uint key in entriesByEventId.Keys)
                 {
-                    List<TimedEventEntry> all_timed_entries_for_this_id = dictionanry4aggration[key];
+                    List<TimedEventEntry> all_timed_entries_for_this_id = entriesByEventId[key];
                     ReportAggragatedTimeEntry timeDeclaration = new ReportAggragatedTimeEntry(key, all_timed_entries_for_this_id);
                     builder.AppendLine($"{NameForContext(timeDeclaration.EventId)} [{timeDeclaration.MinimumTimeSpentInMs / 1000.0f:0.000000},{timeDeclaration.AverageTimeSpentInMs / 1000.0f:0.000000},{timeDeclaration.MaximumTimeSpentInMs / 1000.0f:0.000000}] Count:{timeDeclaration.NumberOfEvents}");
                 }
 
                 builder.AppendLine("Full Nested Method Trace");
-                var nestedEntireTree = fullNestedMethodTreePerScemarop[scenarioId];
+                var nestedEntireTree = fullNestedMethodTreePerScenario[scenarioId];
                 StringBuilder hierarchyBuilder = new StringBuilder();
 
                 // Every start adds "--" to the indent before it is printed, and every end is
