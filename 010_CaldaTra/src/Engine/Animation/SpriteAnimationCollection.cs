@@ -122,14 +122,14 @@ namespace CaldaTra.Engine.Animation
         /// <param name="dimensions"></param>
         public void ResizeEmpty(int dimensions)
         {
-            // With no animations, vvvv[0] throws ArgumentOutOfRangeException. Only a collection
+            // With no animations, animations[0] throws ArgumentOutOfRangeException. Only a collection
             // holding exactly one animation with exactly one frame gets resized.
-            var vvvv = this.NamesToSpriteAnimations.Values.ToList();
-            if(vvvv.Count > 1)
+            var animations = this.NamesToSpriteAnimations.Values.ToList();
+            if(animations.Count > 1)
             {
                 throw new NotSupportedException("ROBIN YOU SAID NO");
             }
-            SpriteAnimation curr = vvvv[0].Ref;
+            SpriteAnimation curr = animations[0].Ref;
             if(curr.AnimationFrames.Count > 1)
             {
                 throw new NotSupportedException("ROBIN YOU DEF SAID NO FFS");
