@@ -255,16 +255,16 @@ namespace CaldaTra.Engine.Entities
                     cursorInWorldSpace.Y = cursorInWorldSpace.Y * -1;
                     var cursorInWorldSpaceLocal = new Vector2(cursorInWorldSpace.X, cursorInWorldSpace.Y);
 
-                    var scrnpress = new ScreenPressIdLocation()
+                    var screenPress = new ScreenPressIdLocation()
                     {
                         PressId = t.Id,
                         ScreenPressLocation = cursorInWorldSpaceLocal,
                         RelativeToUIPressLocation = cursorInWorldSpaceLocal
                     };
 
-                    gatheredPresses.Add(scrnpress);
+                    gatheredPresses.Add(screenPress);
                     // Dictionary.Add throws if two touches share an id.
-                    foundDirectlyStatus.Add(scrnpress.PressId, false);
+                    foundDirectlyStatus.Add(screenPress.PressId, false);
                 }
             }
             else if(RenderLocation == UIRenderLocation.ScreenSpace)
@@ -280,15 +280,15 @@ namespace CaldaTra.Engine.Entities
                     uiPressLocation.X = MathHelper.Clamp(uiPressLocation.X, 0f, uiSize.X);
                     uiPressLocation.Y = MathHelper.Clamp(uiPressLocation.Y, 0f, uiSize.Y);
 
-                    var scrnpress = new ScreenPressIdLocation()
+                    var screenPress = new ScreenPressIdLocation()
                     {
                         PressId = t.Id,
                         ScreenPressLocation = uiPressLocation,
                         RelativeToUIPressLocation = uiPressLocation
                     };
 
-                    gatheredPresses.Add(scrnpress);
-                    foundDirectlyStatus.Add(scrnpress.PressId, false);                    
+                    gatheredPresses.Add(screenPress);
+                    foundDirectlyStatus.Add(screenPress.PressId, false);                    
                 }
             }
             else
