@@ -170,9 +170,9 @@ namespace CaldaTra.Engine.EditorTools
         {
             // The atlas is 16 images square: 16-pixel frames give a 256x256 texture holding 256
             // slots.
-            var yiBigDimensions = imageSize * 16;
-            var atlasWidth = yiBigDimensions;
-            var atlasHeight = yiBigDimensions;
+            var atlasSize = imageSize * 16;
+            var atlasWidth = atlasSize;
+            var atlasHeight = atlasSize;
             
             // Point filtering and clamping keep neighbouring frames from bleeding into each other.
             var texture = systemProvider.GetSystem<IAssetFactorySystem>().AssetFactory<TextureFactory>().CreateTexture(atlasWidth, atlasHeight, new TextureSamplerKey(TextureFilter.Point, TextureAddressMode.Clamp), Color.Transparent);
