@@ -642,7 +642,7 @@ namespace CaldaTra.Engine.Animation
             // NOTE: I can't fully guarantee this will be right all the time, but I am going with the following idea:
             // The largest sprite is at least the starting dimensions of a cell resolution, so what we will do instead
             // off trying to fit perfectly everything is, we will ALWAYS have a least 2x cell Total...
-            RectanglePackerHelper rpc = new RectanglePackerHelper(
+            RectanglePackerHelper rectanglePacker = new RectanglePackerHelper(
                 largestSprite * 2,
                 2048);
 
@@ -674,7 +674,7 @@ namespace CaldaTra.Engine.Animation
                     Rectangle rectPlaced;
 
                     // ya, I don't like out'ing like this, but it is what it is
-                    if (rpc.PlaceRectangle(bucketWidth, bucketHeight, out rectPlaced))
+                    if (rectanglePacker.PlaceRectangle(bucketWidth, bucketHeight, out rectPlaced))
                     {
                         imageDataList.Add(new SpriteAtlasImageData() { Id = spriteIndexInAtlas, Source = new ImageSourceData(rectPlaced) });
                         imageToImageIndex[spriteInBucket.SerializedAssetId] = spriteIndexInAtlas;
@@ -698,11 +698,11 @@ namespace CaldaTra.Engine.Animation
                         spriteIndexInAtlas = 0;
 
                         // I am going to just make the rectangle packing algorithm super stupid and just retry for now
-                        rpc = new RectanglePackerHelper(
+                        rectanglePacker = new RectanglePackerHelper(
                            bucketWidth * 2,
                            2048);
 
-                        rpc.PlaceRectangle(bucketWidth, bucketHeight, out rectPlaced);
+                        rectanglePacker.PlaceRectangle(bucketWidth, bucketHeight, out rectPlaced);
 
                         imageDataList.Add(new SpriteAtlasImageData() { Id = spriteIndexInAtlas, Source = new ImageSourceData(rectPlaced) });
                         imageToImageIndex[spriteInBucket.SerializedAssetId] = spriteIndexInAtlas;
@@ -710,8 +710,8 @@ namespace CaldaTra.Engine.Animation
                         ++spriteIndexInAtlas;
                     }
 
-                    atlasDataCreating.Width = rpc.CurrentDimensions;
-                    atlasDataCreating.Height = rpc.CurrentDimensions;
+                    atlasDataCreating.Width = rectanglePacker.CurrentDimensions;
+                    atlasDataCreating.Height = rectanglePacker.CurrentDimensions;
                 }
             }
 
