@@ -233,9 +233,9 @@ namespace CaldaTra.Engine.Cameras
         {
             // The inverse of view times projection maps clip space back to world space. Dividing
             // by W undoes the perspective divide; for an orthographic projection W stays 1.
-            Matrix invrtedMatrix = Matrix.Invert(ViewMatrix * ProjectionMatrix);
+            Matrix invertedMatrix = Matrix.Invert(ViewMatrix * ProjectionMatrix);
             Vector4 screen = new Vector4(HomogenousScreenPos.X, HomogenousScreenPos.Y, Depth, 1f);
-            Vector4 outvec = Vector4.Transform(screen, invrtedMatrix);
+            Vector4 outvec = Vector4.Transform(screen, invertedMatrix);
             Vector3 source = new Vector3(outvec.X / outvec.W, outvec.Y / outvec.W, outvec.Z / outvec.W);
             return source;
         }
