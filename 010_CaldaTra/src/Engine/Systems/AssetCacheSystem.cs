@@ -407,29 +407,29 @@ namespace CaldaTra.Engine.Systems
         public void GentlyForceUnloadHenryGetBetterNamesForThingsFFS(ISerializableReferenceAsset asset)
         {
             // This is a breadth-first walk over the unload groups. allAssetsToUnload holds the
-            // assets already visited and allAssetsLoaded holds those waiting in the queue. An
+            // assets already visited and allAssetsQueued holds those waiting in the queue. An
             // asset is queued at most once, even when unload groups reference each other in a
             // cycle.
             HashSet<ISerializableReferenceAsset> allAssetsToUnload = new HashSet<ISerializableReferenceAsset>();
-            Queue<ISerializableReferenceAsset> assetestesIntestes = new Queue<ISerializableReferenceAsset>();
-            HashSet<ISerializableReferenceAsset> allAssetsLoaded = new HashSet<ISerializableReferenceAsset>();
+            Queue<ISerializableReferenceAsset> assetsToTest = new Queue<ISerializableReferenceAsset>();
+            HashSet<ISerializableReferenceAsset> allAssetsQueued = new HashSet<ISerializableReferenceAsset>();
             HashSet<ISerializableReferenceAsset> unloadGroup = new HashSet<ISerializableReferenceAsset>();
 
-            assetestesIntestes.Enqueue(asset);
-            allAssetsLoaded.Add(asset);
-            while (assetestesIntestes.Count > 0)
+            assetsToTest.Enqueue(asset);
+            allAssetsQueued.Add(asset);
+            while (assetsToTest.Count > 0)
             {
-                var testee = assetestesIntestes.Dequeue();
-                allAssetsLoaded.Remove(testee);
+                var testee = assetsToTest.Dequeue();
+                allAssetsQueued.Remove(testee);
                 allAssetsToUnload.Add(testee);
 
                 unloadGroup.Clear();
                 testee.AssembleUnloadGroup(unloadGroup);
                 foreach (var a in unloadGroup)
                 {
-                    if (!allAssetsToUnload.Contains(a) && allAssetsLoaded.Add(a))
+                    if (!allAssetsToUnload.Contains(a) && allAssetsQueued.Add(a))
                     {
-                        assetestesIntestes.Enqueue(a);
+                        assetsToTest.Enqueue(a);
                     }
                 }
             }
@@ -548,9 +548,9 @@ namespace CaldaTra.Engine.Systems
             var allSubHandles = this.serializationSystem.AllHandlesInSingleObject(asset);
 
             //We go ahead and unload the asset itself
-            if (asset is ILoadable loadDable)
+            if (asset is ILoadable loadable)
             {
-                loadDable.Unload(this.systemProvider);
+                loadable.Unload(this.systemProvider);
             }
 
             //Remove it from our index
@@ -1514,25 +1514,25 @@ namespace CaldaTra.Engine.Systems
             ImmutableColoredLightedShader.SerializedReferenceId = 2;
             this.LoadNativeResources(ImmutableColoredLightedShader);
 
-            var p = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayComplex", 3);
-            assetIdToLoadedRuntimeCache[3] = p.Ref;
-            p.SerializedReferenceId = 3;
-            this.LoadNativeResources(p);
+            var complexShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayComplex", 3);
+            assetIdToLoadedRuntimeCache[3] = complexShader.Ref;
+            complexShader.SerializedReferenceId = 3;
+            this.LoadNativeResources(complexShader);
 
-            var pp = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTextureColor", 4);
-            assetIdToLoadedRuntimeCache[4] = pp.Ref;
-            pp.SerializedReferenceId = 4;
-            this.LoadNativeResources(pp);
+            var positionNormalTextureColorShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTextureColor", 4);
+            assetIdToLoadedRuntimeCache[4] = positionNormalTextureColorShader.Ref;
+            positionNormalTextureColorShader.SerializedReferenceId = 4;
+            this.LoadNativeResources(positionNormalTextureColorShader);
 
-            var ppp = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTexture", 5);
-            assetIdToLoadedRuntimeCache[5] = ppp.Ref;
-            ppp.SerializedReferenceId = 5;
-            this.LoadNativeResources(ppp);
+            var positionNormalTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTexture", 5);
+            assetIdToLoadedRuntimeCache[5] = positionNormalTextureShader.Ref;
+            positionNormalTextureShader.SerializedReferenceId = 5;
+            this.LoadNativeResources(positionNormalTextureShader);
 
-            var pppp = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionTexture", 6);
-            assetIdToLoadedRuntimeCache[6] = pppp.Ref;
-            pppp.SerializedReferenceId = 6;
-            this.LoadNativeResources(pppp);
+            var positionTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionTexture", 6);
+            assetIdToLoadedRuntimeCache[6] = positionTextureShader.Ref;
+            positionTextureShader.SerializedReferenceId = 6;
+            this.LoadNativeResources(positionTextureShader);
         }
 
         /// <summary>
