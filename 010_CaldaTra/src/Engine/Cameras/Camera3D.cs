@@ -70,7 +70,7 @@ namespace CaldaTra.Engine.Cameras
 
             // Example: 1920x1080 gives about 1.778. Both desired sizes stay 0 until a resolution
             // change or SetViewPlaneToSizeChangeDistance supplies values.
-            _aspectRatio = (float)_desiredWidth / (float)_desiredHeight;
+            _aspectRatio = _desiredWidth / _desiredHeight;
             ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FieldOfView), _aspectRatio, NearPlane, FarPlane);
             CullingProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FieldOfView), _aspectRatio, NearPlane, FarPlane);
             ViewFrustrum = new BoundingFrustum(ViewMatrix * CullingProjectionMatrix);
@@ -102,7 +102,7 @@ namespace CaldaTra.Engine.Cameras
             _desiredWidth = Dimensions.X;
             _desiredHeight = Dimensions.Y;
 
-            _aspectRatio = (float)_desiredWidth / (float)_desiredHeight;
+            _aspectRatio = _desiredWidth / _desiredHeight;
             float halfHeight = Dimensions.Y / 2;
 
             float halfFOVRadians = MathHelper.ToRadians(FieldOfView / 2f);

@@ -309,7 +309,7 @@ namespace CaldaTra.Engine.Systems
 			int streamOffset, int groupCount)
 		{
 			List<object> objects = currentSerializer.ReadAtomsAsFileFromPackage(
-				stream, (int)streamOffset, (int)groupCount, typeManifestSystem);
+				stream, streamOffset, groupCount, typeManifestSystem);
 
 			Tuple<List<ObjectHandle>, Dictionary<ulong, List<ObjectHandle>>> allHandlesToRectify;
 			List<SafeLoadAssetReference> safeHandlesToRectify;
@@ -324,7 +324,7 @@ namespace CaldaTra.Engine.Systems
 			using (Stream stream = OpenReadStreamForFile(assetLocation.FileId))
 			{
 				var sizes = currentSerializer.ByteSizeOfAllAssetsInFile(
-					stream, (int)assetLocation.OffsetInFile, groupCount);
+					stream, assetLocation.OffsetInFile, groupCount);
 				return sizes;
 			}
 		}
@@ -341,7 +341,7 @@ namespace CaldaTra.Engine.Systems
 				using (Stream stream = OpenReadStreamForFile(assetLocation.FileId))
 				{
 					List<object> objects = currentSerializer.ReadAtomsAsFileFromPackage(
-						stream, (int)assetLocation.OffsetInFile, groupCount, typeManifestSystem);
+						stream, assetLocation.OffsetInFile, groupCount, typeManifestSystem);
 					Tuple<List<ObjectHandle>, Dictionary<ulong, List<ObjectHandle>>> allHandlesToRectify;
 					List<SafeLoadAssetReference> safeHandlesToRectify;
 					var all = DoDeserializeAndReconstruct(objects, out allHandlesToRectify, out safeHandlesToRectify);
