@@ -114,9 +114,7 @@ namespace CaldaTra.Physics
             AetherRaycastColliderFilterCallbackHandler<T> raycastHandler = GetRaycastHandlerFromCache<T>();
 
             // perform raycast query through world
-            List<RaycastCollisionResult<T>> results = raycastHandler.Raycast(start, end, PhysicsWorld);
-
-            return results;
+            return raycastHandler.Raycast(start, end, PhysicsWorld);
         }
 
         private AetherRaycastColliderFilterCallbackHandler<T> GetRaycastHandlerFromCache<T>()

@@ -681,8 +681,7 @@ namespace CaldaTra.Physics
         /// <returns>The height.</returns>
 		int ComputeHeight()
 		{
-            int height = ComputeHeight(_rootNode);
-            return height;
+            return ComputeHeight(_rootNode);
 		}
 
         /// <summary>

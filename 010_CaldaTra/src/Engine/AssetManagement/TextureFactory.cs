@@ -120,9 +120,7 @@ namespace CaldaTra.Engine.AssetManagement
                 }
 
                 var textureAsset = new STexture("Programmatic", width, height, colorData, samplerKey, systemProvider, true);
-                var textureHandle = assetCache.RequestHandleForAsset(textureAsset);
-
-                return textureHandle;
+                return assetCache.RequestHandleForAsset(textureAsset);
             }
         }
 

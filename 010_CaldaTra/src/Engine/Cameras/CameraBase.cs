@@ -224,9 +224,7 @@ namespace CaldaTra.Engine.Cameras
             Vector3 direction = farsource - nearsource;
 
             float zFactor = Depth;
-            Vector3 vocIntersection = (direction * zFactor) + nearsource;
-
-            return vocIntersection;
+            return (direction * zFactor) + nearsource;
         }
 
         private Vector3 actualScreenToWorldSpace(Vector2 HomogenousScreenPos, float Depth)
@@ -236,8 +234,7 @@ namespace CaldaTra.Engine.Cameras
             Matrix invertedMatrix = Matrix.Invert(ViewMatrix * ProjectionMatrix);
             Vector4 screen = new Vector4(HomogenousScreenPos.X, HomogenousScreenPos.Y, Depth, 1f);
             Vector4 outvec = Vector4.Transform(screen, invertedMatrix);
-            Vector3 source = new Vector3(outvec.X / outvec.W, outvec.Y / outvec.W, outvec.Z / outvec.W);
-            return source;
+            return new Vector3(outvec.X / outvec.W, outvec.Y / outvec.W, outvec.Z / outvec.W);
         }
         #endregion
 

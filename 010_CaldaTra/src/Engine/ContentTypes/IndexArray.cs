@@ -40,13 +40,11 @@ public abstract class IndexArray : ILoadable
         // Chooses the managed element type to match the buffer so GetData reads whole elements.
         if (Buffer.IndexElementSize == IndexElementSize.SixteenBits)
         {
-            IndexArray<UInt16> toReturn = new IndexArray<UInt16>(Buffer, systemProvider);
-            return toReturn;
+            return new IndexArray<UInt16>(Buffer, systemProvider);
         }
         else if (Buffer.IndexElementSize == IndexElementSize.ThirtyTwoBits)
         {
-            IndexArray<UInt32> toReturn = new IndexArray<UInt32>(Buffer, systemProvider);
-            return toReturn;
+            return new IndexArray<UInt32>(Buffer, systemProvider);
         }
         else
             return null;

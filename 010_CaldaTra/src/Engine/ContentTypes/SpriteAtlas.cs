@@ -386,8 +386,7 @@ namespace CaldaTra.Engine.ContentTypes
 
 		public CaldaTra.Engine.Serialization.SurrogateSpriteAtlas TransformToSerializableTyped(StraySerializationContext serializationContext)
 		{
-			CaldaTra.Engine.Serialization.SurrogateSpriteAtlas serializedValue = new Serialization.SurrogateSpriteAtlas(this, serializationContext);
-			return serializedValue;
+			return new Serialization.SurrogateSpriteAtlas(this, serializationContext);
 		}
 		public ISerializableTransformTarget TransformToSerializable(StraySerializationContext serializationContext)
 		{

@@ -53,28 +53,23 @@ namespace CaldaTra.Engine.ContentTypes
 			VertexDeclaration decl = Buffer.VertexDeclaration;
 			if (decl.Equals(VertexPosition.VertexDeclaration))
 			{
-				var varr = new VertexArray<VertexPosition>(Buffer, systemProvider);
-				return varr;
+				return new VertexArray<VertexPosition>(Buffer, systemProvider);
 			}
 			else if (decl.Equals(VertexPositionColor.VertexDeclaration))
 			{
-				var varr = new VertexArray<VertexPositionColor>(Buffer, systemProvider);
-				return varr;
+				return new VertexArray<VertexPositionColor>(Buffer, systemProvider);
 			}
 			else if (decl.Equals(VertexPositionTexture.VertexDeclaration))
 			{
-				var varr = new VertexArray<VertexPositionTexture>(Buffer, systemProvider);
-				return varr;
+				return new VertexArray<VertexPositionTexture>(Buffer, systemProvider);
 			}
 			else if (decl.Equals(VertexPositionColorTexture.VertexDeclaration))
 			{
-				var varr = new VertexArray<VertexPositionColorTexture>(Buffer, systemProvider);
-				return varr;
+				return new VertexArray<VertexPositionColorTexture>(Buffer, systemProvider);
 			}
 			else if (decl.Equals(VertexPositionNormalTexture.VertexDeclaration))
 			{
-				var varr = new VertexArray<VertexPositionNormalTexture>(Buffer, systemProvider);
-				return varr;
+				return new VertexArray<VertexPositionNormalTexture>(Buffer, systemProvider);
 			}
 
 			// Any other declaration falls through here, so callers must null-check the result.

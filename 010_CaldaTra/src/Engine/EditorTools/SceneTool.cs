@@ -91,8 +91,7 @@ namespace CaldaTra.Engine.EditorTools
         /// </summary>
         public bool IsValidSceneName(string proposedName)
         {
-            bool validName = !string.IsNullOrWhiteSpace(proposedName);
-            return validName;
+            return !string.IsNullOrWhiteSpace(proposedName);
         }
         public string GetSceneName()
         {

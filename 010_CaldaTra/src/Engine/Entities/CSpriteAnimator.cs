@@ -485,9 +485,7 @@ namespace CaldaTra.Engine.Entities
 
         public static object CSpriteAnimatorConvert_V0_V1(object v0Object, StraySerializationContext serializationContext)
         {
-            var componentObj = v0Object as CSpriteAnimator;
-
-            return componentObj;
+            return v0Object as CSpriteAnimator;
         }
         /// <summary>
         /// V1 to V2 clears the deprecated runtime-state properties. Playback state is then rebuilt

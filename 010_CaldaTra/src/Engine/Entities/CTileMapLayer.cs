@@ -167,9 +167,7 @@ namespace CaldaTra.Engine.Entities
         /// </summary>
         public Vector2 GetWorldPositionForTileIndex(Point index)
         {
-            Vector2 tileCenter = new Vector2(index.X * InGameTileSize.X, index.Y * InGameTileSize.Y);
-
-            return tileCenter;
+            return new Vector2(index.X * InGameTileSize.X, index.Y * InGameTileSize.Y);
         }
 
         #endregion

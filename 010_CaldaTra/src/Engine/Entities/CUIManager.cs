@@ -352,9 +352,7 @@ namespace CaldaTra.Engine.Entities
             normalizedRatioY = MathHelper.Clamp(normalizedRatioY, 0f, 1f);
 
             // 2. Scale it up by the UI resolution to get back to UI local coordinates (e.g. 1280x720 space)
-            var uiPos = new Vector2(normalizedRatioX * screenManager.Width, normalizedRatioY * screenManager.Height);
-
-            return uiPos;
+            return new Vector2(normalizedRatioX * screenManager.Width, normalizedRatioY * screenManager.Height);
         }
 
         #region IRenderable

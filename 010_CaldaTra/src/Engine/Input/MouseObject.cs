@@ -76,9 +76,7 @@ public class MouseObject
     public Vector3 MousePositionInWorld(Vector2 pos, EngineInstance engine, CameraBase camera)
     {
         // The camera expects the homogenous form, not pixels.
-        Vector3 screenSpacePos = camera.ScreenToWorldSpace(MousePositionToHomogenousScreenPosition(pos, engine));
-
-        return screenSpacePos;
+        return camera.ScreenToWorldSpace(MousePositionToHomogenousScreenPosition(pos, engine));
     }
 
     public Vector3 ScreenPositionFromWorld(Vector3 inp, EngineInstance Engine)

@@ -129,8 +129,7 @@ namespace CaldaTra.Engine.Input
             }
             // The previous state is always Moved; it is not tracked per button.
             TouchLocationState pressState = TouchLocationState.Moved;
-            TouchLocation location = new TouchLocation(ID, state, input.RawMouse.MousePosition(), pressState, input.RawMouse.PreviousMousePosition());
-            return location;
+            return new TouchLocation(ID, state, input.RawMouse.MousePosition(), pressState, input.RawMouse.PreviousMousePosition());
         }
 
         public float ScrollAmount()

@@ -310,9 +310,7 @@ namespace CaldaTra.Engine.Physics
         public CollisionContact Clone()
         {
             // Shallow copy: prims and bodies are shared, only the value fields are separate.
-            var copy = (CollisionContact)MemberwiseClone();
-
-            return copy;
+            return (CollisionContact)MemberwiseClone();
         }
 
         /// <summary>  

@@ -220,8 +220,7 @@ namespace CaldaTra.Engine.Properties
                 // Reflection wraps a constructor exception in TargetInvocationException. A default
                 // of the wrong type fails either way: with the T overload the argument conversion
                 // fails, with the object overload the cast fails.
-                PropertyMetadata newMetadata = (PropertyMetadata)theConstructorInfo.Invoke(new object[] { name, category, description, propertyId, isSerialized, inheritancePropertyName, isTransient, defaultValue });
-                return newMetadata;
+                return (PropertyMetadata)theConstructorInfo.Invoke(new object[] { name, category, description, propertyId, isSerialized, inheritancePropertyName, isTransient, defaultValue });
 
             }
             catch (Exception)

@@ -435,10 +435,7 @@ namespace CaldaTra.Engine.Referencing
                 }
             }
 
-            Property<T> ret = prop as Property<T>;
-
-
-            return ret;
+            return prop as Property<T>;
         }
 
         public Property GetProperty(string propertyName, bool createOnMissing = false)
@@ -473,8 +470,7 @@ namespace CaldaTra.Engine.Referencing
                 }
             }
 
-            Property<T> ret = prop as Property<T>;
-            return ret;
+            return prop as Property<T>;
         }
 
         public T GetValue<T>(PropertyMetadata<T> metadata)

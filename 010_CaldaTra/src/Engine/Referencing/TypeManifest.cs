@@ -465,8 +465,7 @@ namespace CaldaTra.Engine.Referencing
                 return dataTypeId;
             }
 
-            int newlyRegisteredId = RegisterType(type);
-            return newlyRegisteredId;
+            return RegisterType(type);
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace CaldaTra.Engine.Serialization
         /// </summary>
         public Point ReconstructSourceTyped(StraySerializationContext serializationContext)
         {
-            Point point = new Point(this.X, this.Y);
-            return point;
+            return new Point(this.X, this.Y);
         }
     }
 }

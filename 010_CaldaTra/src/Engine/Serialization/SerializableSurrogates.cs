@@ -132,10 +132,8 @@ namespace CaldaTra.Engine.Serialization
 
             // The sampler settings are rebuilt from the four stored fields, and the system
             // provider comes from the load context.
-            STexture newTexture = new STexture(Name, Width, Height, newColors, new(Filter, AddressU, AddressV, AddressW),
+            return new STexture(Name, Width, Height, newColors, new(Filter, AddressU, AddressV, AddressW),
                 serializationContext.SystemProvider, false);
-
-            return newTexture;
         }
     }
 

@@ -50,15 +50,12 @@ namespace CaldaTra.Engine.Serialization
             //Odd edge case.
             if(typeString.StartsWith("System.RuntimeType", StringComparison.InvariantCulture))
             {
-                Type type = typeof(int).GetType();
-                return type;
+                return typeof(int).GetType();
             }
 
             // Any name the runtime cannot resolve is looked up through the engine's file accessor;
             // that may also give null.
-            Type DeserializedTypeFromAssembly = EngineInstance.FileAccessor.GetTypeFromAssembly(typeString);
-
-            return DeserializedTypeFromAssembly;
+            return EngineInstance.FileAccessor.GetTypeFromAssembly(typeString);
         }
 
         public void PopulateWithSource(object source, StraySerializationContext serializationContext)

@@ -62,8 +62,7 @@ namespace CaldaTra.Engine.Serialization
 					break;
 				}
 			}
-			ObjectHandleWrapperList retVal = (ObjectHandleWrapperList)paramTargetConstructor.Invoke(new object[] { temporaryList, serializationContext.SystemProvider });
-			return retVal;
+			return (ObjectHandleWrapperList)paramTargetConstructor.Invoke(new object[] { temporaryList, serializationContext.SystemProvider });
 		}
 
 		public void RetrieveSerializableAtoms(List<object> traceResult)

@@ -60,15 +60,13 @@ namespace CaldaTra.Engine.Serialization
 
 		public StateGraph ReconstructSourceTyped(StraySerializationContext serializationContext)	
 		{
-			var graph = new StateGraph(this.NextStateId,
+			return new StateGraph(this.NextStateId,
 				this.InitialStateId,
 				states,
 				this.NextTransitionId,
 				transitions,
 				serializationContext.SystemProvider
 			);
-			
-			return graph;
 		}
 
 		#region ISerializableAtom

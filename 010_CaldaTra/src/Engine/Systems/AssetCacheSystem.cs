@@ -155,8 +155,7 @@ namespace CaldaTra.Engine.Systems
 
         public UInt64 FileIdForFileLocation(SerializedFileLocation fileLocation)
         {
-            var normalAnswer = this.assetManifest.TryRegisterFileId(fileLocation, out var wasNewFile);
-            return normalAnswer;
+            return this.assetManifest.TryRegisterFileId(fileLocation, out var wasNewFile);
         }
 
         public bool FileExistsAtLocation(SerializedFileLocation fileLocation)
@@ -976,9 +975,7 @@ namespace CaldaTra.Engine.Systems
             }
 
             //We return one big loaded object for all the collated assets since the enduser isn't interested in the specifics of the package import, just wants the contents
-            var retv = new DeserializedPackageToRegister(idsPerGroup, assetsPerGroup, handlesToReplace, refsToReplace, 0);
-
-            return retv;
+            return new DeserializedPackageToRegister(idsPerGroup, assetsPerGroup, handlesToReplace, refsToReplace, 0);
         }
 
         private bool DoActualLoadFromBlob(byte[] blob, ulong groupId, List<ulong> assetIdsPerGroup, int blobPositionInGroup, out DeserializedPackageToRegister retVal)
@@ -1074,8 +1071,7 @@ namespace CaldaTra.Engine.Systems
         public ObjectHandle RequestUnregisteredPlaceholderHandle(ulong assetId, Type assetType)
         {
             this.Log.LogSuperVerboseSource("Requesting unregistered placeholder for asset {0} of type {1}", "Assets", assetId, assetType.Name);
-            var handle = ConstructTypeCorrectHandle(assetId, assetType);
-            return handle;
+            return ConstructTypeCorrectHandle(assetId, assetType);
         }
 
         public UInt64 RequestAssetId()
@@ -1096,8 +1092,7 @@ namespace CaldaTra.Engine.Systems
                 // The handle is closed over asset.GetType(). A handle requested for a derived
                 // object is therefore an ObjectHandle of the derived type.
                 Type closedGenericType = openGenericType.MakeGenericType(asset.GetType());
-                var createdInstance = (ObjectHandle)Activator.CreateInstance(closedGenericType, asset);
-                return createdInstance;
+                return (ObjectHandle)Activator.CreateInstance(closedGenericType, asset);
             }
             catch(Exception ex)
             {
@@ -1116,8 +1111,7 @@ namespace CaldaTra.Engine.Systems
                 // The type passed in must satisfy ObjectHandle's generic constraints, or
                 // MakeGenericType throws before the log is written.
                 Type closedGenericType = openGenericType.MakeGenericType(handleType);
-                var createdInstance = (ObjectHandle)Activator.CreateInstance(closedGenericType, assetId);
-                return createdInstance;
+                return (ObjectHandle)Activator.CreateInstance(closedGenericType, assetId);
             }
             catch (Exception ex)
             {

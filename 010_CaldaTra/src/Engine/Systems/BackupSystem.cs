@@ -392,9 +392,7 @@ namespace CaldaTra.Engine.Systems
     private string PathToBackupsDirectory(IFileSystemAccessor fileSystem)
     {
       string privateFolderPath = fileSystem.GetAppPrivateFolderPath("Pocket Game Developer");
-      string directoryPath = Path.Combine(privateFolderPath, BackupsFolderName);
-
-      return directoryPath;
+      return Path.Combine(privateFolderPath, BackupsFolderName);
     }
 
 
@@ -407,9 +405,7 @@ namespace CaldaTra.Engine.Systems
       string initialPath = PathToBackupsDirectory(fileSystem);
 
       string gameName = fileSystem.DirectoryNameFromPathActual(fullPathToGame);
-      string pathToGameDirectory = Path.Combine(initialPath, gameName);
-
-      return pathToGameDirectory;
+      return Path.Combine(initialPath, gameName);
     }
 
 

@@ -157,15 +157,13 @@ namespace CaldaTra.Engine.Systems
     public string FormGameSpecificAssetPath<T>(string name) where T : ISerializableReferenceAsset
     {
       string assetPath = this.FormAssetPath<T>(name);
-      string finalPath = Path.Combine(gameDirectory, assetPath);
-      return finalPath;
+      return Path.Combine(gameDirectory, assetPath);
     }
 
     public string FormGameSpecificAssetTypeDirectory<T>() where T : ISerializableReferenceAsset
     {
       string dir = this.AssetSubdirectory<T>();
-      string finalPath = Path.Combine(gameDirectory, dir);
-      return finalPath;
+      return Path.Combine(gameDirectory, dir);
     }
 
     public string FormAssetPath<T>(string name) where T : ISerializableReferenceAsset
@@ -173,8 +171,7 @@ namespace CaldaTra.Engine.Systems
       string extension = this.FileExtension<T>();
       string dir = this.AssetSubdirectory<T>();
 
-      string assetPath = Path.Combine(dir, name + "." + extension);
-      return assetPath;
+      return Path.Combine(dir, name + "." + extension);
     }
 
     /// <summary>
@@ -271,8 +268,7 @@ namespace CaldaTra.Engine.Systems
       }
       builder.Append(args[argLength - 1]);
 
-      string final = builder.ToString();
-      return final;
+      return builder.ToString();
     }
   }
 }

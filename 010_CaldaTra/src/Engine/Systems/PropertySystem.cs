@@ -98,9 +98,7 @@ namespace CaldaTra.Engine.Systems
         /// </summary>
         public PropertyMetadata ConstructPropertyMetadata(Type propertyType, string name, string category, string description, PropertyId propertyId, bool isSerialized, string inheritancePropertyName, bool isTransient, Object defaultValue)
         {
-            PropertyMetadata metadata = PropertyMetadata.CreateWorkaroundMetadata(propertyType, name, category, description, propertyId, isSerialized, inheritancePropertyName, isTransient, defaultValue, this.analytics);
-
-            return metadata;
+            return PropertyMetadata.CreateWorkaroundMetadata(propertyType, name, category, description, propertyId, isSerialized, inheritancePropertyName, isTransient, defaultValue, this.analytics);
         }
 
         /// <summary>

@@ -60,9 +60,7 @@ namespace CaldaTra.Engine.Systems
 			Log.LogSuperVerboseSource("Opening stream for file id {0} at path {1}", "Serialization", fileId, platformSpecificFilePath);
 
 			FileDriveTypeDefinition driveType = location.FileLocation;
-			Stream fStream = fileAccessor.FileReadStream(platformSpecificFilePath, driveType);
-
-			return fStream;
+			return fileAccessor.FileReadStream(platformSpecificFilePath, driveType);
 		}
 
 		public Stream OpenWriteStreamForFile(ulong fileId)
@@ -79,9 +77,7 @@ namespace CaldaTra.Engine.Systems
 			{
 				fileAccessor.CreateDirectory(dirName);
 			}
-			Stream fStream = fileAccessor.FileWriteStream(platformSpecificFilePath, driveType);
-
-			return fStream;
+			return fileAccessor.FileWriteStream(platformSpecificFilePath, driveType);
 		}
 
 		public void SerializeAssetTree(ISerializableReferenceAsset asset, SerializedFileLocation fileLocation)
@@ -256,8 +252,7 @@ namespace CaldaTra.Engine.Systems
 			Stream stream,
 			int streamOffset, int groupCount)
 		{
-			byte[] data = currentSerializer.ReadRawBytesForAssetGroup(stream, streamOffset, groupCount);
-			return data;
+			return currentSerializer.ReadRawBytesForAssetGroup(stream, streamOffset, groupCount);
 		}
 
 		public byte[] ReadBlobForSerializedAssetFileFromFileStream(
@@ -270,8 +265,7 @@ namespace CaldaTra.Engine.Systems
 		{
 			using (Stream stream = OpenReadStreamForFile(assetLocation.FileId))
 			{
-				byte[] blob = ReadBlobForSerializedAssetFileFromFileStream(stream);
-				return blob;
+				return ReadBlobForSerializedAssetFileFromFileStream(stream);
 			}
 		}
 
@@ -280,9 +274,8 @@ namespace CaldaTra.Engine.Systems
 		{
 			using (Stream stream = OpenReadStreamForFile(assetLocation.FileId))
 			{
-				byte[] blob = ReadBlobForSerializedAssetTreeFromFileStream(
+				return ReadBlobForSerializedAssetTreeFromFileStream(
 					stream, assetLocation.OffsetInFile, groupCount);
-				return blob;
 			}
 		}
 
@@ -300,9 +293,7 @@ namespace CaldaTra.Engine.Systems
 			// This restore is skipped if rebuilding throws, leaving the package's resolver in
 			// place.
 			serializationContext.TypeResolverToUse = prevTypeResolution;
-			var package = new DeserializedPackage(all, allHandlesToRectify.Item1, allHandlesToRectify.Item2, safeHandlesToRectify);
-
-			return package;
+			return new DeserializedPackage(all, allHandlesToRectify.Item1, allHandlesToRectify.Item2, safeHandlesToRectify);
 		}
 
 		public DeserializedPackage DeserializeAssetTreeFromFileStream(Stream stream,
@@ -314,18 +305,15 @@ namespace CaldaTra.Engine.Systems
 			Tuple<List<ObjectHandle>, Dictionary<ulong, List<ObjectHandle>>> allHandlesToRectify;
 			List<SafeLoadAssetReference> safeHandlesToRectify;
 			var all = DoDeserializeAndReconstruct(objects, out allHandlesToRectify, out safeHandlesToRectify);
-			var package = new DeserializedPackage(all, allHandlesToRectify.Item1, allHandlesToRectify.Item2, safeHandlesToRectify);
-
-			return package;
+			return new DeserializedPackage(all, allHandlesToRectify.Item1, allHandlesToRectify.Item2, safeHandlesToRectify);
 		}
 
 		public List<long> ByteSizeOfAllAssetsInFile(AssetInFileLocation assetLocation, int groupCount)
 		{
 			using (Stream stream = OpenReadStreamForFile(assetLocation.FileId))
 			{
-				var sizes = currentSerializer.ByteSizeOfAllAssetsInFile(
+				return currentSerializer.ByteSizeOfAllAssetsInFile(
 					stream, assetLocation.OffsetInFile, groupCount);
-				return sizes;
 			}
 		}
 
