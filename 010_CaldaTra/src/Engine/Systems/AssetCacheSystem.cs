@@ -1490,42 +1490,42 @@ namespace CaldaTra.Engine.Systems
         public void InitializeBuiltinAssets()
         {
             this.Log.LogVerboseSource("Initializing builtin assets", "Assets");
-            preloadedAssetIds.Add(1);
-            preloadedAssetIds.Add(2);
-            preloadedAssetIds.Add(3);
-            preloadedAssetIds.Add(4);
-            preloadedAssetIds.Add(5);
-            preloadedAssetIds.Add(6);
-            var immutableColoredShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayPrimitive", 1);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.PrimitiveShaderId);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.BasicEffectShaderId);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.StrayComplexShaderId);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.BasicEffectPositionNormalTextureColorShaderId);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.BasicEffectPositionNormalTextureShaderId);
+            preloadedAssetIds.Add(AssetCacheBuiltinIds.BasicEffectPositionTextureShaderId);
+            var immutableColoredShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayPrimitive", AssetCacheBuiltinIds.PrimitiveShaderId);
             // Each shader is cached under its fixed id before its native resources load, so
             // handles to that id already resolve from the cache.
-            assetIdToLoadedRuntimeCache[1] = immutableColoredShader.Ref;
-            immutableColoredShader.SerializedReferenceId = 1;
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.PrimitiveShaderId] = immutableColoredShader.Ref;
+            immutableColoredShader.SerializedReferenceId = AssetCacheBuiltinIds.PrimitiveShaderId;
             this.LoadNativeResources(immutableColoredShader);
 
-            var ImmutableColoredLightedShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasic", 2);
-            assetIdToLoadedRuntimeCache[2] = ImmutableColoredLightedShader.Ref;
-            ImmutableColoredLightedShader.SerializedReferenceId = 2;
+            var ImmutableColoredLightedShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasic", AssetCacheBuiltinIds.BasicEffectShaderId);
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.BasicEffectShaderId] = ImmutableColoredLightedShader.Ref;
+            ImmutableColoredLightedShader.SerializedReferenceId = AssetCacheBuiltinIds.BasicEffectShaderId;
             this.LoadNativeResources(ImmutableColoredLightedShader);
 
-            var complexShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayComplex", 3);
-            assetIdToLoadedRuntimeCache[3] = complexShader.Ref;
-            complexShader.SerializedReferenceId = 3;
+            var complexShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayComplex", AssetCacheBuiltinIds.StrayComplexShaderId);
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.StrayComplexShaderId] = complexShader.Ref;
+            complexShader.SerializedReferenceId = AssetCacheBuiltinIds.StrayComplexShaderId;
             this.LoadNativeResources(complexShader);
 
-            var positionNormalTextureColorShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTextureColor", 4);
-            assetIdToLoadedRuntimeCache[4] = positionNormalTextureColorShader.Ref;
-            positionNormalTextureColorShader.SerializedReferenceId = 4;
+            var positionNormalTextureColorShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTextureColor", AssetCacheBuiltinIds.BasicEffectPositionNormalTextureColorShaderId);
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.BasicEffectPositionNormalTextureColorShaderId] = positionNormalTextureColorShader.Ref;
+            positionNormalTextureColorShader.SerializedReferenceId = AssetCacheBuiltinIds.BasicEffectPositionNormalTextureColorShaderId;
             this.LoadNativeResources(positionNormalTextureColorShader);
 
-            var positionNormalTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTexture", 5);
-            assetIdToLoadedRuntimeCache[5] = positionNormalTextureShader.Ref;
-            positionNormalTextureShader.SerializedReferenceId = 5;
+            var positionNormalTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionNormalTexture", AssetCacheBuiltinIds.BasicEffectPositionNormalTextureShaderId);
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.BasicEffectPositionNormalTextureShaderId] = positionNormalTextureShader.Ref;
+            positionNormalTextureShader.SerializedReferenceId = AssetCacheBuiltinIds.BasicEffectPositionNormalTextureShaderId;
             this.LoadNativeResources(positionNormalTextureShader);
 
-            var positionTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionTexture", 6);
-            assetIdToLoadedRuntimeCache[6] = positionTextureShader.Ref;
-            positionTextureShader.SerializedReferenceId = 6;
+            var positionTextureShader = assetFactorySystem.AssetFactory<ShaderFactory>().LoadBuiltinShader("Shaders\\StrayBasicPositionTexture", AssetCacheBuiltinIds.BasicEffectPositionTextureShaderId);
+            assetIdToLoadedRuntimeCache[AssetCacheBuiltinIds.BasicEffectPositionTextureShaderId] = positionTextureShader.Ref;
+            positionTextureShader.SerializedReferenceId = AssetCacheBuiltinIds.BasicEffectPositionTextureShaderId;
             this.LoadNativeResources(positionTextureShader);
         }
 
