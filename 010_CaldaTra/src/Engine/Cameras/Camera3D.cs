@@ -27,7 +27,7 @@ namespace CaldaTra.Engine.Cameras
 
         }
 
-        public Camera3D(float FieldOfView, ISystemProvider systemProvider) : base(0.1f, 100f, FieldOfView, systemProvider)
+        public Camera3D(float FieldOfView, ISystemProvider systemProvider) : base(DefaultNearPlane, DefaultFarPlane, FieldOfView, systemProvider)
         {
 
         }
