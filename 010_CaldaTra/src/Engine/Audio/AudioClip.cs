@@ -37,7 +37,7 @@ namespace CaldaTra.Engine.Audio
         /// <summary>
         /// The rate is fixed at 44100 Hz mono, so 88200 bytes of 16-bit samples last one second.
         /// </summary>
-        public int SampleRate { get { return 44100; } }
+        public int SampleRate { get { return SFXRSoundSimulator.DefaultSampleRate; } }
 
 
         /// <summary>
@@ -86,9 +86,9 @@ namespace CaldaTra.Engine.Audio
             this.Name = name;
             // Reading Buffer here generates the sound, which is why parms is assigned above. The
             // clip's duration and end time both span the whole buffer.
-            ClipDuration = SoundEffect.GetSampleDuration(Buffer.Length, 44100, AudioChannel);
+            ClipDuration = SoundEffect.GetSampleDuration(Buffer.Length, SFXRSoundSimulator.DefaultSampleRate, AudioChannel);
             RawAudioStartTime = TimeSpan.Zero;
-            RawAudioEndTime = SoundEffect.GetSampleDuration(Buffer.Length, 44100, AudioChannel);
+            RawAudioEndTime = SoundEffect.GetSampleDuration(Buffer.Length, SFXRSoundSimulator.DefaultSampleRate, AudioChannel);
             BufferIndexStart = 0;
             // The end index is exclusive, in bytes. With the start at 0, the length equals the
             // end.
