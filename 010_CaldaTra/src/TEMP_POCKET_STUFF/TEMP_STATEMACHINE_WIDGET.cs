@@ -138,9 +138,9 @@ public class TEMP_STATEMACHINE_WIDGET : UIControl
         else if (c is Ellipse ellipse) {
             System.Drawing.PointF[] EllPoints = EllipsePoints(10, ellipse);
             List<Vector3> OurPoints = new List<Vector3>();
-            foreach(System.Drawing.PointF aas in EllPoints)
+            foreach(System.Drawing.PointF ellipsePoint in EllPoints)
             {
-                Vector2 thepoint = this.ConvertUISpaceToScreenSpace(this.ConvertThisPercToUISpace(GetPercFromGraphPoint(aas,graph)),ScreenManager.Ref.Width,ScreenManager.Ref.Height,engine.ScreenWidth,engine.ScreenHeight);
+                Vector2 thepoint = this.ConvertUISpaceToScreenSpace(this.ConvertThisPercToUISpace(GetPercFromGraphPoint(ellipsePoint,graph)),ScreenManager.Ref.Width,ScreenManager.Ref.Height,engine.ScreenWidth,engine.ScreenHeight);
                 OurPoints.Add(new Vector3(thepoint.X,-thepoint.Y,0.01f));
             }
             graphics.PrimitiveDraw.QueueLineStrip(OurPoints,Microsoft.Xna.Framework.Color.Red,true);

@@ -174,18 +174,18 @@ namespace CaldaTra.UI.Widgets.Containers
             {
                 // Ten intervals give eleven points, so the first and last points both lie on the
                 // arc and the path stays open.
-                PointF[] xv = EllipsePoints(10, el);
-                List<Vector2> poz = new List<Vector2>();
+                PointF[] ellipsePoints = EllipsePoints(10, el);
+                List<Vector2> uiPoints = new List<Vector2>();
 
-                foreach (PointF epf in xv)
+                foreach (PointF ellipsePoint in ellipsePoints)
                 {
-                    Vector2 z = ConvertThisPercToUISpace(GetPercFromGraphPoint(epf, graph));
-                    poz.Add(z);
+                    Vector2 uiPoint = ConvertThisPercToUISpace(GetPercFromGraphPoint(ellipsePoint, graph));
+                    uiPoints.Add(uiPoint);
                 }
 
-                for (int i = 0; i < poz.Count - 1; i ++)
+                for (int i = 0; i < uiPoints.Count - 1; i ++)
                 {
-                    LineSegmentsToDraw.Add(new PrimitiveRenderWidgetLineSegment(poz[i], poz[i + 1], Color.White, Color.White));
+                    LineSegmentsToDraw.Add(new PrimitiveRenderWidgetLineSegment(uiPoints[i], uiPoints[i + 1], Color.White, Color.White));
                 }
 
                 return;
@@ -210,28 +210,28 @@ namespace CaldaTra.UI.Widgets.Containers
 
         private void DrawBezier(GeometryGraph graph, SGraphics graphics, EngineInstance engine, float dt, PointF pt0, PointF pt1, PointF pt2, PointF pt3)
         {
-            List<PointF> pz = new List<PointF>();
+            List<PointF> curvePoints = new List<PointF>();
 
             for (float t = 0; t < 1; t += dt)
             {
-                pz.Add(new PointF(X(t, pt0.X, pt1.X, pt2.X, pt3.X), Y(t, pt0.Y, pt1.Y, pt2.Y, pt3.Y)));
+                curvePoints.Add(new PointF(X(t, pt0.X, pt1.X, pt2.X, pt3.X), Y(t, pt0.Y, pt1.Y, pt2.Y, pt3.Y)));
             }
 
             // The endpoint is added explicitly because float stepping by 0.1 may stop short of t =
             // 1.
-            pz.Add(new PointF(X(1, pt0.X, pt1.X, pt2.X, pt3.X), Y(1, pt0.Y, pt1.Y, pt2.Y, pt3.Y)));
+            curvePoints.Add(new PointF(X(1, pt0.X, pt1.X, pt2.X, pt3.X), Y(1, pt0.Y, pt1.Y, pt2.Y, pt3.Y)));
 
-            List<Vector2> poz = new List<Vector2>(pz.Count);
+            List<Vector2> uiPoints = new List<Vector2>(curvePoints.Count);
 
-            foreach (PointF pitz in pz)
+            foreach (PointF curvePoint in curvePoints)
             {
-                Vector2 convX = ConvertThisPercToUISpace(GetPercFromGraphPoint(pitz, graph));
-                poz.Add(convX);
+                Vector2 uiPoint = ConvertThisPercToUISpace(GetPercFromGraphPoint(curvePoint, graph));
+                uiPoints.Add(uiPoint);
             }
 
-            for (int i = 0; i < poz.Count - 1; i++)
+            for (int i = 0; i < uiPoints.Count - 1; i++)
             {
-                LineSegmentsToDraw.Add(new PrimitiveRenderWidgetLineSegment(poz[i], poz[i + 1], Color.White, Color.White));
+                LineSegmentsToDraw.Add(new PrimitiveRenderWidgetLineSegment(uiPoints[i], uiPoints[i + 1], Color.White, Color.White));
             }
         }
 
