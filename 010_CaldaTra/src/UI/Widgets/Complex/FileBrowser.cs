@@ -194,9 +194,9 @@ namespace CaldaTra.UI.Widgets.Complex
         {
             this.UIStyleVariant = 1;
             this.AddEventBinding(new SimpleEventBinding("MouseClick_Handler", "ButtonClicked", systemProvider));
-            DataBinding dbnd = new DataBinding(PropertyNameUIStyleVariant, "IsSelected", systemProvider);
-            dbnd.DataConverter = new BoolToSelectedColorConverter();
-            this.AddBinding(dbnd);
+            DataBinding selectionBinding = new DataBinding(PropertyNameUIStyleVariant, "IsSelected", systemProvider);
+            selectionBinding.DataConverter = new BoolToSelectedColorConverter();
+            this.AddBinding(selectionBinding);
 
             var txt = new TextBlock(systemProvider);
             txt.AddBinding(new DataBinding("UITextBlockText", "FileNameWithExtension", systemProvider));
@@ -259,9 +259,9 @@ namespace CaldaTra.UI.Widgets.Complex
             header.AddEventBinding(new SimpleEventBinding("MouseClick_Handler", "ButtonClicked", systemProvider));
             header.UIStyleVariant = 3;
 
-            var dbnd = new DataBinding(PropertyNameUIStyleVariant, "IsSelected", systemProvider);
-            dbnd.DataConverter = new CaldaTra.Engine.Binding.Converters.BoolToIntConverter(1,3);
-            header.AddBinding(dbnd);
+            var selectionBinding = new DataBinding(PropertyNameUIStyleVariant, "IsSelected", systemProvider);
+            selectionBinding.DataConverter = new CaldaTra.Engine.Binding.Converters.BoolToIntConverter(1,3);
+            header.AddBinding(selectionBinding);
 
             var txt = new TextBlock(systemProvider);
             txt.AddBinding(new DataBinding("UITextBlockText", "DirectoryName", systemProvider));
