@@ -645,14 +645,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
                 ObjectHandle<CTileMapCompositeCollider> col = e.CollidedEntity.GetComponent<CTileMapCompositeCollider>();
 
-                ObjectHandle<CStompDoomba> areBs = e.CollidedEntity.GetComponent<CStompDoomba>();
+                ObjectHandle<CStompDoomba> stompDoomba = e.CollidedEntity.GetComponent<CStompDoomba>();
 
                 // The stomp enemy is marked dying before damage is applied, so later contacts in
                 // the same fall are ignored.
-                if (areBs != null && areBs.ReferenceIsValid && !areBs.Ref.dying)
+                if (stompDoomba != null && stompDoomba.ReferenceIsValid && !stompDoomba.Ref.dying)
                 {
-                    float dam = areBs.Ref.getDamage();
-                    areBs.Ref.dying = true;
+                    float dam = stompDoomba.Ref.getDamage();
+                    stompDoomba.Ref.dying = true;
 
                     healthProperty.Value -= (int)dam;
 

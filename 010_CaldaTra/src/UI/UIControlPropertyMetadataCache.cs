@@ -31,10 +31,10 @@ namespace CaldaTra.UI
         public UIControlPropertyMetadataCache(ISystemProvider systemProvider)
         {
             // Builds a throwaway UIControl only so its properties and their metadata get created.
-            UIControl foo = new UIControl(systemProvider);
+            UIControl control = new UIControl(systemProvider);
             // The loop body is empty, so no field of this cache is ever assigned and all stay
             // null.
-            foreach (Property p in foo.AllProperties)
+            foreach (Property p in control.AllProperties)
             {
             }
         }

@@ -245,8 +245,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
                 var realCol = this.EntityHandle.Ref.GetComponentOfBaseType(typeof(CaldaTra.Engine.Physics.IComponentCollider));
                 if (realCol != null && realCol.ReferenceIsValid == true)
                 {
-                    var foo = realCol.BaseRef as CaldaTra.Engine.Physics.IComponentCollider;
-                    foo.EntityCollisionEvent += this.RealCol_EntityCollisionEvent;
+                    var collider = realCol.BaseRef as CaldaTra.Engine.Physics.IComponentCollider;
+                    collider.EntityCollisionEvent += this.RealCol_EntityCollisionEvent;
                     this.collisionRegistered = true;
                 }
             }
