@@ -615,8 +615,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
             // Acos expects unit vectors. The result is in radians from 0 to pi, and a dot product
             // outside -1 to 1 gives NaN.
-            float angle = (float)Math.Acos((Vector2.Dot(towardsMonster, facingDirection)));
-            return angle;
+            return (float)Math.Acos((Vector2.Dot(towardsMonster, facingDirection)));
         }
 
         void RealCol_EntityCollisionEvent(object sender, EntityCollisionEventArgs e)

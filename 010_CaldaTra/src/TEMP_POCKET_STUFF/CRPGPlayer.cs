@@ -754,8 +754,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 ObjectHandle<SpriteAnimation> npcAnimationHandle = CurrentNPC.GetComponent<CPropertyBag>().Ref.GetProperty<ObjectHandle<SpriteAnimation>>("CNPCPlayerPortraitAnimation", false).Value;
                 if (npcAnimationHandle != null)
                 {
-                    ObjectHandle<STexture> handle = systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(npcAnimationHandle.Ref.AnimationFrames[0].Ref.FrameImage.Ref.SourceAtlas.Texture.Ref);
-                    return handle;
+                    return systemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(npcAnimationHandle.Ref.AnimationFrames[0].Ref.FrameImage.Ref.SourceAtlas.Texture.Ref);
                 }
             }
             return null;
@@ -904,9 +903,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         {
             double res = Math.Acos(Vector.Dot(towardsMonster, facingDirection));
 
-            float finalAngle = (float)res;
-
-            return finalAngle;
+            return (float)res;
         }
 
         public float getDamage()

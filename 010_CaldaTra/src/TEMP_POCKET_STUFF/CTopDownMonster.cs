@@ -300,9 +300,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF {
             Random rnd = new Random();
             int randomvecter2X = rnd.Next((int)monsterPosition.X - 250, (int)monsterPosition.X + 250); //random number for monsters x position to randomly move 
             int randomvecter2Y = rnd.Next((int)monsterPosition.Y - 250, (int)monsterPosition.Y + 250); //random number for monsters y position to randomly move 
-            Vector2 randomlyChosenVector = new Vector2(randomvecter2X, randomvecter2Y);
 
-            return randomlyChosenVector;
+            return new Vector2(randomvecter2X, randomvecter2Y);
 
         }
 

@@ -721,8 +721,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         /// </summary>
         public List<ObjectHandle<CWaypointBehavior>> getWaypoints()
         {
-            List<ObjectHandle<CWaypointBehavior>> tempWaipoints = new List<ObjectHandle<CWaypointBehavior>>(waypoints);
-            return tempWaipoints;
+            return new List<ObjectHandle<CWaypointBehavior>>(waypoints);
         }
 
         /// <summary>

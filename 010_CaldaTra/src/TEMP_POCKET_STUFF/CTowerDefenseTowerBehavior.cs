@@ -469,8 +469,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public float getAngle(Vector2 towardsMonster, Vector2 facingDirection)
         {
             double radAngle = Math.Acos(Vector2.Dot(towardsMonster, facingDirection));
-            float degAngle = (float)radAngle;
-            return degAngle;
+            return (float)radAngle;
         }
         /// <summary>
         /// Returns -1 while the property bag has not been set up. The same holds for getAttackSpeed

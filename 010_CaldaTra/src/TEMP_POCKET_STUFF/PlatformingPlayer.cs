@@ -1140,8 +1140,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         /// </summary>
         float wallSlideSpeed(float wallSlideSpeedProperty)
         {
-            float desiredWallSlideSpeed = wallSlideSpeedProperty / 10;
-            return desiredWallSlideSpeed;
+            return wallSlideSpeedProperty / 10;
 
         }
         /// <summary>
@@ -1151,8 +1150,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         float wallSlideSpeed2(float wallSlideSpeedProperty)
         {
             float desiredWallSlideSpeed = (wallSlideSpeedProperty / 3);
-            float desiredWallSlideSpeed2 = (desiredWallSlideSpeed + wallSlideSpeedProperty) / 10;
-            return desiredWallSlideSpeed2;
+            return (desiredWallSlideSpeed + wallSlideSpeedProperty) / 10;
 
         }
         /// <summary>
@@ -1162,9 +1160,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         double wallStaminaCounter(float wallStaminaProperty)
         {
             float convertToSeconds = wallStaminaProperty * 100;
-            double convertToMilliseconds = convertToSeconds;
 
-            return convertToMilliseconds;
+            return convertToSeconds;
         }
 
         /// <summary>
@@ -1176,12 +1173,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 if (playerHealth.Value != null)
                 {
-                    float playerCurrentHealth = (float)Math.Ceiling(playerHealth.Value);
-                    return playerCurrentHealth;
+                    return (float)Math.Ceiling(playerHealth.Value);
                 }
             }
-            float hacky = 15;
-            return hacky;
+            return 15;
         }
 
         /// <summary>

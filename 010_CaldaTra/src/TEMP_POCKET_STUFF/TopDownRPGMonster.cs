@@ -594,8 +594,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public float getAngle(Vector2 towardsMonster, Vector2 facingDirection)
         {
             double theta = Math.Acos(Vector2.Dot(towardsMonster, facingDirection));
-            float angle = (float)theta;
-            return angle;
+            return (float)theta;
         }
 
         public void startDeathAnimation()

@@ -700,8 +700,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
         /// <returns></returns>
         private Vector2 getThisMonstersPosition()
         {
-            Vector2 pos = new Vector2((transform.Position.X * 100), (transform.Position.Y * 100));
-            return pos;
+            return new Vector2((transform.Position.X * 100), (transform.Position.Y * 100));
         }
 
         /// <summary>
@@ -713,8 +712,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
         private float calculateDistanceBetweenTwoPoints(Vector2 pointA, Vector2 pointB)
         {
             var distanceVector = new Vector2(pointA.X - pointB.X, pointA.Y - pointB.Y);
-            float distanceFloat = (float)Math.Sqrt(distanceVector.X * distanceVector.X + distanceVector.Y * distanceVector.Y);
-            return distanceFloat;
+            return (float)Math.Sqrt(distanceVector.X * distanceVector.X + distanceVector.Y * distanceVector.Y);
         }
 
         /// <summary>

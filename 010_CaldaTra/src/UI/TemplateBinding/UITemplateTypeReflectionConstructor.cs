@@ -49,9 +49,7 @@ public class UITemplateTypeReflectionConstructor : IUITemplateSelector
         }
         // The chosen type must have a public constructor that takes an ISystemProvider, or
         // Activator throws at this point.
-        UIControl resultControl = (UIControl)Activator.CreateInstance(uiType, systemProvider);
-
-        return resultControl;
+        return (UIControl)Activator.CreateInstance(uiType, systemProvider);
         
     }
 }

@@ -55,8 +55,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.SideScrollerObjects.MovementMethods
 		{
 			if(transform != null)
 			{
-				Vector2 position = new Vector2(transform.Ref.Position.X, transform.Ref.Position.Y);
-				return position;
+				return new Vector2(transform.Ref.Position.X, transform.Ref.Position.Y);
 			}
 
 			// Fallback position when no transform is given; callers cannot tell it apart from a

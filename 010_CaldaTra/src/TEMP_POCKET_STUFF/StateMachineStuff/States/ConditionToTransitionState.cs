@@ -57,8 +57,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
         public ConditionToTransitionState Copy()
         {
             // the condition to check is safe to pass since evaluators are read-only
-            ConditionToTransitionState copied = new(ConditionToCheck, TransitionId, FromState, ToState);
-            return copied;
+            return new(ConditionToCheck, TransitionId, FromState, ToState);
         }
 
         /// <summary>

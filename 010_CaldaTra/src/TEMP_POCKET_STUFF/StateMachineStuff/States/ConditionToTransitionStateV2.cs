@@ -80,8 +80,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
                     if (foundNode.META_Outputs.Length > RuleNodeOutputIndex
                         && foundNode.META_Outputs[RuleNodeOutputIndex].Type == typeof(bool))
                     {
-                        bool result = foundNode.GetOutputValue<bool>(RuleNodeOutputIndex, context);
-                        return result;
+                        return foundNode.GetOutputValue<bool>(RuleNodeOutputIndex, context);
                     }
                 }
             }
@@ -94,8 +93,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
         /// </summary>
         public ConditionToTransitionStateV2 Copy()
         {
-            ConditionToTransitionStateV2 copied = new(TransitionId, FromState, ToState, RuleGraphLocation, RuleNodeId, RuleNodeOutputIndex);
-            return copied;
+            return new(TransitionId, FromState, ToState, RuleGraphLocation, RuleNodeId, RuleNodeOutputIndex);
         }
     }
 }

@@ -63,8 +63,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.States
                 {new Vector2(-1f, 0f), new ScriptedSpriteAnimationToPlay(referencedAnim, true, false, true, false)}
             });
 
-            Eval_SpriteAnim_FacingDirection_Selector selector = new Eval_SpriteAnim_FacingDirection_Selector(breakDudeTransformExtrasComponent, 0, evalEntityDirectionSelector, 0);
-            return selector;
+            return new Eval_SpriteAnim_FacingDirection_Selector(breakDudeTransformExtrasComponent, 0, evalEntityDirectionSelector, 0);
         }
 
         public static void WireDefaultAnimation(StateV2 state, EntityBase entity, out SpriteAnimation animation, HashSet<SpriteAtlas> addedSpriteAtlases, SpriteAnimationTool animationTool, string animationName, ISystemProvider systemProvider)

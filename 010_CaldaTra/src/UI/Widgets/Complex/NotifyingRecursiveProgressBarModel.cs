@@ -58,8 +58,7 @@ namespace CaldaTra.UI.Widgets.Complex
             int randomNextInt = rnd.Next(listofLoadingMessages.Count);
 
             //select from the listofloadingmessages
-            string getString = listofLoadingMessages[randomNextInt];
-            return getString;
+            return listofLoadingMessages[randomNextInt];
         }
     }
 

@@ -33,8 +33,7 @@ namespace CaldaTra.UI.Widgets.Complex
                 // gets the inner task and the next await waits for the job itself.
                 var task = await Task.Factory.StartNew<Task<T>>(async ()=> 
                 {
-                    var result = await typedMethodToCall.Invoke(this);
-                    return result;
+                    return await typedMethodToCall.Invoke(this);
                 }, TaskCreationOptions.LongRunning);
                 var res = await task;
                 // The completion handler runs through the threading sync system so that screen

@@ -113,9 +113,8 @@ namespace CaldaTra.UI.Widgets.Containers
 
         public virtual GraphPanelNodeVM<T,U> CreateNodeVM(T nodeValue, string nodeName, string iconName, Node newGraphNode)
         {
-            GraphPanelNodeVM<T, U> a = new GraphPanelNodeVM<T, U>(nodeValue, nodeName, iconName, newGraphNode, GeoGraph, this, systemProvider);
 
-            return a;
+            return new GraphPanelNodeVM<T, U>(nodeValue, nodeName, iconName, newGraphNode, GeoGraph, this, systemProvider);
         }
 
         public void AddNode(string nodeName, string iconName, T nodeValue, bool isInitialNode = false)
