@@ -135,7 +135,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 			outputIndex = 0;
 			// Compares output 1 of the health break, a bool, with toCheck. The float health check
 			// below reads output 0 of the same break instead.
-			outputNode = BoolComparisons(op, healthInput, 1, checkVal, 0);
+			outputNode = BoolComparisons(op, healthInput, Eval_Break_Comp_Health.IsDead, checkVal, 0);
 		}
 
 		public static void CreateStateHealthEvaluator(float toCheck, FloatComparisonConditionType op, out IExecGraphNode outputNode, out uint outputIndex)
@@ -147,7 +147,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 			Eval_Constant<float>                   checkVal     = new Eval_Constant<float>(toCheck);
 
 			outputIndex = 0;
-			outputNode = FloatComparisons(op, healthInput, 0, checkVal, 0);
+			outputNode = FloatComparisons(op, healthInput, Eval_Break_Comp_Health.CurrentHealth, checkVal, 0);
 		}
 
 		public static void CreateStateHasNoCollisionEvaluator(bool toCheck, BoolComparisonConditionType op, out IExecGraphNode outputNode, out uint outputIndex)
@@ -311,12 +311,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 		{
 			switch (button)
 			{
-				case ButtonCheckTypes.Pressed:      return 0;
-				case ButtonCheckTypes.Released:     return 1;
-				case ButtonCheckTypes.Status:       return 2;
+				case ButtonCheckTypes.Pressed:      return Eval_Break_ButtonMap.Pressed;
+				case ButtonCheckTypes.Released:     return Eval_Break_ButtonMap.Released;
+				case ButtonCheckTypes.Status:       return Eval_Break_ButtonMap.Status;
 			}
 
-			return 0;
+			return Eval_Break_ButtonMap.Pressed;
 		}
 
 		public static void CreateStateButtonPressedEvaluator(string buttonName, ButtonCheckTypes check, out IExecGraphNode outputNode, out uint outputIndex)
