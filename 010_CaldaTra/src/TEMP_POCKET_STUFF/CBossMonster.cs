@@ -288,7 +288,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             {
                 ObjectHandle<PrefabWrapper> projectileHandle = projectile.Value;
                 PrefabWrapper projectilePrefab = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(projectileHandle.Ref);
-                ObjectHandle<EntityBase> projectileEntity = (ObjectHandle<EntityBase>)projectilePrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset((ISerializableReferenceAsset)projectilePrefab.WrappedObject.BaseRef);
+                ObjectHandle<EntityBase> projectileEntity = (ObjectHandle<EntityBase>)projectilePrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(projectilePrefab.WrappedObject.BaseRef);
                 // Only the X offset grows with scale, so bigger bosses spawn projectiles farther
                 // out horizontally.
                 projectileEntity.Ref.GetComponent<CTransform>().Ref.Position = new Vector3(transform.Position.X + direction.X * scaleProperty.Value, transform.Position.Y + direction.Y, 0);
@@ -682,7 +682,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 			{
                 ObjectHandle<PrefabWrapper> lootHandle = lootToDrop.Value;
                 PrefabWrapper lootPrefab = systemProvider.GetSystem<IAssetCacheSystem>().InstantiatePrefabFromProjectPrefab(lootHandle.Ref);
-                ObjectHandle<EntityBase> loot = (ObjectHandle<EntityBase>)lootPrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset((ISerializableReferenceAsset)lootPrefab.WrappedObject.BaseRef);
+                ObjectHandle<EntityBase> loot = (ObjectHandle<EntityBase>)lootPrefab.WrappedObject.BaseRef.OriginSystemProvider.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(lootPrefab.WrappedObject.BaseRef);
                 // The loot is placed at the boss position, on the z = 0 plane.
                 loot.Ref.GetComponent<CTransform>().Ref.Position = new Vector3(EntityHandle.Ref.Transform.Ref.Position.X, EntityHandle.Ref.Transform.Ref.Position.Y, 0);
                 EntityHandle.Ref.ParentScene.Ref.AddEntity(loot);

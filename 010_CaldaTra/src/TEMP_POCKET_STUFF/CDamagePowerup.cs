@@ -152,7 +152,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         public int getDamageUpgradeValue()
         {
             if (damageValue != null)
-                return (int)damageValue.Value;
+                return damageValue.Value;
             else
                 return 0;
         }

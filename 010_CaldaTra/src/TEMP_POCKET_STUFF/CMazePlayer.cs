@@ -1360,7 +1360,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     var maybeFinish = e.CollidedEntity.GetComponent<CFinishLine>();
                     if (maybeFinish != null && maybeFinish.ReferenceIsValid && maybeFinish.Ref.sceneToLoadProperty != null)
                     {
-                        ulong sceneToLoad = (ulong) maybeFinish.Ref.sceneToLoadProperty.Value;
+                        ulong sceneToLoad = maybeFinish.Ref.sceneToLoadProperty.Value;
                         // A scene id of 0 means the level ends here with the end text, or "You
                         // win!" when no text is set. Any other id does nothing in this handler.
                         if(sceneToLoad == 0)

@@ -1132,7 +1132,7 @@ e.CollidedEntity.GetComponent<CDamagePowerup>();
                     }
 
                     ObjectHandle<CSpike> spikeCast =
-    e.CollidedEntity.GetComponent<CSpike>() as ObjectHandle<CSpike>;
+    e.CollidedEntity.GetComponent<CSpike>();
 
                     // Spikes end the game only when no checkpoint has been reached. With a
                     // checkpoint set, they zero health so the respawn path runs.
@@ -1158,7 +1158,7 @@ e.CollidedEntity.GetComponent<CDamagePowerup>();
                     }
 
                     ObjectHandle<CNPCBehavior> npcCast =
-    e.CollidedEntity.GetComponent<CNPCBehavior>() as ObjectHandle<CNPCBehavior>;
+    e.CollidedEntity.GetComponent<CNPCBehavior>();
 
                     if (npcCast != null && npcCast.ReferenceIsValid)
                     {
@@ -1198,7 +1198,7 @@ lineCast.Ref.sceneToLoadProperty.Value == 0)
                         }
                     }
                     ObjectHandle<CCheckPoint> checkPointCast =
-e.CollidedEntity.GetComponent<CCheckPoint>() as ObjectHandle<CCheckPoint>;
+e.CollidedEntity.GetComponent<CCheckPoint>();
 
                     // The most recent checkpoint touched becomes the respawn point, replacing any
                     // earlier one.
@@ -1209,7 +1209,7 @@ e.CollidedEntity.GetComponent<CCheckPoint>() as ObjectHandle<CCheckPoint>;
                     }
 
                     ObjectHandle<QuestObject> questObjectCast =
-    e.CollidedEntity.GetComponent<QuestObject>() as ObjectHandle<QuestObject>;
+    e.CollidedEntity.GetComponent<QuestObject>();
 
                     if (questObjectCast != null && questObjectCast.ReferenceIsValid)
                     {
@@ -1252,7 +1252,7 @@ e.CollidedEntity.GetComponent<CCheckPoint>() as ObjectHandle<CCheckPoint>;
                     }
 
                     ObjectHandle<CQuestNPC> questNPCCast =
-    e.CollidedEntity.GetComponent<CQuestNPC>() as ObjectHandle<CQuestNPC>;
+    e.CollidedEntity.GetComponent<CQuestNPC>();
 
                     if (questNPCCast != null && questNPCCast.ReferenceIsValid)
                     {

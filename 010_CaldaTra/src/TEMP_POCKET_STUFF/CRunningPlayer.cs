@@ -198,7 +198,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
                 if(layerReference == null)
                 {
-                    layerReference = EntityHandle.Ref.GetComponent<CTileMapTile>().Ref.ParentLayer as ObjectHandle<CTileMapLayer>;
+                    layerReference = EntityHandle.Ref.GetComponent<CTileMapTile>().Ref.ParentLayer;
                 }
 
                 // Finding the UI model is tried at most 30 times. Until it is found, the frame
@@ -398,8 +398,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             if (EntityHandle != null && EntityHandle.Ref != null)
             {
                 CSpriteAnimator animator = EntityHandle.Ref.GetComponent<CSpriteAnimator>().Ref;
-                ObjectHandle<CTileMapCompositeCollider> possibleLevel = e.CollidedEntity.GetComponent<CTileMapCompositeCollider>() as ObjectHandle<CTileMapCompositeCollider>;
-                ObjectHandle<CDoombaBehavior> baddy = e.CollidedEntity.GetComponent<CDoombaBehavior>() as ObjectHandle<CDoombaBehavior>;
+                ObjectHandle<CTileMapCompositeCollider> possibleLevel = e.CollidedEntity.GetComponent<CTileMapCompositeCollider>();
+                ObjectHandle<CDoombaBehavior> baddy = e.CollidedEntity.GetComponent<CDoombaBehavior>();
                 if (baddy != null)
                 {
                     if (baddy.ReferenceIsValid == true)
@@ -439,7 +439,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CStompDoomba> doomba = e.CollidedEntity.GetComponent<CStompDoomba>() as ObjectHandle<CStompDoomba>;
+                ObjectHandle<CStompDoomba> doomba = e.CollidedEntity.GetComponent<CStompDoomba>();
                 if (doomba != null)
                 {
                     if (doomba.ReferenceIsValid == true)
@@ -474,7 +474,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CSpeedUpgrade> speedupgrade = e.CollidedEntity.GetComponent<CSpeedUpgrade>() as ObjectHandle<CSpeedUpgrade>;
+                ObjectHandle<CSpeedUpgrade> speedupgrade = e.CollidedEntity.GetComponent<CSpeedUpgrade>();
                 if (speedupgrade != null)
                 {
                     if (speedupgrade.ReferenceIsValid == true && speedupgrade.Ref.dying == false)
@@ -504,7 +504,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 
 
 
-                ObjectHandle<CPuzzleBlockBehavior> puzzleBlock = e.CollidedEntity.GetComponent<CPuzzleBlockBehavior>() as ObjectHandle<CPuzzleBlockBehavior>;
+                ObjectHandle<CPuzzleBlockBehavior> puzzleBlock = e.CollidedEntity.GetComponent<CPuzzleBlockBehavior>();
                 if (puzzleBlock != null)
                 {
                     if (puzzleBlock.ReferenceIsValid == true)
@@ -534,7 +534,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
 
 
 
-                ObjectHandle<CCollectable> collectable = e.CollidedEntity.GetComponent<CCollectable>() as ObjectHandle<CCollectable>;
+                ObjectHandle<CCollectable> collectable = e.CollidedEntity.GetComponent<CCollectable>();
 
                 if (collectable != null)
                 {
@@ -577,7 +577,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CProjectile> enemyProjectile = e.CollidedEntity.GetComponent<CProjectile>() as ObjectHandle<CProjectile>;
+                ObjectHandle<CProjectile> enemyProjectile = e.CollidedEntity.GetComponent<CProjectile>();
                 if (enemyProjectile != null)
                 {
                     if (enemyProjectile.ReferenceIsValid == true)
@@ -601,7 +601,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CRemovePlayerCollectable> removePlayerCollectable = e.CollidedEntity.GetComponent<CRemovePlayerCollectable>() as ObjectHandle<CRemovePlayerCollectable>;
+                ObjectHandle<CRemovePlayerCollectable> removePlayerCollectable = e.CollidedEntity.GetComponent<CRemovePlayerCollectable>();
                 if (removePlayerCollectable != null)
                 {
                     if (removePlayerCollectable.ReferenceIsValid == true && removePlayerCollectable.Ref.dying == false)
@@ -609,12 +609,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         removePlayerCollectable.Ref.startDeathAnimation(new Vector2(EntityHandle.Ref.Transform.Ref.Position.X, EntityHandle.Ref.Transform.Ref.Position.Y));
                         // The player entity is removed from the scene and its assets unloaded
                         // while this collision event is still running.
-                        EntityHandle.Ref.ParentScene.Ref.RemoveEntity(EntityHandle as ObjectHandle<EntityBase>);
+                        EntityHandle.Ref.ParentScene.Ref.RemoveEntity(EntityHandle);
                         systemProvider.GetSystem<IAssetCacheSystem>().ForceUnload(this);
                     }
                 }
 
-                ObjectHandle<CSpike> spikeBehavior = e.CollidedEntity.GetComponent<CSpike>() as ObjectHandle<CSpike>;
+                ObjectHandle<CSpike> spikeBehavior = e.CollidedEntity.GetComponent<CSpike>();
                 if (spikeBehavior != null)
                 {
                     if (spikeBehavior.ReferenceIsValid == true)
@@ -635,7 +635,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CFinishLine> finishLine = e.CollidedEntity.GetComponent<CFinishLine>() as ObjectHandle<CFinishLine>;
+                ObjectHandle<CFinishLine> finishLine = e.CollidedEntity.GetComponent<CFinishLine>();
                 if (finishLine != null)
                 {
                     if (finishLine.ReferenceIsValid == true)
@@ -660,7 +660,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     }
                 }
 
-                ObjectHandle<CCheckPoint> checkpoint = e.CollidedEntity.GetComponent<CCheckPoint>() as ObjectHandle<CCheckPoint>;
+                ObjectHandle<CCheckPoint> checkpoint = e.CollidedEntity.GetComponent<CCheckPoint>();
                 if (checkpoint != null)
                 {
                     if (checkpoint.ReferenceIsValid == true)

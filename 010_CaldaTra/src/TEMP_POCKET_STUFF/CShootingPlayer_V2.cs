@@ -396,7 +396,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 {
                     // Makes the scene's following camera track the player in side-scrolling mode;
                     // it is looked up each frame until found.
-                    followingCamera = (ObjectHandle<C2DFollowingCamera>)EntityHandle.Ref.Engine.FindComponent<C2DFollowingCamera>();
+                    followingCamera = EntityHandle.Ref.Engine.FindComponent<C2DFollowingCamera>();
                     if (followingCamera != null)
                     {
                         followingCamera.Ref.SetToFollow(EntityHandle.Ref.Transform.Ref);
@@ -407,7 +407,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 //npcs
                 if (CurrentNPC != null && touchingNPC == true)
                 {
-                    ObjectHandle<CNPCBehavior> _BehaviorScript = (ObjectHandle<CNPCBehavior>)CurrentNPC.GetComponent<CNPCBehavior>();
+                    ObjectHandle<CNPCBehavior> _BehaviorScript = CurrentNPC.GetComponent<CNPCBehavior>();
                     // The panel is filled once per contact; setUpNPCinteration keeps it from being
                     // refilled every frame.
                     if (!setUpNPCinteration)

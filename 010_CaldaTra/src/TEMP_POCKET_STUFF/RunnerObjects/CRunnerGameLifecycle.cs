@@ -264,7 +264,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.RunnerObjects
                 multipliedText.TextHorizontalJustification = HorizontalAlignment.Right;
                 multipliedText.Width = 0.1f;
                 // Row subtotal matches the per-type term added to the final score above.
-                multipliedText.Text = ((int)(coinScore*(int)numCollectedThisType)).ToString();
+                multipliedText.Text = (coinScore*numCollectedThisType).ToString();
                 multipliedText.TextVerticalJustfication = CaldaTra.UI.VerticalAlignment.Center;
                 coinPanel.AddChild(multipliedText);
 

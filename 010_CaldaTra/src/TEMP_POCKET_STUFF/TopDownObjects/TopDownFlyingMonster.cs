@@ -209,7 +209,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF.TopDownObjects
 
                 // Creates a property if it doesn't already exist
                 this.propBag.Ref.CreateProperty(PropertyNameVelocity, "", "", true, false, false, 2f);
-                this.propBag.Ref.CreateProperty(PropertyNameMonsterHealth, "", "", true, false, false, (int)1);
+                this.propBag.Ref.CreateProperty(PropertyNameMonsterHealth, "", "", true, false, false, 1);
                 this.propBag.Ref.CreateProperty(PropertyNameMonsterDamage, "", "", true, false, false, 1f);
 
                 this.propBag.Ref.CreateProperty(PropertyBagMoveRightAnimation, "", "", true, false, false, (ObjectHandle<SpriteAnimation>)null);

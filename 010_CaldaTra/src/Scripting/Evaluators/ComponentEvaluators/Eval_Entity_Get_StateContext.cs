@@ -38,7 +38,7 @@ namespace CaldaTra.Scripting.Evaluators.ComponentEvaluators
         {
             // The cast assumes the root context holds an EntityScriptingContext; if it does not,
             // the cast or the member access fails.
-            EntityScriptingContext entityContext = (EntityScriptingContext)context.Context<EntityScriptingContext>();
+            EntityScriptingContext entityContext = context.Context<EntityScriptingContext>();
             return entityContext.Entity;
         }
 
