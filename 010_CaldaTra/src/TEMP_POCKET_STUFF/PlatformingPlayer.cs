@@ -1159,9 +1159,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
         /// </summary>
         double wallStaminaCounter(float wallStaminaProperty)
         {
-            float convertToSeconds = wallStaminaProperty * 100;
-
-            return convertToSeconds;
+            return wallStaminaProperty * 100;
         }
 
         /// <summary>
