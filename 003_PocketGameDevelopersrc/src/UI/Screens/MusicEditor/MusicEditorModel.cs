@@ -411,9 +411,9 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
         public void BackButton_ButtonPressed(object sender, ScreenLocationPressedArgs e)
         {
             var button = (Button)sender;
-            var sssss = (SpriteImagePanel)button.Children[0];
+            var backArrowImage = (SpriteImagePanel)button.Children[0];
             var holder = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("sprTool_back_arrow_pressed");
-            sssss.SpriteImage = holder;
+            backArrowImage.SpriteImage = holder;
 
             //Stop Playing if I press the back button
             if(playingAudioClip != null)
@@ -426,8 +426,8 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
         public void BackButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             var button = (Button)sender;
-            var sssss = (SpriteImagePanel)button.Children[0];
-            sssss.ImageColor = Microsoft.Xna.Framework.Color.White;
+            var backArrowImage = (SpriteImagePanel)button.Children[0];
+            backArrowImage.ImageColor = Microsoft.Xna.Framework.Color.White;
 
             //bring back up the actual editor for this now
             //Save this back to disk
