@@ -186,15 +186,15 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             sp.VerticalScrollEnabled = true;
             gl.AddChild(sp);
 
-            StackPanel ptcf = new StackPanel(systemProvider);
-            ptcf.Direction = StackPanelDirection.Down;
-            ptcf.HeightType = DimensionType.Auto;
-            ptcf.StackSpacing = 0.01f;
+            StackPanel tracksStack = new StackPanel(systemProvider);
+            tracksStack.Direction = StackPanelDirection.Down;
+            tracksStack.HeightType = DimensionType.Auto;
+            tracksStack.StackSpacing = 0.01f;
             // Every entry of MusicTracks, including the dummy "add" entry, is built by
             // ConstructForData.
-            ptcf.AddBinding(new DataBinding("ItemsSource", "MusicTracks", systemProvider));
-            ptcf.ItemsSourceTemplate = this;
-            sp.AddChild(ptcf);
+            tracksStack.AddBinding(new DataBinding("ItemsSource", "MusicTracks", systemProvider));
+            tracksStack.ItemsSourceTemplate = this;
+            sp.AddChild(tracksStack);
 
             StackPanel sound = new StackPanel(systemProvider);
             sound.Height = 0.1f;
@@ -210,12 +210,12 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             // matches the fixed beatCount of 8 used when a tap is turned into a beat.
             for(int i = 1; i <= 8; i++)
             {
-                TextBlock vcc = new TextBlock(systemProvider);
-                vcc.Width = 0.125f;
-                vcc.Text = i.ToString();
-                vcc.TextHorizontalJustification = HorizontalAlignment.Right;
-                vcc.TextVerticalJustfication = VerticalAlignment.Bottom;
-                sound.AddChild(vcc);
+                TextBlock beatLabel = new TextBlock(systemProvider);
+                beatLabel.Width = 0.125f;
+                beatLabel.Text = i.ToString();
+                beatLabel.TextHorizontalJustification = HorizontalAlignment.Right;
+                beatLabel.TextVerticalJustfication = VerticalAlignment.Bottom;
+                sound.AddChild(beatLabel);
             }
         }
 
@@ -226,8 +226,8 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
         /// </summary>
         public UIControl ConstructForData(object dataContext, UIControl parent)
         {
-            MusicTrackVM cc = (MusicTrackVM)dataContext;
-            if(cc.IsDummyForAdd)
+            MusicTrackVM track = (MusicTrackVM)dataContext;
+            if(track.IsDummyForAdd)
             {
                 Button add = new Button(systemProvider);
                 add.Width = 0.15f;
@@ -254,9 +254,9 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             }
 
             MusicTrackVM trackVM = (MusicTrackVM)dataContext;
-            MusicTrackScreen screen = new MusicTrackScreen(cc, systemProvider);
+            MusicTrackScreen screen = new MusicTrackScreen(track, systemProvider);
             screen.UIStyleVariant = 1;
-            screen.DataContext = cc;
+            screen.DataContext = track;
 
             return screen;
         }
