@@ -265,20 +265,20 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
             this.AddChild(scriptEditorBackground);
 
 
-            UIControl pageIfPnstPreviewMode = new UIControl(systemProvider);
-            pageIfPnstPreviewMode.AddBinding(new DataBinding("UIIsVisible", "ZoomPanelActive", systemProvider));
+            UIControl pageIsNotPreviewMode = new UIControl(systemProvider);
+            pageIsNotPreviewMode.AddBinding(new DataBinding("UIIsVisible", "ZoomPanelActive", systemProvider));
             // This pane and pageIsPreviewMode bind to the same ZoomPanelActive flag, one of them
             // through the negation. Exactly one of them is visible, so the zoom preview and the
             // animation list take turns in the same area.
-            pageIfPnstPreviewMode.DataBindings[0].DataConverter = new BoolNegateConverter();
-            scriptEditorBackground.AddChild(pageIfPnstPreviewMode);
+            pageIsNotPreviewMode.DataBindings[0].DataConverter = new BoolNegateConverter();
+            scriptEditorBackground.AddChild(pageIsNotPreviewMode);
 
             var animationHierarchy = new AnimationsPanel(model.CurrentAnimationsCollection, systemProvider);
             animationHierarchy.X = 0f;
             animationHierarchy.UIStyleVariant = UIStyles.Flat;
             animationHierarchy.BackgroundSkinColor = new Color(245, 245, 245);
             animationHierarchy.DataContext = model.CurrentAnimationsCollection;
-            pageIfPnstPreviewMode.AddChild(animationHierarchy);
+            pageIsNotPreviewMode.AddChild(animationHierarchy);
 
 
             UIControl pageIsPreviewMode = new UIControl(systemProvider);
