@@ -145,23 +145,23 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             // throws here.
             AvailableEntityVM avl = (AvailableEntityVM)dataContext;
 
-            Button invieldButton = new Button(systemProvider);
-            invieldButton.Width = 0.475f;
-            invieldButton.Height = 0.475f;
-            invieldButton.AddBinding(new DataBinding("UIStyleVariant", "Selected", systemProvider));
+            Button entityButton = new Button(systemProvider);
+            entityButton.Width = 0.475f;
+            entityButton.Height = 0.475f;
+            entityButton.AddBinding(new DataBinding("UIStyleVariant", "Selected", systemProvider));
             // The converter maps true to selectedVariant (5) and false to notSelectedVariant (3),
             // so the bound Selected flag switches the button's style variant; indexing by 0 relies
             // on this being the first binding added.
-            invieldButton.DataBindings[0].DataConverter = new BoolToIntConverter(selectedVariant, notSelectedVariant);
-            invieldButton.AddBinding(new DataBinding("UIBackgroundSkinColor", "Selected", systemProvider));
+            entityButton.DataBindings[0].DataConverter = new BoolToIntConverter(selectedVariant, notSelectedVariant);
+            entityButton.AddBinding(new DataBinding("UIBackgroundSkinColor", "Selected", systemProvider));
             // Both colours are white, so the background skin colour stays white whatever Selected
             // is; index 1 relies on this being the second binding added.
-            invieldButton.DataBindings[1].DataConverter = new BoolToColorConverter(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            invieldButton.AddEventBinding(new SimpleEventBinding("HandleClick", "ButtonClicked", systemProvider));
-            invieldButton.HeightType = DimensionType.Relative;
+            entityButton.DataBindings[1].DataConverter = new BoolToColorConverter(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
+            entityButton.AddEventBinding(new SimpleEventBinding("HandleClick", "ButtonClicked", systemProvider));
+            entityButton.HeightType = DimensionType.Relative;
             // Setting the data context lets the Selected bindings and the HandleClick event
             // resolve against this entity rather than the screen model.
-            invieldButton.DataContext = avl;
+            entityButton.DataContext = avl;
 
             SpriteImagePanel spr = new SpriteImagePanel(systemProvider);
             // The sprite preview inherits the button's data context, so DefaultFrame is read from
@@ -171,9 +171,9 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             spr.Height = 0.85f;
             spr.X = 0.08f;
             spr.Y = 0.08f;
-            invieldButton.AddChild(spr);
+            entityButton.AddChild(spr);
 
-            return invieldButton;
+            return entityButton;
         }
     }
 }
