@@ -426,11 +426,11 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 			// With refresh, the new screen is bound to a copy of the quick model. Either way, its
 			// EntitySelected starts false.
 			QuickAccessEntityVM vm = refresh ? quickmodel.copyVM() : quickmodel;
-			QuickAccessEntityScreen quickentinter = new QuickAccessEntityScreen(vm, this, systemProvider);
-			quickentinter.DataContext = vm;
+			QuickAccessEntityScreen quickAccessScreen = new QuickAccessEntityScreen(vm, this, systemProvider);
+			quickAccessScreen.DataContext = vm;
 			vm.EntitySelected = false;
 			// rightSideToolbar must be assigned before this is called.
-			rightSideToolbar.AddChild(quickentinter);
+			rightSideToolbar.AddChild(quickAccessScreen);
 		}
 
 		public void NewButton_ButtonPressed(object sender, ScreenLocationPressedArgs e)
