@@ -198,13 +198,13 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
             // The level music lives on the game's CGameOverlayStateManager component, and the cast
             // below assumes its BackgroundAudioProperty holds an AudioClipToPlayScriptProperty.
-            ObjectHandle<CGameOverlayStateManager> unpausedCoinComp = this.model.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>();
-            Property prop = unpausedCoinComp.Ref.BackgroundAudioProperty;
+            ObjectHandle<CGameOverlayStateManager> overlayStateManager = this.model.LoadedGameEngine.GetSystem<IEngineSystem>().Engine.FindComponent<CGameOverlayStateManager>();
+            Property prop = overlayStateManager.Ref.BackgroundAudioProperty;
 
-            GenericAudioPropertyEditorModel acphp = new GenericAudioPropertyEditorModel((Property<AudioClipToPlayScriptProperty>)prop,
+            GenericAudioPropertyEditorModel levelMusicModel = new GenericAudioPropertyEditorModel((Property<AudioClipToPlayScriptProperty>)prop,
             model.LoadedGameEngine, "Level Music", "Music for level", systemProvider);
 
-            var comp = new ComposedMusicPropEditorPanel(acphp, systemProvider);
+            var comp = new ComposedMusicPropEditorPanel(levelMusicModel, systemProvider);
 
             // Position and size are fractions of the screen: the panel starts just past the middle
             // (0.51) and takes 0.3 of the width and 0.15 of the height.
@@ -212,7 +212,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             comp.Width = 0.3f;
             comp.Height = 0.15f;
 
-            comp.DataContext = acphp;
+            comp.DataContext = levelMusicModel;
 
             LevelEditorTabbedEditorsScreen layeredScreen = new LevelEditorTabbedEditorsScreen(colorPicker, cameraEditor, comp, systemProvider);
 
