@@ -102,12 +102,12 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             newButton.AddChild(newSelectionDispaly);
 
             //new button text
-            var foltext = new TextBlock(systemProvider);
-            foltext.Text = "New Object";
-            foltext.Y = -0.1f;
-            foltext.TextHorizontalJustification = HorizontalAlignment.Center;
-            foltext.TextVerticalJustfication = VerticalAlignment.Bottom;
-            newButton.AddChild(foltext);
+            var newButtonText = new TextBlock(systemProvider);
+            newButtonText.Text = "New Object";
+            newButtonText.Y = -0.1f;
+            newButtonText.TextHorizontalJustification = HorizontalAlignment.Center;
+            newButtonText.TextVerticalJustfication = VerticalAlignment.Bottom;
+            newButton.AddChild(newButtonText);
 
             //property control
             properties = new UIEditorPropertiesPanel(model, systemProvider);
