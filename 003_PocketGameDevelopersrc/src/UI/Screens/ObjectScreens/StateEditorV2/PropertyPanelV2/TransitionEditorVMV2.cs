@@ -183,9 +183,9 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2.Propert
         /// </summary>
         public void DeleteTransition(object sender, ScreenLocationClickedArgs e)
         {
-            TransitionIntent returnIntet = new TransitionIntent(28,CurrentTransition);
-            returnIntet.ResultValue = CurrentTransition;
-            ScreenManager.TransitionBackReturningIntent(null, null, returnIntet, true);
+            TransitionIntent returnIntent = new TransitionIntent(28,CurrentTransition);
+            returnIntent.ResultValue = CurrentTransition;
+            ScreenManager.TransitionBackReturningIntent(null, null, returnIntent, true);
         }
 
         public void TransitionReturnedWithIntentResult(TransitionIntent intent)
