@@ -79,13 +79,13 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models
 
         private async Task CheckAndPopulateExportedSpriteAnimations(string directory, IFileSystemAccessor fileSystem)
         {
-            var sus = fileSystem.EnumerateDirectory(directory, FileEnumerationType.FilesRelative);
+            var files = fileSystem.EnumerateDirectory(directory, FileEnumerationType.FilesRelative);
             string foundManifest = string.Empty;
             bool foundJSON = false;
             bool foundProtoB = false;
             // Only the first manifest found in a folder is used, whichever of the two extensions
             // comes first.
-            foreach(var file in sus)
+            foreach(var file in files)
             {
                 if(file.EndsWith(".anims-j", StringComparison.InvariantCulture))
                 {
