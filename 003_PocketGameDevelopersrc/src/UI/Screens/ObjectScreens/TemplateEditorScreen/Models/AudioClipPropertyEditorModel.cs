@@ -45,9 +45,9 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         public AudioClipPropertyEditorModel(Property<ObjectHandle<AudioClip>> prop, ISystemProvider loadedGameEngine, string  actualFriendlyName, string toolTip, ISystemProvider systemProvider)
             : base(loadedGameEngine, systemProvider)
         {
-            // et is assigned before anything below uses it, since the picker launch and result
+            // appSystemProvider is assigned before anything below uses it, since the picker launch and result
             // handling pass or read it.
-            et = systemProvider;
+            appSystemProvider = systemProvider;
             audioClipValue = prop;
             PropertyFriendlyName = actualFriendlyName;
             PropertyToolTip = toolTip;
@@ -102,8 +102,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
 
         public void HandleLaunchPicker(object src, ScreenLocationClickedArgs args)
         {
-            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("You don't have any sounds yet." + Environment.NewLine + "Tap 'New Sound' or 'New Song' to make one.", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, et, showMusic: false);
-            UI.Screens.Modules.GenericAudioClipPickerScreen newScreen = new UI.Screens.Modules.GenericAudioClipPickerScreen(dataModel, et);
+            UI.Screens.Modules.GenericAudioClipPickerModel dataModel = new UI.Screens.Modules.GenericAudioClipPickerModel("You don't have any sounds yet." + Environment.NewLine + "Tap 'New Sound' or 'New Song' to make one.", ((UIControl)src).ScreenManager.Ref, LoadedGameEngine, appSystemProvider, showMusic: false);
+            UI.Screens.Modules.GenericAudioClipPickerScreen newScreen = new UI.Screens.Modules.GenericAudioClipPickerScreen(dataModel, appSystemProvider);
             newScreen.DataContext = dataModel;
 
             // Create the next screen :)
@@ -159,7 +159,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
                         {
                             iconPath = "music";
                         }
-                        PreviewImage = et.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>(iconPath);
+                        PreviewImage = appSystemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>(iconPath);
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         /// <summary>
         /// The app's own system provider, for the screens the editor opens.
         /// </summary>
-        protected ISystemProvider et;
+        protected ISystemProvider appSystemProvider;
 
         string propertyName;
         public string PropertyName { get { return propertyName; } set { propertyName = value; NotifyPropertyChange(nameof(PropertyName)); } }
@@ -43,7 +43,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
         public EditablePropertyModel(ISystemProvider loadedGameEngine, ISystemProvider systemProvider)
         {
             LoadedGameEngine = loadedGameEngine;
-            et = systemProvider;
+            appSystemProvider = systemProvider;
         }
 
         /// <summary>
