@@ -830,7 +830,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
         public void CreateObjectTemplate(AssetPackageItem toCopy)
         {
-            string groupName = (string)((Dictionary<string, object>)toCopy.Identifiers)["AssetPackFilterKey"];
+            string groupName = (string)toCopy.Identifiers["AssetPackFilterKey"];
 
             IAssetCacheSystem assetCache = systemProvider.GetSystem<IAssetCacheSystem>();
             ITypeManifestSystem manifestSystem = systemProvider.GetSystem<ITypeManifestSystem>();

@@ -536,7 +536,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 							loadNextSceneForUIEdit = false;
 							NotifyingRecursiveProgressBarPopup.ConstructAndTransitionToAsyncTaskReportingPopup(1008, async (reporting) =>
 							{
-								await behavior.SwitchToNewSceneAsync((ulong)newSceneId.SceneId, reporting);
+								await behavior.SwitchToNewSceneAsync(newSceneId.SceneId, reporting);
 							}, screenManager, systemProvider);
 						}
 						else if (newSceneId.PickedType == ScenePickerScreen.ScenePickerResultType.Screen)
@@ -544,7 +544,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 							loadNextSceneForUIEdit = true;
 							NotifyingRecursiveProgressBarPopup.ConstructAndTransitionToAsyncTaskReportingPopup(1008, async (reporting) =>
 							{
-								await behavior.SwitchToUIEditSceneForScreen((ulong)newSceneId.ScreenId, reporting);
+								await behavior.SwitchToUIEditSceneForScreen(newSceneId.ScreenId, reporting);
 							}, screenManager, systemProvider);
 						}
 						else if (newSceneId.PickedType == ScenePickerScreen.ScenePickerResultType.ScreenWithContext)
@@ -552,7 +552,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 							loadNextSceneForUIEdit = true;
 							NotifyingRecursiveProgressBarPopup.ConstructAndTransitionToAsyncTaskReportingPopup(1008, async (reporting) =>
 							{
-								await behavior.SwitchToNewSceneAsync((ulong)newSceneId.SceneId, reporting);
+								await behavior.SwitchToNewSceneAsync(newSceneId.SceneId, reporting);
 							}, screenManager, systemProvider);
 						}
 					}

@@ -440,7 +440,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2
             // The edge view model is read from the button's DataContext, not from sender. The edit
             // opens immediately, with no selection change.
             GraphPanelEdgeVM<StateV2, ConditionToTransitionStateV2> casted = (GraphPanelEdgeVM<StateV2, ConditionToTransitionStateV2>)button.DataContext;
-            IndividualTransitionVMV2 vm = new IndividualTransitionVMV2(casted.EdgeValue as ConditionToTransitionStateV2, this, LoadedGameEngine, systemProvider, false);
+            IndividualTransitionVMV2 vm = new IndividualTransitionVMV2(casted.EdgeValue, this, LoadedGameEngine, systemProvider, false);
             vm.EditTransition(sender, e);
         }
 

@@ -231,8 +231,8 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
                 }
                 var newScreen = new UIScreen(LoadedGame.LoadedGameEngine);
                 // New screens start at a fixed size of 32 by 18.
-                newScreen.AbsoluteWidth = (int)32;
-                newScreen.AbsoluteHeight = (int)18;
+                newScreen.AbsoluteWidth = 32;
+                newScreen.AbsoluteHeight = 18;
                 //grab a handle for the new screen
                 var assetPipe = LoadedGame.LoadedGameEngine.GetSystem<IAssetCacheSystem>();
                 // The handle is requested before naming because the serialized asset ID makes the

@@ -13,16 +13,16 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
 
             if(source_bool == true)
             {
-                return (bool)true;
+                return true;
             }
             else if(source_bool == false)
             {
-                return (bool)false;
+                return false;
             }
             else
             {
                 // A bool is always true or false, so this branch never runs.
-                return (bool)true;
+                return true;
             }
         }
 
