@@ -105,7 +105,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             Button button = (Button)sender;
             // The option button's DataContext is read back as the option string that is returned
             // to the caller.
-            string optionName = (string)((BaseObject)button).DataContext;
+            string optionName = (string)button.DataContext;
 
             ScreenManager sceneManager = ((UIControl)sender).ScreenManager.Ref;
             // sourceIntent is used without a null check, so this screen must be entered through a

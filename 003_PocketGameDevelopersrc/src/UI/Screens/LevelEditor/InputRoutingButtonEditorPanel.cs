@@ -144,11 +144,11 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 
             // The picker's "OptionNames" binding resolves against this model.
             ButtonActionPickerScreen pickerScreen = new ButtonActionPickerScreen(systemProvider);
-            ((BaseObject)pickerScreen).DataContext = modelDescriptor;
+            pickerScreen.DataContext = modelDescriptor;
 
             //build the new clean screen
             ObjectHandle<UIScreen> screenHandle = ((UIControl)sender).ScreenManager.Ref.ActivateNewScreen();
-            ((UIControl)screenHandle.Ref).AddChild(pickerScreen);
+            screenHandle.Ref.AddChild(pickerScreen);
 
             // The ActionPicker code lets TransitionReturnedWithIntentResult recognise this
             // picker's result. The picker fills in ResultValue and IntentResult.

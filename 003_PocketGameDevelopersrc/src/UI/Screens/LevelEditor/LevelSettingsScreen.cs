@@ -172,7 +172,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             var passValue = "fish";
 
             var screenHandle = ((UIControl)sender).ScreenManager.Ref.ActivateNewScreen();
-            ((UIControl)screenHandle.Ref).AddChild(controlPicker);
+            screenHandle.Ref.AddChild(controlPicker);
 
             TransitionIntent targetIntent = new TransitionIntent(121, passValue);
 

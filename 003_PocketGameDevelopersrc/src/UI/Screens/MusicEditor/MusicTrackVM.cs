@@ -145,7 +145,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
                 }
                 else
                 {
-                    IAudioClip specificRef = (IAudioClip)this.rawInstrument.InstrumentAsset.Ref;
+                    IAudioClip specificRef = this.rawInstrument.InstrumentAsset.Ref;
                     this.ClipName = specificRef.Name;
                     clipTool.SetName(this.ClipName);
                 }

@@ -356,7 +356,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             flowPanel.AddBinding(new DataBinding("ItemsSource", "UITypes", systemProvider));
             // The panel acts as its own template selector, so each TypesModel in UITypes becomes a
             // button through ConstructForData.
-            flowPanel.ItemsSourceTemplate = (IUITemplateSelector)this;
+            flowPanel.ItemsSourceTemplate = this;
             flowPanel.HorizontalFlowSpacing = 0.01f;
             flowPanel.VerticalFlowSpacing = 0.01f;
             // Starts at Y -3 with height 3, so the menu lies above its parent until the offset

@@ -83,7 +83,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditor.PropertyP
             EditableProperties = new NotifyingList<IndividualPropertyVM>();
             // The condition is cast to IEvaluator, so a ConditionToCheck that does not implement
             // it throws here.
-            EditableEvaluatorWrapper wrapper = new EditableEvaluatorWrapper(propName, currentTransition.ConditionToCheck.GetType(), (IEvaluator)currentTransition.ConditionToCheck);
+            EditableEvaluatorWrapper wrapper = new EditableEvaluatorWrapper(propName, currentTransition.ConditionToCheck.GetType(), currentTransition.ConditionToCheck);
             EditableProperties.Add(new IndividualPropertyVM(wrapper.Evaluator, wrapper.DisplayName, ParentVM, LoadedGameEngine, systemProvider));
         }
 

@@ -97,7 +97,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             {
                 return;
             }
-            LoadedGameEngine.GetSystem<IAudioManagerSystem>().PlayAudioClip((IAudioClip)AudioClipValue.Ref, false, false);
+            LoadedGameEngine.GetSystem<IAudioManagerSystem>().PlayAudioClip(AudioClipValue.Ref, false, false);
         }
 
         public void HandleLaunchPicker(object src, ScreenLocationClickedArgs args)

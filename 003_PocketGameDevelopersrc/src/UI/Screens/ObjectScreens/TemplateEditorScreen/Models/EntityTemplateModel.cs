@@ -366,7 +366,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.
             // not drawn.
             newScreen.Ref.IsRenderBlocker = true;
 
-            ((UIControl)newScreen.Ref).AddChild(editorPanel);
+            newScreen.Ref.AddChild(editorPanel);
             var intent = new TransitionIntent(TransitionIntentCode.ModalTransition, null);
             ((UIControl)(sender)).ScreenManager.Ref.TransitionToWithIntent(newScreen, null, null, intent);
         }
