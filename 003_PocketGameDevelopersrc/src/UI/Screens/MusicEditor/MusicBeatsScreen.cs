@@ -49,8 +49,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
                 int numberOfBeats = (int)source;
                 // Example: 8 beats gives width 0.125. If the value were 0, float division would
                 // return infinity instead of throwing.
-                float oneOverNumberOfBeats = 1.0f / numberOfBeats;
-                return oneOverNumberOfBeats;
+                return 1.0f / numberOfBeats;
             }
             public object ConvertFromTargetBackToSource(object target)
             {
@@ -147,8 +146,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             {
                 int numberOfNotes = (int)source;
 
-                float height = 1.0f / (float)numberOfNotes;
-                return height;
+                return 1.0f / (float)numberOfNotes;
             }
             public object ConvertFromTargetBackToSource(object target)
             {

@@ -374,8 +374,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
                 Vector2 uiSizePerc = new Vector2(uiRelativePos.X / ActualWidth, uiRelativePos.Y / ActualHeight);
 
                 Vector2 hit = within * uiSizePerc;
-                Point imagePercent = new Point((int)hit.X + src.X, (int)hit.Y + src.Y);
-                return imagePercent;
+                return new Point((int)hit.X + src.X, (int)hit.Y + src.Y);
             }
             // The result is -1,-1 when there is no valid texture, although callers check validity
             // before calling.

@@ -52,8 +52,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.LevelEditorTools
         /// </summary>
         public UIControl ConstructForData(object dataContext, UIControl parent)
         {
-            var tool = new LevelEditorToolButton(systemProvider);
-            return tool;
+            return new LevelEditorToolButton(systemProvider);
         }
     }
 

@@ -50,8 +50,7 @@ namespace PocketGameDeveloper.src.UI.Screens.ObjectScreens.StateEditorV2.Propert
         /// </summary>
         public UIControl ConstructForData(object dataContext, UIControl parent)
         {
-            var thing = GenericIEvaluatorWidget.ConstructCorrectPanelForData(dataContext, systemProvider);
-            return thing;
+            return GenericIEvaluatorWidget.ConstructCorrectPanelForData(dataContext, systemProvider);
         }
     }
 }
