@@ -211,7 +211,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
             }
             // Code 71 returns a Color in ResultValue for the scene background; all other intents
             // are passed to the model.
-            if(intent.IntCode == 71)
+            if(intent.IntCode == (int)LevelEditorPageConstants.BACKGROUND_COLOR_PICKER_ID)
             {
                 if(intent.IntentResult == TransitionIntentResult.Success)
                 {

@@ -236,7 +236,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 			var nextScreen = screenManager.ActivateNewScreen();
 			nextScreen.Ref.AddChild(slideScreen);
 			// Code 74 is handled on return by loading the picked scene or screen.
-			var intent = new TransitionIntent(74);
+			var intent = new TransitionIntent((int)LevelEditorPageConstants.SCENE_PICKER_INPUT_ID);
 			screenManager.TransitionToWithIntent(nextScreen, null, null, intent);
 			await Task.CompletedTask;
 		}
@@ -417,7 +417,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 						new FloatAnimator(EasingFunctionTypes.Linear, 0, 0, 0f),
 						new FloatAnimator(EasingFunctionTypes.Linear, 0, 0, 0f), 0.25f));
 			// The code 50 return rebuilds the quick access bar.
-			var intent = new TransitionIntent(50);
+			var intent = new TransitionIntent((int)LevelEditorPageConstants.OBJECT_PICKER_INPUT_ID);
 			((UIControl)sender).ScreenManager.Ref.TransitionToWithIntent(nextScreen, null, null, intent);
 		}
 
@@ -499,13 +499,13 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 				{
 					((ScreenManager)intent.SourceValue).TransitionBackReturningIntent(intent:null,resultIsError:true);
 				}
-				else if (intent.IntCode == 1006)
+				else if (intent.IntCode == (int)LevelEditorPageConstants.PLAY_MODE_RETURN_ID)
 				{
 					// 1006 starts play returning 78, whose success reloads the scene under popup
 					// 1007 and stays in the level editor.
 					HandleReturnForPlayMode(78);
 				}
-				else if(intent.IntCode == 88)
+				else if(intent.IntCode == (int)LevelEditorPageConstants.UI_PLAY_MODE_RETURN_ID)
 				{
 					// Play mode is about to start
 					HandleReturnForPlayMode(89);
@@ -518,7 +518,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 					var newIntent = new TransitionIntent(85, this);
 					UIEditorScreen.ConstructAndTransitionToUIEditor(newIntent, screenManager, systemProvider);
 				}
-				else if(intent.IntCode == 74)
+				else if(intent.IntCode == (int)LevelEditorPageConstants.SCENE_PICKER_INPUT_ID)
 				{
 					// scene picker screen only just for scenes for right now
 					if (intent.IntentResult == TransitionIntentResult.Success)
@@ -578,7 +578,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
 				screenManager.TransitionBackReturningIntent(intent: sourceIntent, resultIsError: true);
 			}
 
-			if (intent.IntCode == 50)
+			if (intent.IntCode == (int)LevelEditorPageConstants.OBJECT_PICKER_INPUT_ID)
 			{
 				// Code 50 is the return from the more-objects screen. The quick access bar is
 				// taken to be the toolbar's third child (index 2). It is removed only when

@@ -314,7 +314,7 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor
                 case 58:
                     connectSelected(intent, SpriteAnimationAnimatedImagePanel.PropertyNameSpriteAnimationToPlay, typeof(SpriteAnimationAnimatedImagePanel));
                     break;
-                case 74:
+                case (int)LevelEditorPageConstants.SCENE_PICKER_INPUT_ID:
                     // A level or screen picked in the scene picker is loaded by the level editor:
                     // this editor saves its screen and closes first.
                     if (intent.IntentResult == TransitionIntentResult.Success)
