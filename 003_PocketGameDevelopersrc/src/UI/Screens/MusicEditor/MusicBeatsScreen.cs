@@ -86,7 +86,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
         /// <summary>
         /// Fixed at 8, so the width binding never changes after it is set up.
         /// </summary>
-        public int NumberOfBeatsPerSection => 8;
+        public int NumberOfBeatsPerSection => MusicTrackVM.NumberOfBeatsPerSection;
 
         public MusicBeatsVM(ComposedMusicAudioClip parentClip, MusicEditorModel rootVM, MusicTrackVM instrumentVM, int instrumentId, int beatId, ISystemProvider LoadedGameEngine)
         {

@@ -208,7 +208,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             gl.AddChild(sound);
             // Eight labels, each 0.125 wide, so each one covers an eighth of the strip. This
             // matches the fixed beatCount of 8 used when a tap is turned into a beat.
-            for(int i = 1; i <= 8; i++)
+            for(int i = 1; i <= MusicTrackVM.NumberOfBeatsPerSection; i++)
             {
                 TextBlock beatLabel = new TextBlock(systemProvider);
                 beatLabel.Width = 0.125f;

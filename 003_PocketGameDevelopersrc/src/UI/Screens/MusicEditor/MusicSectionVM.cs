@@ -151,7 +151,7 @@ namespace PocketGameDeveloper.src.UI.Screens.MusicEditor
             float relativeY = args.RelativeToUIReleaseLocation.Y / sizeY;
 
             // Fixed at 8 beats per section grid, matching the eight header labels.
-            int beatCount = 8;
+            int beatCount = MusicTrackVM.NumberOfBeatsPerSection;
 
             // The tap is not clamped, so a release at or beyond the right edge gives a beat index
             // of 8 or more. Example: relativeX 0.4 gives 3.2, which is beat 3 plus the start, with
