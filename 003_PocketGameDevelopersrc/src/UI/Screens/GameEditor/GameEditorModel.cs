@@ -192,7 +192,7 @@ namespace PocketGameDeveloper.src.UI.Screens.GameEditor
                 {
                     GameMetadataBL metadataModel = result.ExistingGamePicked;
 
-                    LoadedGameManagerModel lgmm = new LoadedGameManagerModel(systemProvider);
+                    LoadedGameManagerModel loadedGameManagerModel = new LoadedGameManagerModel(systemProvider);
 
                     NotifyingRecursiveProgressBarPopup.ConstructAndTransitionToAsyncTaskReportingPopup(
                         1002, 
