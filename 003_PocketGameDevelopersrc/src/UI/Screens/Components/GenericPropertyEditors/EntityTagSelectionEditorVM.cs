@@ -105,11 +105,11 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
             // Cancelled, failed or foreign transitions leave the current tag unchanged.
             if (intent != null && intent.IntentResult == TransitionIntentResult.Success && intent.IntCode == 25)
             {
-                EntityTagVM slct = (EntityTagVM)intent.ResultValue;
+                EntityTagVM selectedTag = (EntityTagVM)intent.ResultValue;
                 // The name is set before the value, so the label updates before the accessor write
                 // happens.
-                this.TagName = slct.Name;
-                this.TagValue = slct.Tag;
+                this.TagName = selectedTag.Name;
+                this.TagValue = selectedTag.Tag;
             }
         }
 
