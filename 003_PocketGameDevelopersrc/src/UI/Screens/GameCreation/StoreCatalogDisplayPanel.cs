@@ -70,24 +70,24 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
 
                 display.ButtonClicked += HandleBundleClick;
 
-                ImagePanel con = new ImagePanel(systemProvider);
-                con.Width = 0.3f;
-                con.AddBinding(new DataBinding("UIImagePanelImage", "ImageIcon", systemProvider));
-                con.AddBinding(new DataBinding("UIImageSource", "ImageIconSource", systemProvider));
-                con.HeightType = DimensionType.Relative;
-                con.Height = 0.3f;
-                con.X = 0.33f;
-                con.Y = 0.1f;
+                ImagePanel iconPanel = new ImagePanel(systemProvider);
+                iconPanel.Width = 0.3f;
+                iconPanel.AddBinding(new DataBinding("UIImagePanelImage", "ImageIcon", systemProvider));
+                iconPanel.AddBinding(new DataBinding("UIImageSource", "ImageIconSource", systemProvider));
+                iconPanel.HeightType = DimensionType.Relative;
+                iconPanel.Height = 0.3f;
+                iconPanel.X = 0.33f;
+                iconPanel.Y = 0.1f;
 
-                display.AddChild(con);
+                display.AddChild(iconPanel);
 
                 // This description block is bound but never added to the button, so it does not
                 // appear.
-                TextBlock but = new TextBlock(systemProvider);
-                but.Width = 0.7f;
-                but.X = 0.4f;
+                TextBlock descriptionText = new TextBlock(systemProvider);
+                descriptionText.Width = 0.7f;
+                descriptionText.X = 0.4f;
 
-                but.AddBinding(new DataBinding("UITextBlockText", "ItemDescription", systemProvider));
+                descriptionText.AddBinding(new DataBinding("UITextBlockText", "ItemDescription", systemProvider));
 
                 return display;
             }
@@ -142,9 +142,9 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
         /// </summary>
         public void HandleBundleClick(object sender, ScreenLocationClickedArgs e)
         {
-            Button shiii = (Button)sender;
-            shiii.UIStyleVariant = 1;
-            shiii.BackgroundSkinColor = new Color(100, 100, 100);
+            Button clickedButton = (Button)sender;
+            clickedButton.UIStyleVariant = 1;
+            clickedButton.BackgroundSkinColor = new Color(100, 100, 100);
 
             // The item model is read from the button's data context, which the binding setup
             // assigns per item.
