@@ -68,16 +68,16 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
             contentPanel.AddChild(titleBlock);
 
             //the section I want to scroll
-            var seciton = new ScrollPanel(systemProvider);
-            seciton.VerticalScrollEnabled = true;
-            seciton.Y = 0.1f;
-            seciton.X = 0f;
-            seciton.Width = 1f;
+            var section = new ScrollPanel(systemProvider);
+            section.VerticalScrollEnabled = true;
+            section.Y = 0.1f;
+            section.X = 0f;
+            section.Width = 1f;
             // Padding components are relative to the panel, so a left inset of 0.045 and a top
             // inset of 0.1.
-            seciton.Padding = new Microsoft.Xna.Framework.Vector4(0.045f, 0.1f, 0, 0);
+            section.Padding = new Microsoft.Xna.Framework.Vector4(0.045f, 0.1f, 0, 0);
 
-            contentPanel.AddChild(seciton);
+            contentPanel.AddChild(section);
 
             var inner = new FlowPanel(systemProvider);
             inner.Direction = StackPanelDirection.RightToLeft;
@@ -90,7 +90,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
             inner.AddBinding(new DataBinding("ItemsSource", nameof(EntityTagPickerVM.Tags), systemProvider));
             // The picker itself builds each tag tile via IUITemplateSelector.
             inner.ItemsSourceTemplate = this;
-            seciton.AddChild(inner);
+            section.AddChild(inner);
 
             var exitButton = new ExitButton(systemProvider);
             contentPanel.AddChild(exitButton);
