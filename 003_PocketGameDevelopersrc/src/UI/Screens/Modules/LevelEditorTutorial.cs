@@ -184,7 +184,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
             objectW.Height = 0.15f;
             objectW.X = 0.1f;
             objectW.Y = 0.2f;
-            objectW.ButtonClicked += Obejctbetton_ButtonClicked;
+            objectW.ButtonClicked += ObjectButton_ButtonClicked;
             objectW.UIStyleVariant = 5;
             container.AddChild(objectW);
             #endregion
@@ -202,7 +202,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
         /// Every handler below follows the same pattern: build a popup from the help text and an
         /// image special name, then push it as a new screen on top of the overlay.
         /// </summary>
-        private void Obejctbetton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
+        private void ObjectButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
             // "charles" is the image name passed here and in the hitbox handler. It is used as it
             // stands.
