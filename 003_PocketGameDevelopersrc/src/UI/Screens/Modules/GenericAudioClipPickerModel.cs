@@ -447,18 +447,18 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
                     // silently.
                     if (assetSystem.AssetHasGroup(p))
                     {
-                        var spriteImageObjTest = assetSystem.LoadObject<AudioClip>(p);
+                        var loadedClip = assetSystem.LoadObject<AudioClip>(p);
 
                         // A null or invalid handle is logged and skipped, so one bad asset does
                         // not hide the rest.
-                        if (spriteImageObjTest == null || spriteImageObjTest.ReferenceIsValid == false)
+                        if (loadedClip == null || loadedClip.ReferenceIsValid == false)
                         {
                             systemProvider.GetSystem<IAnalyticsSystem>().CrashLog($"Failed to load bad audio clip with id {p} which resulted in null will ignore");
                             continue;
                         }
                         else
                         {
-                            audioClips.Add(spriteImageObjTest);
+                            audioClips.Add(loadedClip);
                         }
 
                     }
@@ -485,16 +485,16 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules
                 {
                     if (assetSystem.AssetHasGroup(p))
                     {
-                        var spriteImageObjTest = assetSystem.LoadObject<ComposedMusicAudioClip>(p);
+                        var loadedClip = assetSystem.LoadObject<ComposedMusicAudioClip>(p);
 
-                        if (spriteImageObjTest == null || spriteImageObjTest.ReferenceIsValid == false)
+                        if (loadedClip == null || loadedClip.ReferenceIsValid == false)
                         {
                             systemProvider.GetSystem<IAnalyticsSystem>().CrashLog($"Failed to load bad audio clip with id {p} which resulted in null will ignore");
                             continue;
                         }
                         else
                         {
-                            audioClips.Add(spriteImageObjTest);
+                            audioClips.Add(loadedClip);
                         }
 
                     }
