@@ -244,13 +244,11 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             // here.
             if (dataContext.GetType() == typeof(GamePickerOwnedGameContextModel))
             {
-                GamePickerOwnedGameContextControl newItem = new GamePickerOwnedGameContextControl(systemProvider);
-                return newItem;
+                return new GamePickerOwnedGameContextControl(systemProvider);
             }
             else if(dataContext.GetType() == typeof(GamePickerImportedGameContextModel))
             {
-                GamePickerImportedGameContextControl newItem = new GamePickerImportedGameContextControl(systemProvider);
-                return newItem;
+                return new GamePickerImportedGameContextControl(systemProvider);
             }
 
             Button dataGroupButton = new Button(systemProvider);

@@ -80,8 +80,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 
                 Accessors.Eval_ConstantAccessor<float> floatAccessor = new Accessors.Eval_ConstantAccessor<float>(floatConst);
 
-                GenericFloatEditorVM floatEditorVM = new GenericFloatEditorVM(floatAccessor, systemProvider);
-                return floatEditorVM;
+                return new GenericFloatEditorVM(floatAccessor, systemProvider);
             }
             else if (node is Eval_Constant<Vector2>)
             {
@@ -89,8 +88,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 
                 Accessors.Eval_ConstantAccessor<Vector2> vectorAccessor = new Accessors.Eval_ConstantAccessor<Vector2>(vectorConst);
 
-                GenericVector2EditorVM vectorEditorVM = new GenericVector2EditorVM(vectorAccessor, systemProvider);
-                return vectorEditorVM;
+                return new GenericVector2EditorVM(vectorAccessor, systemProvider);
             }
             else
             {
@@ -104,15 +102,13 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
             {
                 Accessors.ConstantEvaluatorAccessor<float> floatAccessor = new Accessors.ConstantEvaluatorAccessor<float>((ConstantEvaluator<float>)evaluator);
                 
-                GenericFloatEditorVM floatEditorVM = new GenericFloatEditorVM(floatAccessor, systemProvider);
-                return floatEditorVM;
+                return new GenericFloatEditorVM(floatAccessor, systemProvider);
             }
             else if (evaluator is ConstantEvaluator<Vector2>)
             {
                 Accessors.ConstantEvaluatorAccessor<Vector2> vectorAccessor = new Accessors.ConstantEvaluatorAccessor<Vector2>((ConstantEvaluator<Vector2>)evaluator);
 
-                GenericVector2EditorVM vectorEditorVM = new GenericVector2EditorVM(vectorAccessor, systemProvider);
-                return vectorEditorVM;
+                return new GenericVector2EditorVM(vectorAccessor, systemProvider);
             }
             else if (evaluator is ConstantEvaluator<Dictionary<Vector2,ScriptedSpriteAnimationToPlay>>)
             {
@@ -121,8 +117,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
                 // The direction editor starts on the vector (1, 0).
                 Accessors.DirectionToAnimationValueAccessor directionAccessor = new Accessors.DirectionToAnimationValueAccessor(sceneData.Constant, new Vector2(1.0f, 0.0f), entity.OriginSystemProvider);
 
-                DirectionAnimationSelectionVM vectorEditorVM = new DirectionAnimationSelectionVM(directionAccessor, entity, systemProvider);
-                return vectorEditorVM;
+                return new DirectionAnimationSelectionVM(directionAccessor, entity, systemProvider);
             }
             else if (evaluator is ConstantEvaluator<ObjectHandle<PrefabWrapper>>)
             {
@@ -130,8 +125,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 
                 Accessors.ConstantEvaluatorAccessor<ObjectHandle<PrefabWrapper>> prefabAccessor = new Accessors.ConstantEvaluatorAccessor<ObjectHandle<PrefabWrapper>>(prefabData);
 
-                EntitySelectionEditorVM vectorEditorVM = new EntitySelectionEditorVM(prefabAccessor, entity, systemProvider);
-                return vectorEditorVM;
+                return new EntitySelectionEditorVM(prefabAccessor, entity, systemProvider);
             }
             else if (evaluator is ConstantEvaluator<EntityTags>)
             {
@@ -139,8 +133,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Components.GenericPropertyEditors
 
                 Accessors.ConstantEvaluatorAccessor<EntityTags> accessTags = new Accessors.ConstantEvaluatorAccessor<EntityTags>(tagEval);
 
-                EntityTagSelectionEditorVM vectorEditorVM = new EntityTagSelectionEditorVM(accessTags, entity, systemProvider);
-                return vectorEditorVM;
+                return new EntityTagSelectionEditorVM(accessTags, entity, systemProvider);
             }
              else
             {

@@ -111,8 +111,7 @@ namespace PocketGameDeveloper.src.UI.Screens.Modules.RatingModule
         /// </summary>
         public UIControl ConstructForData(object dataContext, UIControl parent)
         {
-            var view = new SurveyOptionButton(systemProvider);
-            return view;
+            return new SurveyOptionButton(systemProvider);
         }
     }
 
