@@ -171,8 +171,8 @@ namespace PocketGameDeveloper.src.UI.Screens.GameCreation
             lastPushedGameButton = button;
 
             // The menu sits by the tile, in fractions of the scrolled content.
-            ContextMenuXPos = (float)((lastPushedGameButton.ActualX - measurmentForContextMenu.ActualX) / measurmentForContextMenu.ActualWidth) - lastPushedGameButton.Width + .175f;
-            ContextMenuYPos = (float)(lastPushedGameButton.ActualY / measurmentForContextMenu.ActualHeight) - lastPushedGameButton.Height - .075f;
+            ContextMenuXPos = ((lastPushedGameButton.ActualX - measurmentForContextMenu.ActualX) / measurmentForContextMenu.ActualWidth) - lastPushedGameButton.Width + .175f;
+            ContextMenuYPos = (lastPushedGameButton.ActualY / measurmentForContextMenu.ActualHeight) - lastPushedGameButton.Height - .075f;
             EntitySelected = true;
         }
 
