@@ -266,8 +266,8 @@ public class TEMP_DebugVM : BasePropertyChangeNotifier
     // The click is mapped onto a 13×13 grid by scaling the 0..1 fraction and truncating. For
     // example, a 260-wide control clicked at X = 130 gives 0.5 × 13 = 6.5, which becomes column 6.
     // A click exactly on the far edge gives 13.
-    int x = (int)(relativeX * 13);
-    int y = (int)(relativeY * 13);
+    int x = (int)(relativeX * TEMP_TileVM.PanelTileWidth);
+    int y = (int)(relativeY * TEMP_TileVM.PanelTileHeight);
 
     // A null result means the cell is empty, so the click places a tile. Anything else means it
     // removes one.

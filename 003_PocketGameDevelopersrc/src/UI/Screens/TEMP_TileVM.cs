@@ -54,10 +54,8 @@ namespace PocketGameDeveloper.src.UI.Screens
             this.ImageToDraw = assetCache.LoadObject<SpriteImage>(spriteTile.SpriteImageId);
 
 
-            // The literal 13 matches PanelTileWidth and PanelTileHeight; keep them in step if the
-            // panel size changes.
-            RelativeWidth = 1f / 13f;
-            RelativeHeight = 1f / 13f;
+            RelativeWidth = 1f / PanelTileWidth;
+            RelativeHeight = 1f / PanelTileHeight;
 
             RelativeX = tileIndex.X * RelativeWidth;
             // Y is negated, so positive tile rows go upward. For example, tile (2, 3) gets X of
