@@ -53,9 +53,9 @@ namespace PocketGameDeveloper.src.UI.Screens.TrashUILearning
         /// </summary>
         public void UpdateResource(PocketGameDeveloper.src.UI.Screens.TrashUILearning.TrashActionButtons.CombatLog.BaseCombatLog newLog)
         {
-            int decimal1 = newLog.DamageUpdate;
+            int damageUpdate = newLog.DamageUpdate;
 
-            ResourceModel.UpdateAmount(decimal1);
+            ResourceModel.UpdateAmount(damageUpdate);
         }
 
 
