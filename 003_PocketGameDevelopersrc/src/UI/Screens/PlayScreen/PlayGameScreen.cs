@@ -148,9 +148,9 @@ namespace PocketGameDeveloper.src.UI.Screens.PlayScreen
         {
             Log.LogCritical("LEAVING PLAY MODE!");
 
-            IGraphicsPerfSystem system2 = systemProvider.GetSystem<IGraphicsPerfSystem>();
+            IGraphicsPerfSystem graphicsPerfSystem = systemProvider.GetSystem<IGraphicsPerfSystem>();
             Log.LogCritical("STUFF AND THINGS");
-            string framesDrawn = system2.PrintFrames();
+            string framesDrawn = graphicsPerfSystem.PrintFrames();
             Log.LogCritical(framesDrawn);
 
             // Pushing before notifying handlers and transitioning stops further Update and draw
