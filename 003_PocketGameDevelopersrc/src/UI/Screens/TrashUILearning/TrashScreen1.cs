@@ -101,22 +101,22 @@ namespace PocketGameDeveloper.src.UI.Screens.TrashUILearning
             bottomPanelBackground.AddChild(insideBackGroundPanel);
 
             // combatlog resource bar
-            ResourceBarViewModel model1 = new ResourceBarViewModel(10, "Health", systemProvider);
-            ResourceBarView combatLogPanel = new ResourceBarView(model1, systemProvider);
-            combatLogPanel.DataContext = model1;
+            ResourceBarViewModel healthBarModel = new ResourceBarViewModel(10, "Health", systemProvider);
+            ResourceBarView healthBarView = new ResourceBarView(healthBarModel, systemProvider);
+            healthBarView.DataContext = healthBarModel;
             
 
-            combatLogPanel.X = 0.01f;
-            combatLogPanel.Y = 0.1f;
-            combatLogPanel.Height = 0.35f;
-            combatLogPanel.Width = 0.4f;
-            combatLogPanel.ResourceBar.BackgroundSkinColor = Color.Red;
-            combatLogPanel.UIStyleVariant = 2;
-            combatLogPanel.ResourceName.X = 0.02f;
-            combatLogPanel.ResourceInt.X = 0.82f;
+            healthBarView.X = 0.01f;
+            healthBarView.Y = 0.1f;
+            healthBarView.Height = 0.35f;
+            healthBarView.Width = 0.4f;
+            healthBarView.ResourceBar.BackgroundSkinColor = Color.Red;
+            healthBarView.UIStyleVariant = 2;
+            healthBarView.ResourceName.X = 0.02f;
+            healthBarView.ResourceInt.X = 0.82f;
             
             
-            insideBackGroundPanel.AddChild(combatLogPanel);
+            insideBackGroundPanel.AddChild(healthBarView);
 
 
 
