@@ -217,7 +217,7 @@ namespace PocketGameDeveloper.src.UI.Themes
         /// </summary>
         private void BuildProgressBarThemes(UITheme theme, DefaultFontBuilder fonts, DefaultTextureSkinBuilder skins)
         { 
-            ProgressBar defaultButton = new ProgressBar(systemProvider);
+            ProgressBar defaultProgressBar = new ProgressBar(systemProvider);
             UIControlStyle theme1Design1 = new UIControlStyle(systemProvider); 
             theme1Design1.SetValue(UIControl.PropertyNameBackgroundSkin, skins.WhiteDropShadow);
             theme.AddStyle((int)DefaultControlThemes.UIProgressBar, (int)DefaultThemeDesigns.Empty, assetCacheSystem.RequestHandleForAsset(theme1Design1));
