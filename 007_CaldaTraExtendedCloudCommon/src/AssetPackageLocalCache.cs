@@ -751,12 +751,12 @@ namespace CaldaTra.Extended.Cloud.Common
 				}
 
 				// Version doesn't match? See if we have something on disk that does.
-				uint cachedLocVersion = 0;
-				if (cache.TryGetLatestVersionForAssetPackCatalog(AssetPackCatalogCacheName, out cachedLocVersion) && cachedLocVersion == cloudVersion)
+				uint cachedCatalogVersion = 0;
+				if (cache.TryGetLatestVersionForAssetPackCatalog(AssetPackCatalogCacheName, out cachedCatalogVersion) && cachedCatalogVersion == cloudVersion)
 				{
 					// We did have something, so grab it, set it, and return it.
 					CloudLocalCacheResult<AssetPackCatalogMetadata> cacheResult = null;
-					if (cache.TryGetAssetPackCatalogFromCache(AssetPackCatalogCacheName, cachedLocVersion, out cacheResult))
+					if (cache.TryGetAssetPackCatalogFromCache(AssetPackCatalogCacheName, cachedCatalogVersion, out cacheResult))
 					{
 						lastRetrievedCatalogMetadata = new CloudOperationResult<AssetPackCatalogMetadata>(cacheResult.Result, CacheLocation.Cloud, true, "");
 						assetCatalogLock.Release();
@@ -766,17 +766,17 @@ namespace CaldaTra.Extended.Cloud.Common
 
 				// Nope, we neither have last retrieved, or a disk cache of the new version.
 				// Go download the new version.
-				CloudOperationResult<AssetPackCatalogMetadata> newManifestAttempt = await DownloadCloudCatalogMetadata(taskReporting);
-				if (newManifestAttempt.WasSuccess)
+				CloudOperationResult<AssetPackCatalogMetadata> newCatalogAttempt = await DownloadCloudCatalogMetadata(taskReporting);
+				if (newCatalogAttempt.WasSuccess)
 				{
-					cache.CacheAssetPackCatalog(AssetPackCatalogCacheName, newManifestAttempt.Result);
-					lastRetrievedCatalogMetadata = newManifestAttempt;
+					cache.CacheAssetPackCatalog(AssetPackCatalogCacheName, newCatalogAttempt.Result);
+					lastRetrievedCatalogMetadata = newCatalogAttempt;
 					assetCatalogLock.Release();
 					return lastRetrievedCatalogMetadata;
 				}
 
 				// Failed to grab the new version, if we have any version, return that one.
-				CloudOperationResult<AssetPackCatalogMetadata> failureToReturn = new CloudOperationResult<AssetPackCatalogMetadata>(null, CacheLocation.Cloud, false, "Failed to download, error was: " + newManifestAttempt.ErrorMessage);
+				CloudOperationResult<AssetPackCatalogMetadata> failureToReturn = new CloudOperationResult<AssetPackCatalogMetadata>(null, CacheLocation.Cloud, false, "Failed to download, error was: " + newCatalogAttempt.ErrorMessage);
 				// Keeps the older good catalog if the download fails, so callers can still read
 				// stale data with WasSuccess true.
 				if (lastRetrievedCatalogMetadata == null || !lastRetrievedCatalogMetadata.WasSuccess)
@@ -810,10 +810,10 @@ namespace CaldaTra.Extended.Cloud.Common
 			using (MemoryStream ms = new MemoryStream())
 			{
 				locManifestCallCount++;
-				CloudOperationResult<Stream> locManifestDEPRECATED = await cloudFileStorage.DownloadFileWithProgressAsync(locManifestFilePath, ms, loginBehavior, downloadProgress, taskReporting);
-				if (!locManifestDEPRECATED.WasSuccess)
+				CloudOperationResult<Stream> locManifestDownload = await cloudFileStorage.DownloadFileWithProgressAsync(locManifestFilePath, ms, loginBehavior, downloadProgress, taskReporting);
+				if (!locManifestDownload.WasSuccess)
 				{
-					string failureReason = "Failed to download the loc manifest with error: " + locManifestDEPRECATED.ErrorMessage;
+					string failureReason = "Failed to download the loc manifest with error: " + locManifestDownload.ErrorMessage;
 					analytics.CrashLog(failureReason);
 					analytics.CrashRecordUnthrownException(new InvalidOperationException(failureReason));
 					return new CloudOperationResult<LocalizationManifest>(null, CacheLocation.Cloud, false, failureReason);
