@@ -79,8 +79,8 @@ namespace CaldaTra.AndroidImplementation
         {
             if(IsOnDisk(location.DriveType))
             {
-                var systemProvider = this.systemProvider.GetSystem<IFilePathSystem>();
-                var testing = Path.Combine(systemProvider.GameDirectory(), relativePath);
+                var filePathSystem = this.systemProvider.GetSystem<IFilePathSystem>();
+                var testing = Path.Combine(filePathSystem.GameDirectory(), relativePath);
                 return testing;
             } else if(location.DriveType == FileDriveType.Resources)
             {
@@ -559,12 +559,12 @@ namespace CaldaTra.AndroidImplementation
         /// </summary>
         public void NavigateToShare(string type, string subjectLine, string contextDescription, string attachmentFilePath = "")
         {
-            var emailIntent = new Intent(global::Android.Content.Intent.ActionSend);
-            emailIntent.SetType(type);
-            emailIntent.PutExtra(Intent.ExtraSubject, subjectLine);
+            var shareIntent = new Intent(global::Android.Content.Intent.ActionSend);
+            shareIntent.SetType(type);
+            shareIntent.PutExtra(Intent.ExtraSubject, subjectLine);
 
             var pm = global::Android.App.Application.Context.PackageManager;
-            IList<ResolveInfo> activities = pm.QueryIntentActivities(emailIntent, PackageInfoFlags.MatchAll);
+            IList<ResolveInfo> activities = pm.QueryIntentActivities(shareIntent, PackageInfoFlags.MatchAll);
             List<LabeledIntent> intentList = new List<LabeledIntent>();
             if(!string.IsNullOrWhiteSpace(attachmentFilePath))
             {
