@@ -80,8 +80,7 @@ namespace CaldaTra.AndroidImplementation
             if(IsOnDisk(location.DriveType))
             {
                 var filePathSystem = this.systemProvider.GetSystem<IFilePathSystem>();
-                var testing = Path.Combine(filePathSystem.GameDirectory(), relativePath);
-                return testing;
+                return Path.Combine(filePathSystem.GameDirectory(), relativePath);
             } else if(location.DriveType == FileDriveType.Resources)
             {
                 return relativePath;
@@ -150,8 +149,7 @@ namespace CaldaTra.AndroidImplementation
                     // catch logs and rethrows.
                     string[] whereContains = resources.Where(a => a.Contains(fileName, StringComparison.OrdinalIgnoreCase)).ToArray();
                     string name = whereContains.First(a => a.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
-                    Stream returnThis = assembly.GetManifestResourceStream(name);
-                    return returnThis;
+                    return assembly.GetManifestResourceStream(name);
                 }
                 catch(Exception e)
                 {
@@ -172,8 +170,7 @@ namespace CaldaTra.AndroidImplementation
             {
                 // FileMode.Open throws when the file is missing. The caller owns and must dispose
                 // the returned stream.
-                Stream output = new FileStream(path, FileMode.Open);
-                return output;
+                return new FileStream(path, FileMode.Open);
             }
             else
             {
@@ -203,8 +200,7 @@ namespace CaldaTra.AndroidImplementation
                 {
                     CreateDirectory(directory);
                 }
-                var outputStream = new FileStream(path, FileMode.Create);
-                return outputStream;                
+                return new FileStream(path, FileMode.Create);
             }
             else
             {
@@ -963,8 +959,7 @@ namespace CaldaTra.AndroidImplementation
             // under external storage.
             if((int)Build.VERSION.SdkInt >= 19)
             {
-                var file = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDocuments);
-                return file;
+                return global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDocuments);
             }
             return new Java.IO.File(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/Documents");
         }
@@ -1078,14 +1073,12 @@ namespace CaldaTra.AndroidImplementation
 
         public string GetUniqueDeviceIdentifier()
         {
-            string deviceID = global::Android.Provider.Settings.Secure.GetString(rootActivity.ApplicationContext.ContentResolver, global::Android.Provider.Settings.Secure.AndroidId);            
-            return deviceID;
+            return global::Android.Provider.Settings.Secure.GetString(rootActivity.ApplicationContext.ContentResolver, global::Android.Provider.Settings.Secure.AndroidId);
         }
 
         public string GetDeviceModel()
         {
-            var device = global::Android.OS.Build.Model;
-            return device;
+            return global::Android.OS.Build.Model;
         }
 
         public string GetDeviceOS()
