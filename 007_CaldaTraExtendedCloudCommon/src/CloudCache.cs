@@ -391,7 +391,7 @@ namespace CaldaTra.Extended.Cloud.Common
             // TryGetLatestVersionForDownloadedAssetPack only matches when given a lowercase id.
             string key = BuildDownloadedAssetPackKey(packIdForCache);
 
-            bool cachedZipFolder = CacheZipSream(rootPath, zipStream);
+            bool cachedZipFolder = CacheZipStream(rootPath, zipStream);
             if (cachedZipFolder == true)
             {
                 if (CachedVersions.UpdateWithLatestCachedVersion(key, metadata.Version) == true)
@@ -547,7 +547,7 @@ namespace CaldaTra.Extended.Cloud.Common
             }
             return false;
         }
-        private bool CacheZipSream(string rootDirectory, Stream zipStream)
+        private bool CacheZipStream(string rootDirectory, Stream zipStream)
         {
             try
             {
