@@ -10,11 +10,11 @@ namespace CaldaTra.Extended.AdMob
     /// </summary>
     public class RewardedAdListener : AdListener
     {
-        RewardedAdWrapper that;
+        RewardedAdWrapper wrapper;
 
-        public RewardedAdListener(RewardedAdWrapper that)
+        public RewardedAdListener(RewardedAdWrapper wrapper)
         {
-            this.that = that;
+            this.wrapper = wrapper;
         }
 
         /// <summary>
@@ -23,42 +23,42 @@ namespace CaldaTra.Extended.AdMob
         /// </summary>
         public void OnRewarded(IRewardItem reward)
         {
-            that.HandleRewarded(new RewardedAdNativeReward(reward.Type, reward.Amount));
+            wrapper.HandleRewarded(new RewardedAdNativeReward(reward.Type, reward.Amount));
         }
 
         public void OnRewardedVideoAdClosed()
         {
-            that.HandleRewardedVideoAdClosed();
+            wrapper.HandleRewardedVideoAdClosed();
         }
 
         public void OnRewardedVideoAdFailedToLoad(int errorCode)
         {
-            that.HandleRewardedVideoAdFailedToLoad(errorCode);
+            wrapper.HandleRewardedVideoAdFailedToLoad(errorCode);
         }
 
         public void OnRewardedVideoAdLeftApplication()
         {
-            that.HandleRewardedVideoAdLeftApplication();
+            wrapper.HandleRewardedVideoAdLeftApplication();
         }
 
         public void OnRewardedVideoAdLoaded()
         {
-            that.HandleRewardedVideoAdLoaded();
+            wrapper.HandleRewardedVideoAdLoaded();
         }
 
         public void OnRewardedVideoAdOpened()
         {
-            that.HandleRewardedVideoAdOpened();
+            wrapper.HandleRewardedVideoAdOpened();
         }
 
         public void OnRewardedVideoCompleted()
         {
-            that.HandleRewardedVideoAdCompleted();
+            wrapper.HandleRewardedVideoAdCompleted();
         }
 
         public void OnRewardedVideoStarted()
         {
-            that.HandleRewardedVideoStarted();
+            wrapper.HandleRewardedVideoStarted();
         }
     }
 }
