@@ -1100,8 +1100,8 @@ namespace CaldaTra.AndroidImplementation
         /// </summary>
         public string GetAppPrivateFolderPath(string gameName)
         {            
-            var documents = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string gameDirectory = System.IO.Path.Combine(documents, gameName);
+            var localAppDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            string gameDirectory = System.IO.Path.Combine(localAppDataFolder, gameName);
             if(!DirectoryExists(gameDirectory))
            {
                 CreateDirectory(gameDirectory);
