@@ -1,5 +1,5 @@
 // Stand-in for Google Mobile Ads / AdMob (Android.Gms.Ads, Android.Gms.Ads.Rewarded): a plain ad
-// service with the members the app calls (005_CaldaTraExtendedAdMob: AdMobManagerSystem,
+// service with the members the app calls (CaldaTraExtendedAdMob: AdMobManagerSystem,
 // RewardedAdWrapper, RewardedAdListener). No network: initialising only notes the context, and
 // the app builds ad requests and listeners but loads and shows no ad through this API.
 using Android.Content;

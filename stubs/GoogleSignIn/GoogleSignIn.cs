@@ -1,5 +1,5 @@
 // Stand-in for Google Sign-In (Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn), written from
-// the app's caller in 006_CaldaTraExtendedCloudAndroid (AndroidNativePlatformCloudAuthenticationSystem).
+// the app's caller in CaldaTraExtendedCloudAndroid (AndroidNativePlatformCloudAuthenticationSystem).
 // Plain sign-in of the local player: the sign-in intent, started for a result, comes back through
 // OnActivityResult with Result.Ok and the local account (the user logged in on this machine). When
 // the options asked for a server auth code the account carries one that names that local account,
