@@ -75,6 +75,9 @@ namespace PocketGameDeveloper.Tests
                 Assert.Equal("Level 1", loaded.Name);
                 Assert.Equal(Color.Black, loaded.BackgroundColor);
                 Assert.Equal(new[] { "MainCam", "Player" }, loaded.Entities.Select(e => e.Ref.Name));
+                // the camera asked for by its base type
+                Assert.IsType<Camera2D>(loaded.Entities[0].Ref.GetComponent<CameraBase>().Ref);
+                Assert.IsType<Camera2D>(loaded.Entities[0].Ref.GetComponentWithTag<CameraBase>(0).Ref);
                 EntityBase loadedPlayer = loaded.Entities[1].Ref;
                 Assert.Equal(new Vector3(1, -1, 0), loadedPlayer.GetComponent<CTransform>().Ref.Position);
                 SpriteImage image = loadedPlayer.GetComponent<CSpriteRender>().Ref.SpriteToDraw.Ref;

@@ -247,9 +247,10 @@ namespace CaldaTra.Engine.Entities
     /// </summary>
     public ObjectHandle<T> GetComponent<T>() where T : ComponentBase
     {
-      // The cast works because the stored handle for a matching type is an ObjectHandle<T>; it
-      // returns null when no component matches.
-      return (ObjectHandle<T>)GetComponentOfBaseType(typeof(T));
+      // The stored handle is typed for the component's own class, so a component of a class
+      // derived from T gets a new T-typed handle to it; null when no component matches.
+      ObjectHandle found = GetComponentOfBaseType(typeof(T));
+      return found as ObjectHandle<T> ?? (found == null ? null : new ObjectHandle<T>((T)found.BaseRef));
     }
 
     /// <summary>
@@ -293,7 +294,8 @@ namespace CaldaTra.Engine.Entities
     /// </summary>
     public ObjectHandle<T> GetComponentWithTag<T>(ushort tag) where T : ComponentBase
     {
-      return (ObjectHandle<T>)GetComponentOfBaseTypeWithTag(typeof(T), tag);
+      ObjectHandle found = GetComponentOfBaseTypeWithTag(typeof(T), tag);
+      return found as ObjectHandle<T> ?? (found == null ? null : new ObjectHandle<T>((T)found.BaseRef));
     }
 
     /// <summary>
