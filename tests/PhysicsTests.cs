@@ -3,11 +3,13 @@ using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Physics;
+using CaldaTra.Engine.Physics.Partitioning;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents;
 using Microsoft.Xna.Framework;
 using PocketGameDeveloper.src;
+using QuadTrees;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -96,6 +98,27 @@ namespace PocketGameDeveloper.Tests
                 Assert.All(hits, h => Assert.Equal(new Vector3(0, 1, 0), h.Normal));
                 Assert.True(ground.IsGrounded);
             });
+        }
+
+        private record Box(RectangleF BoundingBox) : IQuadTreeContent;
+
+        /// <summary>
+        /// The quad tree's full search, for a box across the middle of a subdivided tree, returns
+        /// the small item the box overlaps, which a smaller node holds.
+        /// </summary>
+        [Fact]
+        public void QuadTreeFullSearchFindsItemsInSmallerNodes()
+        {
+            var tree = new QuadTree<Box>(app.Engine);
+            var overlapped = new Box(new RectangleF(-0.65f, 0.65f, 0.1f, 0.1f));
+            tree.Add(overlapped);
+            for (int i = 0; i < 7; i++)
+            {
+                tree.Add(new Box(new RectangleF(-1.4f + i * 0.1f, 1.4f, 0.05f, 0.05f)));
+            }
+            var found = new List<Box>();
+            tree.GetAllPossibleCollisionsTheStupidWayWhoEvenAreYou(new Box(new RectangleF(-0.7f, 0.7f, 0.4f, 0.4f)), found);
+            Assert.Contains(overlapped, found);
         }
     }
 }

@@ -313,9 +313,9 @@ namespace CaldaTra.Engine.Physics.Partitioning
 
 		private void RecursiveStupidity(RectangleF toCheck, QuadTreeNode<T> curNode, List<T> outList)
 		{
-			// Only nodes whose box fully contains the query box contribute, so leaves smaller than
-			// the query box add nothing.
-			if (curNode.NodeBoundingBox.Contains(toCheck))
+			// Every node whose box holds or overlaps the query box contributes, so items kept in
+			// nodes smaller than the query box, or only partly under it, are found too.
+			if (curNode.NodeBoundingBox.Contains(toCheck) || curNode.NodeBoundingBox.IntersectsWith(toCheck))
 			{
 				outList.AddRange(curNode.ContentData);
 			}
