@@ -1,8 +1,10 @@
 using CaldaTra.Engine.Animation;
+using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Graphics;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
@@ -14,6 +16,7 @@ using PocketGameDeveloper.src.UI.Screens.LevelEditor;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder;
 using CaldaTra.Platform;
+using CaldaTra.Structures;
 using PocketGameDeveloper.src.UI.Screens.ObjectScreens.TemplateEditorScreen.Models;
 using PocketGameDeveloper.src.UI.Screens.SpriteBuilder.Models;
 using Xunit;
@@ -254,6 +257,24 @@ namespace PocketGameDeveloper.Tests
                 Assert.Equal(Color.Blue, pixels[(second.SourceRectangle.Y + 18) * second.SourceAtlas.Texture.Ref.Width + second.SourceRectangle.X + 5]);
             });
             LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
+        /// The fill bucket on a blank 512 px canvas fills it to the far corner, and undo clears it.
+        /// </summary>
+        [Fact]
+        public void FillOfALargeCanvas()
+        {
+            app.OnGameThread(() =>
+            {
+                var texture = app.Engine.GetSystem<IAssetFactorySystem>().AssetFactory<TextureFactory>().CreateTexture(512, 512, new TextureSamplerKey(), Color.Transparent);
+                Color[] colors = texture.Ref.GetColorArrayReference();
+                var fill = new FillBucketCommand(Tuple.Create(0, 0), 0, 512, 0, 512, 512, 512, ref colors, Color.Transparent, Color.Red, texture);
+                fill.Excecute();
+                Assert.Equal(Color.Red, colors[512 * 512 - 1]);
+                fill.Undo();
+                Assert.Equal(Color.Transparent, colors[512 * 512 - 1]);
+            });
         }
 
         /// <summary>

@@ -67,32 +67,37 @@ namespace CaldaTra.Structures {
 		}
 
 		/// <summary>
-		/// Changes tile color and recursively spreads by checking neighbors X and Y
+		/// Changes tile color and spreads by checking neighbors X and Y
 		/// </summary>
-		/// <param name="fillPixel">Postion in texture Array that is to be changed</param>
-		private void DoPaintBucket(Tuple<int, int> fillPixel) {
-			// Bounds are half-open: left and top are included, right and bottom are not.
-			if (fillPixel.Item1 < left || fillPixel.Item1 >= right || fillPixel.Item2 < top || fillPixel.Item2 >= bottom) return;
+		/// <param name="startPixel">Postion in texture Array that is to be changed</param>
+		private void DoPaintBucket(Tuple<int, int> startPixel) {
+			// Pixels still to visit are kept on a stack, so a large single-colour area does not
+			// nest calls as deep as it has pixels.
+			Stack<Tuple<int, int>> pixelsToVisit = new Stack<Tuple<int, int>>();
+			pixelsToVisit.Push(startPixel);
+			while (pixelsToVisit.Count > 0) {
+				Tuple<int, int> fillPixel = pixelsToVisit.Pop();
+				// Bounds are half-open: left and top are included, right and bottom are not.
+				if (fillPixel.Item1 < left || fillPixel.Item1 >= right || fillPixel.Item2 < top || fillPixel.Item2 >= bottom) continue;
 
-			int rowIndex = (fillPixel.Item2 * totalImageWidth);
-			int index = rowIndex + fillPixel.Item1;
+				int rowIndex = (fillPixel.Item2 * totalImageWidth);
+				int index = rowIndex + fillPixel.Item1;
 
-			Color Pixel = ColorArray[index];
+				Color Pixel = ColorArray[index];
 
-			// Stops at pixels already filled, which also ends recursion if InitialColor equals
-			// ReplacementColor.
-			if (Pixel.Equals(ReplacementColor)) return;
+				// Stops at pixels already filled, which also ends the fill if InitialColor equals
+				// ReplacementColor.
+				if (Pixel.Equals(ReplacementColor)) continue;
 
-			// Recursion: changes color and process neighbors
-			if (Pixel.Equals(InitialColor)) {
-				// Each call goes up to four levels deeper, so a large single-colour area gives
-				// very deep recursion.
-				PixelsChanged.Add(fillPixel);
-				ColorArray[index] = ReplacementColor;
-				DoPaintBucket(new Tuple<int, int>(fillPixel.Item1 + 1, fillPixel.Item2));
-				DoPaintBucket(new Tuple<int, int>(fillPixel.Item1 - 1, fillPixel.Item2));
-				DoPaintBucket(new Tuple<int, int>(fillPixel.Item1, fillPixel.Item2 + 1));
-				DoPaintBucket(new Tuple<int, int>(fillPixel.Item1, fillPixel.Item2 - 1));
+				// Changes color and queues the neighbors, to be visited right, left, down, up
+				if (Pixel.Equals(InitialColor)) {
+					PixelsChanged.Add(fillPixel);
+					ColorArray[index] = ReplacementColor;
+					pixelsToVisit.Push(new Tuple<int, int>(fillPixel.Item1, fillPixel.Item2 - 1));
+					pixelsToVisit.Push(new Tuple<int, int>(fillPixel.Item1, fillPixel.Item2 + 1));
+					pixelsToVisit.Push(new Tuple<int, int>(fillPixel.Item1 - 1, fillPixel.Item2));
+					pixelsToVisit.Push(new Tuple<int, int>(fillPixel.Item1 + 1, fillPixel.Item2));
+				}
 			}
 		}
 	}
