@@ -1,3 +1,4 @@
+using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
@@ -176,6 +177,33 @@ namespace PocketGameDeveloper.Tests
                     outer.CalculateTextureRenderQuads(Matrix.Identity, new GameTime(), false, ref draws, ref depth);
                     Assert.Equal(new Vector4(x, 0, 0, 1), draws.Single().ScissorRectangleWorldTopLeft);
                     Assert.Equal(new Vector4(x + 50, -50, 0, 1), draws.Single().ScissorRectangleWorldBottomRight);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A sprite image panel 100 units square draws an 8x4 sprite in the sprite's shape: 100x50
+        /// with its default fill, and 8x4 with Absolute.
+        /// </summary>
+        [Fact]
+        public void SpriteImagePanelKeepsTheSpriteShape()
+        {
+            app.OnGameThread(() =>
+            {
+                var factories = app.Engine.GetSystem<IAssetFactorySystem>();
+                var texture = factories.AssetFactory<TextureFactory>().CreateTexture(8, 4, new TextureSamplerKey(), Color.Red);
+                var atlas = factories.AssetFactory<SpriteAtlasFactory>().CreateSprite(texture, Vector2.One, new Rectangle(0, 0, 8, 4));
+                var panel = new SpriteImagePanel(app.Engine.GetSystem<IAssetCacheSystem>().RequestHandleForAsset(atlas.Ref.SpriteImages[0]), app.Engine);
+                panel.Measure(new Vector2(100, 100));
+                panel.Layout(Vector2.Zero, new Vector2(100, 100));
+                foreach (var (fill, size) in new[] { (AspectRatioFillOptions.FillKeepRatio, new Vector2(100, 50)), (AspectRatioFillOptions.Absolute, new Vector2(8, 4)) })
+                {
+                    panel.ImageFillOptions = fill;
+                    var draws = new List<DrawCommandBase>();
+                    int depth = 0;
+                    panel.CalculateTextureRenderQuads(Matrix.Identity, new GameTime(), true, ref draws, ref depth);
+                    var world = (Matrix)((DrawCommandIndexedPrimitives)draws.Last()).MaterialPropertyBlocks[0].Ref.MaterialProperties["World"].BaseValue;
+                    Assert.Equal(size, new Vector2(world.M11, world.M22));
                 }
             });
         }

@@ -251,7 +251,7 @@ namespace CaldaTra.UI.Widgets
                 {
                     // Fill is in the control's local space, with the origin at its top-left. Rect
                     // holds the actual position and size; only its Z and W are used below.
-                    Vector2 imageAspect = new Vector2(1, 1);
+                    Vector2 imageAspect = new Vector2(SpriteImage.Ref.SourceRectangle.Width, SpriteImage.Ref.SourceRectangle.Height);
 
                     Vector4 fill = new Vector4(0, 0, ActualWidth, ActualHeight);
                     Vector4 rect = new Vector4(ActualX, ActualY, ActualWidth, ActualHeight);
@@ -282,8 +282,8 @@ namespace CaldaTra.UI.Widgets
                             fill.W = magicHeight2;
                             break;
                         // Scales by the smaller ratio so the image fits fully and is centred on
-                        // the other axis. Example with a 1x1 aspect in a 200x100 area: ratios are
-                        // 200 and 100, so height is kept, width becomes 100, and X is offset by
+                        // the other axis. Example with a 50x50 sprite in a 200x100 area: ratios
+                        // are 4 and 2, so height is kept, width becomes 100, and X is offset by
                         // (200-100)/2 = 50.
                         case AspectRatioFillOptions.FillKeepRatio:
                             float fillWRatio = rect.Z / imageAspect.X;
