@@ -428,6 +428,17 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(new[] { Color.Black, Color.Transparent }, new[] { dot, Pixel(sprite, 3, 3) });
 
             var panel = app.Shown().OfType<SpriteEditorPanel>().Single();
+            // a tap another control has already taken opens no picker and leaves the colour button shown
+            var colorClicked = App.Field<EventHandler<ScreenLocationClickedArgs>>(App.Field<Button>(panel, "colorButton"), "ButtonClicked");
+            app.OnGameThread(() =>
+            {
+                var taken = Click();
+                taken.InputSystem.Handled = true;
+                colorClicked.Invoke(App.Field<Button>(panel, "colorButton"), taken);
+                taken.InputSystem.Handled = false;
+            });
+            Assert.Empty(app.Shown().OfType<PocketGameDeveloper.src.UI.Screens.Modules.GenericColorPickerScreen>());
+            Assert.True(App.Field<Button>(panel, "colorButton").IsVisible);
             Press(App.Field<Button>(panel, "colorButton"));
             var picker = app.Shown().OfType<PocketGameDeveloper.src.UI.Screens.Modules.GenericColorPickerScreen>().Single();
             Button swatch = All().OfType<Button>().First(b => b.DataContext is Color c && c != Color.Black && c.A == 255);

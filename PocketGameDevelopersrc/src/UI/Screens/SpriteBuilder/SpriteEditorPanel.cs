@@ -423,13 +423,13 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteBuilder
 
         private void ColorButton_ButtonClicked(object sender, ScreenLocationClickedArgs e)
         {
-            //Disable the color button until this screen quits.
-            colorButton.IsVisible = false;
-
             if (e.InputSystem.Handled)
             {
                 return;
             }
+
+            //Disable the color button until this screen quits.
+            colorButton.IsVisible = false;
 
             //Each project has an independent palette, so let's query the local settings to see which one is is on and use the proper one.
             string indexKey = "localPaletteIndex";
