@@ -263,6 +263,49 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
+        /// The levels button, the current level's Edit UI: in the UI editor's properties panel the
+        /// position row's X and Y spinners lie over their backing sprite, so they are drawn above
+        /// it; back returns to the level editor.
+        /// </summary>
+        [Fact]
+        public void EditUIPositionRow()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            LevelEditorVM editor = CreateGame("Endless Runner");
+            EditorNavigationBar Bar() => app.Shown().SelectMany(c => Descendants(c).Prepend(c)).OfType<EditorNavigationBar>().Last();
+            var bar = Bar();
+            app.OnGameThread(() => ((EditorNavigationVM)bar.DataContext).SceneSelectButton_ButtonClicked(bar.Children[0].Children[1], Tap()));
+            var pickerScreen = app.Shown().OfType<ScenePickerScreen>().Single();
+            var picker = (ScenePickerModel)pickerScreen.DataContext;
+            var level = picker.Scenes.Single(s => s.SceneMetaData.SceneId == picker.currentSceneID);
+            Button levelButton = Descendants(pickerScreen).OfType<Button>().Single(b => b.DataContext == level);
+            app.OnGameThread(() => level.RootButton_ButtonPressed(levelButton, new ScreenLocationPressedArgs(app.Engine.GetSystem<IInputSystem>(), 0, Vector2.Zero, Vector2.Zero, Vector2.Zero)));
+            app.OnGameThread(() => picker.EditUIForScene(levelButton, Tap()));
+            WaitForPopups();
+            UIControl UIEditor() => app.Shown().LastOrDefault(c => c.GetType().Name == "UIEditorScreen");
+            for (int i = 0; i < 100 && UIEditor() == null; i++)
+            {
+                Thread.Sleep(300);
+            }
+
+            UIControl properties = Descendants(UIEditor()).Single(c => c.GetType().Name == "UIEditorPropertiesPanel");
+            var y = Descendants(properties).OfType<FloatPropertyEditorPanel>().Single(p => p.DataBindings.Any(b => b.SourceValuePath == "YPosition"));
+            var row = (UIControl)y.Parent.BaseRef;
+            var backing = row.Children.OfType<SpriteImagePanel>().Single();
+            Assert.All(row.Children.OfType<FloatPropertyEditorPanel>(), spinner => Assert.True(row.Children.IndexOf(backing) < row.Children.IndexOf(spinner)));
+
+            bar = Bar();
+            app.OnGameThread(() => ((EditorNavigationVM)bar.DataContext).BackButton_ButtonClicked(bar.Children[0].Children[0], Tap()));
+            var confirm = app.Shown().Select(c => c.DataContext).OfType<ConfirmActionVM>().Single();
+            app.OnGameThread(() => confirm.ConfirmDelete_ButtonClicked(null, null));
+            for (int i = 0; i < 100 && UIEditor() != null; i++)
+            {
+                Thread.Sleep(300);
+            }
+            LeaveEditor(screensBefore);
+        }
+
+        /// <summary>
         /// The quick bar's top object tapped shows its context menu inside the bar, and the menu's
         /// overview button opens the object overview.
         /// </summary>

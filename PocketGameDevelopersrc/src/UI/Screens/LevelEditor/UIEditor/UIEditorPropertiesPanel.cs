@@ -161,7 +161,6 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             bindx.TwoWaySyncMode = TwoWayBindingSyncMode.OnLoseFocus;
             positionxProperty.AddBinding(bindx);
      
-            positionPanel.AddChild(positionxProperty);
 
 
             // Spacer row that reserves vertical room below the position row. The vertical Y
@@ -190,17 +189,18 @@ namespace PocketGameDeveloper.src.UI.Screens.LevelEditor.UIEditor
             bindy.TwoWaySyncMode = TwoWayBindingSyncMode.OnLoseFocus;
             positionyProperty.AddBinding(bindy);
        
-            positionPanel.AddChild(positionyProperty);
             ObjectHandle<SpriteImage> spinnerTex = systemProvider.GetSystem<IAssetCacheSystem>().LoadAssetBySpecialName<SpriteImage>("lvlTool_quadButton");
 
-            // Background sprite drawn behind the Y spinner. It is added after the spinner, so it
-            // ends up after it in positionPanel's children.
+            // Background sprite drawn behind the X and Y spinners. It is added before both, so it
+            // comes before them in positionPanel's children.
             SpriteImagePanel spinner = new SpriteImagePanel(spinnerTex, systemProvider);
             spinner.Y = -0.75f;
             spinner.X = 0.4f;
             spinner.Width = 0.7f;
             spinner.Height = 2.5f;
             positionPanel.AddChild(spinner);
+            positionPanel.AddChild(positionxProperty);
+            positionPanel.AddChild(positionyProperty);
 
 
 
