@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src.UI.Screens.Modules;
+using PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -206,6 +207,23 @@ namespace PocketGameDeveloper.Tests
                     Assert.Equal(size, new Vector2(world.M11, world.M22));
                 }
             });
+        }
+
+        /// <summary>
+        /// The tutorial's play screen, shown with its PlayScreenModel, shows the model's conflict
+        /// phrase.
+        /// </summary>
+        [Fact]
+        public void TutorialPlayScreenShowsTheConflict()
+        {
+            var phrase = app.OnGameThread(() =>
+            {
+                var play = new PlayScreen(app.Engine);
+                play.DataContext = new PlayScreenModel(app.Engine);
+                return (TextBlock)play.Children[0].Children[0].Children[1];
+            });
+
+            Assert.Equal("This is the default phrase.", phrase.Text);
         }
     }
 }

@@ -39,9 +39,9 @@ namespace PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens
             ConflictInfoControl.AddChild(ConflictTextBlock);
 
             TextBlock ConflictPhraseTextBlock = new TextBlock(systemProvider);
-            // The binding path comes from nameof and so is just "ConflictPhrase". It resolves
+            // The binding path comes from nameof and so is just "Conflict". It resolves
             // against whatever DataContext holds, which has to expose that property.
-            ConflictPhraseTextBlock.AddBinding(new DataBinding("UITextBlockText", nameof(PlayScreenModel.LevelModel.ConflictPhrase), systemProvider));
+            ConflictPhraseTextBlock.AddBinding(new DataBinding("UITextBlockText", nameof(PlayScreenModel.Conflict), systemProvider));
             ConflictPhraseTextBlock.TextHorizontalJustification = HorizontalAlignment.Left;
             ConflictPhraseTextBlock.TextVerticalJustfication = VerticalAlignment.Bottom;
             ConflictInfoControl.AddChild(ConflictPhraseTextBlock);
