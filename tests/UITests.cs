@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PocketGameDeveloper.src.UI.Screens.Modules;
+using PocketGameDeveloper.src.UI.Screens.SpriteViewingScreen;
 using PocketGameDeveloper.src.UI.Screens.TUTRIAL.Screens;
 using Xunit;
 
@@ -224,6 +225,40 @@ namespace PocketGameDeveloper.Tests
             });
 
             Assert.Equal("This is the default phrase.", phrase.Text);
+        }
+
+        /// <summary>
+        /// Tapping a texture in the sprite strip opens a screen that knows that texture and game.
+        /// </summary>
+        [Fact]
+        public void SpriteStripOpensTheTappedTexture()
+        {
+            int screensBefore = app.Screens.AllScreens.Count;
+            var model = new SpriteViewingModel();
+            model.ThisGameProvider = app.Engine;
+            var texture = app.OnGameThread(() => app.Engine.GetSystem<IAssetFactorySystem>().AssetFactory<TextureFactory>().CreateTexture(8, 8, new TextureSamplerKey(), Color.Red));
+            model.AllTextures.Add(texture);
+            var panel = app.OnGameThread(() =>
+            {
+                var strip = new SpriteViewingPanel(model, app.Engine);
+                var screen = app.Screens.ActivateNewScreen();
+                screen.Ref.AddChild(strip);
+                app.Screens.TransitionTo(screen);
+                return strip;
+            });
+            var tap = new ScreenLocationClickedArgs(app.Engine.Input, Vector2.Zero, Vector2.Zero);
+            app.OnGameThread(() => typeof(Button).GetMethod("HandleClickTriggered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel.Children[0].Children[1], new object[] { tap }));
+            int screensOpen = app.Screens.AllScreens.Count;
+            var opened = app.Screens.AllScreens.Last().Ref.DataContext as LoadSpriteEditorArgs;
+            while (app.Screens.AllScreens.Count > screensBefore)
+            {
+                app.OnGameThread(() => app.Screens.TransitionBack());
+            }
+
+            Assert.Equal(screensBefore + 2, screensOpen);
+            Assert.NotNull(opened);
+            Assert.Same(texture.Ref, opened.TextureToLoad.Ref);
+            Assert.Same(app.Engine, opened.LoadedGame);
         }
     }
 }

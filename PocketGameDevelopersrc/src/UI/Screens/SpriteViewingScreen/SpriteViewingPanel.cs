@@ -78,6 +78,7 @@ namespace PocketGameDeveloper.src.UI.Screens.SpriteViewingScreen
             var imgButton = (sender as Button).Children[0] as ImagePanel;
             var loadedTexture = imgButton.Image;
             var toScreen = base.ScreenManager.Ref.ActivateNewScreen();
+            toScreen.Ref.DataContext = new LoadSpriteEditorArgs(loadedTexture, model.ThisGameProvider);
             base.ScreenManager.Ref.TransitionTo(toScreen);
         }
 
