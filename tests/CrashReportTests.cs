@@ -1,3 +1,5 @@
+using CaldaTra.AndroidImplementation;
+using CaldaTra.Engine;
 using CaldaTra.Extended.FirebaseCrashlytics.Android;
 using Xunit;
 
@@ -26,6 +28,28 @@ namespace PocketGameDeveloper.Tests
                 Assert.DoesNotContain("before consent", log.ToString());
                 Assert.DoesNotContain("after deny", log.ToString());
                 Assert.Contains("after allow", log.ToString());
+            }
+            finally
+            {
+                Console.SetError(previous);
+            }
+        }
+
+        [Fact]
+        public void EngineErrorsReachTheDeviceLog()
+        {
+            var log = new StringWriter();
+            var previous = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                var engineLog = new Log();
+                engineLog.AddLogWriter(new AndroidLogWriter());
+                engineLog.LogInfo("an info line");
+                engineLog.LogError("an error line");
+
+                Assert.Contains("an info line", log.ToString());
+                Assert.Contains("an error line", log.ToString());
             }
             finally
             {

@@ -40,7 +40,8 @@ namespace CaldaTra.AndroidImplementation
 				case LogLevel.Warning:
 				case LogLevel.Error:
 				case LogLevel.Critical:
-					return;
+					global::Android.Util.Log.Wtf("CaldaTra", logSystem.FormatMessage(message));
+					break;
 			}
 
 		}
