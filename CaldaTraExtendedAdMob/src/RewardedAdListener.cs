@@ -8,7 +8,7 @@ namespace CaldaTra.Extended.AdMob
     /// <summary>
     /// Passes each ad event to the wrapper it was built with and holds no state of its own.
     /// </summary>
-    public class RewardedAdListener : AdListener
+    public class RewardedAdListener : AdListener, IRewardedVideoAdListener
     {
         RewardedAdWrapper wrapper;
 

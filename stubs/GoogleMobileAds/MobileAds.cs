@@ -69,4 +69,24 @@ namespace Android.Gms.Ads.Rewarded
 
         int Amount { get; }
     }
+
+    /// <summary>The events of a rewarded video ad, raised on the listener the app hands to the ad.</summary>
+    public interface IRewardedVideoAdListener
+    {
+        void OnRewarded(IRewardItem reward);
+
+        void OnRewardedVideoAdClosed();
+
+        void OnRewardedVideoAdFailedToLoad(int errorCode);
+
+        void OnRewardedVideoAdLeftApplication();
+
+        void OnRewardedVideoAdLoaded();
+
+        void OnRewardedVideoAdOpened();
+
+        void OnRewardedVideoCompleted();
+
+        void OnRewardedVideoStarted();
+    }
 }
