@@ -1,5 +1,6 @@
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
+using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
@@ -513,6 +514,53 @@ namespace PocketGameDeveloper.Tests
                 Thread.Sleep(300);
             }
             Assert.Equal(screensBefore, app.Screens.AllScreens.Count);
+        }
+
+        /// <summary>
+        /// A level that has no following camera, played in an engine of its own as play mode runs
+        /// it: an NPC whose default animation is left unset stands by without stopping the game.
+        /// </summary>
+        [Fact]
+        public void PlayObjectsInALevelWithoutGravity()
+        {
+            app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
+                ObjectHandle<Scene> scene = game.GetSystem<IAssetFactorySystem>().AssetFactory<SceneFactory>().CreateEmptyScene("Level");
+                EntityBase Thing(string name, Vector3 at, params ComponentBase[] parts)
+                {
+                    EntityBase thing = new EntityBase(name, game);
+                    thing.AddComponent(new CTransform(at, game));
+                    thing.AddComponent(new CTileMapTile(game));
+                    thing.AddComponent(new CSpriteAnimator(game));
+                    thing.AddComponent(new CPropertyBag(game));
+                    thing.AddComponent(new CRigidBody(1, 0, game));
+                    thing.AddComponent(new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game));
+                    foreach (ComponentBase part in parts)
+                    {
+                        thing.AddComponent(part);
+                    }
+                    scene.Ref.AddEntity(cache.RequestHandleForAsset(thing));
+                    return thing;
+                }
+                Thing("NPC", new Vector3(10, 5, 0), new CNPCBehavior(game));
+
+                game.AddScene(scene.Ref.Name, scene);
+                game.SceneManager.SetActiveScene(scene);
+                game.Process();
+                foreach (ObjectHandle handler in scene.Ref.FindComponentsOfBaseType<IGameStateMessageHandler>())
+                {
+                    ((IGameStateMessageHandler)handler.BaseRef).LevelStart();
+                }
+                var frames = new LoadedGameEngineRenderStateManager(app.Engine, game, LoadedGameEngineRenderStateManager.GameMode.PlayMode);
+                TimeSpan step = TimeSpan.FromSeconds(1d / 60d);
+                for (int i = 1; i <= 10; i++)
+                {
+                    frames.Update(new GameTime(step * i, step));
+                }
+                game.UnloadScene(scene.Ref.Name);
+            });
         }
     }
 }

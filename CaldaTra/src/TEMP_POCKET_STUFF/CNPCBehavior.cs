@@ -329,10 +329,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                                 // The NPC idles with zero velocity until more than 2000 ms of game
                                 // time have built up, then a new target is requested.
                                 waitCycleCounter += (float)time.ElapsedGameTime.TotalMilliseconds;
-                                // The idle, touching and walk animation properties are
-                                // dereferenced here without a null check, so these paths expect an
-                                // animation to be assigned in the editor.
-                                animator.StartAnimation(idleAnimationProperty.Value.Ref);
+                                // An idle or touching animation left unset in the editor is
+                                // skipped, as in initialization.
+                                if (idleAnimationProperty.Value != null)
+                                {
+                                    animator.StartAnimation(idleAnimationProperty.Value.Ref);
+                                }
                                 // Multiplying by 0 zeroes the velocity while keeping the direction
                                 // vector for the animation choice below.
                                 rigidBody.Ref.Velocity = new Vector3(direction.X, direction.Y, 0) * currentVelocity.Value*0;
@@ -420,7 +422,10 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         if (touchingPlayer == true)
                         {
                             rigidBody.Ref.Velocity = new Vector3(0, 0, 0);
-                            animator.StartAnimation(touchingAnimationProperty.Value.Ref);
+                            if (touchingAnimationProperty.Value != null)
+                            {
+                                animator.StartAnimation(touchingAnimationProperty.Value.Ref);
+                            }
                         }
                     }
                     else//if the isWander is false.
@@ -428,12 +433,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                         // When wander is off, the velocity is forced to zero every frame, so the
                         // NPC stays put even if something pushes it.
                         rigidBody.Ref.Velocity = new Vector3(0, 0, 0);
-                        if (touchingPlayer == true)
+                        if (touchingPlayer == true && touchingAnimationProperty.Value != null)
                         {
                             animator.StartAnimation(touchingAnimationProperty.Value.Ref);
                         }
 
-                        if (touchingPlayer == false)
+                        if (touchingPlayer == false && idleAnimationProperty.Value != null)
                         {
                             animator.StartAnimation(idleAnimationProperty.Value.Ref);
                         }
@@ -441,12 +446,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
                 else//if there is no wander flag
                 {
-                    if (touchingPlayer == true)
+                    if (touchingPlayer == true && touchingAnimationProperty.Value != null)
                     {
                         animator.StartAnimation(touchingAnimationProperty.Value.Ref);
                     }
 
-                    if (touchingPlayer == false)
+                    if (touchingPlayer == false && idleAnimationProperty.Value != null)
                     {
                         animator.StartAnimation(idleAnimationProperty.Value.Ref);
                     }
