@@ -517,13 +517,14 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
-        /// A level that has no following camera, played in an engine of its own as play mode runs
-        /// it: an NPC whose default animation is left unset stands by without stopping the game.
+        /// A level whose scene acceleration is zero and that has no following camera, played in an
+        /// engine of its own as play mode runs it: a Doomba, hit, is pushed back without an upward
+        /// push; an NPC whose default animation is left unset stands by without stopping the game.
         /// </summary>
         [Fact]
         public void PlayObjectsInALevelWithoutGravity()
         {
-            app.OnGameThread(() =>
+            Vector3 knockback = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
@@ -544,6 +545,11 @@ namespace PocketGameDeveloper.Tests
                     scene.Ref.AddEntity(cache.RequestHandleForAsset(thing));
                     return thing;
                 }
+                EntityBase gravity = new EntityBase("Gravity", game);
+                gravity.AddComponent(new CForceAccumulatorAcceleration(Vector3.Zero, false, ForceCategories.Acceleration, game));
+                scene.Ref.AddEntity(cache.RequestHandleForAsset(gravity));
+                CDoombaBehavior doomba = new CDoombaBehavior(game);
+                Thing("Doomba", new Vector3(-10, 5, 0), doomba);
                 Thing("NPC", new Vector3(10, 5, 0), new CNPCBehavior(game));
 
                 game.AddScene(scene.Ref.Name, scene);
@@ -559,8 +565,13 @@ namespace PocketGameDeveloper.Tests
                 {
                     frames.Update(new GameTime(step * i, step));
                 }
+                doomba.getHit(1, 0);
+                Vector3 pushed = doomba.EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity;
                 game.UnloadScene(scene.Ref.Name);
+                return pushed;
             });
+
+            Assert.Equal(0f, knockback.Y);
         }
     }
 }

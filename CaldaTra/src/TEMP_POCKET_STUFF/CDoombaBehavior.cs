@@ -481,12 +481,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             #endregion
             #region properties nullcheck
             // Update starts the bag if it was never set up, and also checks the scene's
-            // acceleration once: a zero desired acceleration marks the level as zero gravity,
-            // which removes the upward part of knockback in getHit.
-            if (propBag == null)
+            // acceleration once, on the first Update: a zero desired acceleration marks the level
+            // as zero gravity, which removes the upward part of knockback in getHit.
+            if (propBag == null || !gravityEstablish)
             {
-                InitializePropertyBag();
-                
+                if (propBag == null) { InitializePropertyBag(); }
+                gravityEstablish = true;
                 ObjectHandle<CForceAccumulatorAcceleration> accel = (ObjectHandle<CForceAccumulatorAcceleration>)EntityHandle.Ref.ParentScene.Ref.FindComponentOfBaseType<CForceAccumulatorAcceleration>();
                 if (accel != null)
                 {
