@@ -4,6 +4,7 @@ using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Input;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
@@ -519,12 +520,13 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// A level whose scene acceleration is zero and that has no following camera, played in an
         /// engine of its own as play mode runs it: a Doomba, hit, is pushed back without an upward
-        /// push; an NPC whose default animation is left unset stands by without stopping the game.
+        /// push; an NPC whose default animation is left unset stands by without stopping the game;
+        /// a puzzle player with a Move Speed of 3, steered right, accelerates at 3.
         /// </summary>
         [Fact]
         public void PlayObjectsInALevelWithoutGravity()
         {
-            Vector3 knockback = app.OnGameThread(() =>
+            var (knockback, acceleration) = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
@@ -551,6 +553,17 @@ namespace PocketGameDeveloper.Tests
                 CDoombaBehavior doomba = new CDoombaBehavior(game);
                 Thing("Doomba", new Vector3(-10, 5, 0), doomba);
                 Thing("NPC", new Vector3(10, 5, 0), new CNPCBehavior(game));
+                CPuzzlePlayer player = new CPuzzlePlayer(game);
+                Thing("Player", Vector3.Zero, player).GetComponent<CPropertyBag>().Ref.GetProperty<float>(CPuzzlePlayer.PropertyBagNameMoveSpeed).Value = 3;
+                InputMapping mapping = game.GetSystem<IInputSystem>().Mapping;
+                if (mapping.TryGetButton("PGDRight", out ButtonMap right))
+                {
+                    right.AddButtonMapImplementation(new VirtualButtonImplementer { ButtonStatus = true });
+                }
+                else
+                {
+                    mapping.AddButtonMapping(new ButtonMap("PGDRight", new VirtualButtonImplementer { ButtonStatus = true }));
+                }
 
                 game.AddScene(scene.Ref.Name, scene);
                 game.SceneManager.SetActiveScene(scene);
@@ -567,11 +580,13 @@ namespace PocketGameDeveloper.Tests
                 }
                 doomba.getHit(1, 0);
                 Vector3 pushed = doomba.EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity;
+                Vector3 accelerating = player.EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Acceleration;
                 game.UnloadScene(scene.Ref.Name);
-                return pushed;
+                return (pushed, accelerating);
             });
 
             Assert.Equal(0f, knockback.Y);
+            Assert.Equal(new Vector3(3, 0, 0), acceleration);
         }
     }
 }

@@ -184,7 +184,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 }
             }
 
-            float fSpeed = 1;
+            float fSpeed = moveSpeedProperty.Value;
 
             // When set, the idle animation is started every frame before input is read. A direction button
             // pressed in the same frame replaces it with that direction's animation.
