@@ -521,12 +521,13 @@ namespace PocketGameDeveloper.Tests
         /// A level whose scene acceleration is zero and that has no following camera, played in an
         /// engine of its own as play mode runs it: a Doomba, hit, is pushed back without an upward
         /// push; an NPC whose default animation is left unset stands by without stopping the game;
-        /// a puzzle player with a Move Speed of 3, steered right, accelerates at 3.
+        /// a puzzle player with a Move Speed of 3, steered right, accelerates at 3; a game over with
+        /// no game-over screen set leaves the level's screen in place when the level ends.
         /// </summary>
         [Fact]
         public void PlayObjectsInALevelWithoutGravity()
         {
-            var (knockback, acceleration) = app.OnGameThread(() =>
+            var (knockback, acceleration, screens) = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
@@ -550,6 +551,13 @@ namespace PocketGameDeveloper.Tests
                 EntityBase gravity = new EntityBase("Gravity", game);
                 gravity.AddComponent(new CForceAccumulatorAcceleration(Vector3.Zero, false, ForceCategories.Acceleration, game));
                 scene.Ref.AddEntity(cache.RequestHandleForAsset(gravity));
+                EntityBase ui = new EntityBase("UI", game);
+                ui.AddComponent(new CTransform(game));
+                CUIManager uiManager = new CUIManager(32, 18, null, game);
+                ui.AddComponent(uiManager);
+                GenericGameLifeCycle lifeCycle = new GenericGameLifeCycle(uiManager, game);
+                ui.AddComponent(lifeCycle);
+                scene.Ref.AddEntity(cache.RequestHandleForAsset(ui));
                 CDoombaBehavior doomba = new CDoombaBehavior(game);
                 Thing("Doomba", new Vector3(-10, 5, 0), doomba);
                 Thing("NPC", new Vector3(10, 5, 0), new CNPCBehavior(game));
@@ -572,6 +580,8 @@ namespace PocketGameDeveloper.Tests
                 {
                     ((IGameStateMessageHandler)handler.BaseRef).LevelStart();
                 }
+                ScreenManager levelScreens = uiManager.ScreenManager.Ref;
+                levelScreens.TransitionTo(levelScreens.ActivateNewScreen());
                 var frames = new LoadedGameEngineRenderStateManager(app.Engine, game, LoadedGameEngineRenderStateManager.GameMode.PlayMode);
                 TimeSpan step = TimeSpan.FromSeconds(1d / 60d);
                 for (int i = 1; i <= 10; i++)
@@ -581,12 +591,16 @@ namespace PocketGameDeveloper.Tests
                 doomba.getHit(1, 0);
                 Vector3 pushed = doomba.EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Velocity;
                 Vector3 accelerating = player.EntityHandle.Ref.GetComponent<CRigidBody>().Ref.Acceleration;
+                lifeCycle.GameOver("");
+                lifeCycle.LevelEnd();
+                int left = levelScreens.AllScreens.Count;
                 game.UnloadScene(scene.Ref.Name);
-                return (pushed, accelerating);
+                return (pushed, accelerating, left);
             });
 
             Assert.Equal(0f, knockback.Y);
             Assert.Equal(new Vector3(3, 0, 0), acceleration);
+            Assert.Equal(1, screens);
         }
     }
 }

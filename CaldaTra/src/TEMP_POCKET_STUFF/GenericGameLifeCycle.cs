@@ -61,8 +61,6 @@ namespace CaldaTra.TEMP_POCKET_STUFF
             // is open.
             if (!endGameScreenIsOpen)
             {
-                endGameScreenIsOpen = true;
-
                 string value;
                 // The metadata value must be a ulong asset ID. A blank or missing value skips the
                 // screen, and a non-numeric value makes ulong.Parse throw.
@@ -74,6 +72,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     // An ID of 0 is treated as "no screen configured".
                     if (loseScreenUIID != 0)
                     {
+                        endGameScreenIsOpen = true;
                         IAssetCacheSystem cache = systemProvider.GetSystem<IAssetCacheSystem>();
                         ObjectHandle<UIScreen> uiscreenobj = cache.LoadObject<UIScreen>(loseScreenUIID);
                         ScreenManager screenmanager = cuimanager.Ref.ScreenManager.Ref;
