@@ -2,10 +2,12 @@ using CaldaTra.Engine;
 using CaldaTra.Engine.AssetManagement;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Entities.Sensors;
 using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Scripting;
+using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.ConditionEvaluators;
@@ -82,6 +84,53 @@ namespace PocketGameDeveloper.Tests
             Assert.IsType<MoveInDirectionState>(after);
             Assert.Equal(4f, velocity.X, 3);
             Assert.True(moved > 0f, $"x {moved}");
+        }
+
+        /// <summary>A sensor that reports what it is given.</summary>
+        private class GivenSensor : IEntitySensorImplementation
+        {
+            public ICollection<SensorResult> EntitiesFound { get; } = new HashSet<SensorResult>();
+
+            public void ProcessSensor(GameTime time)
+            {
+            }
+
+            public void Setup(ISystemProvider systemProvider)
+            {
+            }
+
+            public void TearDown(ISystemProvider systemProvider)
+            {
+            }
+        }
+
+        /// <summary>
+        /// The no-collision condition holds while the object's sensor senses nothing, and the
+        /// any-collision condition while it senses something.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CollisionConditionsFollowTheSensor(bool sensing)
+        {
+            var (none, any) = app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                GivenSensor given = new GivenSensor();
+                if (sensing)
+                {
+                    given.EntitiesFound.Add(new SensorResult { EntityFound = new EntityBase("Wall", game) });
+                }
+                EntityBase monster = new EntityBase("Monster", game);
+                monster.AddComponent(new CEntitySensor(game) { SensorImplementation = given });
+                RootScriptingContext context = new RootScriptingContext(game);
+                context.AddContext(new EntityScriptingContext(game) { Entity = monster });
+                return (EvaluatorCollectionsForConditions.CreateStateNoCollisionEvaluator().Evaluate(context),
+                    EvaluatorCollectionsForConditions.CreateStateAnyCollisionEvaluator().Evaluate(context));
+            });
+
+            Assert.Equal(!sensing, none);
+            Assert.Equal(sensing, any);
         }
     }
 }

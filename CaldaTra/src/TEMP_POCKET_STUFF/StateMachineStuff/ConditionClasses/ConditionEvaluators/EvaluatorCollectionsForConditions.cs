@@ -89,24 +89,6 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
 
         public static IEvaluator<bool> CreateStateNoCollisionEvaluator()
         {
-            //is the collection not empty?
-            BoolComparisonEvaluator bCE = new BoolComparisonEvaluator(
-                new Eval_Collection_IsEmpty<SensorResult>(
-                    new Eval_Comp_CEntitySensor_EntitiesSensed(
-                        new Eval_Comp_Get_CEntitySensor(
-                            new Eval_Entity_Get_StateContext()
-                        )
-                    )
-                ),
-                new ConstantEvaluator<BoolComparisonOperation>(BoolComparisonOperation.Equals),
-                new ConstantEvaluator<bool>(false)
-            );
-
-            return bCE;
-        }
-
-        public static IEvaluator<bool> CreateStateAnyCollisionEvaluator()
-        {
             //is the collection empty?
             BoolComparisonEvaluator bCE = new BoolComparisonEvaluator(
                 new Eval_Collection_IsEmpty<SensorResult>(
@@ -118,6 +100,24 @@ namespace CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff.ConditionClasses.Conditio
                 ),
                 new ConstantEvaluator<BoolComparisonOperation>(BoolComparisonOperation.Equals),
                 new ConstantEvaluator<bool>(true)
+            );
+
+            return bCE;
+        }
+
+        public static IEvaluator<bool> CreateStateAnyCollisionEvaluator()
+        {
+            //is the collection not empty?
+            BoolComparisonEvaluator bCE = new BoolComparisonEvaluator(
+                new Eval_Collection_IsEmpty<SensorResult>(
+                    new Eval_Comp_CEntitySensor_EntitiesSensed(
+                        new Eval_Comp_Get_CEntitySensor(
+                            new Eval_Entity_Get_StateContext()
+                        )
+                    )
+                ),
+                new ConstantEvaluator<BoolComparisonOperation>(BoolComparisonOperation.Equals),
+                new ConstantEvaluator<bool>(false)
             );
 
             return bCE;
