@@ -1,6 +1,12 @@
 using CaldaTra.Engine;
+using CaldaTra.Engine.AssetManagement;
+using CaldaTra.Engine.Cameras;
+using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.Entities;
+using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
+using CaldaTra.Platform;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace PocketGameDeveloper.Tests
@@ -30,6 +36,15 @@ namespace PocketGameDeveloper.Tests
 
                 Assert.All(handles, h => Assert.False(h.ReferenceIsValid));
                 Assert.False(cache.IsLoadedAndCachedInMemory(entity.SerializedAssetId));
+
+                // a part unloaded on its own first leaves its entity a handle to nothing
+                var shooter = new EntityBase("Shooter", game);
+                var shot = new CTransform(Vector3.Zero, game);
+                shooter.AddComponent(shot);
+                var held = cache.RequestHandleForAsset(shooter);
+                cache.ForceUnload(shot);
+                cache.ForceUnload(shooter);
+                Assert.False(held.ReferenceIsValid);
             });
         }
     }

@@ -384,10 +384,14 @@ namespace CaldaTra.Engine.Systems
             }
             
             //we don't have an api to get the asset from a handle, so we'll just keep track of the reference directly
+            //A handle not resolved to an asset has nothing loaded to unload, so it is skipped
             List<CaldaTra.Engine.Serialization.ISerializableReferenceAsset> assetsInThisAsset = new List<ISerializableReferenceAsset>(allHandlesInAsset.Count);
             for (int handleIndex = 0; handleIndex < allHandlesInAsset.Count; handleIndex++)
             {
-                assetsInThisAsset.Add(allHandlesInAsset[handleIndex].BaseRef);
+                if (allHandlesInAsset[handleIndex].BaseRef != null)
+                {
+                    assetsInThisAsset.Add(allHandlesInAsset[handleIndex].BaseRef);
+                }
             }
 
             // The trailing count is the number of assets already visited minus this one, not what
