@@ -47,5 +47,35 @@ namespace PocketGameDeveloper.Tests
                 Assert.False(held.ReferenceIsValid);
             });
         }
+
+        /// <summary>
+        /// A component given by its base type gets a handle of that type, a copy of an id the game
+        /// has no place for answers false, and a deleted asset no longer held is no longer listed.
+        /// </summary>
+        [Fact]
+        public void HandlesCopiesAndDeletesAnswerForTheirAsset()
+        {
+            app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                var cache = game.GetSystem<IAssetCacheSystem>();
+                cache.LoadGame("AssetGame " + Guid.NewGuid().ToString("N"), true, new FileDriveTypeDefinition(FileDriveType.Base));
+
+                var cam = new EntityBase("MainCam", game);
+                CameraBase camera = new Camera2D(16, 9, game);
+                cam.AddComponent(camera);
+                Assert.Same(camera, cam.GetComponent<CameraBase>().Ref);
+
+                Assert.False(cache.TryLoadCopyOfObject(987654321ul, out ObjectHandle copy));
+                Assert.Null(copy);
+
+                var scene = game.GetSystem<IAssetFactorySystem>().AssetFactory<SceneFactory>().CreateEmptyScene("Level 2");
+                cache.SaveAssetToDisk(scene, game.GetSystem<IFilePathSystem>().CreateAssetFileLocation<Scene>("Level 2"));
+                ulong sceneId = scene.SerializedReferenceId;
+                scene.DisposeHandle();
+                cache.DeleteAsset(sceneId, typeof(Scene));
+                Assert.DoesNotContain(sceneId, cache.AllAssetIdsOfType<Scene>());
+            });
+        }
     }
 }

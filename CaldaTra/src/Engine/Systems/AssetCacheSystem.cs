@@ -667,19 +667,19 @@ namespace CaldaTra.Engine.Systems
 
         public void RemoveFromAssetDatabase(UInt64 assetId, Type assetType, bool alsoDeleteGroup = true)
         {
-            // Group unloading and removing the id from the live-type index happen only for an
-            // asset that currently has handles. The manifest entry is removed either way.
+            // Group unloading happens only for an asset that currently has handles. The id leaves
+            // the live-type index and the manifest either way, as the index keeps released assets.
             if (this.IsLoadedAndCachedInMemory(assetId))
             {
                 if (alsoDeleteGroup)
                 {
                     this.ForceUnloadAssetAndGroup(assetId);
                 }
+            }
 
-                if (this.allAssetsOfGivenType.TryGetValue(assetType, out HashSet<ulong> assetsOfGivenType))
-                {
-                    assetsOfGivenType.Remove(assetId);
-                }
+            if (this.allAssetsOfGivenType.TryGetValue(assetType, out HashSet<ulong> assetsOfGivenType))
+            {
+                assetsOfGivenType.Remove(assetId);
             }
 
             assetManifest.RemoveFromAssetDatabase(assetId, assetType);
@@ -711,9 +711,9 @@ namespace CaldaTra.Engine.Systems
             var success = this.DoActualLoad(objectId, true, out retVal, out var package);
             LoadEverythingInLoadQueue();
             // This replaces the handle from DoActualLoad with one for the first asset in the
-            // package, which is the group's first member, not necessarily objectId. It needs a
-            // successful load, because the package is null on failure.
-            retVal = RequestHandleForAsset(package.AllAssets[0]);
+            // package, which is the group's first member, not necessarily objectId. A failed load
+            // has no package and keeps the null handle.
+            retVal = success ? RequestHandleForAsset(package.AllAssets[0]) : null;
 
             return success;
         }
@@ -1037,9 +1037,12 @@ namespace CaldaTra.Engine.Systems
                 this.Log.LogCritical("HOPEFULLY ITS OKAY THAT IM GETTING A HANDLE FOR ASSET OF TYPE {0} WITH UNKNOWN ORIGIN!", typeof(T));
             }
 
-            // The handle's generic argument is the asset's runtime type, not T. Because generic
-            // classes are invariant, this cast succeeds only when T is exactly that runtime type.
-            return (ObjectHandle<T>)RequestHandleForAsset((ISerializableReferenceAsset)asset);
+            // The handle is closed over T, not the asset's runtime type, so an asset asked for by
+            // a base type gets a handle of that base type.
+            var handle = new ObjectHandle<T>(asset);
+            RegisterObjectHandleForManagement(handle);
+
+            return handle;
         }
 
         public ObjectHandle RequestHandleForAsset(ISerializableReferenceAsset asset)
