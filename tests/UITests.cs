@@ -1,9 +1,11 @@
 using CaldaTra.Engine.AssetManagement;
+using CaldaTra.Engine.Binding;
 using CaldaTra.Engine.Entities;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Graphics;
 using CaldaTra.Structures;
+using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Containers;
@@ -225,6 +227,29 @@ namespace PocketGameDeveloper.Tests
             });
 
             Assert.Equal("This is the default phrase.", phrase.Text);
+        }
+
+        /// <summary>
+        /// A platform button overlay made with only the provider, given a PlatformButtonOverlayModel,
+        /// shows the NPC text set on that model through a binding of its parts.
+        /// </summary>
+        [Fact]
+        public void PlatformOverlayShowsTheModelItIsGiven()
+        {
+            var text = app.OnGameThread(() =>
+            {
+                var overlay = new PlatformButtonOverlay(app.Engine);
+                var line = new TextBlock(app.Engine);
+                line.AddBinding(new DataBinding("UITextBlockText", PlatformButtonOverlayModel.PropertyNameTopDownNPCText, app.Engine));
+                overlay.AddChild(line);
+                var model = new PlatformButtonOverlayModel(app.Engine);
+                model.NPCText = "Hello there";
+                overlay.DataContext = model;
+                overlay.Update(new GameTime());
+                return line.Text;
+            });
+
+            Assert.Equal("Hello there", text);
         }
 
         /// <summary>

@@ -374,12 +374,14 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                 if (DataContext != null)
                 {
                     // This is an exact type check: a derived model type is also replaced with a
-                    // fresh GenericUIButtonOverlayModel.
+                    // fresh GenericUIButtonOverlayModel. A PlatformButtonOverlayModel, which holds
+                    // the keys the bindings read, stays the data context.
                     if (DataContext.GetType() != typeof(GenericUIButtonOverlayModel))
                     {
                         GenericUIButtonOverlayModel TempModel = new GenericUIButtonOverlayModel(systemProvider);
-                        DataContext = TempModel;
-                        model = (GenericUIButtonOverlayModel)DataContext;
+                        if (!(DataContext is PlatformButtonOverlayModel))
+                            DataContext = TempModel;
+                        model = TempModel;
                         return;
                     }
 
