@@ -1,6 +1,7 @@
 using CaldaTra.Engine;
 using CaldaTra.Engine.Animation;
 using CaldaTra.Engine.AssetManagement;
+using CaldaTra.Engine.Cameras;
 using CaldaTra.Engine.ContentTypes;
 using CaldaTra.Engine.EditorTools;
 using CaldaTra.Engine.Entities;
@@ -13,6 +14,7 @@ using CaldaTra.Platform;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.TopDownObjects;
 using CaldaTra.TEMP_POCKET_STUFF.UIModules;
+using CaldaTra.Threading;
 using CaldaTra.UI;
 using CaldaTra.UI.Widgets;
 using CaldaTra.UI.Widgets.Complex;
@@ -522,7 +524,9 @@ namespace PocketGameDeveloper.Tests
         /// engine of its own as play mode runs it: a Doomba, hit, is pushed back without an upward
         /// push; an NPC whose default animation is left unset stands by without stopping the game;
         /// a puzzle player with a Move Speed of 3, steered right, accelerates at 3; a game over with
-        /// no game-over screen set leaves the level's screen in place when the level ends.
+        /// no game-over screen set leaves the level's screen in place when the level ends; the
+        /// level's overlay manager, with no screen set and none named in the game's metadata,
+        /// starts the level without showing one.
         /// </summary>
         [Fact]
         public void PlayObjectsInALevelWithoutGravity()
@@ -557,6 +561,7 @@ namespace PocketGameDeveloper.Tests
                 ui.AddComponent(uiManager);
                 GenericGameLifeCycle lifeCycle = new GenericGameLifeCycle(uiManager, game);
                 ui.AddComponent(lifeCycle);
+                ui.AddComponent(new CGameOverlayStateManager(uiManager.ScreenManager.Ref, null, game));
                 scene.Ref.AddEntity(cache.RequestHandleForAsset(ui));
                 CDoombaBehavior doomba = new CDoombaBehavior(game);
                 Thing("Doomba", new Vector3(-10, 5, 0), doomba);
@@ -601,6 +606,48 @@ namespace PocketGameDeveloper.Tests
             Assert.Equal(0f, knockback.Y);
             Assert.Equal(new Vector3(3, 0, 0), acceleration);
             Assert.Equal(1, screens);
+        }
+
+        /// <summary>
+        /// A level's overlay manager asked to load the level it is in, as a "Load Level" button on
+        /// a screen the levels share does, stays; asked next for another level, it loads that one.
+        /// </summary>
+        [Fact]
+        public void LoadTheLevelShownThenAnother()
+        {
+            string shown = app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
+                SceneFactory scenes = game.GetSystem<IAssetFactorySystem>().AssetFactory<SceneFactory>();
+                ObjectHandle<Scene> first = scenes.CreateEmptyScene("First"), second = scenes.CreateEmptyScene("Second");
+                EntityBase camera = new EntityBase("Camera", game);
+                camera.AddComponent(new CTransform(game));
+                camera.AddComponent(new Camera2D(20, 9, game));
+                second.Ref.AddEntity(cache.RequestHandleForAsset(camera));
+                EntityBase ui = new EntityBase("UI", game);
+                CUIManager uiManager = new CUIManager(32, 18, null, game);
+                ui.AddComponent(uiManager);
+                CGameOverlayStateManager overlay = new CGameOverlayStateManager(uiManager.ScreenManager.Ref, null, game);
+                ui.AddComponent(overlay);
+                first.Ref.AddEntity(cache.RequestHandleForAsset(ui));
+                game.AddScene(first.Ref.Name, first);
+                game.SceneManager.SetActiveScene(first);
+                game.Process();
+                foreach (ulong level in new[] { first.Ref.SerializedAssetId, second.Ref.SerializedAssetId })
+                {
+                    overlay.TransitionToNewScene(level);
+                    foreach (IThreadedAction action in game.GetSystem<IThreadingSyncSystem>().DequeueActions())
+                    {
+                        action.DoAction();
+                    }
+                }
+                string name = game.SceneManager.ActiveScene.Ref.Name;
+                game.UnloadScene(name);
+                return name;
+            });
+
+            Assert.Equal("Second", shown);
         }
     }
 }

@@ -149,8 +149,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
       LoadLevelUIScreen();
 
       // ManagedScreenManager is dereferenced above without a null check, so this guard only
-      // protects the transition itself.
-      if (ManagedScreenManager != null)
+      // protects the transition itself; with no screen to manage nothing is shown.
+      if (ManagedScreenManager != null && ManagedUIScreen != null)
       {
         ManagedScreenManager.Ref.TransitionTo(ManagedUIScreen, null, null);
         ManagedScreenManager.Ref.RequestMeasure();
@@ -241,8 +241,8 @@ namespace CaldaTra.TEMP_POCKET_STUFF
     }
 
     /// <summary>
-    /// The busy flag is never cleared here, so only the first call on this instance has any effect;
-    /// later calls are ignored.
+    /// The busy flag is cleared once the scheduled transition has run, so calls made while one is
+    /// pending are ignored.
     /// </summary>
     public void TransitionToNewScene(ulong newSceneId)
     {
@@ -255,6 +255,7 @@ namespace CaldaTra.TEMP_POCKET_STUFF
       systemProvider.GetSystem<IThreadingSyncSystem>().RegisterThreadedAction(new ThreadedActionSimpleAction(() =>
       {
         HandleTransitionToNewScene(newSceneId);
+        isTransitioningToNewScene = false;
       }));
 
     }
@@ -348,11 +349,11 @@ namespace CaldaTra.TEMP_POCKET_STUFF
     }
 
     /// <summary>
-    /// Unlike disableButtonInput this has no null check and throws when ManagedUIScreen or its Ref
-    /// is null.
+    /// Like disableButtonInput this does nothing when ManagedUIScreen or its Ref is null.
     /// </summary>
     public void enableButtonInput()
     {
+      if (ManagedUIScreen == null || ManagedUIScreen.Ref == null) return;
       foreach (var widget in ManagedUIScreen.Ref.Children[0].Children)
       {
         if(widget.GetType() == typeof(Button))
