@@ -649,5 +649,51 @@ namespace PocketGameDeveloper.Tests
 
             Assert.Equal("Second", shown);
         }
+
+        /// <summary>
+        /// A level with a side-scrolling camera: an NPC set to wander at speed 3 keeps within its
+        /// wander distance (3) of where it stands over two seconds of play.
+        /// </summary>
+        [Fact]
+        public void PlayAWanderingNPCUnderASideScrollingCamera()
+        {
+            float x = app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                IAssetCacheSystem cache = game.GetSystem<IAssetCacheSystem>();
+                ObjectHandle<Scene> scene = game.GetSystem<IAssetFactorySystem>().AssetFactory<SceneFactory>().CreateEmptyScene("Level");
+                EntityBase camera = new EntityBase("Camera", game);
+                camera.AddComponent(new CTransform(game));
+                camera.AddComponent(new C2DFollowingCamera(game) { sideScrollingCamera = true });
+                EntityBase npc = new EntityBase("NPC", game);
+                npc.AddComponent(new CTransform(new Vector3(10, 5, 0), game));
+                npc.AddComponent(new CSpriteAnimator(game));
+                npc.AddComponent(new CPropertyBag(game));
+                npc.AddComponent(new CRigidBody(1, 0, game));
+                npc.AddComponent(new CRectangleCollider(new Vector2(-.45f, .45f), new Vector2(.45f, -.45f), game));
+                CNPCBehavior behavior = new CNPCBehavior(game);
+                npc.AddComponent(behavior);
+                npc.GetComponent<CPropertyBag>().Ref.GetProperty<bool>(CNPCBehavior.PropertyNameWander).Value = true;
+                npc.GetComponent<CPropertyBag>().Ref.GetProperty<int>(CNPCBehavior.PropertyBagNameMoveSpeed).Value = 3;
+                scene.Ref.AddEntity(cache.RequestHandleForAsset(camera));
+                scene.Ref.AddEntity(cache.RequestHandleForAsset(npc));
+
+                game.AddScene(scene.Ref.Name, scene);
+                game.SceneManager.SetActiveScene(scene);
+                game.Process();
+                behavior.LevelStart();
+                var frames = new LoadedGameEngineRenderStateManager(app.Engine, game, LoadedGameEngineRenderStateManager.GameMode.PlayMode);
+                TimeSpan step = TimeSpan.FromSeconds(1d / 60d);
+                for (int i = 1; i <= 120; i++)
+                {
+                    frames.Update(new GameTime(step * i, step));
+                }
+                float at = npc.Transform.Ref.Position.X;
+                game.UnloadScene(scene.Ref.Name);
+                return at;
+            });
+
+            Assert.InRange(x, 7f, 13f);
+        }
     }
 }

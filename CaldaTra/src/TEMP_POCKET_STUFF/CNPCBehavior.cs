@@ -288,9 +288,9 @@ namespace CaldaTra.TEMP_POCKET_STUFF
                     if (followingCamera != null && followingCamera.Ref.sideScrollingCamera == true)
                     {
                         noYmovement = true;
-                        // At this point npcPosition has not been refreshed this frame, so the
-                        // first side-scroll target is centred on the last stored position.
-                        nextPosition = getNextWanderVector(npcPosition);
+                        // npcPosition is not sampled yet on this first running frame, so the
+                        // first side-scroll target is centred on the current position.
+                        nextPosition = getNextWanderVector(getPostition());
                     }
 
                 }
