@@ -27,7 +27,7 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// A level as the platformer template builds it (a tile map whose middle layer collides on
         /// "Ground", scene gravity) with a player box above a floor, played in a new engine the way
-        /// the editor plays a loaded game.
+        /// the editor plays a loaded game. Raycast ground checks cast from where their objects stand.
         /// </summary>
         [Fact]
         public void APlayerFallsLandsAndStaysGroundedOnTheTileFloor()
@@ -61,8 +61,15 @@ namespace PocketGameDeveloper.Tests
                 player.AddComponent(box);
                 CGroundAware ground = new CGroundAware(game);
                 player.AddComponent(ground);
+                // raycast ground checks from their own centre one unit down, over the floor and past its end
+                EntityBase[] lookouts = { new EntityBase("Over", game), new EntityBase("Past", game) };
+                for (int i = 0; i < 2; i++)
+                {
+                    lookouts[i].AddComponent(new CTransform(new Vector3(2 + i * 8, 1, 0), game));
+                    lookouts[i].AddComponent(new CGroundAware(game) { GroundAwareImplementer = new GroundAwareImplementerAetherRaycast { RayEnd = new Vector2(0, -1) } });
+                }
 
-                foreach (EntityBase e in new[] { map, middle, gravity, player })
+                foreach (EntityBase e in new[] { map, middle, gravity, player, lookouts[0], lookouts[1] })
                 {
                     scene.Ref.AddEntity(cache.RequestHandleForAsset(e));
                 }
@@ -97,6 +104,8 @@ namespace PocketGameDeveloper.Tests
                 Assert.Contains(hits, h => h.Other == middle);
                 Assert.All(hits, h => Assert.Equal(new Vector3(0, 1, 0), h.Normal));
                 Assert.True(ground.IsGrounded);
+                Assert.True(lookouts[0].GetComponent<CGroundAware>().Ref.IsGrounded);
+                Assert.False(lookouts[1].GetComponent<CGroundAware>().Ref.IsGrounded);
             });
         }
 

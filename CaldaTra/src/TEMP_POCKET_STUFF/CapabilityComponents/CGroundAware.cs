@@ -160,10 +160,12 @@ namespace CaldaTra.TEMP_POCKET_STUFF.CapabilityComponents
 
         public void Update(GameTime time)
         {
-            // Ray endpoints are used as given, not offset by the entity position.
+            // Ray endpoints are offsets from the entity position.
             var phys = systemProvider.GetSystem<IServiceManagerSystem>().GetService<Physics.AetherPhysicsService>();
+            Vector3 position = entity.Transform.Ref.Position;
+            Vector2 offset = new Vector2(position.X, position.Y);
 
-            List<Physics.RaycastCollisionResult<CTileMapCompositeCollider>> raycastresults = phys.Raycast<CTileMapCompositeCollider>(RayStart, RayEnd);
+            List<Physics.RaycastCollisionResult<CTileMapCompositeCollider>> raycastresults = phys.Raycast<CTileMapCompositeCollider>(RayStart + offset, RayEnd + offset);
             // Any tile-map hit along the ray counts as grounded.
             IsGrounded = raycastresults.Count > 0;
 
