@@ -7,6 +7,7 @@ using CaldaTra.Engine.Physics;
 using CaldaTra.Engine.Referencing;
 using CaldaTra.Engine.Systems;
 using CaldaTra.Scripting;
+using CaldaTra.Scripting.Evaluators;
 using CaldaTra.Scripting.ScriptingContexts;
 using CaldaTra.TEMP_POCKET_STUFF;
 using CaldaTra.TEMP_POCKET_STUFF.StateMachineStuff;
@@ -84,6 +85,32 @@ namespace PocketGameDeveloper.Tests
             Assert.IsType<MoveInDirectionState>(after);
             Assert.Equal(4f, velocity.X, 3);
             Assert.True(moved > 0f, $"x {moved}");
+        }
+
+        /// <summary>
+        /// A condition that creates a missing component property with a default keeps its inputs and
+        /// that default when its state graph is saved and loaded again.
+        /// </summary>
+        [Fact]
+        public void SavedConditionKeepsTheCreatedPropertyDefault()
+        {
+            var loaded = app.OnGameThread(() =>
+            {
+                EngineInstance game = app.Engine.CreateNewInstance();
+                StateGraph graph = new StateGraph(game);
+                IdleState idle = new IdleState();
+                graph.AddState(idle);
+                graph.AddNewTransition(new ComponentPropertyEvaluator<bool>(new ConstantEvaluator<string>("Grounded"), new ConstantEvaluator<Type>(typeof(CTransform)), true), idle, idle);
+                ISerializationSystem serialization = game.GetSystem<ISerializationSystem>();
+                using MemoryStream stream = new MemoryStream();
+                serialization.SerializeAssetTreeToStream(graph, stream);
+                stream.Position = 0;
+                StateGraph reloaded = serialization.DeserializeAssetTreeFromFileStream(stream, 0, 1).LoadedObjects.OfType<StateGraph>().Single();
+                return (ComponentPropertyEvaluator<bool>)reloaded.AllTransitions.Single().ConditionToCheck;
+            });
+
+            Assert.NotNull(loaded.PropertyName);
+            Assert.True(loaded.DefaultValueWhenCreated);
         }
 
         /// <summary>A sensor that reports what it is given.</summary>

@@ -17,7 +17,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that gets the value of a property on any component that exists on the current Entity
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class ComponentPropertyEvaluator<T> : IEvaluator<T>
+    public class ComponentPropertyEvaluator<T> : IEvaluator<T>, ISerializableAtom
     {
         /// <summary>
         /// Evaluator that returns the component's Type that is to have the property looked up for.
@@ -169,10 +169,12 @@ namespace CaldaTra.Scripting.Evaluators
         public void RetrieveSerializableAtoms(List<object> traceResult)
         {
             // The order here must match ReconstructFromAtoms and indexer slots 0 and 1:
-            // ComponentType first, then PropertyName. CreateWhenMissing and
-            // DefaultValueWhenCreated are not included in the atoms.
+            // ComponentType first, then PropertyName. CreateWhenMissing travels through
+            // protobuf-net and decides whether DefaultValueWhenCreated follows as a third atom.
             traceResult.Add(ComponentType);
             traceResult.Add(PropertyName);
+            if (CreateWhenMissing)
+                traceResult.Add(DefaultValueWhenCreated);
         }
 
         /// <summary>
@@ -184,12 +186,14 @@ namespace CaldaTra.Scripting.Evaluators
         public void ReconstructFromAtoms(LinkedListNode<object> thisNode, ref int currentIndex, out int totalChildren)
         {
             // This must equal the number of atoms added in RetrieveSerializableAtoms, or reading
-            // goes out of step with the sibling nodes.
-            totalChildren = 2;
+            // goes out of step with the sibling nodes. CreateWhenMissing is already read here.
+            totalChildren = CreateWhenMissing ? 3 : 2;
 
-            object[] values = thisNode.ValuesAtOffsets(2);
+            object[] values = thisNode.ValuesAtOffsets(totalChildren);
             this.ComponentType = (IEvaluator<Type>)values[0];
             this.PropertyName = (IEvaluator<string>)values[1];
+            if (CreateWhenMissing)
+                this.DefaultValueWhenCreated = (T)values[2];
         }
     }
 }
