@@ -115,6 +115,8 @@ namespace CaldaTra.Extended.AdMob
         {
             await functionLock.WaitAsync();
 
+            currentWatchingReward = requestedReward;
+
             functionLock.Release();
 
             return null;
