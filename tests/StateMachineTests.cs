@@ -88,29 +88,37 @@ namespace PocketGameDeveloper.Tests
         }
 
         /// <summary>
-        /// A condition that creates a missing component property with a default keeps its inputs and
-        /// that default when its state graph is saved and loaded again.
+        /// A condition that creates a missing component property with a default, and state properties
+        /// read from the property bag (with a default) or summed, keep their inputs and that default
+        /// when their state graph is saved and loaded again.
         /// </summary>
         [Fact]
         public void SavedConditionKeepsTheCreatedPropertyDefault()
         {
-            var loaded = app.OnGameThread(() =>
+            var (loaded, bag, sum) = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 StateGraph graph = new StateGraph(game);
                 IdleState idle = new IdleState();
                 graph.AddState(idle);
                 graph.AddNewTransition(new ComponentPropertyEvaluator<bool>(new ConstantEvaluator<string>("Grounded"), new ConstantEvaluator<Type>(typeof(CTransform)), true), idle, idle);
+                idle.Properties.Add(new EditableEvaluatorWrapper("Speed", typeof(float), new PropertyBagEvaluator<float>(new ConstantEvaluator<string>("Speed"), 3f, "Speed")));
+                idle.Properties.Add(new EditableEvaluatorWrapper("Count", typeof(int), new IntArithmeticEvaluator(new ConstantEvaluator<int>(1), new ConstantEvaluator<ArithmeticOperation>(ArithmeticOperation.Add), new ConstantEvaluator<int>(2))));
                 ISerializationSystem serialization = game.GetSystem<ISerializationSystem>();
                 using MemoryStream stream = new MemoryStream();
                 serialization.SerializeAssetTreeToStream(graph, stream);
                 stream.Position = 0;
                 StateGraph reloaded = serialization.DeserializeAssetTreeFromFileStream(stream, 0, 1).LoadedObjects.OfType<StateGraph>().Single();
-                return (ComponentPropertyEvaluator<bool>)reloaded.AllTransitions.Single().ConditionToCheck;
+                List<EditableEvaluatorWrapper> properties = reloaded.AllStates.Single().Properties;
+                return ((ComponentPropertyEvaluator<bool>)reloaded.AllTransitions.Single().ConditionToCheck,
+                    (PropertyBagEvaluator<float>)properties[^2].Evaluator, (IntArithmeticEvaluator)properties[^1].Evaluator);
             });
 
             Assert.NotNull(loaded.PropertyName);
             Assert.True(loaded.DefaultValueWhenCreated);
+            Assert.NotNull(bag.PropertyName);
+            Assert.Equal(3f, bag.DefaultValueWhenCreated);
+            Assert.NotNull(sum.Operation);
         }
 
         /// <summary>A sensor that reports what it is given.</summary>

@@ -13,7 +13,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// -7 / 2 gives -3.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class IntArithmeticEvaluator : IEvaluator<int>
+    public class IntArithmeticEvaluator : IEvaluator<int>, ISerializableAtom
     {
         public IEvaluator<int> Left { get; set; }
         public IEvaluator<ArithmeticOperation> Operation { get; set; }

@@ -18,7 +18,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that gets the value of a property on the Entity's PropertyBag.  This will create it.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class PropertyBagEvaluator<T> : IEvaluator<T>
+    public class PropertyBagEvaluator<T> : IEvaluator<T>, ISerializableAtom
     {
         /// <summary>
         /// Evaluator that returns a string representing the property name on the desired component.
@@ -156,9 +156,12 @@ namespace CaldaTra.Scripting.Evaluators
         /// <param name="traceResult"></param>
         public void RetrieveSerializableAtoms(List<object> traceResult)
         {
-            // Only PropertyName is written as an atom. The ProtoMember fields travel through
-            // protobuf-net instead.
+            // PropertyName is written as an atom. The ProtoMember fields travel through
+            // protobuf-net, and CreateWhenMissing decides whether DefaultValueWhenCreated follows
+            // as a second atom.
             traceResult.Add(PropertyName);
+            if (CreateWhenMissing)
+                traceResult.Add(DefaultValueWhenCreated);
         }
 
         /// <summary>
@@ -169,11 +172,14 @@ namespace CaldaTra.Scripting.Evaluators
         /// <param name="totalChildren"></param>
         public void ReconstructFromAtoms(LinkedListNode<object> thisNode, ref int currentIndex, out int totalChildren)
         {
-            // This must equal the one atom written in RetrieveSerializableAtoms.
-            totalChildren = 1;
+            // This must equal the atoms written in RetrieveSerializableAtoms. CreateWhenMissing is
+            // already read here.
+            totalChildren = CreateWhenMissing ? 2 : 1;
 
-            object[] values = thisNode.ValuesAtOffsets(1);
+            object[] values = thisNode.ValuesAtOffsets(totalChildren);
             this.PropertyName = (IEvaluator<string>)values[0];
+            if (CreateWhenMissing)
+                this.DefaultValueWhenCreated = (T)values[1];
         }
     }
 }
