@@ -90,18 +90,20 @@ namespace PocketGameDeveloper.Tests
         /// <summary>
         /// A condition that creates a missing component property with a default, and state properties
         /// read from the property bag (with a default) or summed, keep their inputs and that default
-        /// when their state graph is saved and loaded again.
+        /// when their state graph is saved and loaded again; so does the state editor's Duration
+        /// condition, which still holds after 6 of its 5 seconds.
         /// </summary>
         [Fact]
         public void SavedConditionKeepsTheCreatedPropertyDefault()
         {
-            var (loaded, bag, sum) = app.OnGameThread(() =>
+            var (loaded, bag, sum, durationMet) = app.OnGameThread(() =>
             {
                 EngineInstance game = app.Engine.CreateNewInstance();
                 StateGraph graph = new StateGraph(game);
                 IdleState idle = new IdleState();
                 graph.AddState(idle);
                 graph.AddNewTransition(new ComponentPropertyEvaluator<bool>(new ConstantEvaluator<string>("Grounded"), new ConstantEvaluator<Type>(typeof(CTransform)), true), idle, idle);
+                graph.AddNewTransition(EvaluatorCollectionsForConditions.CreateStateDurationEvaluator(5f, NumericComparisonOperation.GreaterThan), idle, idle);
                 idle.Properties.Add(new EditableEvaluatorWrapper("Speed", typeof(float), new PropertyBagEvaluator<float>(new ConstantEvaluator<string>("Speed"), 3f, "Speed")));
                 idle.Properties.Add(new EditableEvaluatorWrapper("Count", typeof(int), new IntArithmeticEvaluator(new ConstantEvaluator<int>(1), new ConstantEvaluator<ArithmeticOperation>(ArithmeticOperation.Add), new ConstantEvaluator<int>(2))));
                 ISerializationSystem serialization = game.GetSystem<ISerializationSystem>();
@@ -109,9 +111,11 @@ namespace PocketGameDeveloper.Tests
                 serialization.SerializeAssetTreeToStream(graph, stream);
                 stream.Position = 0;
                 StateGraph reloaded = serialization.DeserializeAssetTreeFromFileStream(stream, 0, 1).LoadedObjects.OfType<StateGraph>().Single();
+                RootScriptingContext context = new RootScriptingContext(game);
+                context.AddContext(new StateMachineScriptingContext(game) { CurrentStateDurationInSeconds = 6f });
                 List<EditableEvaluatorWrapper> properties = reloaded.AllStates.Single().Properties;
-                return ((ComponentPropertyEvaluator<bool>)reloaded.AllTransitions.Single().ConditionToCheck,
-                    (PropertyBagEvaluator<float>)properties[^2].Evaluator, (IntArithmeticEvaluator)properties[^1].Evaluator);
+                return ((ComponentPropertyEvaluator<bool>)reloaded.AllTransitions[0].ConditionToCheck,
+                    (PropertyBagEvaluator<float>)properties[^2].Evaluator, (IntArithmeticEvaluator)properties[^1].Evaluator, reloaded.AllTransitions[1].CheckCondition(context));
             });
 
             Assert.NotNull(loaded.PropertyName);
@@ -119,6 +123,7 @@ namespace PocketGameDeveloper.Tests
             Assert.NotNull(bag.PropertyName);
             Assert.Equal(3f, bag.DefaultValueWhenCreated);
             Assert.NotNull(sum.Operation);
+            Assert.True(durationMet);
         }
 
         /// <summary>A sensor that reports what it is given.</summary>

@@ -14,7 +14,7 @@ namespace CaldaTra.Scripting.Evaluators
 	/// Compares two boolean evaluators using an operation that is itself evaluated.
 	/// </summary>
 	[ProtoContract]
-	public class BoolComparisonEvaluator : IEvaluator<bool>
+	public class BoolComparisonEvaluator : IEvaluator<bool>, ISerializableAtom
 	{
 		public IEvaluator<bool> Left { get; set; }
         public IEvaluator<BoolComparisonOperation> Operation { get; set; }

@@ -12,7 +12,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that stores a constant value.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class ConstantEvaluator<T> : IEvaluator<T>
+    public class ConstantEvaluator<T> : IEvaluator<T>, ISerializableAtom
     {
         /// <summary>
         /// The constant to evaluate.

@@ -12,7 +12,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Applies a one-input float operation. Only Abs is handled; for example, -2.5 becomes 2.5.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class Eval_Op_Float_Single : IEvaluator<float>
+    public class Eval_Op_Float_Single : IEvaluator<float>, ISerializableAtom
     {
         public IEvaluator<float> Input { get; set; }
         public IEvaluator<CompositeComplexEvaluators.FloatOperationsSingle> Operation { get; set; }

@@ -13,7 +13,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that performs an operation on a Vector3
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class Eval_Op_Vector3_Float : IEvaluator<float>
+    public class Eval_Op_Vector3_Float : IEvaluator<float>, ISerializableAtom
     {
         public IEvaluator<Vector3> Left { get; set; }
         public IEvaluator<Vector3Operations> Operation { get; set; }

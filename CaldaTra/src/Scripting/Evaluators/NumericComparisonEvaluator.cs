@@ -9,7 +9,7 @@ using CaldaTra.Engine.Serialization;
 namespace CaldaTra.Scripting.Evaluators
 {
     [ProtoContract(SkipConstructor = true)]
-    public class NumericComparisonEvaluator : IEvaluator<bool>
+    public class NumericComparisonEvaluator : IEvaluator<bool>, ISerializableAtom
     {
         public IEvaluator<float> Left { get; set; }
         public IEvaluator<NumericComparisonOperation> Operation { get; set; }

@@ -13,7 +13,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that gets a value from a ScriptingContext.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class ScriptingContextValueEvaluator<T> : IEvaluator<T>
+    public class ScriptingContextValueEvaluator<T> : IEvaluator<T>, ISerializableAtom
     {
         /// <summary>
         /// META.  Return typeof(T)

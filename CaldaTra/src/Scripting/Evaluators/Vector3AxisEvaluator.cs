@@ -14,7 +14,7 @@ namespace CaldaTra.Scripting.Evaluators
     /// Evaluator that gets a single axis (X, Y, or Z) from a Vector3
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
-    public class Vector3AxisEvaluator : IEvaluator<float>
+    public class Vector3AxisEvaluator : IEvaluator<float>, ISerializableAtom
     {
         public IEvaluator<Vector3> Vector { get; set; }
         public IEvaluator<Vector3Axis> AxisToReturn { get; set; }
